@@ -1,0 +1,18 @@
+using System;
+using GarmeRia.Messaging.Common;
+
+namespace CATI.Core.Messages
+{
+    /// <summary>
+    /// Sends a callback event of the given type.
+    /// </summary>
+    public class AppCallBackMessage : MessageBase
+    {
+        public CallBackMessageType Type { get; }
+
+        public AppCallBackMessage(CallBackMessageType type)
+        {
+            Type = type;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace CATI.Core.Models
+{
+    /// <summary>
+    /// Determines the type of user based on how they registered with the software
+    /// </summary>
+    public enum UserType
+    {
+        /// <summary>
+        /// Unknown comes last, so it is not the default value zero; an unset UserType reads as
+        /// VendorAssigned.
+        /// </summary>
+        VendorAssigned,
+        Volunteer,
+        Unknown
+    }
+}

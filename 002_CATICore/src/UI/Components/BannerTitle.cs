@@ -1,0 +1,117 @@
+using System;
+using Xamarin.Forms;
+using CATI.Core.UI.Converter;
+
+namespace CATI.Core.UI.Components
+{
+    /// <summary>
+    /// Banner with a title, an optional back button and an optional reload button. Each button's
+    /// visibility follows whether its matching action is set.
+    /// </summary>
+    public class BannerTitle : ContentView
+    {
+        public static readonly BindableProperty TitleProperty = BindableProperty.Create(
+            propertyName: nameof(Title),
+            returnType: typeof(string),
+            declaringType: typeof(BannerTitle));
+
+        public static readonly BindableProperty TitleColorProperty = BindableProperty.Create(
+            propertyName: nameof(TitleColor),
+            returnType: typeof(Color),
+            declaringType: typeof(BannerTitle));
+
+        public static readonly BindableProperty BannerBackgroundColorProperty = BindableProperty.Create(
+            propertyName: nameof(BannerBackgroundColor),
+            returnType: typeof(Color),
+            declaringType: typeof(BannerTitle));
+
+        /// <summary>
+        /// Assigning BackAction also sets ShowBack, so a non-null action shows the back control and
+        /// null hides it.
+        /// </summary>
+        public static readonly BindableProperty BackActionProperty = BindableProperty.Create(
+            propertyName: nameof(BackAction),
+            returnType: typeof(Action),
+            declaringType: typeof(BannerTitle),
+            propertyChanged: (bindable, oldValue, newValue) =>
+            {
+                if (bindable is BannerTitle instance)
+                {
+                    // This runs only when the value changes, so leaving BackAction unset keeps
+                    // ShowBack at its default, false.
+                    instance.ShowBack = newValue != null;
+                }
+            });
+
+        public static readonly BindableProperty ReloadActionProperty = BindableProperty.Create(
+            propertyName: nameof(ReloadAction),
+            returnType: typeof(Action),
+            declaringType: typeof(BannerTitle),
+            propertyChanged: (bindable, oldValue, newValue) =>
+            {
+                if (bindable is BannerTitle instance)
+                {
+                    // ReloadVisible tracks ReloadAction the same way, so a later ReloadAction
+                    // change overwrites any value set on ReloadVisible directly.
+                    instance.ReloadVisible = newValue != null;
+                }
+            });
+
+        /// <summary>
+        /// Can be set on its own, but the next BackAction change overwrites it.
+        /// </summary>
+        public static readonly BindableProperty ShowBackProperty = BindableProperty.Create(
+            propertyName: nameof(ShowBack),
+            returnType: typeof(bool),
+            declaringType: typeof(BannerTitle));
+
+        public static readonly BindableProperty ReloadVisibleProperty = BindableProperty.Create(
+            propertyName: nameof(ReloadVisible),
+            returnType: typeof(bool),
+            declaringType: typeof(BannerTitle));
+
+
+        public string Title
+        {
+            get => (string)GetValue(TitleProperty);
+            set => SetValue(TitleProperty, value);
+        }
+
+        public Color TitleColor
+        {
+            get => (Color)GetValue(TitleColorProperty);
+            set => SetValue(TitleColorProperty, value);
+        }
+
+        public Color BannerBackgroundColor
+        {
+            get => (Color)GetValue(BannerBackgroundColorProperty);
+            set => SetValue(BannerBackgroundColorProperty, value);
+        }
+
+        public Action BackAction
+        {
+            get => (Action)GetValue(BackActionProperty);
+            set => SetValue(BackActionProperty, value);
+        }
+
+        public Action ReloadAction
+        {
+            get => (Action)GetValue(ReloadActionProperty);
+            set => SetValue(ReloadActionProperty, value);
+        }
+
+        public bool ShowBack
+        {
+            get => (bool)GetValue(ShowBackProperty);
+            set => SetValue(ShowBackProperty, value);
+        }
+
+        public bool ReloadVisible
+        {
+            get => (bool)GetValue(ReloadVisibleProperty);
+            set => SetValue(ReloadVisibleProperty, value);
+        }
+
+    }
+}

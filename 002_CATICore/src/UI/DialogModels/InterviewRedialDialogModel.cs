@@ -1,0 +1,30 @@
+using CATI.Core.UI.ViewModels;
+using System.Windows.Input;
+
+namespace CATI.Core.UI.DialogModels
+{
+    /// <summary>
+    /// Model for the redial prompt. The caller assigns both commands.
+    /// </summary>
+    public class InterviewRedialDialogModel : CatiViewModelBase
+    {
+        private ICommand _closeCommand;
+        private ICommand _redialCommand;
+
+        public ICommand CloseCommand
+        {
+            get => _closeCommand;
+            set => SetProperty(ref _closeCommand, value);
+        }
+
+        public ICommand RedialCommand
+        {
+            get => _redialCommand;
+            set => SetProperty(ref _redialCommand, value);
+        }
+
+        public InterviewRedialDialogModel()
+        {
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CATI.Core.UI.Pages.Billing
+{
+	[XamlFilePath("UI\\Pages\\Billing\\TransferFundsBankDetailsView.xaml")]
+	public partial class TransferFundsBankDetailsView : Grid
+	{
+		/// <summary>
+		/// Layout comes from the paired XAML; this partial class only loads it.
+		/// </summary>
+		public TransferFundsBankDetailsView()
+		{
+			// Must run first so named XAML elements exist before any use.
+			InitializeComponent();
+		}
+	}
+}

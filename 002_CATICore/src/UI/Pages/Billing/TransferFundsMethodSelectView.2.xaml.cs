@@ -1,0 +1,47 @@
+using CATI.Core.Common.Data.Object.Billing;
+using CATI.Core.Common.Logic.Billing;
+using CATI.Core.Common.Messages.Billing;
+using CATI.Core.Common.Service;
+using CATI.Core.Interface.Billing;
+using CATI.Core.UI.Pages.Chat;
+using GarmeRia.AudioRecording.UI.Pages;
+using GarmeRia.Device.Implementation;
+using GarmeRia.Quavivio.GpProcessor.Common.Messaging;
+using GarmeRia.Messaging.Common;
+using GarmeRia.Messaging.Common.Messages;
+using GarmeRia.Messaging.Xamarin.Clients;
+using GarmeRia.Network.Common;
+using GarmeRia.Network.Common.Async;
+using GarmeRia.UI.Common.Pages;
+using GarmeRia.Package.Authentication.Logic;
+using GarmeRia.Package.Authentication.UI.Pages;
+using GarmeRia.Package.AuthenticationEmail.Logic;
+using GarmeRia.Package.AuthenticationEmail.UI.Pages;
+using GarmeRia.Package.Survey.Common;
+using GarmeRia.Package.Survey.UI.Pages;
+using GarmeRia.Package.Translator;
+using GarmeRia.Package.TranslatorFamilyLocalizations.Logic;
+using GarmeRia.UI.Common;
+using GarmeRia.UI.Common.Components;
+using GarmeRia.UI.Common.Resources.Fonts;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CATI.Core.UI.Pages.Billing
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class TransferFundsMethodSelectView : Grid
+    {
+        /// <summary>
+        /// The view has no logic of its own; the title banner, offline notice, help popups,
+        /// cash-out list and earnings summary all come from bindings on the inherited
+        /// BindingContext. That context must supply properties such as RefreshCommand, HasInternet,
+        /// CashOutOptions and TotalEarnings.
+        /// </summary>
+        public TransferFundsMethodSelectView()
+        {
+            // This builds the XAML tree, so it must run before any named element is touched.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace CATI.Core.UI.Pages.CallBack
+{
+    public partial class CallBackInterviewIntroView
+    {
+        public CallBackInterviewIntroView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace CATI.Core.UI.Pages.CallBack
+{
+  public partial class QualityCheckInterviewView : Grid
+  {
+  }
+}

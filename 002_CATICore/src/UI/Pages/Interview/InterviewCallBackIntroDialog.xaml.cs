@@ -1,0 +1,23 @@
+using CATI.Core.UI.Pages.Interview.Partial;
+using CATI.Core.UI.Pages.Shared;
+using DependencyServices;
+using GarmeRia.UI.Common.ThemeManagement;
+using GarmeRia.UI.PagesWithSubviews;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CATI.Core.UI.Pages.Interview
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class InterviewCallBackIntroDialog : DialogCatiBase
+    {
+        /// <summary>
+        /// No BindingContext is set here; it must supply HtmlMessage and the Close, Cancel and
+        /// Continue commands.
+        /// </summary>
+        public InterviewCallBackIntroDialog()
+        {
+            InitializeComponent();
+        }
+    }
+}

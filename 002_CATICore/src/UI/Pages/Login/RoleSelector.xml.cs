@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CATI.Core.UI.Pages.Login
+{
+	public partial class RoleSelector : Grid
+	{
+	}
+}

@@ -1,0 +1,27 @@
+using System;
+using CATI.Common.Logic.Settings;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CATI.Core.UI.Pages.Settings
+{
+    public partial class DeveloperView : Grid
+    {
+        public DeveloperView()
+        {
+            // Builds the XAML-declared children; must run before anything touches them.
+            InitializeComponent();
+        }
+        
+        
+        /// <summary>
+        /// Event handler wired from XAML; does nothing if the binding context is not a
+        /// DeveloperViewModel.
+        /// </summary>
+        public void OnSelectedEndpoint(object sender, EventArgs e)
+        {
+            if (BindingContext is DeveloperViewModel vm)
+                vm.EndPointChanged();
+        }
+    }
+}

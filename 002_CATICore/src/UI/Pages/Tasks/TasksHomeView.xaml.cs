@@ -1,0 +1,30 @@
+using CATI.Core.TranslationBase.Logic.Base;
+using CATI.Core.Utils;
+using GarmeRia.Core.UI.PagesWithSubViewsBase.Logic;
+using GarmeRia.Core.UI.PagesWithSubViewsBase.View;
+using GarmeRia.Package.Survey.Logic;
+using GarmeRia.Package.Survey.Logic.Events;
+using GarmeRia.Package.Survey.Logic.Message;
+using GarmeRia.Package.Survey.Logic.Message.SurveyAndSamples;
+using GarmeRia.UI.Common.Utils.DependencyInjection;
+using Xamarin.Forms.Xaml;
+using CATI.Core.UI.Popups;
+using Xamarin.Forms;
+using GarmeRia.Core.SoftwareResource.Logic.Events;
+
+namespace CATI.Core.UI.Pages.Tasks
+{
+    public partial class TasksHomeView : Grid
+    {
+        /// <summary>
+        /// Grid that backs TasksHomeView.xaml; the markup holds one empty child grid,
+        /// HomeViewCurrent, as the area where the current task view is shown.
+        /// </summary>
+        public TasksHomeView()
+        {
+            // Builds the XAML tree and assigns HomeViewCurrent, so that field is null before this
+            // call.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Xamarin.Forms;
+
+namespace CATI.Core.UI.View
+{
+    public partial class CaseLogDetailsView : Grid
+    {
+        public CaseLogDetailsView()
+        {
+            // Builds the layout from its markup; named child elements stay null until this runs.
+            InitializeComponent();
+        }
+    }
+}

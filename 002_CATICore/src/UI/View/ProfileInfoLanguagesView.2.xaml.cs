@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace CATI.Core.UI.View
+{
+    public partial class ProfileInfoLanguagesView : ContentView
+    {
+    }
+}

@@ -1,0 +1,110 @@
+using System;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+using Location = GarmeRia.Device.Models.Location;
+using GarmeRia.Device.Extensions;
+using GarmeRia.Core;
+
+namespace GarmeRia.Device.Services
+{
+    public class LocationResponse
+    {
+        public Location Location { get; set; }
+        public LocationError Error { get; set; }
+    }
+
+    public class LocationEvent
+    {
+        /// <summary>
+        /// Copy constructor; it copies the same Location reference.
+        /// </summary>
+        public LocationEvent(LocationEvent e)
+            :this(e.AtUtc, e.Location, e.Provider)
+        { }
+
+        public LocationEvent(DateTime at, Location location, string provider = null)
+        {
+            AtUtc = at;
+            Location = location;
+            Provider = provider;
+        }
+
+        public DateTime AtUtc { get; }
+        public Location Location { get; }
+        public string Provider { get; }
+    }
+
+    public class LocationErrorEvent
+    {
+        public LocationErrorEvent(LocationErrorEvent evt)
+            : this(evt.Error)
+        { }
+
+        public LocationErrorEvent(LocationError error)
+        {
+            Error = error;
+        }
+
+        public LocationError Error { get; }
+    }
+
+    public abstract class LocationRetrieverBase : ILocationRetriever
+    {
+        public abstract bool OpenLocationSettings();
+
+        /// <summary>
+        /// Maps the known Essentials exceptions to error codes; any other exception goes to the
+        /// caller.
+        /// </summary>
+        public async Task<LocationResponse> GetLocationAsync(LocationAccuracy accuracy = LocationAccuracy.Default)
+        {
+            var a = GetGeolocationAccuracy(accuracy);
+            var request = new GeolocationRequest(a);
+
+            try
+            {
+                var location = await Geolocation.GetLocationAsync(request);
+
+                // On Success, Location comes from an extension on the Essentials result; a null
+                // result is not checked here.
+                return new LocationResponse { Location = location.GetGarmeRiaLocation(), Error = LocationError.Success };
+            }
+            catch (FeatureNotSupportedException)
+            {
+                return new LocationResponse { Error = LocationError.NotSupported };
+            }
+            catch (FeatureNotEnabledException)
+            {
+                return new LocationResponse { Error = LocationError.NotEnabled };
+            }
+            catch (PermissionException)
+            {
+                return new LocationResponse { Error = LocationError.PermissionNotSet };
+            }
+        }
+
+        /// <summary>
+        /// Unknown enum values fall back to Default, and Worst maps to the Essentials Lowest level.
+        /// </summary>
+        private GeolocationAccuracy GetGeolocationAccuracy(LocationAccuracy accuracy)
+        {
+            switch (accuracy)
+            {
+                case LocationAccuracy.Best:
+                    return GeolocationAccuracy.Best;
+                case LocationAccuracy.High:
+                    return GeolocationAccuracy.High;
+                case LocationAccuracy.Medium:
+                    return GeolocationAccuracy.Medium;
+                case LocationAccuracy.Low:
+                    return GeolocationAccuracy.Low;
+                case LocationAccuracy.Worst:
+                    return GeolocationAccuracy.Lowest;
+                case LocationAccuracy.Default:
+                    return GeolocationAccuracy.Default;
+                default:
+                    return GeolocationAccuracy.Default;
+            }
+        }
+    }
+}

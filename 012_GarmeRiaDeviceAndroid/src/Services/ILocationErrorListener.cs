@@ -1,0 +1,12 @@
+using GarmeRia.Device.Services;
+
+namespace GarmeRia.Device.Android.Services
+{
+    /// <summary>
+    /// Receives positioning errors; the implementer decides how failures reach the user.
+    /// </summary>
+    public interface ILocationErrorListener
+    {
+        void OnLocationError(LocationErrorEvent error);
+    }
+}

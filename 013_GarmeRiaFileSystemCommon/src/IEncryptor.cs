@@ -1,0 +1,13 @@
+namespace GarmeRia.FileSystem.Common
+{
+    public interface IEncryptor
+    {
+        byte[] Encrypt(byte[] source);
+
+        byte[] Encrypt(string source);
+
+        byte[] Decrypt(byte[] source);
+
+        string DecryptToString(byte[] source);
+    }
+}

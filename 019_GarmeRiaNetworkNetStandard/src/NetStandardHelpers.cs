@@ -1,0 +1,75 @@
+using GarmeRia.Network.Common.Models;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Runtime.Serialization.Json;
+
+namespace GarmeRia.Network.NetStandard
+{
+    /// <summary>
+    /// Builds multipart request bodies from form fields and files on disk.
+    /// </summary>
+    public static class NetStandardHelpers
+    {
+        /// <summary>
+        /// Form fields are added before files, in dictionary order. Each file stream stays open and
+        /// is owned by the returned content.
+        /// </summary>
+        public static MultipartFormDataContent CreateMultipartFormDataFromFile(IList<FileUploadData> files = null, IDictionary<string, string> contentInformation = null)
+        {
+            var content = new MultipartFormDataContent();
+
+            if(contentInformation != null)
+            {
+                foreach(var name in contentInformation.Keys)
+                {
+                    var information = contentInformation[name];
+                    content.Add(CreateContentInformation(information), name);
+                }
+            }
+
+            if(files != null)
+            {
+                foreach(var file in files)
+                {
+                    // The file path is Dir joined with FileName, and a missing file throws out of
+                    // this method.
+                    var stream = File.OpenRead(Path.Combine(file.Dir, file.FileName));
+                    var contentType = file.ContentType;
+                    var fileName = file.FileName;
+
+                    var fileContent = CreateFileStreamContent(stream, contentType, fileName);
+                    content.Add(fileContent);
+                }
+            }
+
+            return content;
+        }
+        public static StringContent CreateContentInformation(string data)
+        {
+            // Removing the content type sends each field as a bare form value with no text/plain
+            // header.
+            var content = new StringContent(data)
+            {
+                Headers =
+                    {
+                        ContentType = null
+                    }
+            };
+
+            return content;
+        }
+        public static StreamContent CreateFileStreamContent(FileStream stream, string contentType, string fileName)
+        {
+            var content = new StreamContent(stream);
+            content.Headers.ContentType = new MediaTypeHeaderValue(contentType);
+            // Name and filename are added as separate part headers and are not set as
+            // content-disposition parameters.
+            content.Headers.Add("name", "file");
+            content.Headers.Add("filename", fileName);
+
+            return content;
+        }
+    }
+}

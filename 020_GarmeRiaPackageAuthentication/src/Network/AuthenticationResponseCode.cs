@@ -1,0 +1,15 @@
+namespace GarmeRia.Package.Authentication.Network
+{
+    public enum AuthenticationResponseCode
+    {
+        Success = 0,
+        NoInternet = 1,
+        MalFormed = 2,
+        LoginPasswordMismatch = 3,
+        /// <summary>
+        /// The two catch-all codes sit at the top of the int range, apart from the specific codes.
+        /// </summary>
+        Exception = 2147483646,
+        Unknown = 2147483647,
+    }
+}
