@@ -149,6 +149,32 @@ namespace GarmeRia.Core
             NotImplemented(className + "." + methodName);
         }
 
+        /// <summary>
+        /// Logs work that runs where it slows the app (e.g. blocking I/O on the UI thread).
+        /// </summary>
+        public static void PerformanceError(string message)
+        {
+            Error("Performance: " + message);
+        }
+
+        /// <summary>
+        /// Logs <paramref name="message"/> as an error and throws it as an exception.
+        /// </summary>
+        public static void ThowAndLog(string message)
+        {
+            var ex = new InvalidOperationException(message);
+            Error(message, ex);
+            throw ex;
+        }
+
+        /// <summary>
+        /// Starts a timed event; disposing the result logs its name with the time it took.
+        /// </summary>
+        public static IDisposable LocalEvent(string name)
+        {
+            return new LocalLogEvent(name);
+        }
+
         public static void SurveyProgrammingError(string errorMsg, long pollId, long pollVersion, long? questionId = null, string questionName = null, Exception ex = null)
         {
             SurveyError(true, errorMsg, pollId, pollVersion, questionId, questionName, ex);

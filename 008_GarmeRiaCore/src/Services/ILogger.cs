@@ -12,7 +12,17 @@ namespace GarmeRia.Core.Services
         Info = 1,
         Warning = 2,
         Error = 3,
-        Critical = 4
+        Critical = 4,
+        /// <summary>Nothing is written at this severity.</summary>
+        None = 5,
+        /// <summary>Same as <see cref="Highlight"/>.</summary>
+        Verbose = Highlight,
+        /// <summary>Same as <see cref="Highlight"/>.</summary>
+        Debug = Highlight,
+        /// <summary>Same as <see cref="Highlight"/>.</summary>
+        DEBUG = Highlight,
+        /// <summary>Same as <see cref="Warning"/>.</summary>
+        Warn = Warning
     }
 
     public interface ILogger

@@ -28,7 +28,7 @@ namespace GarmeRia.Core.Services
             return "Unknown";
         }
 
-        public static string GetMessage(LogSeverity severity, string message, Exception ex, IDictionary<string, object> extra)
+        public static string GetMessage(this LogSeverity severity, string message, Exception ex, IDictionary<string, object> extra)
         {
             string header = GetMessageHeader(severity);
 
@@ -52,7 +52,7 @@ namespace GarmeRia.Core.Services
             return header + message_builder.ToString() + footer;
         }
 
-        public static string GetMessgeFormatted(LogSeverity severity, string format, params object[] args)
+        public static string GetMessgeFormatted(this LogSeverity severity, string format, params object[] args)
         {
             string header = GetMessageHeader(severity);
             // The header is joined into the format string, so any braces in the display text would
