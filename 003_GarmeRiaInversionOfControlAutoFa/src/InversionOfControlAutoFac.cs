@@ -44,7 +44,7 @@ namespace GarmeRia.InversionOfControl.AutoFac
             else
                 _builder.RegisterType<Implementation>().As<Interface>();
         }
-        public void RegisterObject<Interface>(object obj, bool singleton)
+        public void RegisterObject<Interface>(Interface obj, bool singleton)
         {
             if (singleton)
                 _builder.RegisterInstance<object>(obj).As<Interface>().SingleInstance();

@@ -18,7 +18,7 @@ namespace GarmeRia.InversionOfControl.Common
         void RegisterInterface<Interface, Implementation>(bool singleton = true);
 
         /// <summary>Registers an existing object as <typeparamref name="Interface"/>.</summary>
-        void RegisterObject<Interface>(object obj, bool singleton = true);
+        void RegisterObject<Interface>(Interface obj, bool singleton = true);
 
         /// <summary>Registers a concrete type, requested by itself.</summary>
         void RegisterType<Type>(bool singleton = true);
