@@ -1,4 +1,4 @@
-using GeoPoll.MobileWeb.gRPCService;
+using QuaviVio.MobileWeb.gRPCService;
 using Google.Protobuf;
 using GarmeRia.Network.Common.Models;
 
