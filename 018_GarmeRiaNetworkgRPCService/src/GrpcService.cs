@@ -13,7 +13,6 @@ using GarmeRia.Core;
 using GarmeRia.Device.Extensions;
 using GarmeRia.Network.Common.Models;
 using GarmeRia.Network.Common.Services;
-using GarmeRia.Network.Common.Toolkit;
 using GarmeRia.Network.gRPC.Extensions;
 using GarmeRia.NewtonSoft;
 using Struct = Google.Protobuf.WellKnownTypes.Struct;
@@ -472,7 +471,7 @@ namespace GarmeRia.Network.gRPC.Service
             // call is cancelled only through the caller's token.
             var fakeRequestObj = new Request<Response>(
                 type: RequestType.POST,
-                url: url,
+                path: url,
                 timeoutMilliseconds: 0
             );
             var callOptions = SetCallOptions(fakeRequestObj, cancellationToken, metadata);

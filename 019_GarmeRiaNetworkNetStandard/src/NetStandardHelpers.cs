@@ -16,7 +16,7 @@ namespace GarmeRia.Network.NetStandard
         /// Form fields are added before files, in dictionary order. Each file stream stays open and
         /// is owned by the returned content.
         /// </summary>
-        public static MultipartFormDataContent CreateMultipartFormDataFromFile(IList<FileUploadData> files = null, IDictionary<string, string> contentInformation = null)
+        public static MultipartFormDataContent CreateMultipartFormDataFromFile(IList<UploadData> files = null, IDictionary<string, string> contentInformation = null)
         {
             var content = new MultipartFormDataContent();
 
@@ -33,9 +33,9 @@ namespace GarmeRia.Network.NetStandard
             {
                 foreach(var file in files)
                 {
-                    // The file path is Dir joined with FileName, and a missing file throws out of
-                    // this method.
-                    var stream = File.OpenRead(Path.Combine(file.Dir, file.FileName));
+                    // Each upload opens its own stream; for a file upload a missing file throws out
+                    // of this method.
+                    var stream = file.GetStream();
                     var contentType = file.ContentType;
                     var fileName = file.FileName;
 
@@ -60,7 +60,7 @@ namespace GarmeRia.Network.NetStandard
 
             return content;
         }
-        public static StreamContent CreateFileStreamContent(FileStream stream, string contentType, string fileName)
+        public static StreamContent CreateFileStreamContent(Stream stream, string contentType, string fileName)
         {
             var content = new StreamContent(stream);
             content.Headers.ContentType = new MediaTypeHeaderValue(contentType);

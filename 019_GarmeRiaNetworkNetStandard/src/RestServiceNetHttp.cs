@@ -17,7 +17,7 @@ using System.Threading.Tasks;
 
 namespace GarmeRia.Network.NetStandard
 {
-    public class RestServiceNetHttp : IRestService, IDisposable
+    public partial class RestServiceNetHttp : IRestService, IDisposable
     {
         public const string APP_JSON_HEADER = "application/json";
         public const string MULTIPART_FORM_HEADER = "multipart/form-data";
@@ -113,7 +113,7 @@ namespace GarmeRia.Network.NetStandard
             }
         }
 
-        public async Task<TResult> PostMultiPartFormAsync<TResult>(string uri, IDictionary<string, string> formData, IList<FileUploadData> fileUploads, string token = null, bool skipValidation = false, IProgressUpdate progressChanged = null, CancellationToken? cancellationToken = null)
+        public async Task<TResult> PostMultiPartFormAsync<TResult>(string uri, IDictionary<string, string> formData, IList<UploadData> fileUploads, string token = null, bool skipValidation = false, IProgressUpdate progressChanged = null, CancellationToken? cancellationToken = null)
             where TResult : IResponse, new()
         {
             try

@@ -35,6 +35,14 @@ namespace GarmeRia.Network.Common.Services
         {
             return await gRpcService.GetEnumeratorSurveysAsync<TResult>(endpoint, request, authProvider, cancelToken);
         }
+        public static async Task<TResult> FetchSampleAsync<TResult>(this Request<TResult> request, IGrpcService gRpcService, string endpoint, IAuthenticationProvider authProvider, CancellationToken? cancelToken = null) where TResult : IResponse, new()
+        {
+            return await gRpcService.FetchSampleAsync<TResult>(endpoint, request, authProvider, cancelToken);
+        }
+        public static async Task<TResult> GetFamilyLocalizationsAsync<TResult>(this Request<TResult> request, IGrpcService gRpcService, string endpoint, IAuthenticationProvider authProvider, CancellationToken? cancelToken = null) where TResult : IResponse, new()
+        {
+            return await gRpcService.GetFamilyLocalizationsAsync<TResult>(endpoint, request, authProvider, cancelToken);
+        }
         /// <summary>
         /// Passes the request, endpoint, auth provider and token through unchanged; no options are
         /// added here.
