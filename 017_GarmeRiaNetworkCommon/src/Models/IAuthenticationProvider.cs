@@ -5,6 +5,9 @@ namespace GarmeRia.Network.Common.Models
     /// </summary>
     public interface IAuthenticationProvider
     {
+        /// <summary>
+        /// The token, or null when there is none.
+        /// </summary>
         string Token { get; }
     }
 }

@@ -8,10 +8,19 @@ namespace GarmeRia.Network.Common.Models
     /// </summary>
     public interface IResponse
     {
+        /// <summary>
+        /// The HTTP status, or the one a gRPC status maps to; below zero when none.
+        /// </summary>
         int HttpCode { get; set; }
 
+        /// <summary>
+        /// Why no reply came, or null.
+        /// </summary>
         Exception NetworkEx { get; set; }
 
+        /// <summary>
+        /// True when the reply came over gRPC.
+        /// </summary>
         bool IsGrpc { get; set; }
     }
 }

@@ -9,6 +9,9 @@ namespace GarmeRia.Network.Common.Services
     /// </summary>
     public interface IHttpService
     {
+        /// <summary>
+        /// GET path with the given headers and query parameters.
+        /// </summary>
         Task<ResponseBinary> GetAsync(string path, IDictionary<string, string> headers = null,
             IDictionary<string, string> parameters = null, IProgressUpdate progressChanged = null);
     }

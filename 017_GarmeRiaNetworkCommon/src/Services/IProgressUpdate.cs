@@ -6,6 +6,9 @@ namespace GarmeRia.Network.Common.Services
     /// </summary>
     public interface IProgressUpdate
     {
+        /// <summary>
+        /// Reports one step of a transfer.
+        /// </summary>
         void UpdateProgressStatus(ProgressChangedStatus status, long totalSize = 0, long transfered = 0, double progressPercent = 0);
     }
 }
