@@ -1,0 +1,171 @@
+// Stand-in for the app's backend: login, confirmation codes, passwords, profile, resume and the NDA page.
+using System.Text.Json.Nodes;
+
+namespace CATI.Server
+{
+    /// <summary>
+    /// Auth and profile routes. The e-mail check answers a number the app casts to RequestEnumeratorIdCodes:
+    /// 1 UserFound, 2 UserDoesNotHaveAccess, 3 UserExistsButNotInvited, 4 UserNotFound, 5 UserInactive, 6 UserBlocked.
+    /// </summary>
+    public static class AuthApi
+    {
+        /// <summary>Maps the routes; <paramref name="open"/> needs no token, <paramref name="api"/> does.</summary>
+        public static void Map(RouteGroupBuilder open, RouteGroupBuilder api, Store store)
+        {
+            open.MapGet("api/enumerator/idcheck", (string email) =>
+            {
+                lock (store)
+                {
+                    var user = store.UserByEmail(email);
+                    var code = user?.State switch
+                    {
+                        null => 4,
+                        "NoAccess" => 2,
+                        "NotInvited" => 3,
+                        "Inactive" => 5,
+                        "Blocked" => 6,
+                        _ => 1
+                    };
+                    return Results.Ok(new { code, needPWReset = user != null && (user.NeedPWReset || user.Password == null) });
+                }
+            });
+
+            open.MapPost("api/enumerator/confirmationcode", (JsonObject body) =>
+            {
+                lock (store)
+                {
+                    var user = store.UserByEmail(Store.Str(body, "email"));
+                    if (user == null)
+                    {
+                        return Results.NotFound(new { code = -1, message = "Unknown email" });
+                    }
+                    var code = Random.Shared.Next(100000, 1000000).ToString();
+                    store.Codes[user.Email] = code;
+                    Console.WriteLine($"Confirmation code for {user.Email}: {code}");
+                    return Results.Ok(new { code = 0, message = "Code sent" });
+                }
+            });
+
+            open.MapPost("api/enumerator/updatepassword", (JsonObject body) =>
+            {
+                lock (store)
+                {
+                    var user = store.UserByEmail(Store.Str(body, "email"));
+                    var password = Store.Str(body, "password");
+                    if (user == null || !store.Codes.TryGetValue(user.Email, out var code) || code != Store.Str(body, "confirmationCode"))
+                    {
+                        return Results.BadRequest(new { message = "Invalid ConfirmationCode" });
+                    }
+                    if (string.IsNullOrEmpty(password))
+                    {
+                        return Results.BadRequest(new { message = "Password required" });
+                    }
+                    store.Codes.Remove(user.Email);
+                    user.Password = password;
+                    user.NeedPWReset = false;
+                    if (user.State == "Invited" || user.State == "NotInvited")
+                    {
+                        user.State = "Active";
+                    }
+                    return Results.Ok(new { sessionToken = store.IssueToken(user), userId = user.UserId, message = "Password updated" });
+                }
+            });
+
+            // Side door: a supervisor's own e-mail and password, acting as the interviewer named by backdoorEmail.
+            open.MapPost("api/enumerator/login", (JsonObject body) =>
+            {
+                lock (store)
+                {
+                    var user = store.UserByEmail(Store.Str(body, "email"));
+                    if (user?.Password == null || user.Password != Store.Str(body, "password"))
+                    {
+                        return Results.Json(new { message = "Invalid email or password" }, statusCode: 401);
+                    }
+                    if (user.State != "Active")
+                    {
+                        return Results.Json(new { message = "Account is " + user.State }, statusCode: 403);
+                    }
+                    var backdoor = Store.Str(body, "backdoorEmail");
+                    if (!string.IsNullOrEmpty(backdoor))
+                    {
+                        var target = store.UserByEmail(backdoor);
+                        if (!user.Roles.Contains("Supervisor") || target == null)
+                        {
+                            return Results.Json(new { message = "Side door not allowed" }, statusCode: 403);
+                        }
+                        user = target;
+                    }
+                    return Results.Ok(new { sessionToken = store.IssueToken(user), userId = user.UserId });
+                }
+            });
+
+            api.MapGet("api/enumerator/info", (HttpContext c) =>
+            {
+                lock (store)
+                {
+                    var user = Program.Me(c);
+                    var info = (JsonObject)user.Profile.DeepClone();
+                    info["email"] = user.Email;
+                    info["userId"] = user.UserId;
+                    info["id"] = user.Id;
+                    info["roles"] = new JsonArray(user.Roles.Select(r => (JsonNode)r).ToArray());
+                    info["currency"] = user.Currency;
+                    info["needPWReset"] = user.NeedPWReset;
+                    info["needGatherInfo"] = user.NeedGatherInfo;
+                    info["needsNda"] = !user.NdaAccepted;
+                    info["canSeeBilling"] = user.CanSeeBilling;
+                    return Results.Ok(info);
+                }
+            });
+
+            api.MapPost("api/enumerator/saveprofile", (HttpContext c, JsonObject body) =>
+            {
+                lock (store)
+                {
+                    var user = Program.Me(c);
+                    foreach (var key in new[] { "email", "userId", "id", "roles", "needPWReset", "needGatherInfo", "needsNda", "canSeeBilling", "sessionToken" })
+                    {
+                        body.Remove(key);
+                    }
+                    user.Profile = body;
+                    user.NeedGatherInfo = false;
+                    return Results.Ok(new { sessionToken = store.IssueToken(user), userId = user.UserId });
+                }
+            });
+
+            api.MapPost("api/enumerator/uploadresume", async (HttpContext c) =>
+            {
+                var (fields, fileName, data) = await UploadsApi.ReadMultipartAsync(c.Request);
+                lock (store)
+                {
+                    var name = $"resume-{Program.Me(c).UserId}-{fileName}";
+                    store.Files[name] = data;
+                    Program.Me(c).Profile["resume"] = name;
+                    return Results.Ok(new { code = 0, message = "Resume stored", uploadAddress = UploadsApi.Address(store, name) });
+                }
+            });
+
+            // The NDA page the app's web view opens; its accept link records the acceptance and lands on continue:loadApp.
+            open.MapGet("non-disclosure/acceptance/{lang}/{version}", (string lang, string enumeratorID) =>
+                Results.Content($"<html><body><h1>Non-disclosure agreement ({lang})</h1><p>Survey content, respondents' answers and "
+                    + "personal data stay confidential.</p><a href=\"/non-disclosure/accept?enumeratorID="
+                    + Uri.EscapeDataString(enumeratorID ?? "") + "\">I accept</a></body></html>", "text/html"));
+            open.MapGet("non-disclosure/accept", (string enumeratorID) =>
+            {
+                lock (store)
+                {
+                    var user = store.Users.FirstOrDefault(u => u.UserId == enumeratorID);
+                    if (user == null)
+                    {
+                        return Results.NotFound();
+                    }
+                    user.NdaAccepted = true;
+                    return Results.Redirect("/non-disclosure/accepted?continue:loadApp");
+                }
+            });
+            open.MapGet("non-disclosure/accepted", () => Results.Content("<html><body>Accepted.</body></html>", "text/html"));
+            open.MapGet("privacypolicy/{lang}/{version}", (string lang) =>
+                Results.Content($"<html><body><h1>Privacy policy ({lang})</h1><p>Data is used only to run surveys.</p></body></html>", "text/html"));
+        }
+    }
+}
