@@ -112,7 +112,7 @@ namespace CATI.Server
                 {
                     return new { isValid = false };
                 }
-                respondent = new Store.Respondent { MobileNumber = "+" + Store.Digits(mobileNumber), UserId = "R" + (store.Respondents.Count + 1001) };
+                respondent = new Store.Respondent { MobileNumber = "+" + Store.Digits(mobileNumber), UserId = "R" + (store.Respondents.Count + 2001) };
                 respondent.Demographics["country"] = countryCode;
                 store.Respondents.Add(respondent);
             }

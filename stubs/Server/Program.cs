@@ -19,6 +19,10 @@ namespace CATI.Server
         {
             var restPort = FreePort(Arg(args, "--rest-port"));
             var grpcPort = FreePort(Arg(args, "--grpc-port"));
+            while (grpcPort == restPort)
+            {
+                grpcPort = FreePort(null);
+            }
             var store = Store.Load(Arg(args, "--seed") ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
 
             store.RestBase = $"http://127.0.0.1:{restPort}";
