@@ -1,0 +1,20 @@
+using Xamarin.Forms;
+
+namespace GarmeRia.UI.Common.Extensions
+{
+    /// <summary>
+    /// Lookups in the application's resources.
+    /// </summary>
+    public static class ApplicationExtension
+    {
+        /// <summary>
+        /// The style stored under the key in the application's resources, or null.
+        /// </summary>
+        public static Style GetResourceStyle(this Application application, string key)
+        {
+            if (application?.Resources != null && application.Resources.TryGetValue(key, out var value))
+                return value as Style;
+            return null;
+        }
+    }
+}
