@@ -3,9 +3,10 @@ using Xamarin.Forms;
 namespace GarmeRia.UI.Common.Components
 {
     /// <summary>
-    /// Shows Body and asks for at least AtLeast in height, more when the body needs it.
+    /// A single-cell grid (its children lie on top of each other, Body among them) that asks for
+    /// at least AtLeast in height, more when its children need it.
     /// </summary>
-    public class AtLeastHeightView : ContentView
+    public class AtLeastHeightView : Grid
     {
         /// <summary>
         /// Backs AtLeast.
@@ -19,7 +20,7 @@ namespace GarmeRia.UI.Common.Components
         /// </summary>
         public static readonly BindableProperty BodyProperty = BindableProperty.Create(
             nameof(Body), typeof(View), typeof(AtLeastHeightView), null,
-            propertyChanged: (b, o, n) => ((ContentView)b).Content = (View)n);
+            propertyChanged: (b, o, n) => ((AtLeastHeightView)b).PlaceBody((View)o, (View)n));
 
         /// <summary>
         /// The least height asked for.
@@ -31,7 +32,7 @@ namespace GarmeRia.UI.Common.Components
         }
 
         /// <summary>
-        /// The view shown.
+        /// A child set as a property, for XAML and code that set the content this way.
         /// </summary>
         public View Body
         {
@@ -39,8 +40,16 @@ namespace GarmeRia.UI.Common.Components
             set => SetValue(BodyProperty, value);
         }
 
+        private void PlaceBody(View oldBody, View newBody)
+        {
+            if (oldBody != null)
+                Children.Remove(oldBody);
+            if (newBody != null)
+                Children.Add(newBody);
+        }
+
         /// <summary>
-        /// The body's size, raised to AtLeast in height.
+        /// The children's size, raised to AtLeast in height.
         /// </summary>
         protected override SizeRequest OnMeasure(double widthConstraint, double heightConstraint)
         {
