@@ -89,30 +89,6 @@ namespace GarmeRia.UI.PagesWithSubviews.Pages
         }
 
         /// <summary>
-        /// Shows a view as a dialog over the whole page.
-        /// </summary>
-        public void ShowCustomAlert(View view)
-        {
-            Controller.LoadSubview((int)PageViewType.Alert, view);
-        }
-
-        /// <summary>
-        /// Closes the dialog shown over the page.
-        /// </summary>
-        public void HideAlert()
-        {
-            Controller.LoadSubview((int)PageViewType.Alert, null);
-        }
-
-        /// <summary>
-        /// Whether a dialog is shown over the page.
-        /// </summary>
-        public bool HasAlert()
-        {
-            return Controller?.GetSubview((int)PageViewType.Alert) != null;
-        }
-
-        /// <summary>
         /// Called when the application comes to the foreground with this page.
         /// </summary>
         public virtual void OnShow()
