@@ -79,6 +79,7 @@ namespace GarmeRia.UI.PagesWithSubviews.Controllers
         public virtual void LoadSubview(int key, View view)
         {
             View old = GetSubview(key);
+            PageBase?.ShowSubview(key, view);
             _subviews[key] = view;
 
             if (old?.BindingContext is ViewModelBase oldViewModel)
@@ -88,11 +89,6 @@ namespace GarmeRia.UI.PagesWithSubviews.Controllers
                     oldViewModel.OnDisappearing();
                 }
                 oldViewModel.OnHide();
-            }
-
-            if (PageBase != null)
-            {
-                PageBase.ShowSubview(key, view);
             }
 
             if (view?.BindingContext is ViewModelBase viewModel)
