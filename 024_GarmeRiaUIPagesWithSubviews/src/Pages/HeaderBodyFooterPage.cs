@@ -14,9 +14,9 @@ namespace GarmeRia.UI.PagesWithSubviews.Pages
         /// </summary>
         public HeaderBodyFooterPage()
         {
-            Layout.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            Layout.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
-            Layout.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            SlotGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            SlotGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+            SlotGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
             AddSlot((int)PageViewType.Header, 0, 1);
             AddSlot((int)PageViewType.Body, 1, 1);

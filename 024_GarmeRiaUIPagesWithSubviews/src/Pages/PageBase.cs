@@ -19,14 +19,14 @@ namespace GarmeRia.UI.PagesWithSubviews.Pages
         /// </summary>
         protected PageBase()
         {
-            Layout = new Grid { RowSpacing = 0, ColumnSpacing = 0 };
-            Content = Layout;
+            SlotGrid = new Grid { RowSpacing = 0, ColumnSpacing = 0 };
+            Content = SlotGrid;
         }
 
         /// <summary>
         /// The grid the slots are placed in.
         /// </summary>
-        protected Grid Layout { get; }
+        protected Grid SlotGrid { get; }
 
         /// <summary>
         /// The controller this page is bound to.
@@ -66,7 +66,7 @@ namespace GarmeRia.UI.PagesWithSubviews.Pages
 
             Grid.SetRow(slot, row);
             Grid.SetRowSpan(slot, rowSpan);
-            Layout.Children.Add(slot);
+            SlotGrid.Children.Add(slot);
             _slots.Add(key, slot);
         }
 
