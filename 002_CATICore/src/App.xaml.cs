@@ -498,63 +498,6 @@ namespace CATI.Core
 		}
 		
 		/// <summary>
-		/// Only the seven controller types listed map to pages; any other type is logged as
-		/// critical and the current page is kept.
-		/// </summary>
-		public void LoadPage(PageBaseController controller)
-		{
-			Log.Info($"****** App.LoadPage() {controller.GetType().Name} ******");
-			ThreadHelper.RunOnUiThread(()=>{
-				PageBase newPage = null;
-				
-				var controllerType = controller.GetType();
-				if(controllerType == typeof(TasksPageController)) {
-					newPage = new TasksPage { BindingContext = controller };
-				}
-				else if(controllerType == typeof(InterviewPageController)) {
-					newPage = new InterviewPage { BindingContext = controller };
-        }
-        else if(controllerType == typeof(CaseLogPageController)) {
-					newPage = new CaseLogPage { BindingContext = controller };
-				}
-				else if(controllerType == typeof(CallsPageController)) {
-					newPage = new CallBackPage { BindingContext = controller };
-				}
-				else if(controllerType == typeof(StatsPageController)) {
-					newPage = new StatsPage { BindingContext = controller };
-				}
-				else if(controllerType == typeof(BillingPageController)) {
-					newPage = new BillingPage { BindingContext = controller };
-				}
-				else if(controllerType == typeof(SettingsPageController)) {
-					newPage = new SettingsPage { BindingContext = controller };
-				}
-				
-				if(newPage != null)
-				{
-					// The outgoing page's controller is marked busy while the new page is built
-					// and swapped in, then cleared again.
-					var contentPage = (MainPage.BindingContext as PageBaseController);
-          if (contentPage != null)
-          {
-            contentPage.IsBusy = true;
-          }
-
-					MainPage = LoadPage(newPage);
-          
-          if (contentPage != null)
-          {
-            contentPage.IsBusy = false;
-          }
-        }
-				else
-				{
-					Log.Critical($"Unable to match controller type {controllerType} with PageBase");
-				}
-			});
-		}
-		
-		/// <summary>
 		/// Both a user id and a token are needed to go to the task list, which then reloads its
 		/// data; otherwise the token is cleared and login is shown.
 		/// </summary>
@@ -619,6 +562,7 @@ namespace CATI.Core
 					try
 					{
 						ThreadHelper.RunOffUiThread(()=>{
+							LogOut();
 						});
 					}
 					catch(Exception e)

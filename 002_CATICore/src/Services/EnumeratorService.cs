@@ -1,6 +1,5 @@
 using CATI.Core.Models;
 using CATI.Core.Network;
-using CATI.Core.UI.ValueParser;
 using GarmeRia.Core;
 using GarmeRia.Device.Extensions;
 using GarmeRia.FileSystem.Common;
@@ -16,8 +15,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using CATI.Core.Storage;
-using CATI.Core.Storage.Model;
-using CATI.Core.Device;
 
 namespace CATI.Core.Services
 {

@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using CATI.Core.UI.Converter;
 
 namespace CATI.Core.UI.Components
 {

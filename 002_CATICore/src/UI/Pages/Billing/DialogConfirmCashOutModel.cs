@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
-using CATI.Core.Managers;
 using CATI.Core.Models;
 using CATI.Core.UI.Pages.Shared;
 using GarmeRia.Device.Extensions;

@@ -1,7 +1,5 @@
-using CATI.Core.Business.Developer;
 using CATI.Core.Resources.Fonts;
 using CATI.Core.UI.Components;
-using CATI.Core.UI.Components.VirtualList;
 using GarmeRia.Device.Services;
 using GarmeRia.KeyValueStorage;
 using GarmeRia.Mobile.Web;
@@ -277,6 +275,15 @@ namespace CATI.Core.UI.Pages.Billing
 			noItemsLayout.Children.Add(noHistoryFrame);
 			Children.Add(noItemsLayout);
 		}
+
+		// Row loaders for the template selector, each backed by the row template a sibling piece holds.
+		private object LoadTitleHeaderTemplate() => CreateTitleItemTemplate().CreateContent();
+
+		private object LoadSectionHeaderTemplate() => new rr { parentValues = new object[] { this }, root = this }.LoadDataTemplate();
+
+		private object LoadDateHeaderTemplate() => CreateLinkItemTemplate().CreateContent();
+
+		private object LoadCreditItemTemplate() => CreateEarningsItemCell();
 
 		/// <summary>
 		/// Looks in this grid's own resources first, then the application's. A miss returns null,

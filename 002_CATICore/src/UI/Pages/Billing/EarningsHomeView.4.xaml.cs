@@ -8,6 +8,9 @@ namespace CATI.Core.UI.Pages.Billing
 	{
 		private sealed partial class rr
 		{
+			internal object[] parentValues;
+			internal EarningsHomeView root;
+
 			internal object LoadDataTemplate()
 			{
 				var viewCell = new ViewCell();

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CATI.Core.UI.Pages.Billing
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EarningsHomeView : Grid
     {
         private DataTemplate CreateLinkItemTemplate()

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 namespace CATI.Core.UI.Pages.Billing {
 	[XamlFilePath("UI\\Pages\\Billing\\EarningsHomeView.xaml")]
 	public partial class EarningsHomeView : Grid {
-		global::CATI.Core.UI.Components.ActivityView ActivityView;
 		Grid Shell;
 		CollectionView ItemsListView;
 		StackLayout NoCampaignsFound;

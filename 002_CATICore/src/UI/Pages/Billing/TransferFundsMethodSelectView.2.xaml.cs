@@ -1,9 +1,3 @@
-using CATI.Core.Common.Data.Object.Billing;
-using CATI.Core.Common.Logic.Billing;
-using CATI.Core.Common.Messages.Billing;
-using CATI.Core.Common.Service;
-using CATI.Core.Interface.Billing;
-using CATI.Core.UI.Pages.Chat;
 using GarmeRia.AudioRecording.UI.Pages;
 using GarmeRia.Device.Implementation;
 using GarmeRia.Quavivio.GpProcessor.Common.Messaging;

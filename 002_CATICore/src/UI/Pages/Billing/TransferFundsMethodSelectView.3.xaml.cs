@@ -5,7 +5,6 @@ namespace CATI.Core.UI.Pages.Billing
 
     public partial class TransferFundsMethodSelectView : Grid
     {
-        private Grid TransferFundsSelect;
 
         /// <summary>
         /// Loads the markup layout at runtime.

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using CATI.Core.Models;
 using CATI.Core.Services;
 using CATI.Core.UI.Components;
-using CATI.Core.UI.Pages.CallBack.Common;
 using CATI.Core.UI.Pages.Shared;
 using GarmeRia.Core;
 using GarmeRia.Device.Extensions;

@@ -1,4 +1,3 @@
-using CATI.Core.UI.SubPages;
 using GarmeRia.Entities.Languages;
 using GarmeRia.Entities.Messaging.Datatypes;
 using GarmeRia.Entities.Other.SurveyResultsQuery;

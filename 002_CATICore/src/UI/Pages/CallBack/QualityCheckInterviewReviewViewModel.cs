@@ -14,7 +14,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using CATI.Core.Utilities;
 using GarmeRia.Network.Common.Services;
 
 public class QualityCheckInterviewReviewViewModel : CatiBodyViewModelBase

@@ -1,4 +1,3 @@
-using CATI.Core.Translation;
 using GarmeRia.UI.Common;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CATI.Core.UI.Pages.CallBack
 {
-	[XamlFilePath("UI\\Pages\\CallBack\\QualityCheckPollsView.xaml")]
 	public partial class QualityCheckPollsView : Grid
 	{
 		/// <summary>

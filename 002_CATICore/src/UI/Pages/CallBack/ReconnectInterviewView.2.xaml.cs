@@ -1,7 +1,5 @@
 using CATI.Core.Models;
 using CATI.Core.Resources.Fonts;
-using CATI.Core.Resources.Styles;
-using CATI.Core.Resources.Styles.Catalog;
 using CATI.Core.UI.Components;
 using GarmeRia.Package.Translator;
 using GarmeRia.UI.Common.Components;
@@ -276,7 +274,7 @@ namespace CATI.Core.UI.Pages.CallBack
             Grid.SetRow(notesLayout, 5);
             Grid.SetColumn(notesLayout, 0);
             notesLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("AllNotes"));
-            BindableLayout.SetItemTemplate(notesLayout, new DataTemplate(LoadNoteTemplate));
+            BindableLayout.SetItemTemplate(notesLayout, CreateNoteItemTemplate());
             notesGrid.Children.Add(notesLayout);
 
             content.Children.Add(notesGrid);

@@ -8,23 +8,14 @@ using GarmeRia.UI.Common.ExtensionsXaml;
 using GarmeRia.Package.Translator;
 using CATI.Core.Resources.Fonts;
 using GarmeRia.Core;
-using CATI.Core.BusinessLayer.Services;
 using GarmeRia.Package.Authentication.Services;
-using CATI.Core.UI.ViewModel;
-using CATI.Core.BusinessLayer.ViewModel;
 using CATI.Core.UI.Components;
-using CATI.Core.UI.Pages.Contract;
 
 namespace CATI.Core.UI.Pages.CallBack
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ReconnectInterviewsListView : Grid
     {
-
-        public ReconnectInterviewsListView()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Builds the layout in code: banner, poll title, offline notice, then the list filling the
@@ -124,6 +115,9 @@ namespace CATI.Core.UI.Pages.CallBack
             reconnectList.ItemTemplate = new DataTemplate(CreateReconnectItem);
             Children.Add(reconnectList);
         }
+
+        // Row loader for the list, backed by the ReconnectInterviewTemplate row in a sibling piece.
+        private object CreateReconnectItem() => new ReconnectInterviewTemplate { parentValues = new object[] { this }, root = this }.LoadDataTemplate();
 
         /// <summary>
         /// Looks up the view's own resources first, then the application's, so a local key shadows

@@ -11,6 +11,9 @@ namespace CATI.Core.UI.Pages.CallBack
     {
         private sealed partial class ReconnectInterviewTemplate
         {
+            internal object[] parentValues;
+            internal ReconnectInterviewsListView root;
+
             /// <summary>
             /// Builds one list row per item: ID on the top line, appointment or re-contact date and
             /// time below, visit date and time under that, the address beside both, and a forward

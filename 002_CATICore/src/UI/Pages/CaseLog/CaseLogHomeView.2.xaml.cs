@@ -17,6 +17,8 @@ namespace CATI.Core.UI.Pages.CaseLog
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CaseLogHomeView : Grid
 	{
+        private Grid HomeViewCurrent;
+
         public CaseLogHomeView()
         {
             InitializeComponent();

@@ -11,6 +11,9 @@ using GarmeRia.Package.Translator;
 namespace CATI.Core.UI.Pages.CaseLog {
 	public partial class CaseLogHomeView : Grid {
 		private sealed partial class mv {
+			internal object[] parentValues;
+			internal CaseLogHomeView root;
+
 			/// <summary>
 			/// Builds one case log row: a white tappable ContentView wrapping a frame with the
 			/// details grid, then a 1-unit separator line. A new cell is made on every call.

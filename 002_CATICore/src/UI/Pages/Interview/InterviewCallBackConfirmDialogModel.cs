@@ -1,7 +1,6 @@
 using GarmeRia.Messaging.Common;
 using GarmeRia.Package.Authentication;
 using System.Windows.Input;
-using CATI.Core.UI.Pages.Survey;
 using CATI.Core.UI.Components;
 using GarmeRia.Package.Translator;
 using GarmeRia.Package.Survey;

@@ -1,4 +1,3 @@
-using CATI.Core.UI.Pages.Interview.Partial;
 using CATI.Core.UI.Pages.Shared;
 using DependencyServices;
 using GarmeRia.UI.Common.ThemeManagement;

@@ -6,10 +6,5 @@ namespace CATI.Core.UI.Pages.Interview
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InterviewHomeView : ContentView
     {
-        public InterviewHomeView()
-        {
-            // Builds the compiled XAML tree; without this call the view stays empty.
-            InitializeComponent();
-        }
     }
 }

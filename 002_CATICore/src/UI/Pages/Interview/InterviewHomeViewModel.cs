@@ -32,7 +32,6 @@ using Xamarin.Forms;
 using GarmeRia.Package.Survey.Models.App;
 using GarmeRia.Device.ServicesConcrete;
 using GarmeRia.AudioRecording.Services;
-using CATI.Core.Services.Messaging;
 using GarmeRia.Quavivio.GpProcessor.Common.Client;
 using GarmeRia.Mobile.Web.Services;
 using GarmeRia.FileSystem.Common.Services;
@@ -46,9 +45,7 @@ using GarmeRia.Quavivio.GpProcessor.Impl.OpenFileHandlers;
 using GarmeRia.KeyValueStorage.Common;
 using GarmeRia.Network.Common;
 using GarmeRia.Network.Common.ServicesConcrete;
-using CATI.Core.UI.Pages.Shared.Forms;
 using GarmeRia.Package.Translator.Services;
-using CATI.Core.Models.Network;
 using CATI.Core.Services;
 
 namespace CATI.Core.UI.Pages.Interview

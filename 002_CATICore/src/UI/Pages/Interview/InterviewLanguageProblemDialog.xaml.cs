@@ -1,6 +1,5 @@
-using CATI.Core.Model;
+using CATI.Core.Models;
 using CATI.Core.UI.Pages.Shared;
-using CATI.Core.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using GarmeRia.Package.Translator;

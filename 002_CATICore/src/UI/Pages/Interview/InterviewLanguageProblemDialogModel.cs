@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
-using CATI.Core.UI.Model;
 using CATI.Core.UI.Pages.Shared;
 using Xamarin.Forms;
 

@@ -1,9 +1,6 @@
 using System;
 using System.Windows.Input;
-using CATI.Core.InversionOfControl;
-using CATI.Core.Messaging;
 using CATI.Core.UI.Components;
-using CATI.Core.UI.NewContactDialog;
 using CATI.Core.UI.Pages.Shared;
 using GarmeRia.Core;
 using GarmeRia.Quavivio.Proto.External.SurveyMessages;

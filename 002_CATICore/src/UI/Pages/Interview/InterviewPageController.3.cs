@@ -119,34 +119,6 @@ namespace CATI.Core.UI.Pages.Interview
             return reContact;
         }
 
-        /// <summary>
-        /// Returns null instead of throwing when storage fails, after warning the user that the
-        /// data was lost; callers must check for null.
-        /// </summary>
-        private async Task<ReConnectRecord> SaveNoContactInformationAsync(InterviewNoContactDialogModel vm, ReContact reContact)
-        {
-            // Record Data
-            var record = new ReConnectRecord { ReContact = reContact, Status = MsgStatus.Pending };
-
-            // Save the data
-            var warehouse = _ioc.TryGetRequired<IDatabaseWarehouse>();
-            try
-            {
-                await warehouse.AddReConnectRecordAsync(SurveyContext, record);
-            }
-            catch (Exception ex)
-            {
-                Log.Error("Error while Saving the data", ex);
-                using (var ev = Log.LocalEvent("ShowAlert"))
-                {
-                    Alerts.ShowDialog(PageBase, Alerts.CreateWarning("Data Lost", "There was an error saving the NoContact information." + Environment.NewLine + Environment.NewLine + "Please contact support.  Talk to them about bugs"));
-                }
-                return null;
-            }
-
-            return record;
-        }
-
         private void CallbackMidnightWarning(CallBackDataModel dataModel)
         {
             Log.Info("CallbackMidnightWarning");
@@ -230,94 +202,6 @@ namespace CATI.Core.UI.Pages.Interview
         private void CloseCallbackPopupFlow(CallBackDataModel dataModel)
         {
             ClosePopupFlow(dataModel.FromActionButton);
-        }
-
-        private void ScheduledCallback(CallBackDataModel dataModel)
-        {
-            Log.Info("ScheduledCallback");
-
-            ThreadHelper.RunOnUiThread(
-                async () =>
-                {
-                    // Message box
-                    ShowBusy();
-                    var username = await _enumeratorService.GetStoredUserName();
-                    var messageBox = new CatiMessageBox
-                    {
-                        UserName = username,
-                        PageType = CatiMessageBox.TYPE_CALLBACK_SCHEDULED,
-                        MessageBoxPageContent = String.Empty,
-                        Question = new TextModel
-                        {
-                            Text = "Save this callback?"
-                        },
-                    };
-
-                    // Confirm dialog view
-                    var dialog = _viewFactory.GetView<WouldYouLikeToSaveDialogModel>(
-                        vm =>
-                        {
-                            vm.MessageBox = messageBox;
-                            vm.Type = WouldYouLikeToSaveDialogModel.DialogType.NoCallback;
-                            vm.CloseCommand = new Command(() => CloseCallbackPopupFlow(dataModel));
-                            // Back reopens the callback dialog only when the flow started from the
-                            // first action button; from anywhere else it just closes every popup.
-                            vm.BackCommand = dataModel.FromActionButton == PopupFlowActionButton.ActionButton1 ? new Command(
-                                () =>
-                                {
-                                    ShowBusy();
-                                    ShowCallBackDialog(true, dataModel);
-                                    Alerts.CloseAllPopups(PageBase);
-                                })
-                             : new Command(() => Alerts.CloseAllPopups(PageBase));
-                            vm.StartOverCommand = new Command(() => Register(mb => SelectCatiSample()));
-                            vm.SaveCommand = new Command(
-                                async () =>
-                                {
-                                    // Save data
-                                    await SaveCallbackInformationAsync(dataModel);
-
-                                    //Close popup
-                                    UserSideCloseAllPopups();
-
-                                    // Tell everyone that the datamodel is popped over
-                                    if (dataModel.IntroDataModel != null)
-                                    {
-                                        dataModel.IntroDataModel.ClosePopup = true;
-                                    }
-                                    if (dataModel.Phase1DataModel != null)
-                                    {
-                                        dataModel.Phase1DataModel.ClosePopup = true;
-                                    }
-                                    if (dataModel.Phase2DataModel != null)
-                                    {
-                                        dataModel.Phase2DataModel.ClosePopup = true;
-                                    }
-
-                                    // Clicking call back isn't enough, the user also has to go back to the Next to respond
-                                    dataModel.FromActionButton = PopupFlowActionButton.None;
-
-                                    // User has left the building
-                                    HideBusy();
-                                    // Set after the popups close, so the message shown on the page
-                                    // tells the user to carry on with the survey.
-                                    messageBox.MessageBoxPageContent = "Continue to the next question";
-                                }
-                            );
-                        }
-                    );
-                    ThreadHelper.RunOnUiThread(() => Alerts.ShowDialog(PageBase, dialog));
-
-                    // Runs once the dialog has been queued, without waiting for it; the Save
-                    // command shows and hides its own busy state.
-                    HideBusy();
-                }
-            );
-
-            // Runs off the UI thread at once, without waiting for the save dialog, so the survey
-            // receives the callback refusal code even if the user closes or cancels the dialog
-            // afterwards.
-            ThreadHelper.RunOffUiThread(() => PassPhoneRefusalCodeToSurvey(InterviewQuestionRefusalCode.CallbackScheduled.ToString()));
         }
 
         private async Task<ReContact> CreateReContactForAppointmentAsync(CallBackDataModel dataModel)
@@ -420,42 +304,6 @@ namespace CATI.Core.UI.Pages.Interview
             return false;
         }
 
-        /// <summary>
-        /// No try/catch here: a storage failure comes out of the awaited task and, when called from
-        /// the Save command, stops the popup cleanup that follows.
-        /// </summary>
-        private async Task<ReContact> SaveCallbackInformationAsync(CallBackDataModel dataModel)
-        {
-            var reContact = new ReContact
-            {
-                Id = Guid.NewGuid().ToString(),
-                ReContactType = EReContactType.ScheduledCallback,
-                EnumeratorId = _enumeratorService.UserId,
-                CountryCode = CountryCode,
-
-                // Dialer Info
-                DialerSampleType = DialerSampleType.Cati.ToString(),
-
-                // Times:  Times are ALWAYS when you start the activity!
-                ApproachedDateTimeUTC = DateTime.UtcNow,            // IOS expects UTC times
-                ReContactDateTimeUtc = DateTime.UtcNow,           // IOS currently not filling in this value
-                ExpiresDateTimeUtc = SurveyContext?.Poll?.ExpireDate ?? DateTime.MaxValue, // Dump data if not completed by the time the poll is over!
-                PollId = SurveyContext?.Poll?.Id ?? 0,
-                PollVersion = SurveyContext?.Poll?.Version ?? 0,
-                IsRecording = _audioRecordingService?.IsRecording ?? false,       // Was a recording still going?
-                Notes = dataModel.Notes,
-                CreatedDateUTC = DateTime.UtcNow,        // Now
-                Metadata = new Dictionary<string, object>(),   // Place to stuff something
-                Sequence = SurveyContext?.UserPollState?.ReContacts?.Count + 1 ?? 1,
-                Activities = new List<ReContactActivity>(),
-            };
-
-            // Save the data
-            var record = new ReConnectRecord { ReContact = reContact, Status = MsgStatus.Pending };
-            var warehouse = _ioc.TryGetRequired<IDatabaseWarehouse>();
-            await warehouse.AddReConnectRecordAsync(SurveyContext, record);
-            return record.ReContact;
-        }
         #endregion
         #region Private Methods
 

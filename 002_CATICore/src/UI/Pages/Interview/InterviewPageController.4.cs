@@ -2,7 +2,6 @@ using CATI.Core.Messages;
 using CATI.Core.Services;
 using CATI.Core.UI.Components;
 using CATI.Core.UI.Pages.Shared;
-using CATI.Core.UI.Pages.TaskList;
 using Xamarin.Forms;
 using GarmeRia.AudioRecording.Models;
 

@@ -1,14 +1,8 @@
 using CATI.Core.Settings;
-using CATI.Core.Geopoll.Services;
 using CATI.Core.Models;
-using CATI.Core.Notifications;
-using CATI.Core.Protocol;
-using CATI.Core.Repository;
 using CATI.Core.Services;
-using CATI.Core.Storage.Tables;
 using CATI.Core.UI.Pages.Shared;
 using CATI.Core.UI.Pages.Interview;
-using CATI.Core.Utilities;
 using CATI.Core.Messages;
 using CATI.Core.Storage;
 using GarmeRia.Quavivio.GpProcessor.Impl.Client;

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 using GarmeRia.UI.Common.Dialogs;
 
 using CATI.Core.UI.Pages.Shared;
-using CATI.Core.UI.ViewModels;
 
 namespace CATI.Core.UI.Pages.Interview
 {

@@ -122,7 +122,7 @@ namespace CATI.Core.UI.Pages.Login {
             Grid.SetRow(title, row);
             Grid.SetColumn(title, column);
             title.BaseSpanStyle = (Style)FindStaticResource("LanguageTitle_base");
-            title.Html = Translate(key, defaultText);
+            title.Html = TranslateHtml(key, defaultText);
             return title;
         }
 
@@ -157,27 +157,12 @@ namespace CATI.Core.UI.Pages.Login {
             return box;
         }
 
-        private static string Translate(string key, string defaultText) {
-            var translation = new TranslateHtml {
-                Key = key,
-                DefaultText = defaultText
-            };
-            // ProvideValue is given a null service provider, so this works only while
-            // TranslateHtml does not need one to produce its text.
-            return (string)((IMarkupExtension)translation).ProvideValue(null);
-        }
+        // Loader for the proficiency rows the main view binds, backed by CreateLanguageTemplate.
+        private sealed class ProficiencyTemplateLoader {
+            internal object[] parentValues;
+            internal ProfileInfoLanguagesView root;
 
-        /// <summary>
-        /// Local resources are checked before application resources, so a key defined in both
-        /// resolves to the local value. A key found in neither throws rather than returning null,
-        /// and the casts at the call sites depend on that.
-        /// </summary>
-        private object FindStaticResource(string key) {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            if (Application.Current != null && Application.Current.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
-                return value;
-            throw new InvalidOperationException("StaticResource not found for key " + key);
+            internal object LoadDataTemplate() => root.CreateLanguageTemplate();
         }
     }
 }

@@ -13,6 +13,14 @@ namespace CATI.Core.UI.Pages.Login
 {
     public partial class ProfileInfoLanguagesView : ContentView
     {
+        /// <summary>
+        /// Builds the view in code (see InitializeComponent).
+        /// </summary>
+        public ProfileInfoLanguagesView()
+        {
+            InitializeComponent();
+        }
+
         private void InitializeComponent()
         {
             var nameScope = NameScope.GetNameScope(this) ?? new NameScope();

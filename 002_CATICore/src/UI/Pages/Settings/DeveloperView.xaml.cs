@@ -1,5 +1,4 @@
 using System;
-using CATI.Common.Logic.Settings;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

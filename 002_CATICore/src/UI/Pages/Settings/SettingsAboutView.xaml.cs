@@ -1,6 +1,5 @@
 using GarmeRia.Package.Survey.ViewModels;
 using GarmeRia.UI.PagesWithSubviews.BaseSubviews;
-using CATI.Core.ViewModels.Settings.RepoSubviews;
 using GarmeRia.Package.Translator;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

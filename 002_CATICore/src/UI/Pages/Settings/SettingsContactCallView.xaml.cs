@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CATI.Core.UI.Pages.Settings
 {
-    [XamlFilePath("UI\\Pages\\Settings\\SettingsContactCallView.xaml")]
     public partial class SettingsContactCallView : Grid
     {
         public SettingsContactCallView()

@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using CATI.Core.Services;
 using CATI.Core.UI.Components;
-using CATI.Core.UI.Pages.CallWindow;
-using CATI.Core.UI.Pages.Home;
 using CATI.Core.UI.Pages.Shared;
 using CATI.Core.UI.Pages.Login;
 using GarmeRia.AudioRecording.Services;

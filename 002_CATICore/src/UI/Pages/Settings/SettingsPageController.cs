@@ -5,7 +5,6 @@ using GarmeRia.UI.PagesWithSubviews.Services;
 using Xamarin.Forms;
 using GarmeRia.UI.PagesWithSubviews.Controllers;
 using GarmeRia.Device.Services;
-using CATI.Core.UI.Pages.Survey;
 
 namespace CATI.Core.UI.Pages.Settings
 {

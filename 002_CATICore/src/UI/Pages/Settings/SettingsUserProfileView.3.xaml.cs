@@ -61,17 +61,13 @@ namespace CATI.Core.UI.Pages.Settings
             });
         }
 
-        /// <summary>
-        /// Checks this view's own resources first, then the application's, and returns null if
-        /// neither holds the key. Keys cast to Color must exist, because unboxing null throws.
-        /// </summary>
-        private object FindStaticResource(string key)
+        // Loader for the team-languages list the main view binds, backed by CreateCultureTemplate.
+        private sealed class fl
         {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out value))
-                return value;
-            return null;
+            internal object[] parentValues;
+            internal SettingsUserProfileView root;
+
+            internal object LoadDataTemplate() => root.CreateCultureTemplate().CreateContent();
         }
     }
 }

@@ -12,6 +12,9 @@ namespace CATI.Core.UI.Pages.Settings
     {
         private sealed partial class fm
         {
+            internal object[] parentValues;
+            internal SettingsUserProfileView root;
+
             /// <summary>
             /// Builds a 3-column, 5-row grid. Row 0 holds the language and understanding headings,
             /// row 1 their values, rows 2 and 3 the spoken, reading and written headings and

@@ -1,7 +1,4 @@
 using CATI.Core.Services;
-using CATI.Core.UI.Pages.MainMenu;
-using CATI.Library.Controls.Globals;
-using CATI.Library.Controls.Others;
 using GarmeRia.Common.Globals;
 using GarmeRia.Common.MVVM.Core.Core.Globals;
 using GarmeRia.Device.Services;

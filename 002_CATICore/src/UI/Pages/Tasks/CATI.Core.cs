@@ -8,6 +8,9 @@ using Xamarin.Forms.Xaml;
 namespace CATI.Core.UI.Pages.Tasks {
     public partial class TasksHomeView : Xamarin.Forms.Grid {
         private sealed partial class ah {
+            internal object[] parentValues;
+            internal TasksHomeView root;
+
             internal object LoadDataTemplate() {
                 var tapGesture = new TapGestureRecognizer();
                 // The command is looked up on the element named "HomeViewCurrent", not on the

@@ -1,6 +1,4 @@
-using CATI.Core.Framework.Model;
 using CATI.Core.UI.Components;
-using CATI.Core.UI.Pages.Tasks.MVVM;
 using GarmeRia.Core;
 using GarmeRia.Package.Translator;
 using GarmeRia.UI.Common.Components;
@@ -14,10 +12,7 @@ namespace CATI.Core.UI.Pages.Tasks
   [XamlCompilation(XamlCompilationOptions.Compile)]
   public partial class TasksHomeView : Grid
   {
-    public TasksHomeView()
-    {
-      InitializeComponent();
-    }
+    private Grid HomeViewCurrent;
 
     private void InitializeComponent()
     {
@@ -179,6 +174,15 @@ namespace CATI.Core.UI.Pages.Tasks
       bannerUserInfo.SetBinding(BannerUserInfo.NoVersionCommandProperty, "NoVersionCommand");
       bannerUserInfo.SetBinding(BannerUserInfo.NotYouCommandProperty, "NotYouCommand");
       Children.Add(bannerUserInfo);
+    }
+
+    // Loader for the poll list, backed by the ah row template in CATI.Core.cs.
+    private sealed class TaskItemTemplate
+    {
+      internal object[] parentValues;
+      internal TasksHomeView root;
+
+      internal object LoadDataTemplate() => new ah { parentValues = new object[] { root }, root = root }.LoadDataTemplate();
     }
 
     private static T GetStaticResource<T>(string key)

@@ -1,5 +1,3 @@
-using CATI.Core.TranslationBase.Logic.Base;
-using CATI.Core.Utils;
 using GarmeRia.Core.UI.PagesWithSubViewsBase.Logic;
 using GarmeRia.Core.UI.PagesWithSubViewsBase.View;
 using GarmeRia.Package.Survey.Logic;
@@ -8,7 +6,6 @@ using GarmeRia.Package.Survey.Logic.Message;
 using GarmeRia.Package.Survey.Logic.Message.SurveyAndSamples;
 using GarmeRia.UI.Common.Utils.DependencyInjection;
 using Xamarin.Forms.Xaml;
-using CATI.Core.UI.Popups;
 using Xamarin.Forms;
 using GarmeRia.Core.SoftwareResource.Logic.Events;
 

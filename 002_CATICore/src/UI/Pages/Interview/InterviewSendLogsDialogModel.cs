@@ -1,7 +1,7 @@
-using CATI.Core.UI.ViewModels;
+using CATI.Core.UI.Pages.Shared;
 using System.Windows.Input;
 
-namespace CATI.Core.UI.DialogModels
+namespace CATI.Core.UI.Pages.Interview
 {
     /// <summary>
     /// Model for the send-logs dialog. The caller assigns all three commands and reads Notes.

@@ -1,7 +1,7 @@
 using System.Windows.Input;
-using CATI.Core.UI.ViewModels;
+using CATI.Core.UI.Pages.Shared;
 
-namespace CATI.Core.UI.DialogModels
+namespace CATI.Core.UI.Pages.CaseLog
 {
     /// <summary>
     /// Model for the case log comments dialog. The caller assigns CloseCommand and SendCommand, and

@@ -6,14 +6,13 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using CATI.Core.Services;
 using CATI.Core.UI.Components;
-using CATI.Core.UI.View;
 using GarmeRia.Device.Services;
 using GarmeRia.Messaging.Common.Services;
 using GarmeRia.Package.Survey.Services;
 using GarmeRia.Package.Translator;
 using Xamarin.Forms;
 
-namespace CATI.Core.UI.ViewModels
+namespace CATI.Core.UI.Pages.Shared
 {
     /// <summary>
     /// Language picker: lists supported languages by full name and enables Update only while the

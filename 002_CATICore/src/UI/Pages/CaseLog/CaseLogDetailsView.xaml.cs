@@ -1,7 +1,7 @@
 using CATI.Core.UI.Components;
 using Xamarin.Forms;
 
-namespace CATI.Core.UI.View
+namespace CATI.Core.UI.Pages.CaseLog
 {
     public partial class CaseLogDetailsView : Grid
     {

@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 
-namespace CATI.Core.UI.View
+namespace CATI.Core.UI.Pages.CaseLog
 {
     public partial class CaseLogDetailsView : Grid
     {
