@@ -122,16 +122,16 @@ namespace CATI.Core.UI.Pages.CallBack
 				throw new ArgumentNullException("viewFactory");
 			}
 			_viewFactory = viewFactory;
-			YesCommand = new Command(delegate
+			YesCommand = new Command(delegate ()
 			{
 				YesAction();
 			});
 			// Async delegate: exceptions from RefusalActionAsync are not observed by the command.
-			RefusalCommand = new Command(async delegate
+			RefusalCommand = new Command(async delegate ()
 			{
 				await RefusalActionAsync();
 			});
-			NewRespondentCommand = new Command(delegate
+			NewRespondentCommand = new Command(delegate ()
 			{
 				ResumeNewRespondent();
 			});

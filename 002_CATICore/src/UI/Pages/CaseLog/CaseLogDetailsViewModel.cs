@@ -227,7 +227,7 @@ namespace CATI.Core.UI.Pages.CaseLog
                         // cancelled, including when nothing was pending.
                         if (!cancellationToken.IsCancellationRequested)
                         {
-                            CaseLog syncedCaseLog = await _catiPollManager.RequestCaseLogAsync(CaseLogDetails.UserPollStateId,
+                            Network.CaseLog syncedCaseLog = await _catiPollManager.RequestCaseLogAsync(CaseLogDetails.UserPollStateId,
                              cancellationToken: cancellationToken);
                             if (syncedCaseLog != null)
                             {

@@ -563,7 +563,7 @@ namespace CATI.Core.UI.Pages.CaseLog
                 }
                 Log.Developer($"Selected Project(PollId) is {selectedPollId}");
 
-                Tuple<ResponseCaseLogList, IEnumerable<CaseLog>> caselogResult;
+                Tuple<ResponseCaseLogList, IEnumerable<Network.CaseLog>> caselogResult;
 
                 // Only positive ids filter. Zero or negative ids fall back to all projects.
                 if (selectedPollId > 0)
@@ -577,7 +577,7 @@ namespace CATI.Core.UI.Pages.CaseLog
                 IList<string> unsyncedRecords = await _surveySyncController.GetUnsyncedUserPollStateIdsAsync();
                 if (caselogResult.Item2 != null)
                 {
-                    foreach (CaseLog caseLog in caselogResult.Item2)
+                    foreach (Network.CaseLog caseLog in caselogResult.Item2)
                     {
                         // Records whose upload is still pending are flagged so the list can show
                         // them.

@@ -145,7 +145,7 @@ namespace CATI.Core.UI.Pages.Interview
 
                     vm.CloseCommand = new Command(() => CloseCallbackPopupFlow(dataModel));
                     vm.CancelCommand = new Command(() => CloseCallbackPopupFlow(dataModel));
-                    vm.ContinueCommand = new Command(() => CallbackConfirmView(dataModel, null));
+                    vm.ContinueCommand = new Command(() => CallbackConfirmView(dataModel, (InterviewNoContactDialogModel)null));
                 }
             );
             ThreadHelper.RunOnUiThread(() => Alerts.ShowDialog(PageBase, dialog));

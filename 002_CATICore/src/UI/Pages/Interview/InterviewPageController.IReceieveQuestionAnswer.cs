@@ -117,7 +117,7 @@ namespace CATI.Core.UI.Pages.Interview
                                 outboundMessage.ResponseTime ?? DateTime.Now.Hour, DialerSampleType, PhoneNumber,
                                 PhoneNumberInternational, CountryCode,
                                 geopollSurveyContext.UserPollState.ReContacts?.LastOrDefault()?.Address,
-                                geopollSurveyContext.FolderPath), null);
+                                geopollSurveyContext.FolderPath), (string)null);
                         break;
                     }
 
@@ -167,7 +167,7 @@ namespace CATI.Core.UI.Pages.Interview
                             outboundMessage.ResponseTime ?? DateTime.Now.Hour, DialerSampleType, PhoneNumber,
                             PhoneNumberInternational, CountryCode,
                             geopollSurveyContext.UserPollState.ReContacts?.LastOrDefault()?.Address,
-                            geopollSurveyContext.FolderPath), null);
+                            geopollSurveyContext.FolderPath), (string)null);
                     break;
                 }
 

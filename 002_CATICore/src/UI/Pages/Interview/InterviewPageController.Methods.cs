@@ -40,6 +40,7 @@ using GarmeRia.Device.Options.CustomAlerts;
 using GarmeRia.Package.Survey.Services;
 using GarmeRia.Package.Translator.Extensions;
 using Xamarin.Forms.Internals;
+using Log = GarmeRia.Core.Log;
 using Plugin.Permissions.Abstractions;
 using CATI.Core.UI.Pages.FinishedInterview;
 using GarmeRia.Mobile.Web.Attributes;
@@ -188,7 +189,7 @@ namespace CATI.Core.UI.Pages.Interview
 
                     // For CATI the dialog is shown again with the same data model; this call is
                     // not awaited.
-                    CallbackConfirmView(vm.DataModel, null);
+                    CallbackConfirmView(vm.DataModel, (string)null);
                 }
             };
 

@@ -681,7 +681,7 @@ namespace CATI.Core.UI.Pages.Login
                             break;
                         case LocationError.IsServiceOff:
                             Alerts.ShowAcceptDenyWarnDialog(Page, DialogError, Translate.GetTranslation("dialog.error_gps_off", "Location Services are not turned on, please turn them on and try again."),
-                                Settings, Translate.GetTranslation("dialog.retry", "Retry"),
+                                QuickTranslate.Settings, Translate.GetTranslation("dialog.retry", "Retry"),
                                 () => GotoSettings(),
                                 async () => await GetLocationAsync(),
                                 () => ShowSettingsServices(),
@@ -764,7 +764,7 @@ namespace CATI.Core.UI.Pages.Login
         {
             Alerts.ShowConfirmWarnDialog(Page, Translate.GetTranslation("settings.require_permissions_failure_title", "Allow/Accept Permissions"),
                 Translate.GetTranslation("settings.require_permissions_failure_html", "<strong>You have not allowed/accepted the app permissions that it needs to work propery.</strong><br /><br />Please Accept the permissions to continue."),
-                Settings, () => GotoSettings(), () => GotoSettings(), "Start");
+                QuickTranslate.Settings, () => GotoSettings(), () => GotoSettings(), "Start");
         }
 
         /// <summary>
