@@ -16,7 +16,7 @@ namespace CATI.Core.UI.Pages.CallBack
         {
             var isFalse = new IsFalse();
 
-            SetBinding(VisualElement.FlowDirectionProperty, "FlowDirection");
+            this.SetBinding(VisualElement.FlowDirectionProperty, "FlowDirection");
             Style = (Style)FindResource("MainGrid");
 
             Resources.Add("IsEqual", new Equal());

@@ -21,7 +21,7 @@ namespace CATI.Core.UI.Pages.Tasks
       nameScope.RegisterName("HomeViewCurrent", this);
       HomeViewCurrent = this;
 
-      SetBinding(FlowDirectionProperty, "FlowDirection");
+      this.SetBinding(FlowDirectionProperty, "FlowDirection");
       Style = GetStaticResource<Style>("MainGrid");
       HorizontalOptions = LayoutOptions.FillAndExpand;
       VerticalOptions = LayoutOptions.FillAndExpand;
