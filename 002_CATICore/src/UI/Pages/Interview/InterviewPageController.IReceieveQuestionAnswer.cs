@@ -5,14 +5,10 @@ using CATI.Core.UI.Components;
 using System;
 using System.Threading.Tasks;
 using System.Linq;
-using CATI.Core.UI.UpdateApplication;
 using CATI.Core.Messages;
-using CATI.Core.Model;
+using CATI.Core.Models;
 using CATI.Core.Services;
-using CATI.Core.UI.Pages.BalanceInformationTransfer;
-using CATI.Core.UI.Pages.GpsInformation;
 using CATI.Core.UI.Pages.Shared;
-using CATI.Core.UI.Pages.TakePictureFolder;
 using GarmeRia.Core;
 using GarmeRia.Core.Extensions.Solid;
 using GarmeRia.Device.Options;
@@ -31,8 +27,6 @@ using GarmeRia.UI.PagesWithSubviews.Extensions;
 using GarmeRia.UI.PagesWithSubviews.Options;
 using Newtonsoft.Json;
 using Xamarin.Forms.Extended;
-using CATI.Core.UI.Pages.Schedule;
-using CATI.Core.UI.UI;
 using GarmeRia.Quavivio.GpProcessor.Common.Client;
 using GarmeRia.Package.Survey.Extensions;
 using GarmeRia.Quavivio.GpProcessor.Common.Models;
@@ -45,10 +39,8 @@ using GarmeRia.Device.Options.CustomAlerts;
 using GarmeRia.Package.Survey.Services;
 using GarmeRia.Package.Translator.Extensions;
 using Xamarin.Forms.Internals;
-using CATI.Core.UI.Pages.Index;
 using Plugin.Permissions.Abstractions;
 using CATI.Core.UI.Pages.FinishedInterview;
-using CATI.Core.UI.UpdateAvailable;
 using GarmeRia.Mobile.Web.Attributes;
 using GarmeRia.Package.Authentication.Network;
 using GarmeRia.Package.Authentication.Services;
@@ -125,7 +117,7 @@ namespace CATI.Core.UI.Pages.Interview
                                 outboundMessage.ResponseTime ?? DateTime.Now.Hour, DialerSampleType, PhoneNumber,
                                 PhoneNumberInternational, CountryCode,
                                 geopollSurveyContext.UserPollState.ReContacts?.LastOrDefault()?.Address,
-                                geopollSurveyContext.FolderPath), null);
+                                geopollSurveyContext.FolderPath), (string)null);
                         break;
                     }
 
@@ -175,7 +167,7 @@ namespace CATI.Core.UI.Pages.Interview
                             outboundMessage.ResponseTime ?? DateTime.Now.Hour, DialerSampleType, PhoneNumber,
                             PhoneNumberInternational, CountryCode,
                             geopollSurveyContext.UserPollState.ReContacts?.LastOrDefault()?.Address,
-                            geopollSurveyContext.FolderPath), null);
+                            geopollSurveyContext.FolderPath), (string)null);
                     break;
                 }
 

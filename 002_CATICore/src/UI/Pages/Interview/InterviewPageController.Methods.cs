@@ -6,14 +6,10 @@ using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
-using CATI.Core.UI.UpdateApplication;
 using CATI.Core.Messages;
-using CATI.Core.Model;
+using CATI.Core.Models;
 using CATI.Core.Services;
-using CATI.Core.UI.Pages.BalanceInformationTransfer;
-using CATI.Core.UI.Pages.GpsInformation;
 using CATI.Core.UI.Pages.Shared;
-using CATI.Core.UI.Pages.TakePictureFolder;
 using GarmeRia.Core;
 using GarmeRia.Core.Extensions.Solid;
 using GarmeRia.Device.Options;
@@ -32,8 +28,6 @@ using GarmeRia.UI.PagesWithSubviews.Extensions;
 using GarmeRia.UI.PagesWithSubviews.Options;
 using Newtonsoft.Json;
 using Xamarin.Forms.Extended;
-using CATI.Core.UI.Pages.Schedule;
-using CATI.Core.UI.UI;
 using GarmeRia.Quavivio.GpProcessor.Common.Client;
 using GarmeRia.Package.Survey.Extensions;
 using GarmeRia.Quavivio.GpProcessor.Common.Models;
@@ -46,10 +40,9 @@ using GarmeRia.Device.Options.CustomAlerts;
 using GarmeRia.Package.Survey.Services;
 using GarmeRia.Package.Translator.Extensions;
 using Xamarin.Forms.Internals;
-using CATI.Core.UI.Pages.Index;
+using Log = GarmeRia.Core.Log;
 using Plugin.Permissions.Abstractions;
 using CATI.Core.UI.Pages.FinishedInterview;
-using CATI.Core.UI.UpdateAvailable;
 using GarmeRia.Mobile.Web.Attributes;
 using GarmeRia.Package.Authentication.Network;
 using GarmeRia.Package.Authentication.Services;
@@ -196,7 +189,7 @@ namespace CATI.Core.UI.Pages.Interview
 
                     // For CATI the dialog is shown again with the same data model; this call is
                     // not awaited.
-                    CallbackConfirmView(vm.DataModel, null);
+                    CallbackConfirmView(vm.DataModel, (string)null);
                 }
             };
 

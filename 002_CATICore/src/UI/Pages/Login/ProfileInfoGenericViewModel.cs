@@ -10,9 +10,7 @@ using CATI.Core.Network;
 using CATI.Core.Services;
 using CATI.Core.UI.Components;
 using CATI.Core.UI.Extensions;
-using CATI.Core.UI.Pages.Loading;
 using CATI.Core.UI.Pages.Shared;
-using CATI.Core.UI.ViewModels;
 using GarmeRia.Core;
 using GarmeRia.Core.Dependency;
 using GarmeRia.Device.Extensions;
@@ -683,7 +681,7 @@ namespace CATI.Core.UI.Pages.Login
                             break;
                         case LocationError.IsServiceOff:
                             Alerts.ShowAcceptDenyWarnDialog(Page, DialogError, Translate.GetTranslation("dialog.error_gps_off", "Location Services are not turned on, please turn them on and try again."),
-                                Settings, Translate.GetTranslation("dialog.retry", "Retry"),
+                                QuickTranslate.Settings, Translate.GetTranslation("dialog.retry", "Retry"),
                                 () => GotoSettings(),
                                 async () => await GetLocationAsync(),
                                 () => ShowSettingsServices(),
@@ -766,7 +764,7 @@ namespace CATI.Core.UI.Pages.Login
         {
             Alerts.ShowConfirmWarnDialog(Page, Translate.GetTranslation("settings.require_permissions_failure_title", "Allow/Accept Permissions"),
                 Translate.GetTranslation("settings.require_permissions_failure_html", "<strong>You have not allowed/accepted the app permissions that it needs to work propery.</strong><br /><br />Please Accept the permissions to continue."),
-                Settings, () => GotoSettings(), () => GotoSettings(), "Start");
+                QuickTranslate.Settings, () => GotoSettings(), () => GotoSettings(), "Start");
         }
 
         /// <summary>
