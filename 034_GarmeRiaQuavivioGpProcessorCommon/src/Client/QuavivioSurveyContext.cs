@@ -1,0 +1,141 @@
+// The survey context as JSON (Newtonsoft, property names as below; the server sends Poll,
+// Questions, PollDispositions and CallBackSettings, the app adds User and UserPollState):
+// {
+//   "Poll": { "Id": 7, "Version": 1, "QuestionsVersion": 1, "PublicName": "…", "TaskType": "CATI",
+//             "DefaultLanguage": "en", "ExpireDate": "2027-01-01T00:00:00Z",
+//             "PollMetadata": { "AllowManualInput": "True", "TopupText": "…", "Channel": "…" } },
+//   "Questions": [ { "Id": 1, "PollQuestionInstanceId": 101, "Name": "Q1", "QuestionType": "SingleChoice",
+//       "Order": 1, "IsLoopMerge": false,
+//       "QuestionGroup": { "Id": 1, "IsRandomQuestions": false, "IsAnchored": false, "IsLoopMerge": false, "LoopActions": [] },
+//       "LanguageQuestions": [ { "Language": "en", "Text": "Age? #Q0#",
+//           "Answers": [ { "Category": "1", "Text": "Under 18", "Culture": null, "Triggers": null } ],
+//           "LoopActions": [ { "MaxLoops": 0, "LoopActionOptions": [ { "QuestionName": "Q0", "Fields": [] } ] } ],
+//           "MaxdiffActions": null, "ConjointActions": null } ],
+//       "SkipRules": [ { "Condition": "Q1 = 1", "GoTo": "END" } ] } ],
+//   "PollDispositions": [ { "Id": 1, "PollId": 7, "DispositionText": "Refusal", "PollState": "Refusal",
+//       "RequireComment": false, "Language": "en", "DemographicName": null, "DemographicValue": null } ],
+//   "CallBackSettings": { "resumePastMidnight": false,
+//       "verificationResource": { "en": { "introductionText": "…", "confirmationText": "…" } } },
+//   "User": { "UserId": 0, "UserGuid": "…", "MobileNumber": "…" },
+//   "UserPollState": { "Id": "…", "PollId": "7", "PollVersion": 1, "TaskType": "CATI", "UserId": "…",
+//       "EnumeratorId": "…", "MobileNumber": "…", "Language": "en", "State": "Running", "CreatedDate": "…",
+//       "ExpireDate": null, "DRLId": 0, "IsOffline": null, "LastSync": null, "Metadata": {}, "ClientData": {},
+//       "UserExistingDemographics": {}, "UserPollStateDemographics": {},
+//       "Responses": [ { "Id": "…", "_id": "…", "PollQuestionInstanceId": 101, "QuestionName": "Q1",
+//           "QuestionText": "…", "QuestionType": "SingleChoice", "AnswerText": "1", "LoopId": null,
+//           "Language": "en", "State": "Answered", "DemographicField": null,
+//           "Matches": [ { "Category": "1", "OriginalCategory": null, "MatchedValues": [ { "Value": "1" } ] } ],
+//           "CreatedDate": "…", "UpdatedDate": "…" } ],
+//       "CurrentUserResponse": { …a response, "State": "Open"… }, "QuestionLoop": null, "ReContacts": null },
+//   "FolderPath": null
+// }
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GarmeRia.Quavivio.GpProcessor.Common.Models;
+
+namespace GarmeRia.Quavivio.GpProcessor.Common.Client
+{
+    /// <summary>
+    /// A downloaded survey: the poll, its questions with their options per language and skip
+    /// rules, its dispositions and call-back settings, and the interview in progress with its
+    /// answers.
+    /// </summary>
+    public class QuavivioSurveyContext
+    {
+        /// <summary>
+        /// The poll.
+        /// </summary>
+        public Poll Poll { get; set; }
+
+        /// <summary>
+        /// The questions, in any order (QuestionModel.Order gives theirs).
+        /// </summary>
+        public List<QuestionModel> Questions { get; set; } = new List<QuestionModel>();
+
+        /// <summary>
+        /// The outcomes the interviewer can give.
+        /// </summary>
+        public List<PollDisposition> PollDispositions { get; set; } = new List<PollDisposition>();
+
+        /// <summary>
+        /// How call-backs work.
+        /// </summary>
+        public CallBackSettings CallBackSettings { get; set; }
+
+        /// <summary>
+        /// The respondent.
+        /// </summary>
+        public ContextUser User { get; set; }
+
+        /// <summary>
+        /// The interview in progress.
+        /// </summary>
+        public ContextUserPollState UserPollState { get; set; }
+
+        /// <summary>
+        /// The folder the context is saved in on the device.
+        /// </summary>
+        public string FolderPath { get; set; }
+
+        /// <summary>
+        /// The call-back settings, null when the poll has none.
+        /// </summary>
+        public CallBackSettings GetCallBackSettings()
+        {
+            return CallBackSettings;
+        }
+
+        /// <summary>
+        /// The poll's top-up text ("TopupText" metadata), or "".
+        /// </summary>
+        public string GetPollTopupText()
+        {
+            return GetMetadata("TopupText") ?? "";
+        }
+
+        /// <summary>
+        /// True when the poll runs over SMS or WhatsApp ("Channel" metadata).
+        /// </summary>
+        public bool IsSMSOrWhatsApp()
+        {
+            string channel = GetMetadata("Channel");
+            return "SMS".Equals(channel, StringComparison.OrdinalIgnoreCase) || "WhatsApp".Equals(channel, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// True for a telephone (CATI) poll.
+        /// </summary>
+        public bool IsCati()
+        {
+            return Poll?.TaskType == "CATI";
+        }
+
+        /// <summary>
+        /// True for a face-to-face (CAPI) poll.
+        /// </summary>
+        public bool IsCapi()
+        {
+            return Poll?.TaskType == "CAPI";
+        }
+
+        /// <summary>
+        /// The options of the survey's "ChangeLanguage" question (each with its Culture) in the
+        /// current language, or null when the survey has no such question.
+        /// </summary>
+        public IEnumerable<Answer> GetChangeLanguageAnswers()
+        {
+            var question = Questions.FirstOrDefault(q => "ChangeLanguage".Equals(q.QuestionType, StringComparison.OrdinalIgnoreCase));
+            var languageQuestion = question?.LanguageQuestions.FirstOrDefault(l => l.Language == UserPollState?.Language)
+                ?? question?.LanguageQuestions.FirstOrDefault();
+            return languageQuestion?.Answers;
+        }
+
+        private string GetMetadata(string key)
+        {
+            string value = null;
+            Poll?.PollMetadata?.TryGetValue(key, out value);
+            return value;
+        }
+    }
+}
