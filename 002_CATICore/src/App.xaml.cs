@@ -383,7 +383,7 @@ namespace CATI.Core
           else
 					{
 						// LOAD THE INTERVIEW PAGE
-						var surveyContext = (GeopollSurveyContext)extraData[InterviewPageLoadConsts.KEY_SURVEY_CONTEXT];
+						var surveyContext = (QuavivioSurveyContext)extraData[InterviewPageLoadConsts.KEY_SURVEY_CONTEXT];
 						string countryCode = null;
 						string phoneNumber = null;
 

@@ -9,7 +9,7 @@ namespace CATI.Core.Extensions
         /// True only when poll metadata has "AllowManualInput" equal to "True" in any letter case.
         /// A missing poll, metadata or key gives false.
         /// </summary>
-        public static bool IsManualInput(this GeopollSurveyContext surveyContext)
+        public static bool IsManualInput(this QuavivioSurveyContext surveyContext)
         {
             return surveyContext.Poll != null 
                 && surveyContext.Poll.PollMetadata != null 
@@ -20,7 +20,7 @@ namespace CATI.Core.Extensions
         /// <summary>
         /// Survey uses a GetLocation control that requires location services
         /// </summary>
-        public static bool UsesLocationServices(this GeopollSurveyContext surveyContext)
+        public static bool UsesLocationServices(this QuavivioSurveyContext surveyContext)
         {
             // Questions must not be null. The question type is matched ignoring case.
             return surveyContext.Questions.Exists(question=>"GetLocation".Equals(question.QuestionType, StringComparison.InvariantCultureIgnoreCase));

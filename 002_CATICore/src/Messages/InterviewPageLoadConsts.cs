@@ -21,7 +21,7 @@ namespace CATI.Core.Messages
         /// Throws when surveyContext or poll is null. The phone number entry is added only when it
         /// is non-empty, so readers must treat KEY_PHONE_NUMBER as optional.
         /// </summary>
-        public static PageLoadMessage CreatePageLoadMessage(GeopollSurveyContext surveyContext, Poll poll, string phoneNumber)
+        public static PageLoadMessage CreatePageLoadMessage(QuavivioSurveyContext surveyContext, Poll poll, string phoneNumber)
         {
             if (surveyContext == null)
             {

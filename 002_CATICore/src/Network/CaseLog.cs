@@ -74,7 +74,7 @@ namespace CATI.Core.Network
         public string Notes { get; set; }
 
         /// <summary>
-        /// True only for records built from a GeopollSurveyContext.
+        /// True only for records built from a QuavivioSurveyContext.
         /// </summary>
         public bool IsLocal { get; set; }
     }
@@ -105,7 +105,7 @@ namespace CATI.Core.Network
         /// surveyContext, Poll and UserPollState are dereferenced without null checks above, so all
         /// must be non-null even though TaskType uses null-conditional access.
         /// </summary>
-        public static CaseLog CreateCaseLog(this GeopollSurveyContext surveyContext, PollStatus pollStatus, int pendingTransferCount)
+        public static CaseLog CreateCaseLog(this QuavivioSurveyContext surveyContext, PollStatus pollStatus, int pendingTransferCount)
         {
             var caseLog = new CaseLog()
             {
@@ -130,7 +130,7 @@ namespace CATI.Core.Network
             return caseLog;
         }
 
-        public static CaseLog CreateCaseLog(this ContextUserPollState cups, GeopollSurveyContext surveyContext, PollStatus pollStatus, int pendingTransferCount)
+        public static CaseLog CreateCaseLog(this ContextUserPollState cups, QuavivioSurveyContext surveyContext, PollStatus pollStatus, int pendingTransferCount)
         {
             // PollId is taken from cups, while PublicName comes from surveyContext.Poll, which
             // must be non-null.

@@ -332,7 +332,7 @@ namespace CATI.Core.Services
         /// fails. For example, a null surveyContext or UserPollState fails on the first assignment
         /// and gives false. The reConnectRecord argument is not read.
         /// </summary>
-        public bool RefuseResumeInterview(GeopollSurveyContext surveyContext, ReConnectRecord reConnectRecord)
+        public bool RefuseResumeInterview(QuavivioSurveyContext surveyContext, ReConnectRecord reConnectRecord)
         {
             try
             {
@@ -360,7 +360,7 @@ namespace CATI.Core.Services
         /// state. Returns false only when permissions are missing; otherwise it returns true once
         /// the page load message has been sent.
         /// </summary>
-        public async Task<bool> ResumeInterviewAsync(ViewModelBase viewModelBase, GeopollSurveyContext previousContext, IntervieweeData data, ReConnectRecord reConnectRecord, bool newRespondent)
+        public async Task<bool> ResumeInterviewAsync(ViewModelBase viewModelBase, QuavivioSurveyContext previousContext, IntervieweeData data, ReConnectRecord reConnectRecord, bool newRespondent)
         {
             if (!await Alerts.CheckPermissionsAsync(viewModelBase.Page, _deviceService, _audioRecordingPermissions))
             {
@@ -421,7 +421,7 @@ namespace CATI.Core.Services
         /// ArgumentNullException if either is null or empty. Any other task type is logged as a
         /// survey programming error and returns an ineligible result with status "UnknownTaskType".
         /// </summary>
-        public async Task<IntervieweeData> CollectDataAsync(GeopollSurveyContext surveyContext, Poll poll, string countryCode = null, string phoneOrUniqueCode = null)
+        public async Task<IntervieweeData> CollectDataAsync(QuavivioSurveyContext surveyContext, Poll poll, string countryCode = null, string phoneOrUniqueCode = null)
         {
             switch (poll?.TaskType)
             {
@@ -459,7 +459,7 @@ namespace CATI.Core.Services
         /// In-person interviews are always eligible and get a freshly generated temporary user id.
         /// No network call is made.
         /// </summary>
-        private IntervieweeData CollectCapiData(GeopollSurveyContext surveyContext, Poll poll)
+        private IntervieweeData CollectCapiData(QuavivioSurveyContext surveyContext, Poll poll)
         {
             return new IntervieweeData()
             {
@@ -479,7 +479,7 @@ namespace CATI.Core.Services
         /// eligible. Other sample types return unchecked data whose IneligibleStatus describes the
         /// gap, with IsEligible left at its default.
         /// </summary>
-        private async Task<IntervieweeData> CollectCatiDataAsync(GeopollSurveyContext surveyContext, Poll poll, string countryCode, string phoneOrUniqueCode)
+        private async Task<IntervieweeData> CollectCatiDataAsync(QuavivioSurveyContext surveyContext, Poll poll, string countryCode, string phoneOrUniqueCode)
         {
             var dialerSampleType = poll?.DialerSampleType ?? 0;
             var isUniqueCode = dialerSampleType.HasFlag(DialerSampleType.UniqueCode);
@@ -859,7 +859,7 @@ namespace CATI.Core.Services
         /// re-contact record. A continue copies the previous state and gives the current response a
         /// new id.
         /// </summary>
-        private async Task CloneAndResumePollAsync(GeopollSurveyContext previousContext, Poll poll, IntervieweeData data, ReConnectRecord reConnectRecord
+        private async Task CloneAndResumePollAsync(QuavivioSurveyContext previousContext, Poll poll, IntervieweeData data, ReConnectRecord reConnectRecord
             , CallBackResumeState restartReason = CallBackResumeState.SameUser_ContinueSurvey)
         {
             Log.Info("CloneAndResumePollAsync");
@@ -965,7 +965,7 @@ namespace CATI.Core.Services
         /// copied extra data from sourceContext. Unlike the resume path, data must not be null
         /// here.
         /// </summary>
-        private async Task<GeopollSurveyContext> CopyExistingContextAsync(GeopollSurveyContext sourceContext, Poll poll, IntervieweeData data, ReConnectRecord reConnectRecord)
+        private async Task<QuavivioSurveyContext> CopyExistingContextAsync(QuavivioSurveyContext sourceContext, Poll poll, IntervieweeData data, ReConnectRecord reConnectRecord)
         {
             var mobileNumber = data.PhoneNumberWithCountryCode;
             var userId = sourceContext?.User?.UserId ?? 0;
@@ -1058,7 +1058,7 @@ namespace CATI.Core.Services
         /// refresh. A warn-only poll lets the interviewer refresh or carry on with the stale copy.
         /// When the poll has not expired, the interview opens at once.
         /// </summary>
-        public void LoadInterviewPage(ViewModelBase viewModelBase, GeopollSurveyContext surveyContext, Poll poll, string phoneNumber)
+        public void LoadInterviewPage(ViewModelBase viewModelBase, QuavivioSurveyContext surveyContext, Poll poll, string phoneNumber)
         {
             // PollHasExpired is called with surveyContext?.Poll, so a null context counts as not
             // expired.
@@ -1116,7 +1116,7 @@ namespace CATI.Core.Services
         /// Shows the busy indicator on the UI thread, then refreshes the poll list and restarts the
         /// load in the background, so the UI never waits on the network.
         /// </summary>
-        private void RefreshListForSinglePoll(ViewModelBase viewModelBase, GeopollSurveyContext surveyContext, Poll poll, string phoneNumber)
+        private void RefreshListForSinglePoll(ViewModelBase viewModelBase, QuavivioSurveyContext surveyContext, Poll poll, string phoneNumber)
         {
             // If they say yes, then we will show a loading dialog, then refresh the poll list, then check the list to see if the poll still exists
             if (ThreadHelper.OnUiThread)
@@ -1131,7 +1131,7 @@ namespace CATI.Core.Services
             ThreadHelper.RunOffUiThread(async () => { await RefreshListForSinglePollAsync(viewModelBase, surveyContext, poll, phoneNumber); });
         }
 
-        private async Task RefreshListForSinglePollAsync(ViewModelBase viewModelBase, GeopollSurveyContext surveyContext, Poll poll, string phoneNumber)
+        private async Task RefreshListForSinglePollAsync(ViewModelBase viewModelBase, QuavivioSurveyContext surveyContext, Poll poll, string phoneNumber)
         {
             try
             {
@@ -1168,7 +1168,7 @@ namespace CATI.Core.Services
         /// <summary>
         /// Sent on the main thread because the handler opens a page.
         /// </summary>
-        public void SendLoadInterviewMessage(GeopollSurveyContext surveyContext
+        public void SendLoadInterviewMessage(QuavivioSurveyContext surveyContext
             , Poll poll, string phoneNumber)
         {
             var pollLoadMessage = InterviewPageLoadConsts.CreatePageLoadMessage(surveyContext, poll, phoneNumber);
@@ -1229,7 +1229,7 @@ namespace CATI.Core.Services
         /// <param name="viewModelBase"></param>
         /// <param name="poll"></param>
         /// <param name="phoneNumber"></param>
-        [Obsolete("Use DownloadSurvey(PageBase pageBase, long pollId, long pollVersion, Action<GeopollSurveyContext> success)")]
+        [Obsolete("Use DownloadSurvey(PageBase pageBase, long pollId, long pollVersion, Action<QuavivioSurveyContext> success)")]
         private async Task OpenDownloadSurveyDialog(ViewModelBase viewModelBase, Poll poll, string phoneNumber)
         {
             // IsBusy is set directly here, so this method assumes the caller is already on the UI
@@ -1237,7 +1237,7 @@ namespace CATI.Core.Services
             viewModelBase.IsBusy = true; // show the page loading screen
             try
             {
-                GeopollSurveyContext surveyContext = null;
+                QuavivioSurveyContext surveyContext = null;
 
                 // Show downloading survey dialog
                 var (progressDialog, views) = CreatePollLoadingDialog(viewModelBase.Page, () => viewModelBase.IsBusy = false);
@@ -1465,7 +1465,7 @@ namespace CATI.Core.Services
         /// <param name="pollId"></param>
         /// <param name="pollVersion"></param>
         /// <param name="success"></param>
-        public void DownloadSurvey(PageBase pageBase, long pollId, long pollVersion, Action<GeopollSurveyContext> success = null)
+        public void DownloadSurvey(PageBase pageBase, long pollId, long pollVersion, Action<QuavivioSurveyContext> success = null)
         {
             try
             {

@@ -106,7 +106,7 @@ namespace CATI.Core.Services
         /// </summary>
         public async Task<ReConnectRecord> CreateRecordForNoContactAsync(
                                                                 ReContact reContact,
-                                                                GeopollSurveyContext surveyContext, string enumeratorId,
+                                                                QuavivioSurveyContext surveyContext, string enumeratorId,
                                                                 string clientLanguage, string countryCode, string address,
                                                                 DateTime? approachTimeUtc, DateTime? expiresTimeUtc,
                                                                 bool isRecording, string notes)
@@ -123,7 +123,7 @@ namespace CATI.Core.Services
 
         public async Task<ReConnectRecord> CreateRecordForAppointmentAsync(
                                                             ReContact reContact, 
-                                                            GeopollSurveyContext surveyContext, string enumeratorId,
+                                                            QuavivioSurveyContext surveyContext, string enumeratorId,
                                                             string clientLanguage, string countryCode, string address,
                                                             DateTime? approachTimeUtc, DateTime? returnDateTimeUtc,
                                                             DateTime? expiresDateTimeUtc, bool isRecording, string notes)
@@ -141,7 +141,7 @@ namespace CATI.Core.Services
         /// The only path that stores Callback records and passes dialer values; address is always
         /// null here.
         /// </summary>
-        public async Task<ReConnectRecord> CreateRecordForCallBackAsync(ReContact reContact, GeopollSurveyContext surveyContext, 
+        public async Task<ReConnectRecord> CreateRecordForCallBackAsync(ReContact reContact, QuavivioSurveyContext surveyContext, 
                                                                     string enumatorId, string clientLanguage, string countryCode,
                                                                     DialerSampleType dialerSampleType, string dialerValue, string dialerInternationalValue, 
                                                                     DateTime? approachedTimeUtc, DateTime? callBackTimeUtc, DateTime? expiresTimeUtc,
@@ -158,7 +158,7 @@ namespace CATI.Core.Services
         /// the record is built but not inserted here.
         /// </summary>
         private async Task<ReConnectRecord> CreateReConnectRecordAsync(
-                       GeopollSurveyContext surveyContext,string enumeratorId, 
+                       QuavivioSurveyContext surveyContext,string enumeratorId, 
                        string clientLanguage, string countryCode, 
                        EReContactType reContactType, string address,
                        DialerSampleType dialerSampleType, string dialerValue, string dialerInternationalValue,
@@ -210,7 +210,7 @@ namespace CATI.Core.Services
             }
             catch(Exception e)
             {
-                Log.Error("Error creating a CallbackRecord from a GeopollSurveyContext", e);
+                Log.Error("Error creating a CallbackRecord from a QuavivioSurveyContext", e);
             }
 
             return null;
@@ -307,15 +307,15 @@ namespace CATI.Core.Services
         /// Returns null when the record or its file path is missing; a missing or unreadable file
         /// is not caught here.
         /// </summary>
-        public async Task<GeopollSurveyContext> GetSurveyContextAsync(ReConnectRecord record)
+        public async Task<QuavivioSurveyContext> GetSurveyContextAsync(ReConnectRecord record)
         {
-            GeopollSurveyContext context = null;
+            QuavivioSurveyContext context = null;
 
             Tuple<string,string> path = record?.SurveyContextFilePath?.SplitPathAndFile();
             if (path != null)
             {
                 var bytes = await _fileSystem.ReadFileAsync(path?.Item1, path?.Item2);
-                context = JsonSerializer.Deserialize<GeopollSurveyContext>(bytes);
+                context = JsonSerializer.Deserialize<QuavivioSurveyContext>(bytes);
             }
 
             return context;
@@ -325,7 +325,7 @@ namespace CATI.Core.Services
         /// The file is named after the UserPollState id plus ".sc", so saving the same survey again
         /// replaces its earlier file.
         /// </summary>
-        private async Task<string> SaveSurveyContextAsync(GeopollSurveyContext surveyContext)
+        private async Task<string> SaveSurveyContextAsync(QuavivioSurveyContext surveyContext)
         {
             var fileName = surveyContext?.UserPollState?.Id;
             if (string.IsNullOrEmpty(fileName))

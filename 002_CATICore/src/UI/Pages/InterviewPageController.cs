@@ -83,8 +83,8 @@ namespace CATI.Core.UI.Pages
         private FooterBackViewModel _footerBackViewModel;
         private double _footerHeight;
 
-        public GeopollSurveyContext SurveyContext { get; private set; }
-        public void SetSurveyContext(GeopollSurveyContext surveyContext)
+        public QuavivioSurveyContext SurveyContext { get; private set; }
+        public void SetSurveyContext(QuavivioSurveyContext surveyContext)
         {
             SurveyContext = surveyContext;
             SurveyUsesGpsLocation = surveyContext?.UsesLocationServices() ?? false;
@@ -408,7 +408,7 @@ namespace CATI.Core.UI.Pages
                 {
                     if (vm.Selected != null)
                     {
-                        OutboundGeoPollMessage outMsg = await this._surveyProcessor.ChangeLanguageAsync(this.SurveyContext, vm.Selected.Key);
+                        OutboundQuaviVioMessage outMsg = await this._surveyProcessor.ChangeLanguageAsync(this.SurveyContext, vm.Selected.Key);
                         this.LoadNextQuestion(outMsg);
                         this.PageBase.HideAlert();
                     }
@@ -460,7 +460,7 @@ namespace CATI.Core.UI.Pages
                 InterviewUpdateDispositionDialogModel vm = vmObj as InterviewUpdateDispositionDialogModel;
 
                 int index = 0;
-                GeopollSurveyContext curContext = this.SurveyContext;
+                QuavivioSurveyContext curContext = this.SurveyContext;
                 List<ListOption> disposisions = new List<ListOption>();
                 disposisions.Add(new ListOption(index++, "Refusal", string.Empty, AppResourceConstants.ExtraSelectedButton, AppResourceConstants.ExtraUnselectedButton) { Translation = this.SurveyContext.IsCati() ? Translate.GetTranslation("survey.call_dispo_hang_up", "Hang Up/Refusal") : Translate.GetTranslation("survey.call_dispo_refusal", "Refusal") });
                 disposisions.Add(new ListOption(index++, "CallBack", Translate.GetTranslation("survey.call_dispo_call_back", "Call Back"), AppResourceConstants.ExtraSelectedButton, AppResourceConstants.ExtraUnselectedButton) { IsActive = this.SurveyContext.IsCati() });
@@ -770,7 +770,7 @@ namespace CATI.Core.UI.Pages
         {
             bool success = false;
 
-            GeopollSurveyContext curContext = this.SurveyContext;
+            QuavivioSurveyContext curContext = this.SurveyContext;
             string calledTo = _enumeratorService.UserId;
             DateTime localDate = dataModel.GetDateTimeCombinedUtc();
             DateTime? surveyExpires = curContext?.Poll?.ExpireDate;
@@ -834,7 +834,7 @@ namespace CATI.Core.UI.Pages
             return success;
         }
 
-        private string GetSurveyLang(GeopollSurveyContext surveyContext)
+        private string GetSurveyLang(QuavivioSurveyContext surveyContext)
         {
             // Note: Survey Culture is saved into the UserPollState.  
             string surveyLang = surveyContext.UserPollState?.Language;
@@ -1177,14 +1177,14 @@ namespace CATI.Core.UI.Pages
                 }
             }
 
-            GeopollSurveyContext surveyContext = this.SurveyContext;
+            QuavivioSurveyContext surveyContext = this.SurveyContext;
             Task.Run(async () =>
             {
                 await this.ProcessAudioRecordingAsync(surveyContext, platformData, path, filename, memeType);
             });
         }
 
-        private async Task ProcessAudioRecordingAsync(GeopollSurveyContext surveyContext, IDictionary<string, object> platformData, string path, string filename, string memeType)
+        private async Task ProcessAudioRecordingAsync(QuavivioSurveyContext surveyContext, IDictionary<string, object> platformData, string path, string filename, string memeType)
         {
             string encFilename = filename + ".enc";
             RecordingLogger.AddToLog("ProcessAudioRecordingAsync " + encFilename);
@@ -1327,7 +1327,7 @@ namespace CATI.Core.UI.Pages
             this.IsBusy = false;
         }
 
-        public void ResetUrlData(OutboundGeoPollMessage outbound)
+        public void ResetUrlData(OutboundQuaviVioMessage outbound)
         {
             _urlRedirects = new List<string>();
             _exitKeys = new Dictionary<string, string>();
@@ -1458,7 +1458,7 @@ namespace CATI.Core.UI.Pages
             return val;
         }
 
-        private void StartSurvey(GeopollSurveyContext surveyContext, string userGuid, Dictionary<string, string> userDemographics)
+        private void StartSurvey(QuavivioSurveyContext surveyContext, string userGuid, Dictionary<string, string> userDemographics)
         {
             // since we are starting the survey, this is a good time to clear old logs (just in case)
             _deviceService.ClearLogs();
@@ -1482,7 +1482,7 @@ namespace CATI.Core.UI.Pages
                     }
 
                     PollUserPoll pup = _surveyProcessor.CreateGenericPollUserPoll(poll, userGuid, surveyContext.Poll.DefaultLanguage);
-                    OutboundGeoPollMessage outMsg = this._surveyProcessor.StartSurvey(pup, surveyContext, phoneNumber, userDemographics, surveyContext?.UserPollState?.ClientData);
+                    OutboundQuaviVioMessage outMsg = this._surveyProcessor.StartSurvey(pup, surveyContext, phoneNumber, userDemographics, surveyContext?.UserPollState?.ClientData);
                     if (outMsg != null)
                     {
                         await this.UpdateSampleStateAsync(SampleStatus.InProgress, surveyContext);
@@ -1507,11 +1507,11 @@ namespace CATI.Core.UI.Pages
             });
         }
 
-        private void ResumeSurvey(GeopollSurveyContext surveyContext)
+        private void ResumeSurvey(QuavivioSurveyContext surveyContext)
         {
             if (surveyContext?.UserPollState == null)
             {
-                throw new ArgumentNullException("Either GeopollSurveyContext or UserPollState is null. A survey can NOT be resumed without these 2 items being pre-set");
+                throw new ArgumentNullException("Either QuavivioSurveyContext or UserPollState is null. A survey can NOT be resumed without these 2 items being pre-set");
             }
 
             // Start the survey if it is the first time
@@ -1531,10 +1531,10 @@ namespace CATI.Core.UI.Pages
                     }
                 }
 
-                OutboundGeoPollMessage outMsg = this._surveyProcessor.ResumeSurvey(surveyContext);
+                OutboundQuaviVioMessage outMsg = this._surveyProcessor.ResumeSurvey(surveyContext);
                 if (outMsg == null)
                 {
-                    Log.Warning($"{nameof(SurveyProcessor)}. ResumeSurvey returned a null {nameof(OutboundGeoPollMessage)}");
+                    Log.Warning($"{nameof(SurveyProcessor)}. ResumeSurvey returned a null {nameof(OutboundQuaviVioMessage)}");
                     Dialog.Alerts.ShowUnexpectedError(this.PageBase, null, () => GoToTasks());
                     return;
                 }
@@ -1543,8 +1543,8 @@ namespace CATI.Core.UI.Pages
             }
         }
 
-        private OutboundGeoPollMessage _currentOutboundMessage;
-        private void LoadNextQuestion(OutboundGeoPollMessage outMsg)
+        private OutboundQuaviVioMessage _currentOutboundMessage;
+        private void LoadNextQuestion(OutboundQuaviVioMessage outMsg)
         {
             // This may happen when you are redirected to a language version that has not been completed yet.
             if (outMsg == null)
@@ -1579,14 +1579,14 @@ namespace CATI.Core.UI.Pages
             this._msgService.Send(new CatiSurveyMessage(CatiSurveyAction.LoadQuestion, outMsg, extraData));
         }
 
-        private async Task SyncQuestionDataAsync(GeopollSurveyContext surveyContext, ContextUserResponse userResponse, string answer)
+        private async Task SyncQuestionDataAsync(QuavivioSurveyContext surveyContext, ContextUserResponse userResponse, string answer)
         {
             await QueueSendAttachments(surveyContext, userResponse, answer);
             QueueSendUserReponses(surveyContext);
             QueueSendUserPollState(surveyContext);
         }
 
-        private async Task QueueSendAttachments(GeopollSurveyContext surveyContext, ContextUserResponse question, string answer)
+        private async Task QueueSendAttachments(QuavivioSurveyContext surveyContext, ContextUserResponse question, string answer)
         {
             if ("MediaCollection".Equals(question.QuestionType) && !string.IsNullOrEmpty(answer))
             {
@@ -1600,7 +1600,7 @@ namespace CATI.Core.UI.Pages
             }
         }
 
-        private void QueueSendUserReponses(GeopollSurveyContext surveyContext)
+        private void QueueSendUserReponses(QuavivioSurveyContext surveyContext)
         {
             // find the lastsync
             DateTime? lastSyncTime = _surveyProcessor.GetLastSync(this.SurveyContext);
@@ -1630,7 +1630,7 @@ namespace CATI.Core.UI.Pages
             this._surveyProcessor.SetLastSync(this.SurveyContext, curSyncTime);
         }
 
-        private void QueueSendUserPollState(GeopollSurveyContext surveyContext)
+        private void QueueSendUserPollState(QuavivioSurveyContext surveyContext)
         {
             ContextUserPollState save = surveyContext.UserPollState;
             if (save == null)
@@ -1668,7 +1668,7 @@ namespace CATI.Core.UI.Pages
             {
                 this.LogPrevAnswers(this.SurveyContext);
 
-                OutboundGeoPollMessage outMsg = await _surveyProcessor.PreviousSurveyQuestionAsync(this.SurveyContext);
+                OutboundQuaviVioMessage outMsg = await _surveyProcessor.PreviousSurveyQuestionAsync(this.SurveyContext);
                 Log.Info($"Tracking: Previous - Message Guid {outMsg}");
 
                 LoadNextQuestion(outMsg);
@@ -1729,7 +1729,7 @@ namespace CATI.Core.UI.Pages
         {
             try
             {
-                OutboundGeoPollMessage outMsg = await _surveyProcessor.ProcessSurveyAnswerAsync(this.SurveyContext, this._currentOutboundMessage, answer, metaData);
+                OutboundQuaviVioMessage outMsg = await _surveyProcessor.ProcessSurveyAnswerAsync(this.SurveyContext, this._currentOutboundMessage, answer, metaData);
                 // outMsg.Message.Text is a string containing the comment you would like to send back to the user/dumped into the log if you have such a need
                 if (outMsg == null)
                 {
@@ -1748,7 +1748,7 @@ namespace CATI.Core.UI.Pages
                 }
 
                 // start a thread to handle the uploading
-                GeopollSurveyContext sep = this.SurveyContext;
+                QuavivioSurveyContext sep = this.SurveyContext;
 
                 // We do not want to send the packet if its just a text question, only when an actual answer is registered
                 if (outMsg.ResponseType != "QuestionText")
@@ -1790,7 +1790,7 @@ namespace CATI.Core.UI.Pages
             }
         }
 
-        private void LogPrevAnswers(GeopollSurveyContext surveyContext)
+        private void LogPrevAnswers(QuavivioSurveyContext surveyContext)
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("--- Answers at " + DateTime.Now.ToLongTimeString() + " ---");
@@ -1806,7 +1806,7 @@ namespace CATI.Core.UI.Pages
             Log.Info(sb.ToString());
         }
 
-        private async Task UpdateSampleStateAsync(SampleStatus sampleStatus, GeopollSurveyContext saveContext = null)
+        private async Task UpdateSampleStateAsync(SampleStatus sampleStatus, QuavivioSurveyContext saveContext = null)
         {
             GeoPollSampleItem updateSample = await _sampleService.UpdateSampleStateAsync(SurveyContext.Poll.Id, PhoneNumber, sampleStatus);
             ContextUserPollState cupc = saveContext?.UserPollState ?? this.SurveyContext?.UserPollState;
@@ -1837,7 +1837,7 @@ namespace CATI.Core.UI.Pages
             });
 
             // save all the responses
-            GeopollSurveyContext saveContext = this.SurveyContext;
+            QuavivioSurveyContext saveContext = this.SurveyContext;
 
             // Save the information that was gathered prior to the user hitting the [Call Back] button
             Task.Run(async () =>
@@ -1853,7 +1853,7 @@ namespace CATI.Core.UI.Pages
 
         }
 
-        private void LoadQuestion(OutboundGeoPollMessage outboundMessage, IDictionary<string, object> extraData)
+        private void LoadQuestion(OutboundQuaviVioMessage outboundMessage, IDictionary<string, object> extraData)
         {
             switch (outboundMessage.ResponseType)
             {

@@ -259,7 +259,7 @@ namespace CATI.Core.UI.ViewModels
                         //Load the survey
                         Poll poll = await _surveyCacher.GetPollAsync(long.Parse(CaseLogDetails.PollId));
                         PollProgress pollProgress = await _surveyCacher.GetPollProgressAsync(CaseLogDetails.CaseLogData.UserPollStateId);
-                        GeopollSurveyContext geopollSurveyContext = await _surveyProcessor.LoadInProgressPoll(pollProgress);
+                        QuavivioSurveyContext geopollSurveyContext = await _surveyProcessor.LoadInProgressPoll(pollProgress);
 
                         //Send out page load
                         PageLoadMessage message = InterviewPageLoadConsts.CreatePageLoadMessage(geopollSurveyContext, poll);

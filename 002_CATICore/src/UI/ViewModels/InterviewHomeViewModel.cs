@@ -628,7 +628,7 @@ namespace CATI.Core.UI.ViewModels
                     return;
                 }
 
-                GeopollSurveyContext surveyContext = InterviewController?.SurveyContext;
+                QuavivioSurveyContext surveyContext = InterviewController?.SurveyContext;
                 
                 // surveyContext is dereferenced without a null check; a missing controller or
                 // context throws and ends in the catch below.

@@ -30,7 +30,7 @@ namespace CATI.Core.UI.Pages.CallBack
         private readonly ReConnectService _reConnectRecord;
         private readonly InterviewerAppService _interviewerAppService;
 
-        private GeopollSurveyContext _surveyContext;
+        private QuavivioSurveyContext _surveyContext;
 
         private ReConnectRecord _record;
 
@@ -47,7 +47,7 @@ namespace CATI.Core.UI.Pages.CallBack
             _interviewerAppService = interviewerAppService ?? throw new ArgumentNullException(nameof(interviewerAppService));
         }
 
-        public GeopollSurveyContext SurveyContext
+        public QuavivioSurveyContext SurveyContext
         {
             get => _surveyContext;
             set => SetProperty(ref _surveyContext, value);

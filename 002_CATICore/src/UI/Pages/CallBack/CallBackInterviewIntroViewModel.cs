@@ -299,7 +299,7 @@ namespace CATI.Core.UI.Pages.CallBack
 				// The record is removed before the back view is chosen, because
 				// CalculateBackViewAfterDelete decides by how many records remain.
 				await RemoveCurrentRecordAsync();
-				GarmeRia.Quavivio.GpProcessor.Common.Client.GeopollSurveyContext surveyContext = base.SurveyContext;
+				GarmeRia.Quavivio.GpProcessor.Common.Client.QuavivioSurveyContext surveyContext = base.SurveyContext;
 				// Saving and queuing sync run off the UI thread without being awaited, so
 				// navigation does not wait for them and a failure there does not reach this
 				// method's finally block. The context is captured in a local first so the

@@ -202,7 +202,7 @@ namespace CATI.Core.UI.Pages.Interview
         /// 1, 3 and 4, and each PollState string must match a branch in ChangeDisposition
         /// ("CallBack" and "LanguageProblem" open their own dialogs).
         /// </summary>
-        public View GetLegacyCatiDialog(GeopollSurveyContext surveyContext)
+        public View GetLegacyCatiDialog(QuavivioSurveyContext surveyContext)
         {
             var availableDispositions = new List<PollDisposition>();
             // Language is set to the user's poll language, so these entries pass the language
@@ -258,7 +258,7 @@ namespace CATI.Core.UI.Pages.Interview
         /// Fixed field-visit disposition list. "Schedule Appointment" reuses the "CallBack" state,
         /// which goes through the location check in ChangeDisposition.
         /// </summary>
-        public View GetLegacyCapiDialog(GeopollSurveyContext surveyContext)
+        public View GetLegacyCapiDialog(QuavivioSurveyContext surveyContext)
         {
             var availableDispositions = new List<PollDisposition>();
             availableDispositions.Add(new PollDisposition

@@ -119,7 +119,7 @@ namespace CATI.Core.UI.Pages.Interview
         /// Persists a ReContact that was already built by the caller. Every record field comes from
         /// that ReContact rather than from this controller's dialer properties.
         /// </summary>
-        public async Task<bool> SaveNoContactInformationAsync(GeopollSurveyContext surveyContext, ReContact reContact)
+        public async Task<bool> SaveNoContactInformationAsync(QuavivioSurveyContext surveyContext, ReContact reContact)
         {
             surveyContext.UserPollState.CurrentUserResponse.Notes = reContact.Notes;
             if(surveyContext.UserPollState.Metadata == null)

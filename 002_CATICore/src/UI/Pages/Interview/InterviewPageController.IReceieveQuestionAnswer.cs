@@ -86,8 +86,8 @@ namespace CATI.Core.UI.Pages.Interview
         /// Reacts to a respondent's reply: Callback opens the schedule dialog, NoResponse saves and
         /// closes, and any other type shows an error whose buttons fall back to a call-back.
         /// </summary>
-        public async Task SendOutboundGeoPollMessageResponseMessage(GeopollSurveyContext geopollSurveyContext,
-            OutboundGeoPollMessage outboundMessage)
+        public async Task SendOutboundGeoPollMessageResponseMessage(QuavivioSurveyContext geopollSurveyContext,
+            OutboundQuaviVioMessage outboundMessage)
         {
             //Get the next call time for the message that was received, or the first uncompleted survey
             var responseDateTime = (outboundMessage.PreferredCallday < DateTime.Now.Date)
@@ -210,7 +210,7 @@ namespace CATI.Core.UI.Pages.Interview
 
             // Marks the sample Complete and saves the state before building the finish screen, so
             // the result is stored even if the screen fails.
-            async Task SaveFinishedSurvey(GeopollSurveyContext saveContext, string msg, View finishView,
+            async Task SaveFinishedSurvey(QuavivioSurveyContext saveContext, string msg, View finishView,
                 Action closeAction)
             {
                 await this.UpdateSampleStateAsync(SampleStatus.Complete);

@@ -68,7 +68,7 @@ namespace CATI.Core.UI.Pages.Interview
         /// Starts the survey
         /// </summary>
         /// <param name="survey"></param>
-        public Task StartSurveyAsync(GarmeRia.Quavivio.GpProcessor.Common.Models.Poll survey, GeopollSurveyContext surveyContext, string userGuid,
+        public Task StartSurveyAsync(GarmeRia.Quavivio.GpProcessor.Common.Models.Poll survey, QuavivioSurveyContext surveyContext, string userGuid,
             Dictionary<string, string> userDemographics, Dictionary<string, object> extraSurveyData)
         {
             // The work runs off the UI thread and the method returns a completed task at once, so

@@ -88,13 +88,13 @@ namespace CATI.Core.UI.Pages.Interview
         private FooterBackViewModel _footerBackViewModel;
         private double _footerHeight;
         private DateTime? _lastLocationMessage;
-        private OutboundGeoPollMessage _currentOutboundMessage;
+        private OutboundQuaviVioMessage _currentOutboundMessage;
 
         private const string KEY_ENUMERATORID = "EnumeratorId";
 
-        public GeopollSurveyContext SurveyContext { get; private set; }
+        public QuavivioSurveyContext SurveyContext { get; private set; }
 
-        public void SetSurveyContext(GeopollSurveyContext surveyContext)
+        public void SetSurveyContext(QuavivioSurveyContext surveyContext)
         {
             SurveyContext = surveyContext;
             // A null context counts as not using GPS, so the location service is never started or
