@@ -125,5 +125,11 @@ namespace GarmeRia.Quavivio.GpProcessor.Common.Client
         /// </summary>
         [JsonIgnore]
         public IEnumerable<ContextUserResponse> ActiveResponses => Responses.Where(r => r.State != "Removed");
+
+        /// <summary>
+        /// The standing answers and then the shown question: the first not completed.
+        /// </summary>
+        [JsonIgnore]
+        public IEnumerable<ContextUserResponse> Answers => CurrentUserResponse == null || Responses.Contains(CurrentUserResponse) ? ActiveResponses : ActiveResponses.Append(CurrentUserResponse);
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace GarmeRia.Quavivio.GpProcessor.Common.Client
 {
@@ -67,6 +68,18 @@ namespace GarmeRia.Quavivio.GpProcessor.Common.Client
         /// The options the answer matched.
         /// </summary>
         public List<ResponseMatch> Matches { get; set; } = new List<ResponseMatch>();
+
+        /// <summary>
+        /// True once the question is answered.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsCompleted => State == "Answered";
+
+        /// <summary>
+        /// The question's text as shown (QuestionText).
+        /// </summary>
+        [JsonIgnore]
+        public string QuestionContent => QuestionText;
 
         /// <summary>
         /// When the question was asked.

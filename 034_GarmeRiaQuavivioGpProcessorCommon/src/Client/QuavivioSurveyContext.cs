@@ -33,6 +33,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GarmeRia.Quavivio.GpProcessor.Common.Models;
+using Newtonsoft.Json;
 
 namespace GarmeRia.Quavivio.GpProcessor.Common.Client
 {
@@ -129,6 +130,34 @@ namespace GarmeRia.Quavivio.GpProcessor.Common.Client
             var languageQuestion = question?.LanguageQuestions.FirstOrDefault(l => l.Language == UserPollState?.Language)
                 ?? question?.LanguageQuestions.FirstOrDefault();
             return languageQuestion?.Answers;
+        }
+
+        /// <summary>
+        /// How the interview ended: Completed, Incomplete while it still runs, else Invalid
+        /// (e.g. Ineligible, Refusal).
+        /// </summary>
+        [JsonIgnore]
+        public InterviewStatusE InterviewStatus
+        {
+            get
+            {
+                switch (UserPollState?.State)
+                {
+                    case "Completed": return InterviewStatusE.Completed;
+                    case null:
+                    case "Running": return InterviewStatusE.Incomplete;
+                    default: return InterviewStatusE.Invalid;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Keeps the phone call states seen during the interview with it, in ClientData
+        /// "PhoneStatuses". Callers pass the whole list, so it replaces the one kept before.
+        /// </summary>
+        public void AddPhoneStatuses(IEnumerable<object> phoneStatuses)
+        {
+            UserPollState.ClientData["PhoneStatuses"] = phoneStatuses.ToList();
         }
 
         private string GetMetadata(string key)
