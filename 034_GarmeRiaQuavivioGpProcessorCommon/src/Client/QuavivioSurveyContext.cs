@@ -1,9 +1,11 @@
-// The survey context as JSON (Newtonsoft, property names as below; the server sends Poll,
-// Questions, PollDispositions and CallBackSettings, the app adds User and UserPollState):
+// The survey context as JSON (Newtonsoft, names as below, matched ignoring case; the server sends
+// Poll, Questions and PollDispositions, the app adds User and UserPollState):
 // {
 //   "Poll": { "Id": 7, "Version": 1, "QuestionsVersion": 1, "PublicName": "…", "TaskType": "CATI",
 //             "DefaultLanguage": "en", "ExpireDate": "2027-01-01T00:00:00Z",
-//             "PollMetadata": { "AllowManualInput": "True", "TopupText": "…", "Channel": "…" } },
+//             "PollMetadata": { "AllowManualInput": "True", "TopupText": "…", "Channel": "…" },
+//             "CallBackSettings": { "resumePastMidnight": false,
+//                 "verificationResource": { "en": { "introductionText": "…", "confirmationText": "…" } } } },
 //   "Questions": [ { "Id": 1, "PollQuestionInstanceId": 101, "Name": "Q1", "QuestionType": "SingleChoice",
 //       "Order": 1, "IsLoopMerge": false,
 //       "QuestionGroup": { "Id": 1, "IsRandomQuestions": false, "IsAnchored": false, "IsLoopMerge": false, "LoopActions": [] },
@@ -14,8 +16,6 @@
 //       "SkipRules": [ { "Condition": "Q1 = 1", "GoTo": "END" } ] } ],
 //   "PollDispositions": [ { "Id": 1, "PollId": 7, "DispositionText": "Refusal", "PollState": "Refusal",
 //       "RequireComment": false, "Language": "en", "DemographicName": null, "DemographicValue": null } ],
-//   "CallBackSettings": { "resumePastMidnight": false,
-//       "verificationResource": { "en": { "introductionText": "…", "confirmationText": "…" } } },
 //   "User": { "UserId": 0, "UserGuid": "…", "MobileNumber": "…" },
 //   "UserPollState": { "Id": "…", "PollId": "7", "PollVersion": 1, "TaskType": "CATI", "UserId": "…",
 //       "EnumeratorId": "…", "MobileNumber": "…", "Language": "en", "State": "Running", "CreatedDate": "…",
@@ -38,8 +38,8 @@ using Newtonsoft.Json;
 namespace GarmeRia.Quavivio.GpProcessor.Common.Client
 {
     /// <summary>
-    /// A downloaded survey: the poll, its questions with their options per language and skip
-    /// rules, its dispositions and call-back settings, and the interview in progress with its
+    /// A downloaded survey: the poll (with its call-back settings), its questions with their
+    /// options per language and skip rules, its dispositions, and the interview in progress with its
     /// answers.
     /// </summary>
     public class QuavivioSurveyContext
@@ -58,11 +58,6 @@ namespace GarmeRia.Quavivio.GpProcessor.Common.Client
         /// The outcomes the interviewer can give.
         /// </summary>
         public List<PollDisposition> PollDispositions { get; set; } = new List<PollDisposition>();
-
-        /// <summary>
-        /// How call-backs work.
-        /// </summary>
-        public CallBackSettings CallBackSettings { get; set; }
 
         /// <summary>
         /// The respondent.
@@ -84,7 +79,7 @@ namespace GarmeRia.Quavivio.GpProcessor.Common.Client
         /// </summary>
         public CallBackSettings GetCallBackSettings()
         {
-            return CallBackSettings;
+            return Poll?.CallBackSettings;
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using GarmeRia.Quavivio.GpProcessor.Common.Client;
 
 namespace GarmeRia.Quavivio.GpProcessor.Common.Models
 {
@@ -47,5 +48,10 @@ namespace GarmeRia.Quavivio.GpProcessor.Common.Models
         /// Free settings of the poll, e.g. "AllowManualInput", "EnableOfflineTracking", "TopupText", "Channel".
         /// </summary>
         public Dictionary<string, string> PollMetadata { get; set; }
+
+        /// <summary>
+        /// How call-backs of the poll work; null when it has none.
+        /// </summary>
+        public CallBackSettings CallBackSettings { get; set; }
     }
 }
