@@ -57,7 +57,7 @@ namespace GarmeRia.Quavivio.GpProcessor.Common.Client
         public string Notes { get; set; }
 
         /// <summary>When it was made.</summary>
-        public DateTime? CreatedDateUTC { get; set; }
+        public DateTime CreatedDateUTC { get; set; }
 
         /// <summary>Free data.</summary>
         public Dictionary<string, object> Metadata { get; set; }
