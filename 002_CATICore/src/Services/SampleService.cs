@@ -56,7 +56,7 @@ namespace CATI.Core.Services
             GarmeRia.Core.Log.Developer($"Entering {nameof(GetGeoPollSampleAsync)}, PollId: {pollId}");
 
             this.LastNetworkEx = null;
-            var response = await new GarmeRia.Package.Survey.Network.RequestGeoPollSample(pollId)
+            var response = await new GarmeRia.Package.Survey.Network.RequestQuaviVioSample(pollId)
                 .FetchSampleAsync(this._grpcService, this._networkSettings.gRPCEndpoint, this._networkSettings.AuthProvider);
 
             if (response.IsSuccess())
@@ -129,7 +129,7 @@ namespace CATI.Core.Services
         /// Sets the state of the item whose number matches and returns it, or null when no stored
         /// sample holds that number.
         /// </summary>
-        public async Task<GarmeRia.Package.Survey.Network.GeoPollSampleItem?> UpdateSampleStateAsync(long pollId, string mobileNumber, GarmeRia.Package.Survey.Network.SampleStatus sampleStatus)
+        public async Task<GarmeRia.Package.Survey.Network.QuaviVioSampleItem?> UpdateSampleStateAsync(long pollId, string mobileNumber, GarmeRia.Package.Survey.Network.SampleStatus sampleStatus)
         {
             var samples = this.LoadSavedGeoPollSamples(pollId) ?? new List<Models.GeoPollSample>();
             // Spaces and leading or trailing '+' are stripped from both sides, so "+254 700"
@@ -171,7 +171,7 @@ namespace CATI.Core.Services
         /// <summary>
         /// Returns the next eligible item without changing its state.
         /// </summary>
-        public async Task<GarmeRia.Package.Survey.Network.GeoPollSampleItem?> PeekAtGeoPollSampleAsync(long pollId)
+        public async Task<GarmeRia.Package.Survey.Network.QuaviVioSampleItem?> PeekAtGeoPollSampleAsync(long pollId)
         {
             return await this.GeoPollSampleAsync(pollId, GarmeRia.Package.Survey.Network.SampleStatus.Pending);
         }
@@ -180,12 +180,12 @@ namespace CATI.Core.Services
         /// Marks the next eligible item Abandoned as soon as it is handed out, so an interview that
         /// is never finished does not hand the same number out again.
         /// </summary>
-        public async Task<GarmeRia.Package.Survey.Network.GeoPollSampleItem?> PopFromGeoPollSampleAsync(long pollId)
+        public async Task<GarmeRia.Package.Survey.Network.QuaviVioSampleItem?> PopFromGeoPollSampleAsync(long pollId)
         {
             return await this.GeoPollSampleAsync(pollId);
         }
 
-        private async Task<GarmeRia.Package.Survey.Network.GeoPollSampleItem?> GeoPollSampleAsync(long pollId, GarmeRia.Package.Survey.Network.SampleStatus sampleStatus = GarmeRia.Package.Survey.Network.SampleStatus.Abandoned)
+        private async Task<GarmeRia.Package.Survey.Network.QuaviVioSampleItem?> GeoPollSampleAsync(long pollId, GarmeRia.Package.Survey.Network.SampleStatus sampleStatus = GarmeRia.Package.Survey.Network.SampleStatus.Abandoned)
         {
             GarmeRia.Core.Log.Developer($"Entering {nameof(GeoPollSampleAsync)}...");
 
@@ -263,12 +263,12 @@ namespace CATI.Core.Services
             return !samples.SelectMany(s => s.SampleData).Any(i => this.IsSampleEligebleForInterview(i, pollId));
         }
 
-        public bool IsSampleEligebleForInterview(GarmeRia.Package.Survey.Network.GeoPollSampleItem sampleItem, long pollId)
+        public bool IsSampleEligebleForInterview(GarmeRia.Package.Survey.Network.QuaviVioSampleItem sampleItem, long pollId)
         {
             return sampleItem.SampleState == GarmeRia.Package.Survey.Network.SampleStatus.Pending && !this.IsSampleItemQuotaReached(sampleItem, pollId);
         }
 
-        public bool IsSampleItemQuotaReached(GarmeRia.Package.Survey.Network.GeoPollSampleItem sampleItem, long pollId)
+        public bool IsSampleItemQuotaReached(GarmeRia.Package.Survey.Network.QuaviVioSampleItem sampleItem, long pollId)
         {
             // A poll with no cached quota results is treated as having no full quotas.
             if (!this._surveyCacher.QuotaResults.ContainsKey(pollId.ToString()))

@@ -1808,12 +1808,12 @@ namespace CATI.Core.UI.Pages
 
         private async Task UpdateSampleStateAsync(SampleStatus sampleStatus, QuavivioSurveyContext saveContext = null)
         {
-            GeoPollSampleItem updateSample = await _sampleService.UpdateSampleStateAsync(SurveyContext.Poll.Id, PhoneNumber, sampleStatus);
+            QuaviVioSampleItem updateSample = await _sampleService.UpdateSampleStateAsync(SurveyContext.Poll.Id, PhoneNumber, sampleStatus);
             ContextUserPollState cupc = saveContext?.UserPollState ?? this.SurveyContext?.UserPollState;
             if (updateSample != null && cupc != null)
             {
                 cupc.Metadata = cupc.Metadata ?? new Dictionary<string, string>();
-                cupc.Metadata["SampleItem"] = GarmeRia.NewtonSoft.JsonSerializer.SerializeToString<GeoPollSampleItem>(updateSample);
+                cupc.Metadata["SampleItem"] = GarmeRia.NewtonSoft.JsonSerializer.SerializeToString<QuaviVioSampleItem>(updateSample);
             }
         }
 

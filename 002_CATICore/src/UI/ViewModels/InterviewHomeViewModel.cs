@@ -490,7 +490,7 @@ namespace CATI.Core.UI.ViewModels
                         // grab the next number from the sample file
                         try
                         {
-                            GeoPollSampleItem sampleItem = null;
+                            QuaviVioSampleItem sampleItem = null;
 
                             try
                             {

@@ -92,7 +92,7 @@ namespace CATI.Core.UI.Pages.Interview
             async () => await CopyPhoneNumberToClipboard()
         );
 
-        public GeoPollSampleItem SampleItem { get; set; }
+        public QuaviVioSampleItem SampleItem { get; set; }
 
         #region Display Bindings
 
@@ -496,7 +496,7 @@ namespace CATI.Core.UI.Pages.Interview
 
 
         /// <summary>
-        /// Pops a <see cref="GeoPollSampleItem"/> off the sample queue, updated the UI as needed
+        /// Pops a <see cref="QuaviVioSampleItem"/> off the sample queue, updated the UI as needed
         /// </summary>
         /// <returns></returns>
         private async Task LoadNextSampleItem()
