@@ -6,6 +6,10 @@ using System.Linq;
 
 namespace GarmeRia.Quavivio.GpProcessor.Impl
 {
+    /// <summary>
+    /// The members the executer's text and progress rules call on (its state name, logger,
+    /// demographics and loop fields), and the outbound message built from them.
+    /// </summary>
     public partial class QuavivioProcessorActionExecuter
     {
         /// <summary>
