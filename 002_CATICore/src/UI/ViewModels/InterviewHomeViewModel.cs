@@ -490,7 +490,7 @@ namespace CATI.Core.UI.ViewModels
                         // grab the next number from the sample file
                         try
                         {
-                            GeoPollSampleItem sampleItem = null;
+                            QuaviVioSampleItem sampleItem = null;
 
                             try
                             {
@@ -628,7 +628,7 @@ namespace CATI.Core.UI.ViewModels
                     return;
                 }
 
-                GeopollSurveyContext surveyContext = InterviewController?.SurveyContext;
+                QuavivioSurveyContext surveyContext = InterviewController?.SurveyContext;
                 
                 // surveyContext is dereferenced without a null check; a missing controller or
                 // context throws and ends in the catch below.

@@ -53,7 +53,7 @@ namespace CATI.Core.UI.Pages.Interview
     /// </summary>
     public partial class InterviewPageController
     {
-        private void QueueSendUserPollState(GeopollSurveyContext surveyContext)
+        private void QueueSendUserPollState(QuavivioSurveyContext surveyContext)
         {
             ContextUserPollState save = surveyContext.UserPollState;
             if (save == null)
@@ -91,7 +91,7 @@ namespace CATI.Core.UI.Pages.Interview
             {
                 this.LogPrevAnswers(this.SurveyContext);
 
-                OutboundGeoPollMessage outMsg = await _surveyProcessor.PreviousSurveyQuestionAsync(this.SurveyContext);
+                OutboundQuaviVioMessage outMsg = await _surveyProcessor.PreviousSurveyQuestionAsync(this.SurveyContext);
                 Log.Info($"Tracking: Previous - Message Guid {outMsg}");
 
                 LoadNextQuestion(outMsg);
@@ -152,7 +152,7 @@ namespace CATI.Core.UI.Pages.Interview
         {
             try
             {
-                OutboundGeoPollMessage outMsg = await _surveyProcessor.ProcessSurveyAnswerAsync(this.SurveyContext, this._currentOutboundMessage, answer, metaData);
+                OutboundQuaviVioMessage outMsg = await _surveyProcessor.ProcessSurveyAnswerAsync(this.SurveyContext, this._currentOutboundMessage, answer, metaData);
                 // outMsg.Message.Text is a string containing the comment you would like to send back to the user/dumped into the log if you have such a need
                 if (outMsg == null)
                 {
@@ -171,7 +171,7 @@ namespace CATI.Core.UI.Pages.Interview
                 }
 
                 // start a thread to handle the uploading
-                GeopollSurveyContext sep = this.SurveyContext;
+                QuavivioSurveyContext sep = this.SurveyContext;
 
                 // We do not want to send the packet if its just a text question, only when an actual answer is registered
                 if (outMsg.ResponseType != "QuestionText")
@@ -213,7 +213,7 @@ namespace CATI.Core.UI.Pages.Interview
             }
         }
 
-        private void LogPrevAnswers(GeopollSurveyContext surveyContext)
+        private void LogPrevAnswers(QuavivioSurveyContext surveyContext)
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("--- Answers at " + DateTime.Now.ToLongTimeString() + " ---");
@@ -229,14 +229,14 @@ namespace CATI.Core.UI.Pages.Interview
             Log.Info(sb.ToString());
         }
 
-        private async Task UpdateSampleStateAsync(SampleStatus sampleStatus, GeopollSurveyContext saveContext = null)
+        private async Task UpdateSampleStateAsync(SampleStatus sampleStatus, QuavivioSurveyContext saveContext = null)
         {
-            GeoPollSampleItem updateSample = await _sampleService.UpdateSampleStateAsync(SurveyContext.Poll.Id, PhoneNumber, sampleStatus);
+            QuaviVioSampleItem updateSample = await _sampleService.UpdateSampleStateAsync(SurveyContext.Poll.Id, PhoneNumber, sampleStatus);
             ContextUserPollState cupc = saveContext?.UserPollState ?? this.SurveyContext?.UserPollState;
             if (updateSample != null && cupc != null)
             {
                 cupc.Metadata = cupc.Metadata ?? new Dictionary<string, string>();
-                cupc.Metadata["SampleItem"] = GarmeRia.NewtonSoft.JsonSerializer.SerializeToString<GeoPollSampleItem>(updateSample);
+                cupc.Metadata["SampleItem"] = GarmeRia.NewtonSoft.JsonSerializer.SerializeToString<QuaviVioSampleItem>(updateSample);
             }
         }
 
@@ -260,7 +260,7 @@ namespace CATI.Core.UI.Pages.Interview
             });
 
             // save all the responses
-            GeopollSurveyContext saveContext = this.SurveyContext;
+            QuavivioSurveyContext saveContext = this.SurveyContext;
 
             // Save the information that was gathered prior to the user hitting the [Call Back] button
             Task.Run(async () =>
@@ -276,7 +276,7 @@ namespace CATI.Core.UI.Pages.Interview
 
         }
 
-        private void LoadQuestion(OutboundGeoPollMessage outboundMessage, IDictionary<string, object> extraData)
+        private void LoadQuestion(OutboundQuaviVioMessage outboundMessage, IDictionary<string, object> extraData)
         {
             switch (outboundMessage.ResponseType)
             {
