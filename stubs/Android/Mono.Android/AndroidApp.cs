@@ -57,12 +57,18 @@ namespace Android.App
         {
         }
 
-        /// <summary>Asks for permissions: recorded, and answered as granted on this device.</summary>
+        /// <summary>Asks for permissions: recorded, and answered as granted on this device (later, on the main looper when there is one).</summary>
         public void RequestPermissions(string[] permissions, int requestCode)
         {
             RequestedPermissions.Add(permissions);
             var results = Array.ConvertAll(permissions, p => Android.Content.PM.Permission.Granted);
-            OnRequestPermissionsResult(requestCode, permissions, results);
+            if (Looper.MainLooper == null)
+            {
+                OnRequestPermissionsResult(requestCode, permissions, results);
+                return;
+            }
+
+            new Handler(Looper.MainLooper).Post(() => OnRequestPermissionsResult(requestCode, permissions, results));
         }
 
         /// <summary>Finishes this activity and those below it in its task.</summary>
@@ -412,6 +418,23 @@ namespace Android.App
         public bool Exported { get; set; }
         /// <summary>Foreground service type.</summary>
         public Android.Content.PM.ForegroundService ForegroundServiceType { get; set; }
+    }
+}
+
+namespace Android.App
+{
+    /// <summary>Declares the broadcasts a component receives.</summary>
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class IntentFilterAttribute : Attribute
+    {
+        /// <summary>A filter for actions.</summary>
+        public IntentFilterAttribute(string[] actions)
+        {
+            Actions = actions;
+        }
+
+        /// <summary>The actions.</summary>
+        public string[] Actions { get; }
     }
 }
 

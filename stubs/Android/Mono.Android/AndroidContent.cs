@@ -33,8 +33,25 @@ namespace Android.Content
         /// </summary>
         public static string AssetsPath { get; set; } = AppContext.BaseDirectory;
 
+        /// <summary>
+        /// The app's package name (set by the host).
+        /// </summary>
+        public static string AppPackageName { get; set; }
+
         /// <summary>The application's context.</summary>
         public virtual Context ApplicationContext => Android.App.Application.Context;
+
+        /// <summary>The app's package name.</summary>
+        public string PackageName => AppPackageName;
+
+        /// <summary>The package manager.</summary>
+        public Android.Content.PM.PackageManager PackageManager { get; } = new Android.Content.PM.PackageManager();
+
+        /// <summary>The content resolver.</summary>
+        public ContentResolver ContentResolver { get; } = new ContentResolver();
+
+        /// <summary>The package's resources.</summary>
+        public Android.Content.Res.Resources Resources { get; } = new Android.Content.Res.Resources();
 
         /// <summary>The package's assets.</summary>
         public Android.Content.Res.AssetManager Assets => new Android.Content.Res.AssetManager(AssetsPath);
@@ -76,12 +93,43 @@ namespace Android.Content
         }
 
         /// <summary>
+        /// Starts a service of this app: creates it and calls OnCreate and OnStartCommand on the main looper (inline when there is none).
+        /// </summary>
+        public ComponentName StartService(Intent intent)
+        {
+            var service = (Android.App.Service)Activator.CreateInstance(intent.ComponentType);
+            void Run()
+            {
+                service.OnCreate();
+                service.OnStartCommand(intent, 0, 1);
+            }
+
+            if (Android.OS.Looper.MainLooper == null)
+            {
+                Run();
+            }
+            else
+            {
+                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(Run);
+            }
+
+            return new ComponentName(this, intent.ComponentType);
+        }
+
+        /// <summary>
         /// Whether the app holds a permission: every permission is granted on this device.
         /// </summary>
         public Android.Content.PM.Permission CheckSelfPermission(string permission)
         {
             return Android.Content.PM.Permission.Granted;
         }
+    }
+
+    /// <summary>
+    /// Access to content providers.
+    /// </summary>
+    public class ContentResolver : Java.Lang.Object
+    {
     }
 
     /// <summary>
@@ -270,8 +318,72 @@ namespace Android.Content.Res
     }
 }
 
+namespace Android.Content.Res
+{
+    /// <summary>
+    /// The package's resource values; the strings are registered by the host (there is no compiled resource table).
+    /// </summary>
+    public class Resources : Java.Lang.Object
+    {
+        /// <summary>String values by resource id.</summary>
+        public static Dictionary<int, string> Strings { get; } = new Dictionary<int, string>();
+
+        /// <summary>A string by id; throws <see cref="NotFoundException"/> when there is none.</summary>
+        public string GetString(int id)
+        {
+            if (!Strings.TryGetValue(id, out var value))
+            {
+                throw new NotFoundException("String resource ID #0x" + id.ToString("x"));
+            }
+
+            return value;
+        }
+
+        /// <summary>
+        /// A resource does not exist.
+        /// </summary>
+        public class NotFoundException : Exception
+        {
+            /// <summary>The exception with a message.</summary>
+            public NotFoundException(string message) : base(message)
+            {
+            }
+        }
+    }
+}
+
 namespace Android.Content.PM
 {
+    /// <summary>
+    /// Facts about installed packages; the installer of this app is set by the host (none means side-loaded).
+    /// </summary>
+    public class PackageManager : Java.Lang.Object
+    {
+        /// <summary>The package that installed this app, or null.</summary>
+        public static string Installer { get; set; }
+
+        /// <summary>Where a package was installed from.</summary>
+        public InstallSourceInfo GetInstallSourceInfo(string packageName)
+        {
+            return new InstallSourceInfo { InstallingPackageName = Installer };
+        }
+
+        /// <summary>The package that installed a package, or null.</summary>
+        public string GetInstallerPackageName(string packageName)
+        {
+            return Installer;
+        }
+    }
+
+    /// <summary>
+    /// Where a package was installed from.
+    /// </summary>
+    public class InstallSourceInfo : Java.Lang.Object
+    {
+        /// <summary>The installing package, or null.</summary>
+        public string InstallingPackageName { get; set; }
+    }
+
     /// <summary>
     /// Result of a permission check.
     /// </summary>

@@ -158,22 +158,150 @@ namespace Android.Media
     }
 }
 
-namespace Android.Telephony
+namespace Android.Media
 {
-    /// <summary>
-    /// The phone's telephony state.
-    /// </summary>
-    public class TelephonyManager : Java.Lang.Object
+    /// <summary>Recording sources.</summary>
+    public enum AudioSource
     {
+        /// <summary>Default.</summary>
+        Default = 0,
+        /// <summary>Microphone.</summary>
+        Mic = 1,
+        /// <summary>Tuned for speech recognition.</summary>
+        VoiceRecognition = 6,
     }
-}
 
-namespace Android.Locations
-{
-    /// <summary>
-    /// The device's location providers.
-    /// </summary>
-    public class LocationManager : Java.Lang.Object
+    /// <summary>Recording encoders.</summary>
+    public enum AudioEncoder
     {
+        /// <summary>Default.</summary>
+        Default = 0,
+        /// <summary>AAC.</summary>
+        Aac = 3,
+    }
+
+    /// <summary>Recording containers.</summary>
+    public enum OutputFormat
+    {
+        /// <summary>Default.</summary>
+        Default = 0,
+        /// <summary>3GPP.</summary>
+        ThreeGpp = 1,
+    }
+
+    /// <summary>
+    /// Plays one source. There is no speaker: playback runs silently on the clock for the length of the loaded WAV file (other sources count as zero length).
+    /// </summary>
+    public class MediaPlayer : Java.Lang.Object
+    {
+        private readonly System.Diagnostics.Stopwatch _clock = new System.Diagnostics.Stopwatch();
+        private string _source;
+        private int _offset;
+        private System.Threading.CancellationTokenSource _end;
+
+        /// <summary>Raised when the source is prepared.</summary>
+        public event System.EventHandler Prepared;
+
+        /// <summary>Raised when playback reaches the end.</summary>
+        public event System.EventHandler Completion;
+
+        /// <summary>Whether to loop.</summary>
+        public bool Looping { get; set; }
+
+        /// <summary>Length in milliseconds.</summary>
+        public int Duration { get; private set; }
+
+        /// <summary>Position in milliseconds.</summary>
+        public int CurrentPosition => System.Math.Min(Duration, _offset + (int)_clock.ElapsedMilliseconds);
+
+        /// <summary>Whether it is playing.</summary>
+        public bool IsPlaying => _clock.IsRunning;
+
+        /// <summary>Sets the source (a file path or URL).</summary>
+        public void SetDataSource(string path)
+        {
+            _source = path;
+        }
+
+        /// <summary>Reads the source's length.</summary>
+        public void Prepare()
+        {
+            Duration = 0;
+            if (System.IO.File.Exists(_source))
+            {
+                var bytes = System.IO.File.ReadAllBytes(_source);
+                var byteRate = bytes.Length >= 44 && bytes[0] == 'R' && bytes[8] == 'W' ? System.BitConverter.ToInt32(bytes, 28) : 0;
+                Duration = byteRate <= 0 ? 0 : (int)((bytes.Length - 44) * 1000L / byteRate);
+            }
+
+            Prepared?.Invoke(this, System.EventArgs.Empty);
+        }
+
+        /// <summary>Starts or resumes.</summary>
+        public void Start()
+        {
+            if (IsPlaying)
+            {
+                return;
+            }
+
+            _clock.Start();
+            _end = new System.Threading.CancellationTokenSource();
+            var token = _end.Token;
+            System.Threading.Tasks.Task.Delay(Duration - _offset, token).ContinueWith(t => Ended(), token);
+        }
+
+        /// <summary>Pauses.</summary>
+        public void Pause()
+        {
+            _offset = CurrentPosition;
+            _clock.Reset();
+            _end?.Cancel();
+        }
+
+        /// <summary>Stops.</summary>
+        public void Stop()
+        {
+            Pause();
+        }
+
+        /// <summary>Moves to a position in milliseconds.</summary>
+        public void SeekTo(int msec)
+        {
+            var playing = IsPlaying;
+            Pause();
+            _offset = System.Math.Clamp(msec, 0, Duration);
+            if (playing)
+            {
+                Start();
+            }
+        }
+
+        /// <summary>Back to the idle state.</summary>
+        public void Reset()
+        {
+            Stop();
+            _offset = 0;
+            _source = null;
+            Duration = 0;
+        }
+
+        /// <summary>Frees the player.</summary>
+        public void Release()
+        {
+            Reset();
+        }
+
+        private void Ended()
+        {
+            Pause();
+            _offset = 0;
+            if (Looping)
+            {
+                Start();
+            }
+
+            Completion?.Invoke(this, System.EventArgs.Empty);
+        }
     }
 }

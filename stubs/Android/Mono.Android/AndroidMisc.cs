@@ -236,6 +236,27 @@ namespace Android.Provider
     {
         /// <summary>Accessibility settings screen.</summary>
         public const string ActionAccessibilitySettings = "android.settings.ACCESSIBILITY_SETTINGS";
+
+        /// <summary>
+        /// Secure system settings; the values may be set by the host.
+        /// </summary>
+        public static class Secure
+        {
+            /// <summary>Key of the device's id for this app.</summary>
+            public const string AndroidId = "android_id";
+
+            /// <summary>The values by key; the id is 16 random hex digits made at start.</summary>
+            public static Dictionary<string, string> Values { get; } = new Dictionary<string, string>
+            {
+                [AndroidId] = Convert.ToHexString(Guid.NewGuid().ToByteArray(), 0, 8).ToLowerInvariant(),
+            };
+
+            /// <summary>A setting, or null.</summary>
+            public static string GetString(Android.Content.ContentResolver resolver, string name)
+            {
+                return Values.TryGetValue(name, out var value) ? value : null;
+            }
+        }
     }
 }
 
