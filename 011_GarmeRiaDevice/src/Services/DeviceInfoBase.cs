@@ -36,6 +36,11 @@ namespace GarmeRia.Device.Services
 
         public abstract string Fingerprint { get; }
 
+        /// <summary>
+        /// Where the app was installed from (the installing package, or how it came).
+        /// </summary>
+        public abstract string InstallSource { get; }
+
         public abstract string Product { get; }
 
         public abstract string Serial { get; }
