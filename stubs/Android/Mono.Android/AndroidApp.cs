@@ -126,31 +126,19 @@ namespace Android.App
         /// <summary>Stops the service.</summary>
         public void StopSelf()
         {
-            OnDestroy();
+            StopService(new Intent(this, GetType()));
         }
 
         /// <summary>Stops the service for a start id.</summary>
         public bool StopSelfResult(int startId)
         {
-            OnDestroy();
-            return true;
+            return StopService(new Intent(this, GetType()));
         }
 
         /// <summary>Shows the service's ongoing notification.</summary>
         public void StartForeground(int id, Notification notification)
         {
             NotificationManager.FromContext(this).Notify(id, notification);
-        }
-
-        /// <summary>Registers a broadcast receiver.</summary>
-        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
-        {
-            return null;
-        }
-
-        /// <summary>Unregisters a broadcast receiver.</summary>
-        public void UnregisterReceiver(BroadcastReceiver receiver)
-        {
         }
     }
 

@@ -22,6 +22,9 @@ namespace Android.Content
         public const string TelephonyService = "phone";
 
         private static readonly Dictionary<string, object> _services = new Dictionary<string, object>();
+        private static readonly Dictionary<Type, Android.App.Service> _running = new Dictionary<Type, Android.App.Service>();
+        private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> _receivers = new List<(BroadcastReceiver Receiver, IntentFilter Filter)>();
+        private static int _startId;
 
         /// <summary>
         /// Intents of the activities started so far (the host reads them: dialler, settings screens).
@@ -93,27 +96,97 @@ namespace Android.Content
         }
 
         /// <summary>
-        /// Starts a service of this app: creates it and calls OnCreate and OnStartCommand on the main looper (inline when there is none).
+        /// Starts a service of this app: creates it on the first start, then calls OnStartCommand (on the main looper when there is one).
         /// </summary>
         public ComponentName StartService(Intent intent)
         {
-            var service = (Android.App.Service)Activator.CreateInstance(intent.ComponentType);
-            void Run()
+            RunOnMain(() =>
             {
-                service.OnCreate();
-                service.OnStartCommand(intent, 0, 1);
+                Android.App.Service service;
+                lock (_running)
+                {
+                    if (!_running.TryGetValue(intent.ComponentType, out service))
+                    {
+                        service = (Android.App.Service)Activator.CreateInstance(intent.ComponentType);
+                        _running[intent.ComponentType] = service;
+                        service.OnCreate();
+                    }
+                }
+
+                service.OnStartCommand(intent, 0, ++_startId);
+            });
+            return new ComponentName(this, intent.ComponentType);
+        }
+
+        /// <summary>
+        /// Stops a running service of this app (OnDestroy); false when it was not running.
+        /// </summary>
+        public bool StopService(Intent intent)
+        {
+            Android.App.Service service;
+            lock (_running)
+            {
+                if (!_running.Remove(intent.ComponentType, out service))
+                {
+                    return false;
+                }
             }
 
+            RunOnMain(service.OnDestroy);
+            return true;
+        }
+
+        /// <summary>
+        /// Registers a receiver for the broadcasts its filter names.
+        /// </summary>
+        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            lock (_receivers)
+            {
+                _receivers.Add((receiver, filter));
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Unregisters a receiver.
+        /// </summary>
+        public void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (_receivers)
+            {
+                _receivers.RemoveAll(r => r.Receiver == receiver);
+            }
+        }
+
+        /// <summary>
+        /// Sends a broadcast to the registered receivers whose filter names its action (on the main looper when there is one).
+        /// </summary>
+        public void SendBroadcast(Intent intent)
+        {
+            List<(BroadcastReceiver Receiver, IntentFilter Filter)> matching;
+            lock (_receivers)
+            {
+                matching = _receivers.FindAll(r => r.Filter.Action == intent.Action);
+            }
+
+            foreach (var entry in matching)
+            {
+                RunOnMain(() => entry.Receiver.OnReceive(this, intent));
+            }
+        }
+
+        private static void RunOnMain(Action action)
+        {
             if (Android.OS.Looper.MainLooper == null)
             {
-                Run();
+                action();
             }
             else
             {
-                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(Run);
+                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(action);
             }
-
-            return new ComponentName(this, intent.ComponentType);
         }
 
         /// <summary>
