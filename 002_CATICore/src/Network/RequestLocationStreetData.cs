@@ -3,7 +3,6 @@ using GarmeRia.Core;
 using GarmeRia.Network;
 using GarmeRia.Network.Common.Models;
 using GarmeRia.Network.Common.Services;
-using GarmeRia.Network.gRPC.Models;
 using GarmeRia.NewtonSoft;
 using System.Collections.Generic;
 

@@ -6,7 +6,6 @@ using CATI.Core.UI.Pages.Login;
 using GarmeRia.Core;
 using GarmeRia.Core.Extensions;
 using GarmeRia.Device.Extensions;
-using GarmeRia.Quavivio.GpProcessor.Common.Services;
 using GarmeRia.Messaging.Common;
 using GarmeRia.Messaging.Common.Model;
 using GarmeRia.Messaging.Common.Services;

@@ -15,7 +15,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using GarmeRia.Core;
-using GarmeRia.UI.Extensions;
 
 namespace CATI.Core.Services
 {

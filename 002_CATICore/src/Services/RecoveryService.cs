@@ -2,7 +2,6 @@ using CATI.Core.Storage;
 
 using GarmeRia.FileSystem.Common;
 using GarmeRia.Quavivio.GpProcessor.Common.Client;
-using GarmeRia.Quavivio.GpProcessor.Common.UserData;
 using GarmeRia.KeyValueStorage.Common;
 using GarmeRia.Network.Common.Models;
 using GarmeRia.Network.Common.Services;

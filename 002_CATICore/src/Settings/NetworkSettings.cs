@@ -3,7 +3,6 @@ using GarmeRia.Core;
 using GarmeRia.InversionOfControl.Common;
 using GarmeRia.Network.Common.Models;
 using GarmeRia.Package.Authentication;
-using GarmeRia.Package.Translator.Models;
 
 namespace CATI.Core.Settings
 {

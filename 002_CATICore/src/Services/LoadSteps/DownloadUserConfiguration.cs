@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using CATI.Core.Models;
 using GarmeRia.Core;
 using GarmeRia.Core.Storage;
-using GarmeRia.Core.Utils;
 using GarmeRia.Device.Services;
 using GarmeRia.InversionOfControl.Common;
 using GarmeRia.Network.Common;

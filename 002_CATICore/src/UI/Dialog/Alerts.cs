@@ -1,4 +1,3 @@
-using CATI.Core.Device.Services.Local;
 using CATI.Core.UI.Components;
 using GarmeRia.AudioRecording.Services;
 using GarmeRia.Device.Services;

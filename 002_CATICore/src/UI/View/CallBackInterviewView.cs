@@ -1,18 +1,12 @@
-using CATI.Core.Application.Backend;
-using CATI.Core.Application.Backend.Model;
 using CATI.Core.Platform.Application.Backend;
 using CATI.Core.Platform.Application.Backend.Model;
 using CATI.Core.Platform.Application.Backend.Service.Abstract;
-using CATI.Core.Platform.Application.UI.ViewModel;
 using GarmeRia.Core.Common.Threading;
 using GarmeRia.InversionOfControl.Common;
 
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
-using CATI.Core.Application.Backend.Persistence;
-using GarmeRia.Package.TranslatorFamilyLocalizations.Backend;
-using CATI.Core.Application.UI.ViewModel;
 
 namespace CATI.Core.UI.View
 {

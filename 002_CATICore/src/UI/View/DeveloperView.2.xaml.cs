@@ -1,6 +1,5 @@
 using GarmeRia.UI.Common.Components.Container;
 using GarmeRia.Package.Translator;
-using CATI.Core.UI.ViewModel;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

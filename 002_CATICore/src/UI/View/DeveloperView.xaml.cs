@@ -1,13 +1,4 @@
-using CATI.Core.UI.ViewModel;
 using GarmeRia.Device;
-using GarmeRia.Error;
-using GarmeRia.Error.Creation;
-using GarmeRia.Error.ErrorId;
-using GarmeRia.FileSystem.Impl;
-using GarmeRia.InversionOfControl.Common.Component.Resolve;
-using GarmeRia.Notify.UI.Impl.Material.AlertDialog;
-using GarmeRia.Resource.Access.Impl;
-using GarmeRia.Resource.Access.Impl.Asset.Id;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,6 +1,5 @@
 namespace CATI.Core.UI.View
 {
-    using CATI.Core.UI.ViewModel;
 
     public partial class ProfileInfoHistoryView : Xamarin.Forms.ContentView
     {

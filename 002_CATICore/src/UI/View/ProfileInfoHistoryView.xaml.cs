@@ -1,5 +1,3 @@
-using CATI.Core.Enum;
-using CATI.Core.UI.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using CATI.Core.Core;
 using CATI.Core.Extensions;
 using CATI.Core.Storage;
 using CATI.Core.UI.Dialog;

@@ -28,7 +28,6 @@ using GarmeRia.UI.Common.Views;
 using GarmeRia.UI.PagesWithSubviews.Controllers;
 using GarmeRia.UI.PagesWithSubviews.Pages;
 using GarmeRia.UI.PagesWithSubviews.Pages.Dialog;
-using GarmeRia.UI.PagesWithSubviews.Pages.Template;
 using GarmeRia.UI.PagesWithSubviews.Services;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;

@@ -1,11 +1,9 @@
 using CATI.Core.Messages;
-using CATI.Core.Model.Dispositions;
 using CATI.Core.Network;
 using CATI.Core.Services;
 using CATI.Core.Storage;
 using CATI.Core.UI.Components;
 using CATI.Core.UI.Dialog;
-using CATI.Core.UI.Events;
 using CATI.Core.UI.Pages;
 using GarmeRia.AudioRecording.Services;
 using GarmeRia.Core;

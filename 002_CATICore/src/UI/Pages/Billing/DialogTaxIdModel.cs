@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using GarmeRia.Mobile.Services;
 using GarmeRia.Package.Translator;
 using GarmeRia.UI.Common;
-using GarmeRia.UI.PagesWithSubviews.Navigation;
 using Xamarin.Forms;
 using CATI.Core.Services;
 using CATI.Core.UI.Pages.Shared;

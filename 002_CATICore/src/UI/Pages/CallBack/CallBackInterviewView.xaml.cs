@@ -1,7 +1,3 @@
-using GarmeRia.Entities.Languages;
-using GarmeRia.Entities.Messaging.Datatypes;
-using GarmeRia.Entities.Other.SurveyResultsQuery;
-using GarmeRia.Entities.Authentication.Datatypes;
 
 namespace CATI.Core.UI.Pages.CallBack
 {

@@ -1,7 +1,6 @@
 using CATI.Core.UI.Components;
 using CATI.Core.UI.Pages.Shared;
 using GarmeRia.UI.PagesWithSubviews;
-using GarmeRia.UI.PagesWithSubviews.Models;
 using Xamarin.Forms;
 
 namespace CATI.Core.UI.Pages.CallBack

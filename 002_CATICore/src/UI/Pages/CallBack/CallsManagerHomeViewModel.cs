@@ -6,7 +6,6 @@ using GarmeRia.Messaging.Common.Services;
 using GarmeRia.Network.Common.Models;
 using GarmeRia.Network.Common.Services;
 using GarmeRia.Package.Survey.Services;
-using GarmeRia.UI.PagesWithSubviews.Models;
 using GarmeRia.UI.PagesWithSubviews.Services;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using GarmeRia.UI.PagesWithSubviews.Core;
 using Xamarin.Forms;
 
 namespace CATI.Core.UI.Pages.CaseLog

@@ -1,6 +1,4 @@
 using CATI.Core.UI.Pages.Shared;
-using DependencyServices;
-using GarmeRia.UI.Common.ThemeManagement;
 using GarmeRia.UI.PagesWithSubviews;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -5,9 +5,7 @@ using System;
 using System.Windows.Input;
 using Xamarin.Forms;
 using CATI.Core.UI.Components;
-using GarmeRia.Messaging.Xamarin.Messaging.Core;
 using System.Collections.Generic;
-using GarmeRia.DataTransfer.DataTransferObjects;
 using System.Collections;
 
 

@@ -29,23 +29,16 @@ using GarmeRia.UI.PagesWithSubviews.Pages;
 using GarmeRia.UI.Common.Extensions;
 using GarmeRia.UI.Common.Models;
 using Xamarin.Forms;
-using GarmeRia.Package.Survey.Models.App;
-using GarmeRia.Device.ServicesConcrete;
 using GarmeRia.AudioRecording.Services;
 using GarmeRia.Quavivio.GpProcessor.Common.Client;
 using GarmeRia.Mobile.Web.Services;
-using GarmeRia.FileSystem.Common.Services;
 using GarmeRia.Quavivio.GpProcessor.Common.Models;
 using GarmeRia.Quavivio.GpProcessor.Impl;
 using GarmeRia.DataTransfer;
 using GarmeRia.Core;
-using GarmeRia.Package.Survey.ServicesConcrete;
 using GarmeRia.Core.Extensions;
-using GarmeRia.Quavivio.GpProcessor.Impl.OpenFileHandlers;
 using GarmeRia.KeyValueStorage.Common;
 using GarmeRia.Network.Common;
-using GarmeRia.Network.Common.ServicesConcrete;
-using GarmeRia.Package.Translator.Services;
 using CATI.Core.Services;
 
 namespace CATI.Core.UI.Pages.Interview

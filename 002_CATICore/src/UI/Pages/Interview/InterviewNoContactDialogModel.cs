@@ -3,13 +3,8 @@ using System.Windows.Input;
 using CATI.Core.UI.Components;
 using CATI.Core.UI.Pages.Shared;
 using GarmeRia.Core;
-using GarmeRia.Quavivio.Proto.External.SurveyMessages;
 using GarmeRia.Package.Translator;
 using GarmeRia.UI.Common.Extensions;
-using GarmeRia.UI.Geopoll;
-using GarmeRia.UI.Geopoll.Components;
-using GarmeRia.UI.Geopoll.Script.Translation;
-using GarmeRia.Utils;
 using Plugin.Permissions.Abstractions;
 using Xamarin.Forms;
 

@@ -7,7 +7,6 @@ using Xamarin.CommunityToolkit.ObjectModel;
 using GarmeRia.Core;
 using GarmeRia.Device.Extensions;
 using GarmeRia.Package.Authentication;
-using GarmeRia.Package.Authentication.Base;
 using GarmeRia.Package.Authentication.Network;
 using Command = Xamarin.Forms.Command;
 using View = Xamarin.Forms.View;

@@ -9,7 +9,6 @@ using GarmeRia.Device.Services;
 using GarmeRia.Messaging.Common.Services;
 using GarmeRia.Mobile.Web.Components;
 using GarmeRia.Mobile.Web.Models;
-using GarmeRia.Network.Common.Web;
 using GarmeRia.Package.Survey.Services;
 using GarmeRia.Package.Translator;
 

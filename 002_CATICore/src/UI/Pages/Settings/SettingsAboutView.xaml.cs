@@ -1,5 +1,3 @@
-using GarmeRia.Package.Survey.ViewModels;
-using GarmeRia.UI.PagesWithSubviews.BaseSubviews;
 using GarmeRia.Package.Translator;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,5 +1,4 @@
 using CATI.Core.UI.Pages.Shared;
-using GarmeRia.Messaging.Common.Models;
 using GarmeRia.InversionOfControl.Common;
 using GarmeRia.UI.PagesWithSubviews.Services;
 using Xamarin.Forms;

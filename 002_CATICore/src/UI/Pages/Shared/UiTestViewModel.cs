@@ -1,20 +1,7 @@
 using CATI.Core.Services;
-using GarmeRia.Common.Globals;
-using GarmeRia.Common.MVVM.Core.Core.Globals;
 using GarmeRia.Device.Services;
-using GarmeRia.DeviceHardware.AudioRecording.Services;
 using GarmeRia.Messaging.Common.Services;
 using GarmeRia.Package.Survey.Services;
-using GarmeRia.UI.BaseViews.Attributes;
-using GarmeRia.UI.BaseViews.Base.Pages;
-using GarmeRia.UI.BaseViews.Base.Pages.Controls;
-using GarmeRia.UI.BaseViews.Constants;
-using GarmeRia.UI.BaseViews.Models.Constants;
-using GarmeRia.UI.BaseViews.Models.Enums;
-using GarmeRia.UI.BaseViews.Models.Pages.Controls;
-using GarmeRia.UI.BaseViews.Models.Pages.View;
-using GarmeRia.UI.BaseViews.Models.Pages.ViewCells;
-using GarmeRia.Util.File;
 using Xamarin.Forms;
 
 namespace CATI.Core.UI.Pages.Shared

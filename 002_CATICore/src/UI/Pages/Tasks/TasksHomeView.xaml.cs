@@ -1,13 +1,5 @@
-using GarmeRia.Core.UI.PagesWithSubViewsBase.Logic;
-using GarmeRia.Core.UI.PagesWithSubViewsBase.View;
-using GarmeRia.Package.Survey.Logic;
-using GarmeRia.Package.Survey.Logic.Events;
-using GarmeRia.Package.Survey.Logic.Message;
-using GarmeRia.Package.Survey.Logic.Message.SurveyAndSamples;
-using GarmeRia.UI.Common.Utils.DependencyInjection;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
-using GarmeRia.Core.SoftwareResource.Logic.Events;
 
 namespace CATI.Core.UI.Pages.Tasks
 {

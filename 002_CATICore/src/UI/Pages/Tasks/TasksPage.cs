@@ -2,7 +2,6 @@ using CATI.Core.Messages;
 using GarmeRia.Core.Extensions;
 using GarmeRia.Device.Services;
 using GarmeRia.UI.PagesWithSubviews.Services;
-using GarmeRia.Quavivio.GpProcessor.Common.Services;
 using GarmeRia.InversionOfControl.Common;
 using GarmeRia.Messaging.Common.Services;
 using System;
