@@ -65,7 +65,7 @@ namespace CATI.Server
             return new { totalItems = polls.Count, items };
         }
 
-        /// <summary>The survey context of a poll (Poll, Questions, User), or null.</summary>
+        /// <summary>The survey context of a poll (Poll, Questions, PollDispositions), or null.</summary>
         public static JsonObject Context(Store store, long pollId) => (JsonObject)store.PollById(pollId)?.Context.DeepClone();
 
         /// <summary>Hands out sample: the user's open items plus unassigned ones, up to the allocation size.</summary>

@@ -24,10 +24,19 @@ namespace GarmeRia.Package.Survey.Services
         private const string Completed_State = "Completed";
 
         private readonly IQuavivioProcessorActionExecuter _actionExecuter;
+        private readonly SurveyCacher _surveyCacher;
 
         public SurveyProcessor(IQuavivioProcessorActionExecuter actionExecuter)
         {
             _actionExecuter = actionExecuter ?? throw new ArgumentNullException(nameof(actionExecuter));
+        }
+
+        /// <summary>
+        /// A processor that also keeps the interviews on the device through surveyCacher.
+        /// </summary>
+        public SurveyProcessor(IQuavivioProcessorActionExecuter actionExecuter, SurveyCacher surveyCacher) : this(actionExecuter)
+        {
+            _surveyCacher = surveyCacher ?? throw new ArgumentNullException(nameof(surveyCacher));
         }
 
         /// <summary>
@@ -232,6 +241,62 @@ namespace GarmeRia.Package.Survey.Services
         public void SetLastSync(QuavivioSurveyContext context, DateTime lastSync)
         {
             context.UserPollState.LastSync = lastSync;
+        }
+
+        /// <summary>
+        /// Stores the interview's state on the device with its progress: running is in
+        /// progress, paused is paused, any other state (completed or a disposition) is completed.
+        /// </summary>
+        public Task SaveSurveyStateAsync(QuavivioSurveyContext context)
+        {
+            var status = context.UserPollState.State == Running_State ? PollStatus.InProgress
+                : context.UserPollState.State == nameof(PollStatus.Paused) ? PollStatus.Paused
+                : PollStatus.Completed;
+            return _surveyCacher.SaveUserPollStateAsync(context, status);
+        }
+
+        /// <summary>
+        /// The stored interview: its poll's survey context with, when withUserPollState, its state.
+        /// Null when the interview or its context is not on the device.
+        /// </summary>
+        public async Task<QuavivioSurveyContext> LoadPoll(string userPollStateId, bool withUserPollState)
+        {
+            var progress = await _surveyCacher.GetPollProgressAsync(userPollStateId);
+            if (progress == null)
+            {
+                return null;
+            }
+            return withUserPollState ? await LoadInProgressPoll(progress) : await _surveyCacher.LoadPollContextAsync(progress);
+        }
+
+        /// <summary>
+        /// The stored interview of pollProgress with its state, or null when its context is not
+        /// on the device.
+        /// </summary>
+        public async Task<QuavivioSurveyContext> LoadInProgressPoll(PollProgress pollProgress)
+        {
+            var context = await _surveyCacher.LoadPollContextAsync(pollProgress);
+            if (context != null)
+            {
+                context.UserPollState = await _surveyCacher.LoadUserPollStateAsync(pollProgress);
+            }
+            return context;
+        }
+
+        /// <summary>
+        /// The progress of every interview on the device.
+        /// </summary>
+        public Task<IList<PollProgress>> GetAllProgressRecords()
+        {
+            return _surveyCacher.GetAllPollProgressAsync();
+        }
+
+        /// <summary>
+        /// Deletes the interview's progress and stored state.
+        /// </summary>
+        public Task RemoveProgressRecord(PollProgress pollProgress)
+        {
+            return _surveyCacher.RemovePollProgressAsync(pollProgress);
         }
 
         private static PollUserPoll Assign(PollUserPoll pollUserPoll, string userGuid, string language)

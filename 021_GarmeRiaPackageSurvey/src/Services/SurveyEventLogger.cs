@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using GarmeRia.Quavivio.GpProcessor.Common.Client;
+
+namespace GarmeRia.Package.Survey.Services
+{
+    /// <summary>
+    /// Collects the events of an interview (phone, location, recording …) and hands them to the
+    /// interview's data when the next question loads.
+    /// </summary>
+    public class SurveyEventLogger
+    {
+        /// <summary>
+        /// The key of the event list in the interview's client data.
+        /// </summary>
+        public const string EVENTS_KEY = "Events";
+
+        private readonly List<Dictionary<string, object>> _events = new List<Dictionary<string, object>>();
+
+        /// <summary>
+        /// Keeps an event of type with its name, values and time (now when not given).
+        /// </summary>
+        public void AddEvent(string type, string name, IDictionary<string, object> data = null, DateTime? eventAt = null)
+        {
+            var entry = new Dictionary<string, object>
+            {
+                { "Type", type },
+                { "Name", name },
+                { "At", eventAt ?? DateTime.UtcNow }
+            };
+            if (data != null)
+            {
+                entry["Data"] = data;
+            }
+            lock (_events)
+            {
+                _events.Add(entry);
+            }
+        }
+
+        /// <summary>
+        /// Forgets the kept events.
+        /// </summary>
+        public void ClearStoredLogs()
+        {
+            lock (_events)
+            {
+                _events.Clear();
+            }
+        }
+
+        /// <summary>
+        /// Moves the kept events into the interview's client data (under EVENTS_KEY) as
+        /// outMsg's question loads.
+        /// </summary>
+        public void LoadQuestion(QuavivioSurveyContext context, OutboundQuaviVioMessage outMsg)
+        {
+            if (context?.UserPollState == null)
+            {
+                return;
+            }
+            lock (_events)
+            {
+                if (!(context.UserPollState.ClientData.TryGetValue(EVENTS_KEY, out var kept) && kept is List<Dictionary<string, object>> list))
+                {
+                    list = new List<Dictionary<string, object>>();
+                    context.UserPollState.ClientData[EVENTS_KEY] = list;
+                }
+                list.AddRange(_events);
+                _events.Clear();
+            }
+        }
+    }
+}

@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using GarmeRia.Network.Common.Models;
+using GarmeRia.Network.Common.Services;
+using GarmeRia.Package.Survey.Network;
+using GarmeRia.Package.Survey.Storage;
+using GarmeRia.Quavivio.GpProcessor.Common.Client;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace GarmeRia.Package.Survey.Services
+{
+    /// <summary>
+    /// Queues the interviews' data for upload (transfer records in the survey database) and sends
+    /// them to the server's couch store. A record stays queued until its upload succeeds.
+    /// </summary>
+    public class SurveySyncController
+    {
+        /// <summary>The couch database of the interviews' states.</summary>
+        public const string USER_POLL_STATE_DB = "app-userpollstate";
+
+        /// <summary>The couch database of the full backups of finished interviews.</summary>
+        public const string USER_POLL_STATE_BACKUP_DB = "app-userpollstate-backup";
+
+        private readonly SurveyDatabase _surveyDatabase;
+        private readonly IGrpcService _grpcService;
+        private readonly INetworkSettings _networkSettings;
+
+        /// <summary>
+        /// Creates the controller.
+        /// </summary>
+        public SurveySyncController(SurveyDatabase surveyDatabase, IGrpcService grpcService, INetworkSettings networkSettings)
+        {
+            _surveyDatabase = surveyDatabase ?? throw new ArgumentNullException(nameof(surveyDatabase));
+            _grpcService = grpcService ?? throw new ArgumentNullException(nameof(grpcService));
+            _networkSettings = networkSettings ?? throw new ArgumentNullException(nameof(networkSettings));
+        }
+
+        /// <summary>
+        /// Queues the interview's state for upload.
+        /// </summary>
+        public void QueueUpdate(ContextUserPollState userPollState)
+        {
+            Queue(userPollState, USER_POLL_STATE_DB);
+        }
+
+        /// <summary>
+        /// Queues a full backup of the interview's state for upload.
+        /// </summary>
+        public void QueueFullBackup(ContextUserPollState userPollState)
+        {
+            Queue(userPollState, USER_POLL_STATE_BACKUP_DB);
+        }
+
+        private void Queue(ContextUserPollState userPollState, string database)
+        {
+            var document = JObject.FromObject(userPollState);
+            document["_id"] = userPollState.Id;
+            var request = new RequestCouchdbStore(document.ToString(Formatting.None), database);
+            _surveyDatabase.Transfers.Insert(new TransferRecord
+            {
+                UserPollStateId = userPollState.Id,
+                Path = request.Path,
+                Data = request.GetStoreData(),
+                CreatedUtc = DateTime.UtcNow
+            });
+        }
+
+        /// <summary>
+        /// The queued uploads.
+        /// </summary>
+        public async Task<IList<TransferRecord>> GetPendingTransfersAsync()
+        {
+            return await _surveyDatabase.Transfers.AllRecordsAsync();
+        }
+
+        /// <summary>
+        /// The queued uploads of the interview.
+        /// </summary>
+        public async Task<IList<TransferRecord>> GetUnfinishedTransferRecords(string userPollStateId)
+        {
+            return (await GetPendingTransfersAsync()).Where(r => r.UserPollStateId == userPollStateId).ToList();
+        }
+
+        /// <summary>
+        /// How many uploads of the interview are queued.
+        /// </summary>
+        public async Task<int> GetPendingTransfersCountAsync(string userPollStateId)
+        {
+            return (await GetUnfinishedTransferRecords(userPollStateId)).Count;
+        }
+
+        /// <summary>
+        /// Whether any upload is queued.
+        /// </summary>
+        public async Task<bool> HasPendingTransfersAsync()
+        {
+            return (await GetPendingTransfersAsync()).Count > 0;
+        }
+
+        /// <summary>
+        /// The interviews with queued uploads.
+        /// </summary>
+        public async Task<IList<string>> GetUnsyncedUserPollStateIdsAsync()
+        {
+            return (await GetPendingTransfersAsync()).Select(r => r.UserPollStateId).Distinct().ToList();
+        }
+
+        /// <summary>
+        /// Marks records left in progress (by a stopped upload) as waiting again.
+        /// </summary>
+        public async Task ResetInProgressRecordsAsync()
+        {
+            foreach (var record in (await GetPendingTransfersAsync()).Where(r => r.InProgress))
+            {
+                record.InProgress = false;
+                await _surveyDatabase.Transfers.UpdateAsync(record);
+            }
+        }
+
+        /// <summary>
+        /// Uploads one queued record; on success it leaves the queue, else it stays with the
+        /// failure's code.
+        /// </summary>
+        public async Task<ResponseString> TransferDataAsync(TransferRecord record, IProgressUpdate progress = null, CancellationToken? cancellationToken = null)
+        {
+            var table = _surveyDatabase.Transfers;
+            record.InProgress = true;
+            await table.UpdateAsync(record);
+            progress?.UpdateProgressStatus(ProgressChangedStatus.Start);
+
+            var request = new RequestCouchdbStore();
+            await request.LoadStoredGrpcMessageAsync(record.Path, record.Data, record.FilePath, null);
+            var resp = await _grpcService.StoreCouchDbDocument(_networkSettings.gRPCEndpoint, request, _networkSettings.AuthProvider, cancellationToken);
+
+            record.InProgress = false;
+            if (resp.IsSuccess())
+            {
+                await table.DeleteAsync(record);
+                progress?.UpdateProgressStatus(ProgressChangedStatus.PostDownloadSuccess);
+            }
+            else
+            {
+                record.LastHttpCode = resp.HttpCode;
+                await table.UpdateAsync(record);
+                progress?.UpdateProgressStatus(ProgressChangedStatus.PostDownloadError);
+            }
+            return new ResponseString { HttpCode = resp.HttpCode, NetworkEx = resp.NetworkEx, Data = resp.Id };
+        }
+
+        /// <summary>
+        /// Uploads the interview's queued records; true when all went.
+        /// </summary>
+        public async Task<bool> TransferDataAsync(string userPollStateId)
+        {
+            var success = true;
+            foreach (var record in await GetUnfinishedTransferRecords(userPollStateId))
+            {
+                success &= (await TransferDataAsync(record)).IsSuccess();
+            }
+            return success;
+        }
+
+        /// <summary>
+        /// Uploads every queued record, reporting how many of them are done.
+        /// </summary>
+        public async Task TransferAllUnsyncedDataAsync(IProgressUpdate progress)
+        {
+            var records = await GetPendingTransfersAsync();
+            progress?.UpdateProgressStatus(ProgressChangedStatus.Start, records.Count);
+            for (int i = 0; i < records.Count; i++)
+            {
+                await TransferDataAsync(records[i]);
+                progress?.UpdateProgressStatus(ProgressChangedStatus.Update, records.Count, i + 1, (i + 1) * 100.0 / records.Count);
+            }
+            progress?.UpdateProgressStatus(ProgressChangedStatus.Finish, records.Count, records.Count, 100);
+        }
+    }
+}

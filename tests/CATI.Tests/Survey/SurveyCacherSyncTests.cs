@@ -1,0 +1,118 @@
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Threading.Tasks;
+using CATI.Tests.Support;
+using GarmeRia.Network.Common.Models;
+using GarmeRia.Network.gRPC.Service;
+using GarmeRia.Package.Survey.Services;
+using GarmeRia.Package.Survey.Storage;
+using GarmeRia.Quavivio.GpProcessor.Common.Client;
+using GarmeRia.Quavivio.GpProcessor.Impl;
+using Xunit;
+
+namespace CATI.Tests.Survey
+{
+    /// <summary>
+    /// The survey package against the server stand-in: the poll list and survey contexts are kept on the device and
+    /// read back without the network; a queued interview upload stays queued until the server takes it.
+    /// </summary>
+    public class SurveyCacherSyncTests : IClassFixture<ServerFixture>
+    {
+        private const string DeadEndpoint = "http://127.0.0.1:1";
+
+        private readonly ServerFixture _server;
+
+        /// <summary>Uses the class's server.</summary>
+        public SurveyCacherSyncTests(ServerFixture server) => _server = server;
+
+        private class Settings : INetworkSettings, IAuthenticationProvider
+        {
+            public string ApiEndpoint { get; set; }
+            public string gRPCEndpoint { get; set; }
+            public IAuthenticationProvider AuthProvider => this;
+            public string ApplicationKey => null;
+            public string Token { get; set; }
+            public string UserId => null;
+        }
+
+        private async Task<Settings> LoginAsync()
+        {
+            using var http = new HttpClient { BaseAddress = new System.Uri(_server.RestUrl) };
+            var reply = await http.PostAsJsonAsync("api/enumerator/login", new { Email = "amina@example.org", Password = "amina-pass-1" });
+            var login = await reply.Content.ReadFromJsonAsync<LoginReply>();
+            return new Settings { ApiEndpoint = _server.RestUrl, gRPCEndpoint = _server.GrpcUrl, Token = login.SessionToken };
+        }
+
+        private class LoginReply
+        {
+            public string SessionToken { get; set; }
+        }
+
+        [Fact]
+        public async Task PollListAndContextAreStoredAndReadBackOffline()
+        {
+            using var files = new TempFileSystem();
+            var settings = await LoginAsync();
+            var database = new SurveyDatabase(files);
+            await database.CreateTablesAsync();
+            var cacher = new SurveyCacher(settings, new GrpcService(), database, files, null);
+
+            Assert.True((await cacher.RequestPollUpdateAsync(null)).IsSuccess());
+            Assert.False(cacher.IsPollContextDownloaded(101, 3));
+            var downloaded = await cacher.DownloadAndSaveSurveyContextAsync(101, 3);
+            Assert.Equal("Household Radio Listening", downloaded.Poll.PublicName);
+
+            // A new cacher whose server cannot be reached reads everything from the device.
+            settings.gRPCEndpoint = DeadEndpoint;
+            var offline = new SurveyCacher(settings, new GrpcService(), new SurveyDatabase(files), files, null);
+            Assert.False((await offline.RequestPollUpdateAsync(null)).IsSuccess());
+            Assert.Equal(new long[] { 101, 102 }, (await offline.GetAllPolls()).Select(p => p.PollId).OrderBy(id => id));
+            Assert.Equal("CAPI", offline.GetPoll(102).TaskType);
+            Assert.True(offline.IsPollContextDownloaded(101, 3));
+            Assert.Null(await offline.GetPollContext(102, 1, true));
+
+            // The cached context runs: answering "No" to Q1 follows its skip rule to Q4, in Swahili too.
+            var context = await offline.GetPollContext(101, 3, false);
+            var processor = new SurveyProcessor(new QuavivioProcessorActionExecuter(), offline);
+            var first = processor.StartSurvey(processor.CreateGenericPollUserPoll(context.Poll, "guid", "sw"), context, "254711000003", null, null);
+            Assert.Equal("Q1", first.QuestionName);
+            Assert.Equal("Q4", (await processor.ProcessSurveyAnswerAsync(context, first, "2")).QuestionName);
+
+            // The interview is kept on the device and loaded back with its answers.
+            await processor.SaveSurveyStateAsync(context);
+            var progress = (await processor.GetAllProgressRecords()).Single();
+            var resumed = await processor.LoadInProgressPoll(progress);
+            Assert.Equal("2", resumed.UserPollState.Responses.Single().AnswerText);
+            await processor.RemoveProgressRecord(progress);
+            Assert.Empty(await processor.GetAllProgressRecords());
+        }
+
+        [Fact]
+        public async Task QueuedUpdateStaysPendingUntilItsUploadSucceeds()
+        {
+            using var files = new TempFileSystem();
+            var settings = await LoginAsync();
+            var database = new SurveyDatabase(files);
+            await database.CreateTablesAsync();
+            var sync = new SurveySyncController(database, new GrpcService(), settings);
+            var state = new ContextUserPollState { Id = "ups-test-1", PollId = "101", State = "Completed" };
+
+            sync.QueueUpdate(state);
+            sync.QueueFullBackup(state);
+            Assert.Equal(2, await sync.GetPendingTransfersCountAsync("ups-test-1"));
+
+            settings.gRPCEndpoint = DeadEndpoint;
+            await sync.TransferAllUnsyncedDataAsync(null);
+            Assert.True(await sync.HasPendingTransfersAsync());
+            Assert.Equal(new[] { "ups-test-1" }, await sync.GetUnsyncedUserPollStateIdsAsync());
+
+            settings.gRPCEndpoint = _server.GrpcUrl;
+            var record = (await sync.GetUnfinishedTransferRecords("ups-test-1")).First();
+            Assert.True((await sync.TransferDataAsync(record)).IsSuccess());
+            Assert.Equal(1, await sync.GetPendingTransfersCountAsync("ups-test-1"));
+            await sync.TransferAllUnsyncedDataAsync(null);
+            Assert.False(await sync.HasPendingTransfersAsync());
+        }
+    }
+}
