@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using GarmeRia.Network.Common.Models;
+using GarmeRia.Network.Common.Network;
 using GarmeRia.Network.Common.Services;
 using GarmeRia.Package.Survey.Network;
 using GarmeRia.Package.Survey.Storage;
@@ -15,7 +16,8 @@ namespace GarmeRia.Package.Survey.Services
 {
     /// <summary>
     /// Queues the interviews' data for upload (transfer records in the survey database) and sends
-    /// them to the server's couch store. A record stays queued until its upload succeeds.
+    /// them: documents to the server's couch store, media files to its upload route. A record
+    /// stays queued until its upload succeeds.
     /// </summary>
     public class SurveySyncController
     {
@@ -25,17 +27,22 @@ namespace GarmeRia.Package.Survey.Services
         /// <summary>The couch database of the full backups of finished interviews.</summary>
         public const string USER_POLL_STATE_BACKUP_DB = "app-userpollstate-backup";
 
+        /// <summary>The couch database of single answers.</summary>
+        public const string USER_RESPONSE_DB = "app-userresponse";
+
         private readonly SurveyDatabase _surveyDatabase;
         private readonly IGrpcService _grpcService;
+        private readonly IRestService _restService;
         private readonly INetworkSettings _networkSettings;
 
         /// <summary>
         /// Creates the controller.
         /// </summary>
-        public SurveySyncController(SurveyDatabase surveyDatabase, IGrpcService grpcService, INetworkSettings networkSettings)
+        public SurveySyncController(SurveyDatabase surveyDatabase, IGrpcService grpcService, IRestService restService, INetworkSettings networkSettings)
         {
             _surveyDatabase = surveyDatabase ?? throw new ArgumentNullException(nameof(surveyDatabase));
             _grpcService = grpcService ?? throw new ArgumentNullException(nameof(grpcService));
+            _restService = restService ?? throw new ArgumentNullException(nameof(restService));
             _networkSettings = networkSettings ?? throw new ArgumentNullException(nameof(networkSettings));
         }
 
@@ -44,7 +51,15 @@ namespace GarmeRia.Package.Survey.Services
         /// </summary>
         public void QueueUpdate(ContextUserPollState userPollState)
         {
-            Queue(userPollState, USER_POLL_STATE_DB);
+            Queue(userPollState, userPollState.Id, userPollState.Id, USER_POLL_STATE_DB);
+        }
+
+        /// <summary>
+        /// Queues one answer for upload.
+        /// </summary>
+        public void QueueUpdate(ContextUserResponse userResponse)
+        {
+            Queue(userResponse, userResponse._id ?? userResponse.Id, null, USER_RESPONSE_DB);
         }
 
         /// <summary>
@@ -52,17 +67,40 @@ namespace GarmeRia.Package.Survey.Services
         /// </summary>
         public void QueueFullBackup(ContextUserPollState userPollState)
         {
-            Queue(userPollState, USER_POLL_STATE_BACKUP_DB);
+            Queue(userPollState, userPollState.Id, userPollState.Id, USER_POLL_STATE_BACKUP_DB);
         }
 
-        private void Queue(ContextUserPollState userPollState, string database)
+        /// <summary>
+        /// Queues the media file path/fileName, the answer to question questionId of the
+        /// context's interview, for upload.
+        /// </summary>
+        public async Task QueueMediaUpdate(string path, string fileName, string contentType, QuavivioSurveyContext context, string questionId)
         {
-            var document = JObject.FromObject(userPollState);
-            document["_id"] = userPollState.Id;
+            var formData = new Dictionary<string, string>
+            {
+                { "imgfilename", fileName },
+                { "contentType", contentType },
+                { "userPollStateId", context.UserPollState?.Id },
+                { "questionId", questionId }
+            };
+            await _surveyDatabase.Transfers.InsertAsync(new TransferRecord
+            {
+                UserPollStateId = context.UserPollState?.Id,
+                Path = RequestSendMedia.PATH,
+                Data = JsonConvert.SerializeObject(formData),
+                FilePath = System.IO.Path.Combine(path, fileName),
+                CreatedUtc = DateTime.UtcNow
+            });
+        }
+
+        private void Queue(object item, string id, string userPollStateId, string database)
+        {
+            var document = JObject.FromObject(item);
+            document["_id"] = id;
             var request = new RequestCouchdbStore(document.ToString(Formatting.None), database);
             _surveyDatabase.Transfers.Insert(new TransferRecord
             {
-                UserPollStateId = userPollState.Id,
+                UserPollStateId = userPollStateId,
                 Path = request.Path,
                 Data = request.GetStoreData(),
                 CreatedUtc = DateTime.UtcNow
@@ -106,7 +144,7 @@ namespace GarmeRia.Package.Survey.Services
         /// </summary>
         public async Task<IList<string>> GetUnsyncedUserPollStateIdsAsync()
         {
-            return (await GetPendingTransfersAsync()).Select(r => r.UserPollStateId).Distinct().ToList();
+            return (await GetPendingTransfersAsync()).Select(r => r.UserPollStateId).Where(id => id != null).Distinct().ToList();
         }
 
         /// <summary>
@@ -132,9 +170,9 @@ namespace GarmeRia.Package.Survey.Services
             await table.UpdateAsync(record);
             progress?.UpdateProgressStatus(ProgressChangedStatus.Start);
 
-            var request = new RequestCouchdbStore();
-            await request.LoadStoredGrpcMessageAsync(record.Path, record.Data, record.FilePath, null);
-            var resp = await _grpcService.StoreCouchDbDocument(_networkSettings.gRPCEndpoint, request, _networkSettings.AuthProvider, cancellationToken);
+            var resp = record.Path == RequestSendMedia.PATH
+                ? await SendMediaAsync(record, progress, cancellationToken)
+                : await SendCouchDocumentAsync(record, cancellationToken);
 
             record.InProgress = false;
             if (resp.IsSuccess())
@@ -148,7 +186,23 @@ namespace GarmeRia.Package.Survey.Services
                 await table.UpdateAsync(record);
                 progress?.UpdateProgressStatus(ProgressChangedStatus.PostDownloadError);
             }
+            return resp;
+        }
+
+        private async Task<ResponseString> SendCouchDocumentAsync(TransferRecord record, CancellationToken? cancellationToken)
+        {
+            var request = new RequestCouchdbStore();
+            await request.LoadStoredGrpcMessageAsync(record.Path, record.Data, record.FilePath, null);
+            var resp = await _grpcService.StoreCouchDbDocument(_networkSettings.gRPCEndpoint, request, _networkSettings.AuthProvider, cancellationToken);
             return new ResponseString { HttpCode = resp.HttpCode, NetworkEx = resp.NetworkEx, Data = resp.Id };
+        }
+
+        private async Task<ResponseString> SendMediaAsync(TransferRecord record, IProgressUpdate progress, CancellationToken? cancellationToken)
+        {
+            var formData = JsonConvert.DeserializeObject<Dictionary<string, string>>(record.Data);
+            var upload = new FileUploadData(System.IO.Path.GetDirectoryName(record.FilePath), System.IO.Path.GetFileName(record.FilePath), formData["contentType"]);
+            var resp = await new RequestSendMedia(upload).DoRequestAsync(formData, _restService, _networkSettings.ApiEndpoint, _networkSettings.AuthProvider, false, progress, cancellationToken);
+            return new ResponseString { HttpCode = resp.HttpCode, NetworkEx = resp.NetworkEx, Data = resp.UploadAddress };
         }
 
         /// <summary>

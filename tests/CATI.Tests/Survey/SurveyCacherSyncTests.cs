@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
@@ -5,6 +6,7 @@ using System.Threading.Tasks;
 using CATI.Tests.Support;
 using GarmeRia.Network.Common.Models;
 using GarmeRia.Network.gRPC.Service;
+using GarmeRia.Network.NetStandard;
 using GarmeRia.Package.Survey.Services;
 using GarmeRia.Package.Survey.Storage;
 using GarmeRia.Quavivio.GpProcessor.Common.Client;
@@ -95,22 +97,26 @@ namespace CATI.Tests.Survey
             var settings = await LoginAsync();
             var database = new SurveyDatabase(files);
             await database.CreateTablesAsync();
-            var sync = new SurveySyncController(database, new GrpcService(), settings);
+            var sync = new SurveySyncController(database, new GrpcService(), new RestServiceNetHttp(), settings);
             var state = new ContextUserPollState { Id = "ups-test-1", PollId = "101", State = "Completed" };
+            File.WriteAllText(Path.Combine(files.GetAppDirectory(), "photo.jpg"), "jpeg bytes");
 
             sync.QueueUpdate(state);
             sync.QueueFullBackup(state);
-            Assert.Equal(2, await sync.GetPendingTransfersCountAsync("ups-test-1"));
+            await sync.QueueMediaUpdate(files.GetAppDirectory(), "photo.jpg", "image/jpeg", new QuavivioSurveyContext { UserPollState = state }, "Q5");
+            Assert.Equal(3, await sync.GetPendingTransfersCountAsync("ups-test-1"));
 
             settings.gRPCEndpoint = DeadEndpoint;
+            settings.ApiEndpoint = DeadEndpoint;
             await sync.TransferAllUnsyncedDataAsync(null);
             Assert.True(await sync.HasPendingTransfersAsync());
             Assert.Equal(new[] { "ups-test-1" }, await sync.GetUnsyncedUserPollStateIdsAsync());
 
             settings.gRPCEndpoint = _server.GrpcUrl;
+            settings.ApiEndpoint = _server.RestUrl;
             var record = (await sync.GetUnfinishedTransferRecords("ups-test-1")).First();
             Assert.True((await sync.TransferDataAsync(record)).IsSuccess());
-            Assert.Equal(1, await sync.GetPendingTransfersCountAsync("ups-test-1"));
+            Assert.Equal(2, await sync.GetPendingTransfersCountAsync("ups-test-1"));
             await sync.TransferAllUnsyncedDataAsync(null);
             Assert.False(await sync.HasPendingTransfersAsync());
         }
