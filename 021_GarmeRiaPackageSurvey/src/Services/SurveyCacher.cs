@@ -130,16 +130,16 @@ namespace GarmeRia.Package.Survey.Services
         }
 
         /// <summary>
-        /// The stored survey context of the poll's version; when it is not on the device and
-        /// download is set, it is downloaded. Null when neither gives one.
+        /// The stored survey context of the poll's version; when it is not on the device it is
+        /// downloaded, unless localOnly. Null when neither gives one.
         /// </summary>
-        public async Task<QuavivioSurveyContext> GetPollContext(long pollId, int pollVersion, bool download)
+        public async Task<QuavivioSurveyContext> GetPollContext(long pollId, int pollVersion, bool localOnly)
         {
             if (IsPollContextDownloaded(pollId, pollVersion))
             {
                 return await LoadPollContextAsync(pollId, pollVersion);
             }
-            return download ? await DownloadAndSaveSurveyContextAsync(pollId, pollVersion) : null;
+            return localOnly ? null : await DownloadAndSaveSurveyContextAsync(pollId, pollVersion);
         }
 
         /// <summary>

@@ -72,10 +72,10 @@ namespace CATI.Tests.Survey
             Assert.Equal(new long[] { 101, 102 }, (await offline.GetAllPolls()).Select(p => p.PollId).OrderBy(id => id));
             Assert.Equal("CAPI", offline.GetPoll(102).TaskType);
             Assert.True(offline.IsPollContextDownloaded(101, 3));
-            Assert.Null(await offline.GetPollContext(102, 1, true));
+            Assert.Null(await offline.GetPollContext(102, 1, false));
 
             // The cached context runs: answering "No" to Q1 follows its skip rule to Q4, in Swahili too.
-            var context = await offline.GetPollContext(101, 3, false);
+            var context = await offline.GetPollContext(101, 3, true);
             var processor = new SurveyProcessor(new QuavivioProcessorActionExecuter(), offline);
             var first = processor.StartSurvey(processor.CreateGenericPollUserPoll(context.Poll, "guid", "sw"), context, "254711000003", null, null);
             Assert.Equal("Q1", first.QuestionName);
