@@ -273,7 +273,11 @@ namespace GarmeRia.Package.Survey.Services
         {
             await _surveyDatabase.Polls.DeleteAllAsync();
             await _surveyDatabase.Progress.DeleteAllAsync();
-            await _fileSystem.DirectoryDeleteAsync(Path.Combine(_fileSystem.GetAppDirectory(), CACHE_DIR));
+            var cacheDir = Path.Combine(_fileSystem.GetAppDirectory(), CACHE_DIR);
+            if (_fileSystem.DirectoryExists(cacheDir))
+            {
+                await _fileSystem.DirectoryDeleteAsync(cacheDir);
+            }
             lock (QuotaResults)
             {
                 QuotaResults.Clear();

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -64,6 +65,13 @@ namespace CATI.Tests.Survey
             Assert.False(cacher.IsPollContextDownloaded(101, 3));
             var downloaded = await cacher.DownloadAndSaveSurveyContextAsync(101, 3);
             Assert.Equal("Household Radio Listening", downloaded.Poll.PublicName);
+
+            // Poll 101's male quota is full, its female one is not.
+            await cacher.LoadQuotaData("101");
+            var quotas = cacher.QuotaResults["101"].Results;
+            Assert.True(cacher.IsQuotaReached(new Dictionary<string, string> { { "gender", "M" }, { "region", "Kisumu" } }, quotas));
+            Assert.False(cacher.IsQuotaReached(new Dictionary<string, string> { { "gender", "F" } }, quotas));
+            Assert.False(cacher.IsQuotaReached(new Dictionary<string, string>(), quotas));
 
             // A new cacher whose server cannot be reached reads everything from the device.
             settings.gRPCEndpoint = DeadEndpoint;
