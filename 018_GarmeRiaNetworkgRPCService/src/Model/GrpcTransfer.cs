@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Google.Protobuf;
 using GarmeRia.FileSystem.Common;
 using GarmeRia.Network.Common.Models;
+using GarmeRia.DataTransfer.Models;
 using GarmeRia.Network.gRPC.Service;
 
 namespace GarmeRia.Network.gRPC.Model
@@ -12,7 +13,7 @@ namespace GarmeRia.Network.gRPC.Model
     /// string, under its grpc:// Path), rebuilds its message from them, and sends the stored
     /// request itself.
     /// </summary>
-    public abstract class GrpcTransfer<TResult> : Request<TResult> where TResult : IResponse, new()
+    public abstract class GrpcTransfer<TResult> : Request<TResult>, IGrpcTransfer where TResult : IResponse, new()
     {
         protected GrpcTransfer(RequestType type, string path, int timeoutMilliseconds = 0)
             : base(type, path, timeoutMilliseconds)

@@ -16,6 +16,8 @@ namespace Android
         {
             /// <summary>Post notifications.</summary>
             public const string PostNotifications = "android.permission.POST_NOTIFICATIONS";
+            /// <summary>Record audio.</summary>
+            public const string RecordAudio = "android.permission.RECORD_AUDIO";
         }
     }
 }
@@ -244,6 +246,9 @@ namespace Android.Provider
         {
             /// <summary>Key of the device's id for this app.</summary>
             public const string AndroidId = "android_id";
+
+            /// <summary>Key of the list of turned-on accessibility services ("package/class" joined by ':').</summary>
+            public const string EnabledAccessibilityServices = "enabled_accessibility_services";
 
             /// <summary>The values by key; the id is 16 random hex digits made at start.</summary>
             public static Dictionary<string, string> Values { get; } = new Dictionary<string, string>

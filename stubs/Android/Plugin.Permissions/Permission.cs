@@ -18,5 +18,7 @@ namespace Plugin.Permissions.Abstractions
         Photos,
         /// <summary>Storage.</summary>
         Storage,
+        /// <summary>Microphone.</summary>
+        Microphone,
     }
 }

@@ -11,7 +11,6 @@ using GarmeRia.DataTransfer.Services;
 using GarmeRia.FileSystem.Common;
 using GarmeRia.FileSystem.NetStandardAndroid;
 using GarmeRia.Package.Survey.Services;
-using GarmeRia.Package.SurveyTemplate;
 using System;
 using System.Threading.Tasks;
 using static Android.Manifest;

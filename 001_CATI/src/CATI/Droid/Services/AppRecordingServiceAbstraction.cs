@@ -28,6 +28,11 @@ namespace CATI.Droid.Services
         }
 
         /// <summary>
+        /// Recording goes through AppAccessibilityService, which the user must turn on.
+        /// </summary>
+        public bool UsesAccessibilityService => true;
+
+        /// <summary>
         /// False while GetInstance() returns null, so a service that has not started reads as not
         /// recording.
         /// </summary>
