@@ -71,6 +71,12 @@ namespace Android.App
             new Handler(Looper.MainLooper).Post(() => OnRequestPermissionsResult(requestCode, permissions, results));
         }
 
+        /// <summary>Called when the user presses back: finishes the activity.</summary>
+        public virtual void OnBackPressed()
+        {
+            IsFinishing = true;
+        }
+
         /// <summary>Finishes this activity and those below it in its task.</summary>
         public void FinishAffinity()
         {

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Platform.Android.FormsAppCompatActivity: holds the Forms application and sends it start, sleep and resume as the activity starts and stops.
+// Stand-in for Xamarin.Forms.Platform.Android.FormsAppCompatActivity: holds the Forms application and sends it start, sleep and resume as the activity starts and stops, and back presses.
 namespace Xamarin.Forms.Platform.Android
 {
     /// <summary>
@@ -42,6 +42,17 @@ namespace Xamarin.Forms.Platform.Android
                 Application.SendStart();
                 _started = true;
             }
+        }
+
+        /// <summary>Gives the back press to the application's page first; the activity finishes when the page does not handle it.</summary>
+        public override void OnBackPressed()
+        {
+            if (Application?.MainPage?.SendBackButtonPressed() == true)
+            {
+                return;
+            }
+
+            base.OnBackPressed();
         }
 
         /// <summary>Sends sleep.</summary>
