@@ -119,7 +119,7 @@ namespace AndroidHost
         /// <summary>
         /// Starts the app as Android's launcher does: reads the launcher activity from the app's
         /// declarations ([Activity(MainLauncher = true)], as the manifest is made), creates it by its
-        /// name, prepares the main looper on a new thread, and there calls OnCreate(null) and OnStart().
+        /// name, prepares the main looper (with its synchronization context) on a new thread, and there calls OnCreate(null) and OnStart().
         /// </summary>
         public void Start(string appAssembly = AppAssembly)
         {
@@ -128,6 +128,7 @@ namespace AndroidHost
             var thread = new Thread(() =>
             {
                 Looper.PrepareMainLooper();
+                SynchronizationContext.SetSynchronizationContext(new MainThreadSynchronizationContext());
                 ready.Set();
                 Looper.Loop();
             }) { Name = "main", IsBackground = true };

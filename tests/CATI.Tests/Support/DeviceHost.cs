@@ -1,0 +1,95 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using AndroidHost;
+
+namespace CATI.Tests.Support
+{
+    /// <summary>
+    /// Starts the app in this process as the device stand-in does (stubs/AndroidHost): its launcher
+    /// activity created by name on a main-looper thread, its settings pointed at a server, online, with
+    /// no location. Gives a test the screen as text and the user's taps, typing and back button.
+    /// One at a time per process: Android's main looper and Xamarin.Forms' current application are
+    /// process-wide, so tests that use it must not run in parallel with each other.
+    /// </summary>
+    public class DeviceHost : IDisposable
+    {
+        private readonly bool _temporary;
+
+        /// <summary>
+        /// Starts the app against the server, with its storage in the data folder (a new temporary
+        /// folder, removed on dispose, when none is given).
+        /// </summary>
+        public DeviceHost(ServerFixture server, string dataFolder = null)
+        {
+            _temporary = dataFolder == null;
+            Device = new AndroidDevice(dataFolder ?? Path.Combine(Path.GetTempPath(), "devicehost-" + Guid.NewGuid().ToString("N")));
+            Device.SetEndpoints(server.RestUrl, server.GrpcUrl);
+            Device.SetOnline(true);
+            Device.SetLocation(null, null);
+            Device.Start();
+        }
+
+        /// <summary>The device: its storage, network, location and main thread.</summary>
+        public AndroidDevice Device { get; }
+
+        /// <summary>The current page as text.</summary>
+        public string Screen()
+        {
+            return Device.ScreenText();
+        }
+
+        /// <summary>Taps what shows the text.</summary>
+        public void Tap(string text)
+        {
+            Device.Run(() => AndroidHost.Screen.Tap(Device.Page, text));
+        }
+
+        /// <summary>Types the text into the field named by its placeholder, x:Name or AutomationId.</summary>
+        public void Type(string field, string text)
+        {
+            Device.Run(() => AndroidHost.Screen.Type(Device.Page, field, text));
+        }
+
+        /// <summary>Presses the back button.</summary>
+        public void Back()
+        {
+            Device.Back();
+        }
+
+        /// <summary>
+        /// Waits until the screen shows the text and returns the screen; throws with the last screen
+        /// when the time runs out.
+        /// </summary>
+        public string WaitFor(string text, TimeSpan timeout)
+        {
+            var watch = Stopwatch.StartNew();
+            while (true)
+            {
+                var screen = Screen();
+                if (screen.Contains(text, StringComparison.OrdinalIgnoreCase))
+                {
+                    return screen;
+                }
+
+                if (watch.Elapsed > timeout)
+                {
+                    throw new TimeoutException($"The screen did not show \"{text}\" within {timeout}. It shows:{System.Environment.NewLine}{screen}");
+                }
+
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>Stops the app and removes a temporary data folder.</summary>
+        public void Dispose()
+        {
+            Device.Stop();
+            if (_temporary)
+            {
+                Directory.Delete(Device.DataFolder, true);
+            }
+        }
+    }
+}
