@@ -194,7 +194,7 @@ namespace AndroidHost
         private static void AddLabel(Label label, string indent, List<Line> lines, Dictionary<Element, Action> itemTaps)
         {
             var spans = label.FormattedText?.Spans;
-            var text = spans != null ? string.Concat(spans.Select(s => s.Text)) : label.Text;
+            var text = spans != null ? string.Concat(spans.Select(s => s.Text)) : label.TextType == TextType.Html ? WebPage.Plain(label.Text ?? "") : label.Text;
             if (string.IsNullOrWhiteSpace(text))
             {
                 return;

@@ -116,7 +116,10 @@ namespace AndroidHost
             return Uri.TryCreate(baseUrl, UriKind.Absolute, out var baseUri) && Uri.TryCreate(baseUri, href, out var uri) ? uri.ToString() : href;
         }
 
-        private static string Plain(string html)
+        /// <summary>
+        /// The text of HTML: tags dropped, entities decoded, white space made single spaces.
+        /// </summary>
+        public static string Plain(string html)
         {
             return Regex.Replace(WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]+>", "")), "\\s+", " ").Trim();
         }
