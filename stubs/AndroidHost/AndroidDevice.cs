@@ -25,6 +25,7 @@ namespace AndroidHost
         public const string DebugSettingsKey = "CatiDebugSettings";
 
         private Xamarin.Forms.Page _shownPage;
+        private Timer _locationTimer;
 
         /// <summary>
         /// A device whose storage is the data folder: app files in files/, settings in shared_prefs/,
@@ -100,6 +101,7 @@ namespace AndroidHost
         {
             var manager = (Android.Locations.LocationManager)Application.Context.GetSystemService(Android.Content.Context.LocationService);
             manager.IsLocationEnabled = latitude.HasValue;
+            _locationTimer?.Dispose();
             if (!latitude.HasValue)
             {
                 Xamarin.Essentials.Geolocation.Position = null;
@@ -107,7 +109,7 @@ namespace AndroidHost
             }
 
             Xamarin.Essentials.Geolocation.Position = new Xamarin.Essentials.Location { Latitude = latitude.Value, Longitude = longitude.Value, Accuracy = 10, Timestamp = DateTimeOffset.UtcNow };
-            new Timer(_ => manager.ReportLocation(new Android.Locations.Location(Android.Locations.LocationManager.GpsProvider)
+            _locationTimer = new Timer(_ => manager.ReportLocation(new Android.Locations.Location(Android.Locations.LocationManager.GpsProvider)
             {
                 Latitude = latitude.Value,
                 Longitude = longitude.Value,
@@ -119,7 +121,8 @@ namespace AndroidHost
         /// <summary>
         /// Starts the app as Android's launcher does: reads the launcher activity from the app's
         /// declarations ([Activity(MainLauncher = true)], as the manifest is made), creates it by its
-        /// name, prepares the main looper (with its synchronization context) on a new thread, and there calls OnCreate(null) and OnStart().
+        /// name, prepares the main looper (with its synchronization context) on a new thread, and there
+        /// calls OnCreate(null) and OnStart().
         /// </summary>
         public void Start(string appAssembly = AppAssembly)
         {
@@ -210,10 +213,11 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// Stops the activity (OnStop) and the main looper.
+        /// Stops the activity (OnStop), the location fixes and the main looper.
         /// </summary>
         public void Stop()
         {
+            _locationTimer?.Dispose();
             if (Activity != null)
             {
                 Run(() => Activity.PerformStop());
