@@ -1,5 +1,6 @@
 using System;
 using GarmeRia.KeyValueStorage.Common;
+using GarmeRia.Network.Common.Models;
 
 namespace GarmeRia.Package.Authentication
 {
@@ -7,7 +8,7 @@ namespace GarmeRia.Package.Authentication
     /// Holds the session token and user id, read lazily from key-value storage and cached in
     /// memory; the setters write storage first and then the cache.
     /// </summary>
-    public class Authentication
+    public class Authentication : IAuthenticationProvider
     {
         private IKeyValueStorage _keyValueStorage;
 
@@ -16,6 +17,7 @@ namespace GarmeRia.Package.Authentication
 
         private static readonly string TOKEN_KEY = "token";
         private static readonly string USERID_KEY = "userId";
+        private static readonly string SIDE_DOOR_USER_KEY = "sideDoorUser";
 
         public bool IsLoggedIn
         {
@@ -29,6 +31,14 @@ namespace GarmeRia.Package.Authentication
         public bool IsTempToken
         {
             get { return !string.IsNullOrWhiteSpace(Token) && string.IsNullOrWhiteSpace(UserId); }
+        }
+
+        /// <summary>
+        /// True when support staff logged in on behalf of the user (see <see cref="SetSideDoorUser"/>).
+        /// </summary>
+        public bool IsSideDoorUser
+        {
+            get { return !string.IsNullOrWhiteSpace(_keyValueStorage.GetString(SIDE_DOOR_USER_KEY)); }
         }
 
         public string Token
@@ -88,6 +98,24 @@ namespace GarmeRia.Package.Authentication
         {
             _keyValueStorage.PutString(USERID_KEY, userId);
             _userId = userId;
+        }
+
+        /// <summary>
+        /// Marks the session as a side-door login by the staff member with this e-mail.
+        /// </summary>
+        public void SetSideDoorUser(string email)
+        {
+            _keyValueStorage.PutString(SIDE_DOOR_USER_KEY, email);
+        }
+
+        /// <summary>
+        /// Clears everything stored for the user: token, user id and the side-door mark.
+        /// </summary>
+        public void ClearAllData()
+        {
+            ClearToken();
+            ClearUserId();
+            _keyValueStorage.ClearKey(SIDE_DOOR_USER_KEY);
         }
     }
 }

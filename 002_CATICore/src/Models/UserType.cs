@@ -11,6 +11,12 @@ namespace CATI.Core.Models
         /// </summary>
         VendorAssigned,
         Volunteer,
-        Unknown
+        Unknown,
+        /// <summary>
+        /// The names the set-password view uses: a new (self-registered) user is a volunteer, an
+        /// enumerator is vendor-assigned.
+        /// </summary>
+        NewUser = Volunteer,
+        Enumerator = VendorAssigned
     }
 }
