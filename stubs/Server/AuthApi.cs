@@ -89,7 +89,7 @@ namespace CATI.Server
                     if (!string.IsNullOrEmpty(backdoor))
                     {
                         var target = store.UserByEmail(backdoor);
-                        if (!user.Roles.Contains("Supervisor") || target == null)
+                        if (!user.Roles.Contains("Interview Supervisor") || target == null)
                         {
                             return Results.Json(new { message = "Side door not allowed" }, statusCode: 403);
                         }
@@ -123,7 +123,9 @@ namespace CATI.Server
                 lock (store)
                 {
                     var user = Program.Me(c);
-                    foreach (var key in new[] { "email", "userId", "id", "roles", "needPWReset", "needGatherInfo", "needsNda", "canSeeBilling", "sessionToken" })
+                    // The app sends its EnumeratorInfo with PascalCase names; the server's own fields are dropped whatever their case.
+                    var own = new[] { "email", "userId", "id", "roles", "needPWReset", "needGatherInfo", "needsNda", "canSeeBilling", "sessionToken", "isActive", "isBlacklisted" };
+                    foreach (var key in body.Select(p => p.Key).Where(k => own.Contains(k, StringComparer.OrdinalIgnoreCase)).ToList())
                     {
                         body.Remove(key);
                     }

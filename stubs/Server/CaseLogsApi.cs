@@ -27,7 +27,7 @@ namespace CATI.Server
                 }
                 var notes = Store.Str(log, "notes");
                 log["notes"] = string.IsNullOrEmpty(notes) ? comment : notes + "\n" + comment;
-                var to = store.Users.Where(u => u.Roles.Contains("Supervisor")).Select(u => u.Email).ToArray();
+                var to = store.Users.Where(u => u.Roles.Contains("Interview Supervisor")).Select(u => u.Email).ToArray();
                 return Results.Ok(new { success = true, receipients = to });
             }));
         }

@@ -126,7 +126,7 @@ namespace CATI.Server
             public string Password { get; set; }
             /// <summary>Active, Invited, NotInvited, NoAccess, Inactive or Blocked.</summary>
             public string State { get; set; }
-            /// <summary>Roles, e.g. Interviewer, Supervisor.</summary>
+            /// <summary>Roles, e.g. Interviewer, Interview Supervisor.</summary>
             public List<string> Roles { get; set; } = new();
             /// <summary>The user must set a new password.</summary>
             public bool NeedPWReset { get; set; }

@@ -8,7 +8,6 @@ using GarmeRia.UI.Common.ExtensionsXaml;
 using GarmeRia.Package.Translator;
 using CATI.Core.Resources.Fonts;
 using GarmeRia.Core;
-using GarmeRia.Package.Authentication.Services;
 using CATI.Core.UI.Components;
 
 namespace CATI.Core.UI.Pages.CallBack

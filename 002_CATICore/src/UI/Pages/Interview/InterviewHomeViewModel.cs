@@ -19,7 +19,6 @@ using GarmeRia.Messaging.Common.Model;
 using GarmeRia.Messaging.Common.Services;
 using GarmeRia.NewtonSoft;
 using GarmeRia.Network.Common.Models;
-using GarmeRia.Package.Authentication.Services;
 using GarmeRia.Package.Survey.Extensions;
 using GarmeRia.Package.Survey.Models;
 using GarmeRia.Package.Survey.Network;
