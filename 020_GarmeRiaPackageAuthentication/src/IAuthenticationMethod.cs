@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using GarmeRia.Core;
 using GarmeRia.Package.Authentication.Network;
@@ -11,7 +12,7 @@ namespace GarmeRia.Package.Authentication
     /// </summary>
     public interface IAuthenticationMethod
     {
-        Task<AuthenticationResponse> Authenticate(Dictionary<string, string> keys);
+        Task<AuthenticationResponse> Authenticate(Dictionary<string, string> keys, CancellationToken? cancelToken = null);
         Task<RegisteredResponse> IsRegistered(Dictionary<string, string> keys);
         IEnumerable<string> GetAllKeys();
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using GarmeRia.Network.Common.Models;
 using GarmeRia.Network.Common.Services;
@@ -40,14 +41,14 @@ namespace GarmeRia.Package.AuthenticationEmail
         /// <summary>
         /// Needs <see cref="EmailKey"/> and <see cref="PasswordKey"/>; a missing key gives MalFormed.
         /// </summary>
-        public virtual Task<AuthenticationResponse> Authenticate(Dictionary<string, string> keys)
+        public virtual Task<AuthenticationResponse> Authenticate(Dictionary<string, string> keys, CancellationToken? cancelToken = null)
         {
             if (!this.CheckForKey(keys, EmailKey) || !this.CheckForKey(keys, PasswordKey))
             {
                 return Task.FromResult(new AuthenticationResponse { ResponseCode = AuthenticationResponseCode.MalFormed });
             }
 
-            return LoginAsync(new RequestLogin.RequestData { Email = keys[EmailKey], Password = keys[PasswordKey] });
+            return LoginAsync(new RequestLogin.RequestData { Email = keys[EmailKey], Password = keys[PasswordKey] }, cancelToken);
         }
 
         /// <summary>
@@ -84,10 +85,10 @@ namespace GarmeRia.Package.AuthenticationEmail
         /// Sends the login and turns the answer into a response code: 401 and 403 are AuthFailure,
         /// no answer is a network code, any other failure Unknown.
         /// </summary>
-        protected async Task<AuthenticationResponse> LoginAsync(RequestLogin.RequestData data)
+        protected async Task<AuthenticationResponse> LoginAsync(RequestLogin.RequestData data, CancellationToken? cancelToken)
         {
             var response = await new RequestLogin().DoRequestAsync(data, _restService, _networkSettings.ApiEndpoint,
-                _networkSettings.AuthProvider, hideData: true);
+                _networkSettings.AuthProvider, cancelToken: cancelToken, hideData: true);
             var result = new AuthenticationResponse { HttpCode = response.HttpCode, NetworkEx = response.NetworkEx };
             if (response.IsSuccess())
             {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using GarmeRia.Network.Common.Models;
 using GarmeRia.Network.Common.Services;
@@ -25,7 +26,7 @@ namespace GarmeRia.Package.AuthenticationEmail
         /// Needs <see cref="AuthenticationMethodEmail.EmailKey"/>, <see cref="AuthenticationMethodEmail.PasswordKey"/>
         /// and <see cref="BackdoorEmail"/>; a missing key gives MalFormed.
         /// </summary>
-        public override Task<AuthenticationResponse> Authenticate(Dictionary<string, string> keys)
+        public override Task<AuthenticationResponse> Authenticate(Dictionary<string, string> keys, CancellationToken? cancelToken = null)
         {
             if (!this.CheckForKey(keys, EmailKey) || !this.CheckForKey(keys, PasswordKey) || !this.CheckForKey(keys, BackdoorEmail))
             {
@@ -37,7 +38,7 @@ namespace GarmeRia.Package.AuthenticationEmail
                 Email = keys[EmailKey],
                 Password = keys[PasswordKey],
                 BackdoorEmail = keys[BackdoorEmail]
-            });
+            }, cancelToken);
         }
 
         public override IEnumerable<string> GetAllKeys()

@@ -62,10 +62,11 @@ namespace CATI.Server
         /// <summary>Reads the seed file.</summary>
         public static Store Load(string path) => JsonSerializer.Deserialize<Store>(File.ReadAllText(path), Json);
 
-        /// <summary>Issues a new session token for a user.</summary>
+        /// <summary>Issues the session token of a user, the one it already has if any.</summary>
         public string IssueToken(User user)
         {
-            var token = Guid.NewGuid().ToString("N");
+            // One session token per user: logging in again (e.g. the password re-check before a cash-out) gives the same token.
+            var token = Tokens.FirstOrDefault(t => t.Value == user.UserId).Key ?? Guid.NewGuid().ToString("N");
             Tokens[token] = user.UserId;
             return token;
         }

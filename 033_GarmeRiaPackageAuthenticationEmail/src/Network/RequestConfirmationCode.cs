@@ -1,4 +1,6 @@
+using System.Threading.Tasks;
 using GarmeRia.Network.Common.Models;
+using GarmeRia.Network.Common.Services;
 
 namespace GarmeRia.Package.AuthenticationEmail.Network
 {
@@ -13,6 +15,15 @@ namespace GarmeRia.Package.AuthenticationEmail.Network
 
         public RequestConfirmationCode() : base(TYPE, PATH)
         {
+        }
+
+        /// <summary>
+        /// Sends the request; with <paramref name="isAuth"/> false it goes without the session token.
+        /// </summary>
+        public Task<ResponseGeneric> DoRequestAsync(RequestData data, IRestService restService, string endpoint,
+            IAuthenticationProvider authProvider, bool isAuth = true)
+        {
+            return RequestExtensions.DoRequestAsync<RequestData, ResponseGeneric>(this, data, restService, endpoint, isAuth ? authProvider : null);
         }
 
         /// <summary>

@@ -84,6 +84,10 @@ namespace CATI.Tests.Auth
             Assert.Equal("Advanced", info.AppLanguages.First(l => l.LangCode == "en").LanguageSkills["Speak"]);
             Assert.Equal(2, info.DisplayPrecisionPoints["KES"]);
 
+            // The password re-check before a cash-out compares a new login's token with the stored one.
+            var again = await method.Authenticate(Keys("amina@example.org", "amina-pass-1"));
+            Assert.Equal(stored.Token, again.Token);
+
             stored.ClearAllData();
             Assert.False(new Authentication(Storage()).IsLoggedIn);
             Assert.Null(new Authentication(Storage()).UserId);
