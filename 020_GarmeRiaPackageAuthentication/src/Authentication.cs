@@ -80,6 +80,8 @@ namespace GarmeRia.Package.Authentication
             // token.
             _token = null;
             _keyValueStorage.ClearKey(TOKEN_KEY);
+            // The side-door mark belongs to the session, so it goes with the token.
+            _keyValueStorage.ClearKey(SIDE_DOOR_USER_KEY);
         }
 
         public void SetToken(string token)
@@ -115,7 +117,6 @@ namespace GarmeRia.Package.Authentication
         {
             ClearToken();
             ClearUserId();
-            _keyValueStorage.ClearKey(SIDE_DOOR_USER_KEY);
         }
     }
 }

@@ -111,9 +111,11 @@ namespace CATI.Tests.Auth
             Assert.Equal(AuthenticationResponseCode.Success, allowed.ResponseCode);
             Assert.Equal("U1001", allowed.UserId);
 
+            // The mark (which skips the password re-check before a cash-out) ends with the session's token.
+            _auth.SetToken(allowed.Token);
             _auth.SetSideDoorUser("brian@example.org");
             Assert.True(new Authentication(Storage()).IsSideDoorUser);
-            _auth.ClearAllData();
+            _auth.ClearToken();
             Assert.False(new Authentication(Storage()).IsSideDoorUser);
         }
 
