@@ -17,6 +17,10 @@ namespace CATI.Core.Models
         /// enumerator is vendor-assigned.
         /// </summary>
         NewUser = Volunteer,
-        Enumerator = VendorAssigned
+        Enumerator = VendorAssigned,
+        /// <summary>
+        /// Staff; the profile history view lets it back to the languages step like an enumerator.
+        /// </summary>
+        Admin = 3
     }
 }
