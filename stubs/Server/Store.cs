@@ -62,10 +62,11 @@ namespace CATI.Server
         /// <summary>Reads the seed file.</summary>
         public static Store Load(string path) => JsonSerializer.Deserialize<Store>(File.ReadAllText(path), Json);
 
-        /// <summary>Issues a new session token for a user.</summary>
+        /// <summary>Issues the session token of a user, the one it already has if any.</summary>
         public string IssueToken(User user)
         {
-            var token = Guid.NewGuid().ToString("N");
+            // One session token per user: logging in again (e.g. the password re-check before a cash-out) gives the same token.
+            var token = Tokens.FirstOrDefault(t => t.Value == user.UserId).Key ?? Guid.NewGuid().ToString("N");
             Tokens[token] = user.UserId;
             return token;
         }
@@ -126,7 +127,7 @@ namespace CATI.Server
             public string Password { get; set; }
             /// <summary>Active, Invited, NotInvited, NoAccess, Inactive or Blocked.</summary>
             public string State { get; set; }
-            /// <summary>Roles, e.g. Interviewer, Supervisor.</summary>
+            /// <summary>Roles, e.g. Interviewer, Interview Supervisor.</summary>
             public List<string> Roles { get; set; } = new();
             /// <summary>The user must set a new password.</summary>
             public bool NeedPWReset { get; set; }
