@@ -119,7 +119,7 @@ namespace CATI.Core
         }
         #endregion LoadPage
 
-        public override void LoadLoginPage(LoginPageController controller)
+        public void LoadLoginPage(LoginPageController controller)
         {
             ThreadHelper.RunOnUiThread(() =>
             {

@@ -40,7 +40,6 @@ using GarmeRia.Quavivio.GpProcessor.Common.Client;
 
 namespace CATI.Core
 {
-  [XamlFilePath("App.xaml")]
   public partial class CatiApp : ApplicationPaged
 	{
 		public LogData LogData { get; private set; }
@@ -66,7 +65,6 @@ namespace CATI.Core
       LogData = new LogDataCati();
       // Tags every log entry with app identity so reports can be told apart by build and store.
       LogData.AddExtraData("App", new AppInfo { App = "GpCati", Debug = false, Store = StoreEnum.Weblink.ToString(), Version = "641" });
-			InitializeComponent();
       InitializeApplication(loadItems);
     }
 

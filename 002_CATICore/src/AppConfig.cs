@@ -15,6 +15,16 @@ namespace CATI.Core
     {
         public string CustomEndpoint { get; set; }
 
+        /// <summary>
+        /// Replaces the gRPC endpoint, as CustomEndpoint replaces the REST one.
+        /// </summary>
+        public string CustomGrpcEndpoint { get; set; }
+
+        /// <summary>
+        /// Replaces the external IP lookup address.
+        /// </summary>
+        public string CustomIpDataEndpoint { get; set; }
+
         public AppUpdateType UpateType { get; set; }
 
         public string AppPackageName = AppConsts.APP_PACKAGE_NAME;
@@ -103,7 +113,8 @@ namespace CATI.Core
                 return true;
             }
 
-            if (!string.IsNullOrEmpty(CustomEndpoint))
+            if (!string.IsNullOrEmpty(CustomEndpoint) || !string.IsNullOrEmpty(CustomGrpcEndpoint)
+                || !string.IsNullOrEmpty(CustomIpDataEndpoint))
             {
                 return true;
             }
@@ -194,6 +205,16 @@ namespace CATI.Core
                 builder.AppendLine($"CustomEndpoint: {CustomEndpoint}");
             }
 
+            if (!string.IsNullOrEmpty(CustomGrpcEndpoint))
+            {
+                builder.AppendLine($"CustomGrpcEndpoint: {CustomGrpcEndpoint}");
+            }
+
+            if (!string.IsNullOrEmpty(CustomIpDataEndpoint))
+            {
+                builder.AppendLine($"CustomIpDataEndpoint: {CustomIpDataEndpoint}");
+            }
+
             return builder.ToString();
         }
 
@@ -239,6 +260,8 @@ namespace CATI.Core
             TranslatorFlag = new TranslateDebugFlag[1];
             ExtraPollIds = null;
             CustomEndpoint = null;
+            CustomGrpcEndpoint = null;
+            CustomIpDataEndpoint = null;
         }
     }
 }

@@ -85,7 +85,7 @@ namespace CATI.Core
             // IAppUserData is backed by EnumeratorService, so code asking for user data gets the
             // type that LoadComplete reads the active and blocked flags from.
             ioc.RegisterInterface<IAppUserData, Services.EnumeratorService>();
-            ioc.RegisterType<Services.Info>();
+            ioc.RegisterType<Info>();
 
             // Interviewer Profile Config Service i.e. Caller ID permissions
             ioc.RegisterType<Services.EnumeratorProfileConfigService>();

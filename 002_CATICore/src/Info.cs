@@ -1,5 +1,6 @@
 using GarmeRia.Device.Services;
 using GarmeRia.Network.Common.Models;
+using GarmeRia.Network.Common.Services;
 using System;
 using System.Text;
 using CATI.Core.Storage;

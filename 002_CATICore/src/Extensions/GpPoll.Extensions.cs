@@ -1,6 +1,7 @@
 using GarmeRia.Quavivio.GpProcessor.Common.Models;
 using GarmeRia.Package.Survey.Models;
 using System;
+using Poll = GarmeRia.Quavivio.GpProcessor.Common.Models.Poll;
 
 namespace CATI.Core.Extensions
 {

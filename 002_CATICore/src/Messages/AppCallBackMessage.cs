@@ -8,9 +8,9 @@ namespace CATI.Core.Messages
     /// </summary>
     public class AppCallBackMessage : MessageBase
     {
-        public CallBackMessageType Type { get; }
+        public AppCallBackMessageType Type { get; }
 
-        public AppCallBackMessage(CallBackMessageType type)
+        public AppCallBackMessage(AppCallBackMessageType type)
         {
             Type = type;
         }

@@ -19,9 +19,9 @@ namespace CATI.Core.Messages
         }
     }
 
-    public enum AppAction { Enter, UpdateInfoFlow, UpdateCallbackCount, BackButton, LogOut, Refresh, SyncEntries }
+    public enum AppAction { Enter, UpdateInfoFlow, UpdateCallbackCount, BackButton, LogOut, Refresh, SyncEntries, NotificationReceived }
 
-    public enum CallBackMessageType { UpdatedAvailableCallBacks }
+    public enum AppCallBackMessageType { NotifyAs }
 
     public enum LoadingProgressState { InProgress, Finished, Failed }
 
@@ -29,5 +29,5 @@ namespace CATI.Core.Messages
 
     public enum CatiSurveyAction { LoadSurvey, StartSurvey, LoadQuestion }
 
-    public enum CatiPollMessageType { LIST_UPDATED, POLL_UPDATED }
+    public enum CatiPollMessageType { UpdateDashboard, POLL_UPDATED }
 }

@@ -1,4 +1,3 @@
-using GarmeRia.Package.Authentication.Models;
 using GarmeRia.Package.Authentication.Network;
 using GarmeRia.Package.AuthenticationEmail.Models;
 using GarmeRia.Package.AuthenticationEmail.Network;

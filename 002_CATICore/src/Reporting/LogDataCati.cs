@@ -2,7 +2,6 @@ using GarmeRia.Core;
 using GarmeRia.Core.Reporting;
 using GarmeRia.Core.Services;
 using GarmeRia.Quavivio.GpProcessor.Common.Models;
-using GarmeRia.Package.Authentication.Models;
 using GarmeRia.Package.Survey;
 using NLog;
 using System.Collections.Generic;

@@ -34,8 +34,8 @@ namespace CATI.Core.Reporting
         public void Initialize(string configResPath)
         {
             // The configuration is read from an embedded resource, and configResPath must name a
-            // manifest resource, otherwise the stream is null and XmlReader.Create throws.
-            LogManager.Configuration = new NLog.Config.XmlLoggingConfiguration(XmlReader.Create(AssemblyHelpers.GetAssemblyForResource(configResPath).GetManifestResourceStream(configResPath)), null);
+            // manifest resource, otherwise the stream is null and the StreamReader throws.
+            LogManager.Configuration = new NLog.Config.XmlLoggingConfiguration(new System.IO.StreamReader(AssemblyHelpers.GetAssemblyForResource(configResPath).GetManifestResourceStream(configResPath)), null);
             _nLogger = LogManager.GetCurrentClassLogger();
         }
 

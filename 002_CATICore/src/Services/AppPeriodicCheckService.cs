@@ -4,6 +4,7 @@ using GarmeRia.Device.Extensions;
 using GarmeRia.KeyValueStorage.Common;
 using GarmeRia.Messaging.Common.Services;
 using CATI.Core.Messages;
+using CATI.Core.Models;
 
 namespace CATI.Core.Services
 {
@@ -93,7 +94,7 @@ namespace CATI.Core.Services
         /// None means the upgrade is silent, which changes how an expired reminder is handled
         /// below.
         /// </summary>
-        public bool IsUpgradeNotificationAvailable => CatiApp.Config.UpateType != UpdateType.None;
+        public bool IsUpgradeNotificationAvailable => CatiApp.Config.UpateType != AppUpdateType.None;
 
         public bool HasUpgradeTimerExpired()
         {

@@ -195,7 +195,7 @@ namespace CATI.Core.Services
                                                 _restService,
                                                 _networkSettings.ApiEndpoint,
                                                 _networkSettings.AuthProvider,
-                                                progressUpdate: progressUpdate);
+                                                progressChanged: progressUpdate);
         }
 
         public async Task<IDictionary<GarmeRia.Device.Models.FileInfo, string>> SendAttachmentsAsync(IList<GarmeRia.Device.Models.FileInfo> attachments, IProgressUpdate progressUpdate = null, CancellationToken? cancellationToken = null, bool readFirst = false)
@@ -237,7 +237,7 @@ namespace CATI.Core.Services
                     { "imgfilename", attachment.Name },
                     { "UserId", _enumeratorService.EnumeratorInfo?.Id.ToString() ?? "" },
                 };
-            ResponseSendMedia uploadResponse = await uploadRequest.DoRequestAsync(headers, _restService, _networkSettings.ApiEndpoint, _networkSettings.AuthProvider, progressUpdate: progressUpdate, cancellationToken: cancellationToken);
+            ResponseSendMedia uploadResponse = await uploadRequest.DoRequestAsync(headers, _restService, _networkSettings.ApiEndpoint, _networkSettings.AuthProvider, progressChanged: progressUpdate, cancellationToken: cancellationToken);
             if (!uploadResponse.IsSuccess())
             {
                 Log.Warning($"Unable to upload file {attachment.Path}");

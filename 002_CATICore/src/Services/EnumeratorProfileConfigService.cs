@@ -13,7 +13,6 @@ using GarmeRia.Network.Common;
 using GarmeRia.Network.Common.Models;
 using GarmeRia.Network.Common.Services;
 using GarmeRia.Package.Authentication;
-using GarmeRia.Package.Authentication.Models;
 using GarmeRia.Package.AuthenticationEmail.Models;
 using GarmeRia.Package.AuthenticationEmail.Network;
 using GarmeRia.UI.PagesWithSubviews.Services;

@@ -183,7 +183,8 @@ namespace CATI.Core.Services
         /// <returns></returns>
         public async Task<bool> UpdateIpDataAsync()
         {
-            ResponseIpData ipData = await new RequestIpData(_networkSettings.AuthProvider).DoRequestAsync(_restService);
+            ResponseIpData ipData = await new RequestIpData(_networkSettings.AuthProvider).DoRequestAsync(_restService,
+                CatiApp.Config.CustomIpDataEndpoint ?? RequestIpData.IP_LOOKUP_ENDPOINT);
             ResponseIpData response = ipData;
 
             if (response.IsSuccess())

@@ -22,7 +22,6 @@ using GarmeRia.Messaging.Common.Model;
 using GarmeRia.Messaging.Common.Services;
 using GarmeRia.Network.Common.Models;
 using GarmeRia.Network.Common.Services;
-using GarmeRia.Network.gRPC.Models.Request;
 using GarmeRia.Package.Survey.Extensions;
 using GarmeRia.Package.Survey.Models;
 using GarmeRia.Package.Survey.Network;
@@ -37,8 +36,6 @@ using Xamarin.Forms;
 using CATI.Core.UI.Pages.Shared;
 using System.Linq;
 using static Xamarin.CommunityToolkit.Markup.GridRowsColumns;
-using GarmeRia.Package.Authentication.Services;
-using GarmeRia.Device.Enums;
 using Poll = GarmeRia.Package.Survey.Models.Poll;
 using GpPoll = GarmeRia.Quavivio.GpProcessor.Common.Models.Poll;
 

@@ -114,7 +114,7 @@ namespace CATI.Core.Services
 
 				if (hasChanges)
 				{
-					_messagingService.Send(new AppCallBackMessage(CallBackMessageType.UpdatedAvailableCallBacks));
+					_messagingService.Send(new AppCallBackMessage(AppCallBackMessageType.NotifyAs));
 				}
 			}
 			catch (Exception ex)

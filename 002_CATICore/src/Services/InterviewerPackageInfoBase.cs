@@ -16,7 +16,7 @@ namespace CATI.Core.Services
 		/// <summary>
 		/// The store is always reported as a web link.
 		/// </summary>
-		public override string Store => StoreEnum.Weblink.ToString();
+		public string Store => StoreEnum.Weblink.ToString();
 
 		public InterviewerPackageInfoBase(IKeyValueStorage keyValueStorage)
 		{

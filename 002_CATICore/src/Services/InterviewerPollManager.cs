@@ -7,7 +7,6 @@ using CATI.Core.Messages;
 using CATI.Core.Network;
 using CATI.Core.Storage;
 using CATI.Core.UI.Components;
-using CATI.Core.ViewModels;
 using GarmeRia.Core;
 using GarmeRia.Core.Extensions;
 using GarmeRia.Device.Extensions;
@@ -25,7 +24,6 @@ using GarmeRia.Package.Survey.Models;
 using GarmeRia.Package.Survey.Services;
 using GarmeRia.Package.Translator;
 using GarmeRia.UI.Common.Components;
-using GarmeRia.UI.Common.InversionOfControl;
 using Xamarin.Forms;
 
 namespace CATI.Core.Services
@@ -454,7 +452,7 @@ namespace CATI.Core.Services
                             PollDisplayList.RemoveAt(i);
                     }
 
-                    _messagingService.Send<CatiPollMessage>(new CatiPollMessage(CatiPollMessageType.LIST_UPDATED, null), GarmeRia.Messaging.Common.Model.MessagingThread.MainThread);
+                    _messagingService.Send<CatiPollMessage>(new CatiPollMessage(CatiPollMessageType.UpdateDashboard, null), GarmeRia.Messaging.Common.Model.MessagingThread.MainThread);
                 });
             }
             finally

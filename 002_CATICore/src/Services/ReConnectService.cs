@@ -15,6 +15,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using GarmeRia.Core;
+using LogSeverity = GarmeRia.Core.Services.LogSeverity;
 
 namespace CATI.Core.Services
 {

@@ -51,7 +51,7 @@ namespace CATI.Core.Services
         /// <summary>
         /// Returns null on any unsuccessful response; callers treat null as "nothing new to store".
         /// </summary>
-        private async Task<CATI.Core.Models.GeoPollSample?> GetGeoPollSampleAsync(long pollId)
+        private async Task<CATI.Core.Models.QuaviVioSample?> GetGeoPollSampleAsync(long pollId)
         {
             GarmeRia.Core.Log.Developer($"Entering {nameof(GetGeoPollSampleAsync)}, PollId: {pollId}");
 
@@ -61,7 +61,7 @@ namespace CATI.Core.Services
 
             if (response.IsSuccess())
             {
-                return response.CreateGeoPollSample(pollId);
+                return response.CreateQuaviVioSample(pollId);
             }
             this.LastNetworkEx = response.NetworkEx;
             if (response.NetworkEx != null)
@@ -71,11 +71,11 @@ namespace CATI.Core.Services
             return null;
         }
 
-        private List<CATI.Core.Models.GeoPollSample> LoadSavedGeoPollSamples(long pollId)
+        private List<CATI.Core.Models.QuaviVioSample> LoadSavedGeoPollSamples(long pollId)
         {
             // Drops expired samples and samples with no items on every load, so they disappear
             // from storage at the next save.
-            return this._keyValueStorage.GetObject<List<CATI.Core.Models.GeoPollSample>>(SampleService.KEY_GEOPOLL_SAMPLE + pollId.ToString(), new List<Models.GeoPollSample>()).Where(s => s?.SampleData?.Any() == true && s?.IsExpired == false)?.ToList();
+            return this._keyValueStorage.GetObject<List<CATI.Core.Models.QuaviVioSample>>(SampleService.KEY_GEOPOLL_SAMPLE + pollId.ToString(), new List<Models.QuaviVioSample>()).Where(s => s?.SampleData?.Any() == true && s?.IsExpired == false)?.ToList();
         }
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace CATI.Core.Services
         /// savedSamples writes back the caller's list, so changes made to items in that list are
         /// kept.
         /// </summary>
-        private void SaveGeoPollSample(CATI.Core.Models.GeoPollSample sample, List<CATI.Core.Models.GeoPollSample>? savedSamples = null)
+        private void SaveGeoPollSample(CATI.Core.Models.QuaviVioSample sample, List<CATI.Core.Models.QuaviVioSample>? savedSamples = null)
         {
             var pollId = sample.PollId;
             // Throws for zero or negative ids, since they cannot form a valid storage key.
@@ -131,7 +131,7 @@ namespace CATI.Core.Services
         /// </summary>
         public async Task<GarmeRia.Package.Survey.Network.QuaviVioSampleItem?> UpdateSampleStateAsync(long pollId, string mobileNumber, GarmeRia.Package.Survey.Network.SampleStatus sampleStatus)
         {
-            var samples = this.LoadSavedGeoPollSamples(pollId) ?? new List<Models.GeoPollSample>();
+            var samples = this.LoadSavedGeoPollSamples(pollId) ?? new List<Models.QuaviVioSample>();
             // Spaces and leading or trailing '+' are stripped from both sides, so "+254 700"
             // matches "254700".
             mobileNumber = mobileNumber?.Replace(" ", "").Trim(new char[]{ '+', ' '});
@@ -189,7 +189,7 @@ namespace CATI.Core.Services
         {
             GarmeRia.Core.Log.Developer($"Entering {nameof(GeoPollSampleAsync)}...");
 
-            var samples = this.LoadSavedGeoPollSamples(pollId) ?? new List<Models.GeoPollSample>();
+            var samples = this.LoadSavedGeoPollSamples(pollId) ?? new List<Models.QuaviVioSample>();
             // An item counts as eligible only while it is pending and its demographics do not hit
             // a full quota.
             var sample = samples.FirstOrDefault(s => s.SampleData.Any(i => this.IsSampleEligebleForInterview(i, pollId)));

@@ -13,6 +13,31 @@ namespace CATI.Core.Storage
     /// </summary>
     public class ReConnectTable
     {
+        /// <summary>
+        /// The table's name.
+        /// </summary>
+        public const string TABLE_NAME = ReConnectConsts.TABLE_NAME;
+
+        /// <summary>
+        /// The record id column.
+        /// </summary>
+        public const string COL_ID = ReConnectConsts.COLUMN_ID;
+
+        /// <summary>
+        /// The poll id column.
+        /// </summary>
+        public const string COL_POLL_ID = ReConnectConsts.COLUMN_POLL_ID;
+
+        /// <summary>
+        /// The column holding when the respondent is to be contacted again.
+        /// </summary>
+        public const string COL_RETRY_DATE_TIME_UTC = ReConnectConsts.COLUMN_RETURN_DATETIME_UTC;
+
+        /// <summary>
+        /// The column holding the kind of recontact (callback, appointment, revisit).
+        /// </summary>
+        public const string COL_RE_CONTACT_TYPE = ReConnectConsts.COLUMN_RECONTACT_TYPE;
+
         private readonly IRelationalDatabaseTable<ReConnectRecord> _table;
 
         public ReConnectTable(IRelationalDatabaseTable<ReConnectRecord> table)

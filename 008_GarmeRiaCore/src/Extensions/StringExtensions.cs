@@ -204,5 +204,15 @@ namespace GarmeRia.Core.Extensions
             + @"@[a-z0-9][\w\.-]*[a-z0-9]\.[a-z][a-z\.]*[a-z]$";
             return new Regex(validEmailPattern, RegexOptions.IgnoreCase);
         }
+
+        /// <summary>
+        /// Replaces every character but the last <paramref name="visible"/> ones with
+        /// <paramref name="mask"/>, e.g. "12345678" with 3 and 'x' gives "xxxxx678".
+        /// </summary>
+        public static string HideAllButLast(this string text, int visible, char mask)
+        {
+            var hidden = Math.Max(0, text.Length - visible);
+            return new string(mask, hidden) + text.Substring(hidden);
+        }
     }
 }

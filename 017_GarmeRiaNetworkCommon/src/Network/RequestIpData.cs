@@ -7,20 +7,23 @@ using System.Threading.Tasks;
 namespace GarmeRia.Network.Common.Network
 {
     /// <summary>
-    /// Looks up the caller's IP address, country and ISP from a fixed external endpoint, ignoring
-    /// any configured endpoint.
+    /// Looks up the caller's IP address, country and ISP from the external lookup endpoint, or from
+    /// the endpoint the caller passes in its place.
     /// </summary>
     public class RequestIpData
     {
+        /// <summary>
+        /// The external IP lookup service used when no other endpoint is set.
+        /// </summary>
+        public const string IP_LOOKUP_ENDPOINT = "https://ip.lookup.example";
 
         private readonly IAuthenticationProvider _authProvider;
         public RequestIpData(IAuthenticationProvider authProvider)
         {
             _authProvider = authProvider ?? throw new ArgumentNullException(nameof(authProvider));
         }
-        public async Task<ResponseIpData> DoRequestAsync(IRestService restService)
+        public async Task<ResponseIpData> DoRequestAsync(IRestService restService, string endPoint = IP_LOOKUP_ENDPOINT)
         {
-            string endPoint = "https://ip.lookup.example";
             var result = await restService.GetWithStringResponseAsync(endPoint, _authProvider);
             ResponseIpData response;
             if (result.IsSuccess())

@@ -11,6 +11,7 @@ using GarmeRia.Network.Common.Services;
 using GarmeRia.NewtonSoft;
 using GarmeRia.Package.Authentication;
 using GarmeRia.Package.Translator;
+using CATI.Core.Models;
 using CATI.Core.Services;
 using CATI.Core.UI.Components;
 
@@ -92,7 +93,7 @@ namespace CATI.Core.Services.LoadSteps
                         Log.Info($"Version Update {response.UpdateType}");
                         // Only a successful response overwrites the update type; a failed request
                         // leaves the earlier value in place.
-                        CatiApp.Config.UpateType = response.UpdateType;
+                        CatiApp.Config.UpateType = (AppUpdateType)response.UpdateType;
                     }
                     else
                     {

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using CATI.Core.Models;
 using GarmeRia.Core;
-using GarmeRia.Core.Storage;
 using GarmeRia.Device.Services;
 using GarmeRia.InversionOfControl.Common;
 using GarmeRia.Network.Common;

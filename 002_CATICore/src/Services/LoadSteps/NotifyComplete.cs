@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using GarmeRia.Core;
-using GarmeRia.Core.Storage;
 using GarmeRia.InversionOfControl.Common;
 using CATI.Core.UI.Components;
 

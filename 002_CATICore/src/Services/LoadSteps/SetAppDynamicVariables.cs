@@ -11,8 +11,8 @@ using CATI.Core.UI.Components;
 namespace CATI.Core.Services.LoadSteps
 {
     /// <summary>
-    /// Load step that loads the enumerator, applies saved debug settings, an optional custom
-    /// endpoint and translator debug flags, then loads the translator data.
+    /// Load step that loads the enumerator, applies saved debug settings, optional custom REST
+    /// and gRPC endpoints and translator debug flags, then loads the translator data.
     /// </summary>
     public class SetAppDynamicVariables : LoadStep
     {
@@ -44,6 +44,16 @@ namespace CATI.Core.Services.LoadSteps
                     if (networkSettings != null)
                     {
                         networkSettings.ApiEndpoint = CatiApp.Config.CustomEndpoint;
+                    }
+                }
+
+                if (!string.IsNullOrEmpty(CatiApp.Config.CustomGrpcEndpoint))
+                {
+                    INetworkSettings networkSettings =
+                        (INetworkSettings) _ioc.TryGet(typeof(INetworkSettings));
+                    if (networkSettings != null)
+                    {
+                        networkSettings.gRPCEndpoint = CatiApp.Config.CustomGrpcEndpoint;
                     }
                 }
 

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using GarmeRia.Core;
 using GarmeRia.Core.Reporting;
 using GarmeRia.Core.Services;
-using GarmeRia.Core.Storage;
 using GarmeRia.Device.Services;
 using GarmeRia.InversionOfControl.Common;
 using GarmeRia.FileSystem.Common;

@@ -14,7 +14,7 @@ namespace CATI.Core.Services.LoadSteps
         /// </summary>
         public UpdateDatabases(CatiApp app) : base(app) { }
 
-        public override async Task LoadAsync()
+        public override async Task<bool> LoadAsync()
         {
             try
             {
@@ -26,6 +26,8 @@ namespace CATI.Core.Services.LoadSteps
             {
                 GarmeRia.Core.Log.Error("Error during loading step UpdateDatabases", ex);
             }
+
+            return true;
         }
 
         public override string GetMessage()
