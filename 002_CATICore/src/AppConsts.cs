@@ -106,9 +106,9 @@ namespace CATI.Core
         /// </summary>
         public static IList<KeyTranslation> ProficiencyOptions { get; } = new List<KeyTranslation>
         {
-            new KeyTranslation((int)LanguageSkillProficiencyLevel.Beginner, LanguageSkillProficiencyLevel.Beginner.ToString(), QuickTranslate.SettingsLanguageProficiencyBeginner),
-            new KeyTranslation((int)LanguageSkillProficiencyLevel.Intermediate, LanguageSkillProficiencyLevel.Intermediate.ToString(), QuickTranslate.SettingsLanguageProficiencyIntermediate),
-            new KeyTranslation((int)LanguageSkillProficiencyLevel.Advanced, LanguageSkillProficiencyLevel.Advanced.ToString(), QuickTranslate.SettingsLanguageProficiencyAdvanced)
+            new KeyTranslation((int)Proficiency.Beginner, Proficiency.Beginner.ToString(), QuickTranslate.SettingsLanguageProficiencyBeginner),
+            new KeyTranslation((int)Proficiency.Intermediate, Proficiency.Intermediate.ToString(), QuickTranslate.SettingsLanguageProficiencyIntermediate),
+            new KeyTranslation((int)Proficiency.Advanced, Proficiency.Advanced.ToString(), QuickTranslate.SettingsLanguageProficiencyAdvanced)
         };
 
         /// <summary>

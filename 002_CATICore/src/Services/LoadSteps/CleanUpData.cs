@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using CATI.Core.UI.Components;
 
 namespace CATI.Core.Services.LoadSteps
 {

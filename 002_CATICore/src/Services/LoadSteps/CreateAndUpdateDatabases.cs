@@ -39,7 +39,7 @@ namespace CATI.Core.Services.LoadSteps
                 }
                 if (success)
                 {
-                    success = await UpdateDatabases.DoUpdateAsync();
+                    success = await GarmeRia.Package.Survey.UpdateDatabases.DoUpdateAsync();
                 }
             }
             catch (Exception ex)

@@ -12,6 +12,7 @@ using GarmeRia.Package.Authentication;
 using GarmeRia.Package.AuthenticationEmail.Models;
 using GarmeRia.Package.AuthenticationEmail.Network;
 using GarmeRia.Package.Survey.Models;
+using CATI.Core.UI.Components;
 
 namespace CATI.Core.Services.LoadSteps
 {

@@ -4,6 +4,7 @@ using GarmeRia.Core;
 using GarmeRia.Device.Services;
 using GarmeRia.InversionOfControl.Common;
 using GarmeRia.Package.Authentication;
+using CATI.Core.UI.Components;
 
 namespace CATI.Core.Services.LoadSteps
 {

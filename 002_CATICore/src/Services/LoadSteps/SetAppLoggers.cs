@@ -4,12 +4,14 @@ using System.Threading.Tasks;
 using GarmeRia.Core;
 using GarmeRia.Core.Reporting;
 using GarmeRia.Core.Services;
+using GarmeRia.Core.Storage;
 using GarmeRia.Device.Services;
 using GarmeRia.InversionOfControl.Common;
 using GarmeRia.FileSystem.Common;
 using CATI.Core.Models;
 using CATI.Core.Reporting;
 using CATI.Core.Storage;
+using CATI.Core.UI.Components;
 
 namespace CATI.Core.Services.LoadSteps
 {
