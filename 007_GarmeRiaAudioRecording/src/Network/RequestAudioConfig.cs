@@ -4,22 +4,23 @@ using GarmeRia.Network.Common.Models;
 namespace GarmeRia.AudioRecording.Network
 {
     /// <summary>
-    /// Asks for the recording settings for this phone.
+    /// Asks the server for the call-recording settings that fit this device; the device's
+    /// platform, manufacturer, model and OS version go as query parameters.
     /// </summary>
     public class RequestAudioConfig : Request<ResponseAudioConfig>
     {
-        /// <summary>Request type.</summary>
-        public const RequestType TYPE = RequestType.DataRead;
-
-        /// <summary>Path.</summary>
+        public const RequestType TYPE = RequestType.Get;
         public const string PATH = "api/config/audioconfig";
 
-        /// <summary>A request naming the phone's maker, model and OS version.</summary>
+        /// <summary>
+        /// Builds the request from the device's description.
+        /// </summary>
         public RequestAudioConfig(IDeviceInfo deviceInfo) : base(TYPE, PATH)
         {
-            AddParameter("manufacturer", deviceInfo?.Manufacturer ?? string.Empty);
-            AddParameter("model", deviceInfo?.Model ?? string.Empty);
-            AddParameter("osVersion", deviceInfo?.OsVersion ?? string.Empty);
+            AddParameter("platform", deviceInfo.Platform);
+            AddParameter("manufacturer", deviceInfo.Manufacturer);
+            AddParameter("model", deviceInfo.Model);
+            AddParameter("osVersion", deviceInfo.OsVersion);
         }
     }
 }

@@ -3,19 +3,33 @@ using GarmeRia.Network.Common.Models;
 namespace GarmeRia.AudioRecording.Network
 {
     /// <summary>
-    /// Recording settings from the server, saved as record.config.
+    /// The call-recording settings the app saves as record.config for the recording service.
     /// </summary>
     public class ResponseAudioConfig : Response
     {
-        /// <summary>Audio source name.</summary>
+        /// <summary>
+        /// The audio source to record from, e.g. VoiceCommunication.
+        /// </summary>
         public string AudioSource { get; set; }
-        /// <summary>Samples per second.</summary>
+
+        /// <summary>
+        /// Samples per second.
+        /// </summary>
         public int SampleRate { get; set; }
-        /// <summary>Bits per second.</summary>
+
+        /// <summary>
+        /// Encoding bit rate in bits per second.
+        /// </summary>
         public int BitRate { get; set; }
-        /// <summary>Channels.</summary>
+
+        /// <summary>
+        /// Number of audio channels.
+        /// </summary>
         public int Channels { get; set; }
-        /// <summary>Format name.</summary>
+
+        /// <summary>
+        /// The audio format, e.g. aac.
+        /// </summary>
         public string Format { get; set; }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using CATI.Core.Models;
 using GarmeRia.Core;
-using GarmeRia.Core.Storage;
 using GarmeRia.Device.Services;
 using GarmeRia.InversionOfControl.Common;
 using GarmeRia.Network.Common;
@@ -13,6 +12,7 @@ using GarmeRia.Package.Authentication;
 using GarmeRia.Package.AuthenticationEmail.Models;
 using GarmeRia.Package.AuthenticationEmail.Network;
 using GarmeRia.Package.Survey.Models;
+using CATI.Core.UI.Components;
 
 namespace CATI.Core.Services.LoadSteps
 {

@@ -11,6 +11,7 @@ using GarmeRia.FileSystem.Common;
 using CATI.Core.Models;
 using CATI.Core.Reporting;
 using CATI.Core.Storage;
+using CATI.Core.UI.Components;
 
 namespace CATI.Core.Services.LoadSteps
 {
