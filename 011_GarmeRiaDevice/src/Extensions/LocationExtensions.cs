@@ -52,20 +52,28 @@ namespace GarmeRia.Device.Extensions
         /// </summary>
         /// <param name="response"></param>
         /// <returns></returns>
-        public static LocationEvent ToLocationEvent( this LocationResponse response )
+        public static LocationMessage ToLocationEvent( this LocationResponse response )
         {
             // A fresh copy of the location is made and stamped with the current UTC time, not the
             // fix time; on success a null Location throws here.
             return response.Error == LocationError.Success ? 
-                    new LocationEvent( DateTime.UtcNow, new Location( response.Location ), null ) : 
+                    new LocationMessage( DateTime.UtcNow, new Location( response.Location ), null ) : 
                     null;
         }
 
-        public static LocationErrorEvent ToLocationErrorEvent(this LocationResponse response)
+        public static LocationErrorMessage ToLocationErrorEvent(this LocationResponse response)
         {
             // Mirror of ToLocationEvent: exactly one of the two returns non-null for a given
             // response.
-            return response.Error != LocationError.Success ? new LocationErrorEvent( response.Error ) : null;
+            return response.Error != LocationError.Success ? new LocationErrorMessage( response.Error ) : null;
+        }
+
+        /// <summary>
+        /// A successful response holding the message's location.
+        /// </summary>
+        public static LocationResponse ToLocationResponse(this LocationMessage message)
+        {
+            return new LocationResponse { Location = message.Location, Error = LocationError.Success };
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GarmeRia.Messaging.Common.Entities;
 using GarmeRia.Messaging.Common.Services;
 using System.Threading.Tasks;
 using GarmeRia.Core;
@@ -196,6 +195,7 @@ namespace GarmeRia.Device.Services
             });
         }
 
+        public abstract void QuitApplication();
         public abstract void ClearLogs();
         public abstract void DevicePopup(string msg, PopUpTime length);
         public abstract Task<string> GetLogsAsync(string tag, int lines);

@@ -7,11 +7,18 @@ namespace GarmeRia.Device.Services
     public enum PopUpTime
     {
         SHORT,
-        LONG
+        LONG,
+        Short = SHORT,
+        Long = LONG
     }
 
     public interface IDeviceService
     {
+        /// <summary>
+        /// Closes the app (the load failure dialog's buttons call it).
+        /// </summary>
+        void QuitApplication();
+
         void ClearLogs();
 
         /// <summary>

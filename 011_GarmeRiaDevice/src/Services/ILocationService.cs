@@ -1,13 +1,14 @@
 using System;
 using System.Threading.Tasks;
+using GarmeRia.Device.Models;
 using GarmeRia.Messaging.Common.Services;
 
 namespace GarmeRia.Device.Services
 {
     public interface ILocationService: ILocationRetriever
     {
-        event EventHandler<LocationEvent> LocationEventHandler;
-        event EventHandler<LocationErrorEvent> LocationErrorEventHandler;
+        event EventHandler<LocationMessage> LocationMessageHandler;
+        event EventHandler<LocationErrorMessage> LocationErrorMessageHandler;
 
         bool IsServiceRunning { get; }
 
@@ -22,10 +23,13 @@ namespace GarmeRia.Device.Services
         /// <summary>
         /// Returns the last cached result without querying the device; the async form can fetch.
         /// </summary>
-        LocationErrorEvent GetLastLocationErrorEvent();
+        LocationErrorMessage GetLastLocationErrorEvent();
 
-        LocationEvent GetLastLocationEvent();
+        LocationMessage GetLastLocationEvent();
 
-        Task<LocationEvent> GetLastLocationEventAsync();
+        /// <summary>
+        /// The last fix; with none cached and <paramref name="requestIfMissing"/> set, asks for one.
+        /// </summary>
+        Task<LocationMessage> GetLastLocationEventAsync(TimeSpan? timeout = null, bool requestIfMissing = true, string guid = null);
     }
 }

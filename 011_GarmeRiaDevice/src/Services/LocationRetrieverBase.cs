@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Location = GarmeRia.Device.Models.Location;
@@ -13,57 +14,27 @@ namespace GarmeRia.Device.Services
         public LocationError Error { get; set; }
     }
 
-    public class LocationEvent
-    {
-        /// <summary>
-        /// Copy constructor; it copies the same Location reference.
-        /// </summary>
-        public LocationEvent(LocationEvent e)
-            :this(e.AtUtc, e.Location, e.Provider)
-        { }
-
-        public LocationEvent(DateTime at, Location location, string provider = null)
-        {
-            AtUtc = at;
-            Location = location;
-            Provider = provider;
-        }
-
-        public DateTime AtUtc { get; }
-        public Location Location { get; }
-        public string Provider { get; }
-    }
-
-    public class LocationErrorEvent
-    {
-        public LocationErrorEvent(LocationErrorEvent evt)
-            : this(evt.Error)
-        { }
-
-        public LocationErrorEvent(LocationError error)
-        {
-            Error = error;
-        }
-
-        public LocationError Error { get; }
-    }
-
     public abstract class LocationRetrieverBase : ILocationRetriever
     {
         public abstract bool OpenLocationSettings();
 
         /// <summary>
+        /// Whether location is switched on in the device's settings.
+        /// </summary>
+        public abstract bool IsLocationEnabled { get; }
+
+        /// <summary>
         /// Maps the known Essentials exceptions to error codes; any other exception goes to the
         /// caller.
         /// </summary>
-        public async Task<LocationResponse> GetLocationAsync(LocationAccuracy accuracy = LocationAccuracy.Default)
+        public async Task<LocationResponse> GetLocationAsync(LocationAccuracy accuracy = LocationAccuracy.Default, TimeSpan? timeout = null, CancellationToken? cancellationToken = null)
         {
             var a = GetGeolocationAccuracy(accuracy);
-            var request = new GeolocationRequest(a);
+            var request = timeout.HasValue ? new GeolocationRequest(a, timeout.Value) : new GeolocationRequest(a);
 
             try
             {
-                var location = await Geolocation.GetLocationAsync(request);
+                var location = await Geolocation.GetLocationAsync(request, cancellationToken ?? CancellationToken.None);
 
                 // On Success, Location comes from an extension on the Essentials result; a null
                 // result is not checked here.

@@ -1,4 +1,4 @@
-using GarmeRia.Device.Services;
+using GarmeRia.Device.Models;
 
 namespace GarmeRia.Device.Android.Services
 {
@@ -7,6 +7,6 @@ namespace GarmeRia.Device.Android.Services
     /// </summary>
     public interface ILocationErrorListener
     {
-        void OnLocationError(LocationErrorEvent error);
+        void OnLocationError(LocationErrorMessage error);
     }
 }

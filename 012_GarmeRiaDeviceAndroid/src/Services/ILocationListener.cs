@@ -1,12 +1,12 @@
-using GarmeRia.Device.Services;
+using GarmeRia.Device.Models;
 
 namespace GarmeRia.Device.Android.Services
 {
     /// <summary>
-    /// Receives device position updates as LocationEvent values, one call per update.
+    /// Receives device position updates as LocationMessage values, one call per update.
     /// </summary>
     public interface ILocationListener
     {
-        void OnLocation(LocationEvent location);
+        void OnLocation(LocationMessage location);
     }
 }

@@ -11,7 +11,7 @@ namespace GarmeRia.Device.Android.Services
     using Device = GarmeRia.Device.Models;
 
     public class LocationServiceAndroid
-        : LocationRetrieverAndroid, ILocationService
+        : LocationRetrieverAndroid, ILocationService, ILocationListener, ILocationErrorListener
     {
         /// <summary>
         /// Static fields are shared by every instance, so all instances read and write the same
@@ -123,7 +123,7 @@ namespace GarmeRia.Device.Android.Services
             if ((_locationEvent == null) && requestIfMissing)
             {
                 var resp =
-                    await GetLocationAsync(Device.LocationAccuracy.Standard, timeout, cancellationToken: null);
+                    await GetLocationAsync(LocationAccuracy.Default, timeout, cancellationToken: null);
                 if (resp.IsSuccess())
                 {
                     // A successful one-off request also becomes the cached last location that

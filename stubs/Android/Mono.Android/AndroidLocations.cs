@@ -110,6 +110,8 @@ namespace Android.Locations
     {
         /// <summary>Satellite provider.</summary>
         public const string GpsProvider = "gps";
+        /// <summary>Fused provider (satellite, Wi-Fi and cell combined).</summary>
+        public const string FusedProvider = "fused";
         /// <summary>Network provider.</summary>
         public const string NetworkProvider = "network";
 

@@ -236,6 +236,8 @@ namespace Android.Provider
     {
         /// <summary>Accessibility settings screen.</summary>
         public const string ActionAccessibilitySettings = "android.settings.ACCESSIBILITY_SETTINGS";
+        /// <summary>Location settings screen.</summary>
+        public const string ActionLocationSourceSettings = "android.settings.LOCATION_SOURCE_SETTINGS";
 
         /// <summary>
         /// Secure system settings; the values may be set by the host.

@@ -28,6 +28,8 @@ namespace Plugin.SimpleAudioPlayer
 
         /// <summary>Loads a file; false when it cannot be read.</summary>
         bool Load(string fileName);
+        /// <summary>Loads audio from a stream; false when it cannot be read.</summary>
+        bool Load(System.IO.Stream audioStream);
         /// <summary>Starts or resumes.</summary>
         void Play();
         /// <summary>Pauses.</summary>

@@ -49,7 +49,22 @@ namespace Plugin.SimpleAudioPlayer
                 return false;
             }
 
-            Duration = WavSeconds(fileName);
+            Duration = WavSeconds(File.ReadAllBytes(fileName));
+            return true;
+        }
+
+        /// <inheritdoc />
+        public bool Load(Stream audioStream)
+        {
+            Stop();
+            if (audioStream == null)
+            {
+                return false;
+            }
+
+            var bytes = new MemoryStream();
+            audioStream.CopyTo(bytes);
+            Duration = WavSeconds(bytes.ToArray());
             return true;
         }
 
@@ -111,9 +126,8 @@ namespace Plugin.SimpleAudioPlayer
             PlaybackEnded?.Invoke(this, EventArgs.Empty);
         }
 
-        private static double WavSeconds(string fileName)
+        private static double WavSeconds(byte[] bytes)
         {
-            var bytes = File.ReadAllBytes(fileName);
             if (bytes.Length < 44 || bytes[0] != 'R' || bytes[8] != 'W')
             {
                 return 0;

@@ -1,4 +1,5 @@
 // Stand-in for Xamarin.Essentials.Geolocation: the position is set by the host; with none set, location is not enabled.
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
@@ -20,6 +21,17 @@ namespace Xamarin.Essentials
             }
 
             return Task.FromResult(Position);
+        }
+
+        /// <summary>The current position; a cancelled token throws <see cref="TaskCanceledException"/>.</summary>
+        public static Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken)
+        {
+            if (cancelToken.IsCancellationRequested)
+            {
+                throw new TaskCanceledException();
+            }
+
+            return GetLocationAsync(request);
         }
     }
 }

@@ -1,3 +1,5 @@
+using GarmeRia.Device.Models;
+
 namespace GarmeRia.Device.Services.DeviceEvents
 {
     /// <summary>
@@ -5,9 +7,9 @@ namespace GarmeRia.Device.Services.DeviceEvents
     /// </summary>
     public class LocationEventMessage: DeviceEventMessage
     {
-        public LocationEvent LocationEvent { get; }
+        public LocationMessage LocationEvent { get; }
 
-        public LocationEventMessage(LocationEvent locationEvent)
+        public LocationEventMessage(LocationMessage locationEvent)
         {
             LocationEvent = locationEvent;
         }
