@@ -29,6 +29,18 @@ namespace GarmeRia.Device.Services
         }
 
         /// <summary>
+        /// The store the app was delivered through; like StoreId, null until a subclass overrides it.
+        /// </summary>
+        public virtual string Store
+        {
+            get
+            {
+                Core.Log.Critical("Store needs to be customized per App/Os Deliverable");
+                return null;
+            }
+        }
+
+        /// <summary>
         /// Same as StoreId: returns null until a subclass overrides it.
         /// </summary>
         public virtual string StoreLink
