@@ -23,6 +23,30 @@ namespace GarmeRia.Device.Services
         /// <summary>
         /// Application has not been
         /// </summary>
-        PermissionNotSet
+        PermissionNotSet,
+
+        /// <summary>The name the interview screens use for <see cref="NotSupported"/>.</summary>
+        NoSupport = NotSupported,
+
+        /// <summary>The name the interview screens use for <see cref="NotEnabled"/>.</summary>
+        NotSetup = NotEnabled,
+
+        /// <summary>The name the interview screens use for <see cref="PermissionNotSet"/>.</summary>
+        NoPermissions = PermissionNotSet,
+
+        /// <summary>The wait for a fix was cancelled before one came.</summary>
+        NoData,
+
+        /// <summary>The location service could not be started.</summary>
+        ServiceDisabled,
+
+        /// <summary>No fix came in time.</summary>
+        TimedOut,
+
+        /// <summary>No location service is available.</summary>
+        NoService,
+
+        /// <summary>Any other failure.</summary>
+        Unknown
     }
 }
