@@ -204,7 +204,7 @@ namespace GarmeRia.Device.Android.Services
             {
                 // Invoked asynchronously, so the Prepared handler, and with it Prepare, does not
                 // wait on the callback.
-                OnStreamLoaded.BeginInvoke(OnStreamLoaded.EndInvoke, null);
+                Task.Run(OnStreamLoaded);
             }
         }
 
