@@ -40,7 +40,6 @@ using GarmeRia.Quavivio.GpProcessor.Common.Client;
 
 namespace CATI.Core
 {
-  [XamlFilePath("App.xaml")]
   public partial class CatiApp : ApplicationPaged
 	{
 		public LogData LogData { get; private set; }

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CATI.Core.UI.Pages.Billing
 {
-	[XamlFilePath("UI\\Pages\\Billing\\TransferFundsBankDetailsView.xaml")]
 	public partial class TransferFundsBankDetailsView : Grid
 	{
 		/// <summary>

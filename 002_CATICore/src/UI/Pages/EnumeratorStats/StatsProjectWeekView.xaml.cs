@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace CATI.Core.UI.Pages.EnumeratorStats {
-    [XamlFilePath("UI\\Pages\\EnumeratorStats\\StatsProjectWeekView.xaml")]
     public partial class StatsProjectWeekView : Grid {
     
         /// <summary>
