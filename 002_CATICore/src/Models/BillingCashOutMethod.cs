@@ -80,6 +80,13 @@ namespace CATI.Core.Models
             }
         }
 
+        /// <summary>
+        /// True while the interval since the last cash-out runs: this method cannot be used again
+        /// before NextCashoutUtc.
+        /// </summary>
+        [JsonIgnore]
+        public bool CashoutTimeBlocked => NextCashoutUtc > DateTime.UtcNow;
+
         [JsonIgnore]
         public double MinCashOut
         {
