@@ -23,6 +23,11 @@ namespace GarmeRia.Device.Models
         }
 
         public double? AccuracyMeters { get; set; }
+
+        /// <summary>
+        /// Height above sea level in metres, when the provider reports it.
+        /// </summary>
+        public double? Altitude { get; set; }
         public DateTime? Time { get; set; }
         public double Latitude { get; set; }
         public double Longitude { get; set; }

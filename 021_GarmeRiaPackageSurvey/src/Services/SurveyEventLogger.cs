@@ -18,9 +18,10 @@ namespace GarmeRia.Package.Survey.Services
         private readonly List<Dictionary<string, object>> _events = new List<Dictionary<string, object>>();
 
         /// <summary>
-        /// Keeps an event of type with its name, values and time (now when not given).
+        /// Keeps an event of type with its name, values, time (now when not given) and a readable
+        /// text of it when given.
         /// </summary>
-        public void AddEvent(string type, string name, IDictionary<string, object> data = null, DateTime? eventAt = null)
+        public void AddEvent(string type, string name, IDictionary<string, object> data = null, DateTime? eventAt = null, string text = null)
         {
             var entry = new Dictionary<string, object>
             {
@@ -31,6 +32,10 @@ namespace GarmeRia.Package.Survey.Services
             if (data != null)
             {
                 entry["Data"] = data;
+            }
+            if (text != null)
+            {
+                entry["Text"] = text;
             }
             lock (_events)
             {

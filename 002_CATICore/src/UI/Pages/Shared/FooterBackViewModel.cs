@@ -21,9 +21,7 @@ namespace CATI.Core.UI.Pages.Shared
 
         private void BackAction()
         {
-            // The returned value is discarded, so nothing awaits delivery; a failure in Send's
-            // result goes unobserved here and BackAction returns at once.
-            _ = _msgService.Send(new AppActionMessage(AppAction.BackButton, null));
+            _msgService.Send(new AppActionMessage(AppAction.BackButton, null));
         }
     }
 }
