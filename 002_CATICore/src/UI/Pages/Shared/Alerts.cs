@@ -650,7 +650,7 @@ namespace CATI.Core.UI.Pages.Shared
         /// Wraps an optional action so that the dialog is always hidden first; a null action means
         /// hide only.
         /// </summary>
-        public static Action CreateDialogCloseAction(PageBase pageBase, Action onClosedAction)
+        public static Action CreateDialogCloseAction(PageBase pageBase, Action onClosedAction = null)
         {
             Action closeAction = () =>
             {
@@ -661,7 +661,7 @@ namespace CATI.Core.UI.Pages.Shared
             return closeAction;
         }
 
-        public static ContentView CreateDialogBackground(Action onClosedAction)
+        public static ContentView CreateDialogBackground(Action onClosedAction = null)
         {
             // These sizes are read but not used by the view built below.
             double height = Application.Current.MainPage.Height;
