@@ -47,8 +47,11 @@ namespace CATI.Core
 
             // Network:
             ioc.RegisterInterface<IAuthenticationSettings, Settings.AuthenticationSettings>();
-            ioc.RegisterType<Authentication>();
-            ioc.RegisterInterface<IAuthenticationProvider, Authentication>();
+            // Like the database, one Authentication serves as itself and as the provider, so a
+            // token set through one is seen through the other.
+            var authentication = new Authentication(appDatabase);
+            ioc.RegisterObject(authentication);
+            ioc.RegisterObject<IAuthenticationProvider>(authentication);
             ioc.RegisterInterface<INetworkSettings, Settings.NetworkSettings>();
             ioc.RegisterInterface<IGrpcService, GarmeRia.Network.gRPC.Service.GrpcService>();
             ioc.RegisterType<GarmeRia.Network.gRPC.Service.GrpcService>();
@@ -285,7 +288,7 @@ namespace CATI.Core
             {
                 // Only network events are listened for. If IDeviceService is not registered,
                 // start-up continues without them.
-                deviceService.StartDeviceEvents(DeviceEventType.NetworkEvent);
+                deviceService.StartDeviceEvents(new[] { DeviceEventType.NetworkConnectivity });
             }
             else
             {

@@ -4,6 +4,7 @@ using GarmeRia.Package.Survey.Services;
 using GarmeRia.Package.Survey.Storage;
 using GarmeRia.Quavivio.GpProcessor.Common.Client;
 using GarmeRia.Quavivio.GpProcessor.Impl;
+using GarmeRia.UI.PagesWithSubviews.Services;
 
 namespace GarmeRia.Package.Survey
 {
@@ -25,6 +26,14 @@ namespace GarmeRia.Package.Survey
             ioc.RegisterType<SurveyCacher>();
             ioc.RegisterType<SurveyProcessor>();
             ioc.RegisterType<SurveySyncController>();
+        }
+
+        /// <summary>
+        /// Registers the survey package's views with the host's view factory. The package has no
+        /// views of its own (the host app's pages show surveys), so nothing is added.
+        /// </summary>
+        public static void RegisterPackageViews(IViewFactory viewFactory)
+        {
         }
 
         /// <summary>

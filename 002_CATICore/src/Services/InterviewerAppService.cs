@@ -221,7 +221,7 @@ namespace CATI.Core.Services
 		public AppConfig GetCatiDebugSettings()
 		{
 			// When no settings are saved, a new default is returned without being stored.
-			var appConfig = _keyValueStorage.GetObject<AppConfig>(KEY_DEBUG_SETTINGS);
+			var appConfig = _keyValueStorage.GetObject<AppConfig>(KEY_DEBUG_SETTINGS, null);
 			if (appConfig == null)
 			{
 				appConfig = CreateDefaultConfigValue();

@@ -116,7 +116,7 @@ namespace CATI.Core.Services
             // once every step has succeeded.
             if (performStep >= loadStepCount)
             {
-                _messagingService.Send(new LoadingProgressMessage(LoadingProgressState.Finished,1));
+                _messagingService.Send(new LoadingProgressMessage(LoadingProgressState.Finished, 1, null));
                 IsLoaded = true;
                 InProgress = false;
 

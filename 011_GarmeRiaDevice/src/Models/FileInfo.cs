@@ -20,5 +20,13 @@ namespace GarmeRia.Device.Models
             Name = name;
             Path = path;
         }
+
+        /// <summary>
+        /// A file with its content type known at creation.
+        /// </summary>
+        public FileInfo(string name, string path, string contentType) : this(name, path)
+        {
+            ContentType = contentType;
+        }
     }
 }

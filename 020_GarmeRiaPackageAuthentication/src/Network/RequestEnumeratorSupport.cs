@@ -39,6 +39,16 @@ namespace GarmeRia.Package.Authentication.Network
             public string UserPollStateId { get; set; }
 
             public string FilePath { get; set; }
+
+            /// <summary>
+            /// The enumerator sending the request, 0 when not known.
+            /// </summary>
+            public long EnumeratorId { get; set; }
+
+            /// <summary>
+            /// The upload addresses of the attached files (or a failure mark per file).
+            /// </summary>
+            public System.Collections.Generic.List<string> Files { get; set; }
         }
     }
 }

@@ -372,7 +372,8 @@ namespace GarmeRia.Package.Survey.Network
             ResponseUploadRecording response = null;
             try
             {
-                var client = service.GetEnumeratorClient();
+                // Like RequestCouchdbStore, the client is created against a fixed address.
+                var client = service.GetEnumeratorClient("https://grpc.example");
 
                 var metadata = GarmeRia.Network.gRPC.Service.GrpcService.GetMetadata(token);
 
@@ -402,11 +403,11 @@ namespace GarmeRia.Package.Survey.Network
                         // itself succeeded.
                         if (reply == null || string.IsNullOrEmpty(reply?.TransferId))
                         {
-                            response = GarmeRia.Network.gRPC.Service.GrpcService.ProcessResult<ResponseUploadRecording>(Grpc.Core.StatusCode.Unknown, reply?.ToString(), errorRetry:false, null, null);
+                            response = GarmeRia.Network.gRPC.Service.GrpcService.ProcessResult<ResponseUploadRecording>(Grpc.Core.StatusCode.Unknown, reply?.ToString(), writeFile: false, null, null);
                         }
                         else
                         {
-                            response = GarmeRia.Network.gRPC.Service.GrpcService.ProcessResult<ResponseUploadRecording>(Grpc.Core.StatusCode.OK, reply?.ToString(), errorRetry: false, null, null);
+                            response = GarmeRia.Network.gRPC.Service.GrpcService.ProcessResult<ResponseUploadRecording>(Grpc.Core.StatusCode.OK, reply?.ToString(), writeFile: false, null, null);
                         }
                     }
                 }
@@ -415,11 +416,11 @@ namespace GarmeRia.Package.Survey.Network
             {
                 var code = ex.StatusCode;
                 var error = ex.Status.Detail;
-                response = GarmeRia.Network.gRPC.Service.GrpcService.ProcessResult<ResponseUploadRecording>(code, error, errorRetry: false, null, null);
+                response = GarmeRia.Network.gRPC.Service.GrpcService.ProcessResult<ResponseUploadRecording>(code, error, writeFile: false, null, null);
             }
             catch (Exception ex)
             {
-                response = GarmeRia.Network.gRPC.Service.GrpcService.ProcessResult<ResponseUploadRecording>(Grpc.Core.StatusCode.Aborted, ex.Message, errorRetry: false, null, null);
+                response = GarmeRia.Network.gRPC.Service.GrpcService.ProcessResult<ResponseUploadRecording>(Grpc.Core.StatusCode.Aborted, ex.Message, writeFile: false, null, null);
             }
 
             // if the response is NOT success then return null

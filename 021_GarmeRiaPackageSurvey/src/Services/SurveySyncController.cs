@@ -232,5 +232,16 @@ namespace GarmeRia.Package.Survey.Services
             }
             progress?.UpdateProgressStatus(ProgressChangedStatus.Finish, records.Count, records.Count, 100);
         }
+
+        /// <summary>
+        /// Run after the periodic upload of the data-transfer queue: records a stopped upload left
+        /// in progress wait again, then every interview record still queued is sent, so the
+        /// interviews' sync state follows the upload run.
+        /// </summary>
+        public async Task ProcessDataTransferResults()
+        {
+            await ResetInProgressRecordsAsync();
+            await TransferAllUnsyncedDataAsync(null);
+        }
     }
 }

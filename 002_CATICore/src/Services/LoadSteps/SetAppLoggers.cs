@@ -12,6 +12,7 @@ using CATI.Core.Models;
 using CATI.Core.Reporting;
 using CATI.Core.Storage;
 using CATI.Core.UI.Components;
+using DeviceInfo = GarmeRia.Core.Storage.DeviceInfo;
 
 namespace CATI.Core.Services.LoadSteps
 {

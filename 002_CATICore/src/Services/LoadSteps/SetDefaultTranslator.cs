@@ -38,7 +38,7 @@ namespace CATI.Core.Services.LoadSteps
                 {
                     ((TranslatorFamilyLocalizations) translator)
                         .SetPreloadedDefault("CATI.Core.Resources.Embeded.DefaultTranslations.db",
-                            TranslatorFamilyLocalizations.SourceFileType.Sqlite);
+                            TranslatorFamilyLocalizations.SourceFileType.BINARY_SQLITE);
                     //test that defaults are useable
                     var defaultUsable = await ((TranslatorFamilyLocalizations) translator).LoadAsync();
                     // Unusable defaults are only logged, and the step still goes on to choose a
