@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Input;
 using Xamarin.Forms;
 
 namespace CATI.Core.UI.Components
@@ -69,6 +70,31 @@ namespace CATI.Core.UI.Components
             returnType: typeof(bool),
             declaringType: typeof(BannerTitle));
 
+        /// <summary>
+        /// Command run by the reload control, for callers that bind a command instead of setting
+        /// ReloadAction.
+        /// </summary>
+        public static readonly BindableProperty ReloadCommandProperty = BindableProperty.Create(
+            propertyName: nameof(ReloadCommand),
+            returnType: typeof(ICommand),
+            declaringType: typeof(BannerTitle));
+
+        /// <summary>
+        /// True while the content behind the banner is being reloaded.
+        /// </summary>
+        public static readonly BindableProperty LoadingProperty = BindableProperty.Create(
+            propertyName: nameof(Loading),
+            returnType: typeof(bool),
+            declaringType: typeof(BannerTitle));
+
+        /// <summary>
+        /// Whether the banner shows its exclamation (attention) mark.
+        /// </summary>
+        public static readonly BindableProperty ExclaimVisibleProperty = BindableProperty.Create(
+            propertyName: nameof(ExclaimVisible),
+            returnType: typeof(bool),
+            declaringType: typeof(BannerTitle));
+
 
         public string Title
         {
@@ -112,5 +138,25 @@ namespace CATI.Core.UI.Components
             set => SetValue(ReloadVisibleProperty, value);
         }
 
+        /// <summary>Command run by the reload control.</summary>
+        public ICommand ReloadCommand
+        {
+            get => (ICommand)GetValue(ReloadCommandProperty);
+            set => SetValue(ReloadCommandProperty, value);
+        }
+
+        /// <summary>True while reloading.</summary>
+        public bool Loading
+        {
+            get => (bool)GetValue(LoadingProperty);
+            set => SetValue(LoadingProperty, value);
+        }
+
+        /// <summary>Whether the exclamation mark shows.</summary>
+        public bool ExclaimVisible
+        {
+            get => (bool)GetValue(ExclaimVisibleProperty);
+            set => SetValue(ExclaimVisibleProperty, value);
+        }
     }
 }

@@ -286,22 +286,8 @@ namespace CATI.Core.UI.Pages.Interview
         /// </summary>
         private async Task<bool> SaveAppointmentInformationAsync(ReContact reContact, QuavivioSurveyContext surveyContext)
         {
-            // Record Data
-            var record = new ReConnectRecord { ReContact = reContact, Status = MsgStatus.Pending };
-
-            // Save the data
-            var warehouse = _ioc.TryGetRequired<IDatabaseWarehouse>();
-            try
-            {
-                await warehouse.AddReConnectRecordAsync(surveyContext, record);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Log.Error("Error while Saving the data", ex);
-            }
-
-            return false;
+            // Saved through the reconnect storage, the same way as the no-contact appointment.
+            return await SaveNoContactInformationAsync(surveyContext, reContact);
         }
 
         #endregion
