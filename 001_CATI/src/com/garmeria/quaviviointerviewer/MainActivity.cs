@@ -63,8 +63,8 @@ namespace com.garmeria.quaviviointerviewer
             // Set before anything else so the static helpers can reach the activity during
             // initialisation.
             Instance = this;
-            TabLayoutResource = Resource.Layout.Tabbar;
-            ToolbarResource = Resource.Layout.Toolbar;
+            TabLayoutResource = CATI.Droid.Resource.Layout.Tabbar;
+            ToolbarResource = CATI.Droid.Resource.Layout.Toolbar;
             base.OnCreate(savedInstanceState);
 
             // Essentials is initialised here and again after LoadAndroid.
@@ -262,7 +262,7 @@ namespace com.garmeria.quaviviointerviewer
                     var pendingIntent = Android.App.PendingIntent.GetActivity(ctx, MainActivity.NOTIFICATION_ID, intent, flags);
 
                     var notificationBuilder = new Android.App.Notification.Builder(ctx, MainActivity.NOTIFICATION_CHANNEL_ID)
-                              .SetSmallIcon(Resource.Drawable.iconnotification)//Small icon must be solid color
+                              .SetSmallIcon(CATI.Droid.Resource.Drawable.iconnotification)//Small icon must be solid color
                               .SetAutoCancel(true)
                               .SetContentTitle(title)
                               .SetContentText(messageBody)

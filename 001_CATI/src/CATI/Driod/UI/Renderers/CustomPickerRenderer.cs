@@ -32,7 +32,7 @@ namespace CATI.Driod.UI.Renderers
         {
             // The arrow icon is set again on every property change, so it stays at the end edge
             // after the control updates.
-            var imgDrawable = ContextCompat.GetDrawable(Context, Resource.Drawable.ic_baseline_expand_more_24);
+            var imgDrawable = ContextCompat.GetDrawable(Context, CATI.Droid.Resource.Drawable.ic_baseline_expand_more_24);
             Control?.SetCompoundDrawablesRelativeWithIntrinsicBounds(null, null, imgDrawable, null);
             SetBackgroudBorderShape();
         }
