@@ -7,7 +7,7 @@ namespace GarmeRia.Mobile.Web.Components
     /// A web view that loads Url and reports to the app: each link goes to ScanData, which may
     /// keep it from loading, and each page load goes to WebEventsBridge.
     /// </summary>
-    public class WebViewHybrid : WebView
+    public class WebViewHybrid : Xamarin.Forms.WebView
     {
         /// <summary>
         /// Backs Url.

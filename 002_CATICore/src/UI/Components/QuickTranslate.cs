@@ -62,6 +62,8 @@ namespace CATI.Core.UI.Components
         public static string DialogRetrieve => GetResource("dialog.retrieve", "Retrieve");
         public static string DialogRetry => GetResource("dialog.retry", "Retry");
         public static string DialogSelect => GetResource("dialog.select", "Select");
+        public static string DialogSchedule => GetResource("dialog.schedule", "Schedule");
+        public static string LableSelectPhysicalAddressConfirm => GetResource("label.select_physical_address_confirm", "Confirm the physical address");
         public static string DialogSyncNow => GetResource("dialog.sync_now", "Sync Now");
 
         public static string DialogUnexpectedError =>

@@ -30,7 +30,6 @@ using GarmeRia.UI.Common.Models;
 using Xamarin.Forms;
 using GarmeRia.AudioRecording.Services;
 using GarmeRia.Quavivio.GpProcessor.Common.Client;
-using GarmeRia.Mobile.Web.Services;
 using GarmeRia.Quavivio.GpProcessor.Common.Models;
 using GarmeRia.Quavivio.GpProcessor.Impl;
 using GarmeRia.DataTransfer;

@@ -23,20 +23,14 @@ using GarmeRia.InversionOfControl.Common;
 using GarmeRia.Messaging.Common.Services;
 using GarmeRia.Mobile.Web.Models;
 using GarmeRia.Network.Common.Models;
-using GarmeRia.Package.Survey.Enums;
-using GarmeRia.Package.Survey.Exceptions.Validation;
 using GarmeRia.Package.Survey.Extensions;
-using GarmeRia.Package.Survey.Extensions.PageHandler;
 using GarmeRia.Package.Survey.Messaging;
-using GarmeRia.Package.Survey.Messaging.ExternalActions;
 using GarmeRia.Package.Survey.Models;
-using GarmeRia.Package.Survey.Models.PageHandler;
 using GarmeRia.Package.Survey.Services;
 using GarmeRia.UI.PagesWithSubviews.Pages;
 using GarmeRia.UI.PagesWithSubviews.Services;
 using Xamarin.Forms;
 using JObj = Newtonsoft.Json.Linq.JObject;
-using AUDITEVENT = GarmeRia.Quavivio.GpProcessor.Common.Enums.EAuditEvent;
 
 namespace CATI.Core.UI.Pages.Interview
 {

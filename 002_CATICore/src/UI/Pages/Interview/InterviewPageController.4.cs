@@ -10,7 +10,6 @@ using GarmeRia.Core;
 using GarmeRia.Core.Extensions;
 using GarmeRia.Device.Extensions;
 using GarmeRia.Device.Services;
-using GarmeRia.DataTransfer.Models.Request;
 using GarmeRia.Quavivio.GpProcessor.Common.Client;
 using GarmeRia.Messaging.Common.Services;
 using GarmeRia.Messaging.Common.Model;
@@ -21,7 +20,6 @@ using GarmeRia.Package.Survey.Models;
 using GarmeRia.Package.Survey.Network;
 using GarmeRia.Package.Survey.Services;
 using GarmeRia.Package.Translator;
-using GarmeRia.UI.PagesWithSubviews.Messages;
 using GarmeRia.UI.PagesWithSubviews.Services;
 using System;
 using System.Collections.Generic;
@@ -29,17 +27,12 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using GarmeRia.FileSystem.Common;
-using GarmeRia.Device.Services.MobileGps;
 using GarmeRia.Network.Common.Services;
 using GarmeRia.Quavivio.GpProcessor.Common.Models;
 using CATI.Core.Extensions;
-using GarmeRia.Quavivio.GpProcessor.Common.Helpers;
 using GarmeRia.Package.Survey;
-using GarmeRia.Quavivio.GpProcessor.Common.Models.ServerRequests;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using GarmeRia.Mobile.Web.Interfaces;
-using GarmeRia.Quavivio.GpProcessor.Common.Enums;
 
 namespace CATI.Core.UI.Pages.Interview
 {

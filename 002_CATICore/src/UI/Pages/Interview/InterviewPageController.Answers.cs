@@ -26,7 +26,6 @@ using GarmeRia.Mobile.Web.Models;
 using GarmeRia.Mobile.Web.WebView;
 using GarmeRia.Network.Common.Models;
 using GarmeRia.Network.Common.Services;
-using GarmeRia.Package.Authentication.Models;
 using GarmeRia.Package.Authentication.Network;
 using GarmeRia.Package.AuthenticationEmail.Models;
 using GarmeRia.Package.Survey;

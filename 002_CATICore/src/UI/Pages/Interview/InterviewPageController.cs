@@ -36,7 +36,6 @@ using GarmeRia.UI.PagesWithSubviews.Services;
 using System.Linq;
 using GarmeRia.Device.Services.DeviceEvents;
 using CATI.Core.Extensions;
-using GeopollMessages = GarmeRia.Quavivio.GpProcessor.Common.Messages;
 using GeopollModels = GarmeRia.Quavivio.GpProcessor.Common.Models;
 
 namespace CATI.Core.UI.Pages.Interview
