@@ -24,13 +24,14 @@ namespace GarmeRia.Package.Survey.Extensions
         }
 
         /// <summary>
-        /// Where the poll's respondents come from and whether any are left: typed in by the
-        /// interviewer (manual input or unique code), depleted on the device
-        /// (<paramref name="isLocalSampleDepleted"/>), depleted on the server, available or not.
+        /// The sample state shown for a poll: manual input when the interviewer types the numbers
+        /// in; depleted when the sample on this device is used up; otherwise available when the
+        /// server has sample for it, depleted when the server reports its sample used up, and not
+        /// available else. A null isLocalSampleDepleted counts as not depleted.
         /// </summary>
         public static SampleState GetSampleState(this Poll poll, bool? isLocalSampleDepleted = null)
         {
-            if (poll.AllowManualInput || poll.UseUniqueCode)
+            if (poll.AllowManualInput)
             {
                 return SampleState.ManualInput;
             }
@@ -40,12 +41,12 @@ namespace GarmeRia.Package.Survey.Extensions
                 return SampleState.Depleted;
             }
 
-            if (poll.IsSampleDepleted == true)
+            if (poll.IsSampleAvailable)
             {
-                return SampleState.DepletedRemote;
+                return SampleState.Available;
             }
 
-            return poll.IsSampleAvailable ? SampleState.Available : SampleState.NotAvailable;
+            return poll.IsSampleDepleted == true ? SampleState.DepletedRemote : SampleState.NotAvailable;
         }
     }
 }
