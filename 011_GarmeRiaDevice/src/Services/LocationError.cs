@@ -47,6 +47,33 @@ namespace GarmeRia.Device.Services
         NoService,
 
         /// <summary>Any other failure.</summary>
-        Unknown
+        Unknown,
+
+        /// <summary>The app may not use the location service.</summary>
+        Unauthorized,
+
+        /// <summary>The name the profile screen uses for <see cref="Success"/>.</summary>
+        None = Success,
+
+        /// <summary>The name the profile screen uses for <see cref="PermissionNotSet"/>.</summary>
+        PermissionDenied = PermissionNotSet,
+
+        /// <summary>The name the profile screen uses for <see cref="NotSupported"/>.</summary>
+        Uri = NotSupported,
+
+        /// <summary>The name the profile screen uses for <see cref="NotEnabled"/>.</summary>
+        IsServiceOff = NotEnabled,
+
+        /// <summary>The name the profile screen uses for <see cref="ServiceDisabled"/>.</summary>
+        ServiceConnError = ServiceDisabled,
+
+        /// <summary>The name the profile screen uses for <see cref="NoService"/>.</summary>
+        Unavailable = NoService,
+
+        /// <summary>The name the profile screen uses for <see cref="Unknown"/>.</summary>
+        Other = Unknown,
+
+        /// <summary>The name the profile screen uses for <see cref="TimedOut"/>.</summary>
+        DoorNumberError = TimedOut
     }
 }

@@ -10,15 +10,14 @@ namespace GarmeRia.UI.Common.Components
 {
     /// <summary>
     /// A label that shows simple HTML: b/strong bold, i/em italic, u underlined, br and the end of
-    /// p as line breaks, and a links that are underlined and run LinkCommand with
-    /// LinkCommandParameter, or the link's href when no parameter is set. Every span takes
+    /// p as line breaks, and a links that are underlined and run LinkCommand with a
+    /// <see cref="LinkData"/> of the link's attributes and LinkCommandParameter. Every span takes
     /// BaseSpanStyle; with a StyleIdentifier, a span inside a tag takes the resource style
     /// "{StyleIdentifier}_{tag}" instead.
     /// </summary>
     public class LabelHtmlSimple : Label
     {
         private static readonly Regex _tokens = new Regex(@"<(/?)(\w+)([^>]*)>|([^<]+)");
-        private static readonly Regex _href = new Regex(HtmlHelper.ATTRIBUTE_HREF + @"\s*=\s*[""']([^""']*)[""']", RegexOptions.IgnoreCase);
 
         /// <summary>Backs Html.</summary>
         public static readonly BindableProperty HtmlProperty = BindableProperty.Create(
@@ -54,7 +53,7 @@ namespace GarmeRia.UI.Common.Components
             set => SetValue(LinkCommandProperty, value);
         }
 
-        /// <summary>Passed to LinkCommand in place of the link's href.</summary>
+        /// <summary>Passed to LinkCommand in the tapped link's <see cref="LinkData"/>.</summary>
         public object LinkCommandParameter
         {
             get => GetValue(LinkCommandParameterProperty);
@@ -114,7 +113,7 @@ namespace GarmeRia.UI.Common.Components
                 {
                     open.Add(tag);
                     if (tag == "a")
-                        hrefs.Push(_href.Match(token.Groups[3].Value).Groups[1].Value);
+                        hrefs.Push(token.Groups[3].Value);
                 }
             }
             return formatted;
@@ -139,7 +138,7 @@ namespace GarmeRia.UI.Common.Components
                 span.GestureRecognizers.Add(new TapGestureRecognizer
                 {
                     Command = LinkCommand,
-                    CommandParameter = LinkCommandParameter ?? hrefs.Peek()
+                    CommandParameter = new LinkData(hrefs.Peek(), LinkCommandParameter)
                 });
             }
             return span;

@@ -7,7 +7,7 @@ namespace CATI.Tests.UI
 {
     /// <summary>
     /// HTML texts become spans: tags give the formatting, entities are decoded, and a link's tap
-    /// runs LinkCommand with the link's href.
+    /// runs LinkCommand with the link's data (its href and the label's parameter).
     /// </summary>
     public class LabelHtmlSimpleTests
     {
@@ -15,10 +15,11 @@ namespace CATI.Tests.UI
         public void TagsFormatSpansAndLinksRunTheLinkCommandWithTheirHref()
         {
             Support.TestPlatformServices.Init();
-            object tapped = null;
+            LinkData tapped = null;
             var label = new LabelHtmlSimple
             {
-                LinkCommand = new Command(p => tapped = p),
+                LinkCommand = new Command(p => tapped = (LinkData)p),
+                LinkCommandParameter = 7,
                 Html = "<b>Terms</b> &amp; more<br/><a href=\"https://x.test/nda?external=1\">read</a>"
             };
 
@@ -30,7 +31,8 @@ namespace CATI.Tests.UI
 
             var tap = (TapGestureRecognizer)spans[3].GestureRecognizers.Single();
             tap.Command.Execute(tap.CommandParameter);
-            Assert.Equal("https://x.test/nda?external=1", tapped);
+            Assert.Equal("https://x.test/nda?external=1", tapped.GetAttributeValue("href"));
+            Assert.Equal(7, tapped.LinkCommandParameter);
             Assert.Empty(spans[0].GestureRecognizers);
         }
     }

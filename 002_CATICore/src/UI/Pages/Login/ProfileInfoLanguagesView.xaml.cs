@@ -51,7 +51,7 @@ namespace CATI.Core.UI.Pages.Login
             questionBox.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.Fill });
             questionBox.Setters.Add(new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.Start });
             questionBox.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = FindStaticResource("PrimaryWhite") });
-            questionBox.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(2) });
+            questionBox.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(2) });
             questionBox.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(0, 0, 0, 5) });
             Resources.Add("QuestionBox", questionBox);
 

@@ -953,7 +953,7 @@ namespace CATI.Core.UI.Pages.Settings
                         {
                             // One stress-test call is made through the gRPC handler created in the
                             // constructor.
-                            var result = await GreeterTest.StressTestAsync(1,false, _grpcMsgHandler);
+                            var result = await GreeterTest.StressTestAsync(1,false, _grpcMsgHandler, _networkSettings.gRPCEndpoint);
                             results = result;
 
                         }

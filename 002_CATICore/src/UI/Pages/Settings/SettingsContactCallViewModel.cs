@@ -28,7 +28,7 @@ namespace CATI.Core.UI.Pages.Settings
             set => SetProperty(ref _htmlInstructions, value);
         }
 
-        public SettingsContactCallViewModel(CATI.Core.Services.Info info,
+        public SettingsContactCallViewModel(Info info,
             IViewFactory viewFactory,
             IMessagingService msgService,
             EnumeratorService enumeratorService,

@@ -138,7 +138,7 @@ namespace CATI.Core.UI.Pages.Settings
 
         private async Task PrivacyActionAsync()
         {
-            string uri = AppConsts.GetPrivacyUrl();
+            string uri = AppConsts.GetPrivacyUrl(false);
             // When the device cannot open the link, the URI is shown in a dialog so the user can
             // still reach the policy by hand.
             bool success = await _deviceService.LaunchUriAsync(uri);

@@ -29,7 +29,7 @@ namespace CATI.Core.UI.Pages.Settings
             questionBox.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.Fill });
             questionBox.Setters.Add(new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.Start });
             questionBox.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = FindStaticResource("PrimaryWhite") });
-            questionBox.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(2d) });
+            questionBox.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(2d) });
             questionBox.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(0d, 0d, 0d, 5d) });
             Resources.Add("QuestionBox", questionBox);
 

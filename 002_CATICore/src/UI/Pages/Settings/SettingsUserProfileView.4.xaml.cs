@@ -139,9 +139,7 @@ namespace CATI.Core.UI.Pages.Settings
                 {
                     foreach (var parent in parentValues)
                     {
-                        // IsResourcesCreated is checked first so that an element with no resources
-                        // of its own is not asked for its Resources collection.
-                        if (parent is IResourcesProvider provider && provider.IsResourcesCreated && provider.Resources.TryGetValue(key, out var value))
+                        if (parent is VisualElement element && element.Resources.TryGetValue(key, out var value))
                         {
                             return value;
                         }

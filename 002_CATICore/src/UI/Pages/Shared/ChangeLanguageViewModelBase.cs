@@ -71,11 +71,13 @@ namespace CATI.Core.UI.Pages.Shared
 
         #region Constructor
 
-        public ChangeLanguageViewModelBase(IMessagingService      msgService,
+        public ChangeLanguageViewModelBase(Info                   info,
+                                           IMessagingService      msgService,
                                            EnumeratorService      enumeratorService,
                                            NetworkService         networkService,
                                            SurveySyncController   surveySyncController,
-                                           ITranslator            translator) : base(msgService, 
+                                           ITranslator            translator) : base(info,
+                                                                                     msgService, 
                                                                                      enumeratorService,
                                                                                      networkService,
                                                                                      surveySyncController)

@@ -23,6 +23,15 @@ namespace CATI.Core.UI.Pages.Shared
             set { SetProperty(ref _showBack, value); }
         }
 
+        /// <summary>
+        /// The name page controllers use for <see cref="ShowBack"/>.
+        /// </summary>
+        public bool IsBackAvailable
+        {
+            get => ShowBack;
+            set => ShowBack = value;
+        }
+
         public bool ShowSettings
         {
             get { return _showSettings; }
