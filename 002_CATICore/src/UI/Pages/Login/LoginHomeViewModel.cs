@@ -369,7 +369,7 @@ namespace CATI.Core.UI.Pages.Login
         }
         private async Task GeoPollStoreActionAsync()
         {
-            var address = _catiPackageInfo.GeoPollLink;
+            var address = _catiPackageInfo.QuaviVioLink;
             await _deviceService.LaunchUriAsync(address);
         }
         private void ChangeLanguageAction()
