@@ -16,6 +16,14 @@ namespace GarmeRia.Device.Extensions
         public static bool OnUiThread => MainThread.IsMainThread;
 
         /// <summary>
+        /// The managed id of the thread this is called on.
+        /// </summary>
+        public static int GetThreadId()
+        {
+            return Environment.CurrentManagedThreadId;
+        }
+
+        /// <summary>
         /// Function to force on UI thread
         /// </summary>
         /// <param name="function"></param>
