@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Input;
 using Xamarin.Forms;
 
 namespace CATI.Core.UI.Components
@@ -69,6 +70,22 @@ namespace CATI.Core.UI.Components
             returnType: typeof(bool),
             declaringType: typeof(BannerTitle));
 
+        /// <summary>
+        /// The command the reload button runs; the views bind their refresh command here.
+        /// </summary>
+        public static readonly BindableProperty ReloadCommandProperty = BindableProperty.Create(
+            propertyName: nameof(ReloadCommand),
+            returnType: typeof(ICommand),
+            declaringType: typeof(BannerTitle));
+
+        /// <summary>
+        /// Whether the screen under the banner is loading.
+        /// </summary>
+        public static readonly BindableProperty LoadingProperty = BindableProperty.Create(
+            propertyName: nameof(Loading),
+            returnType: typeof(bool),
+            declaringType: typeof(BannerTitle));
+
 
         public string Title
         {
@@ -110,6 +127,18 @@ namespace CATI.Core.UI.Components
         {
             get => (bool)GetValue(ReloadVisibleProperty);
             set => SetValue(ReloadVisibleProperty, value);
+        }
+
+        public ICommand ReloadCommand
+        {
+            get => (ICommand)GetValue(ReloadCommandProperty);
+            set => SetValue(ReloadCommandProperty, value);
+        }
+
+        public bool Loading
+        {
+            get => (bool)GetValue(LoadingProperty);
+            set => SetValue(LoadingProperty, value);
         }
 
     }

@@ -7,7 +7,6 @@ using GarmeRia.Package.Translator;
 using GarmeRia.UI.Common;
 using GarmeRia.UI.Common.Components;
 using GarmeRia.UI.Common.ExtensionsXaml;
-using GarmeRia.UI.PagesWithSubviews.Master;
 using GarmeRia.UI.PagesWithSubviews.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Extended;

@@ -82,10 +82,9 @@ namespace CATI.Core.UI.Pages.Billing
 				{
 					foreach (var parent in parentValues)
 					{
-						// Parents are searched in list order, so the first provider holding the
-						// key wins; providers whose dictionary was never created are skipped, so
-						// reading them does not create one.
-						if (parent is IResourcesProvider provider && provider.IsResourcesCreated && provider.Resources.TryGetValue(key, out var value))
+						// Parents are searched in list order, so the first element holding the
+						// key wins.
+						if (parent is VisualElement element && element.Resources.TryGetValue(key, out var value))
 							return value;
 					}
 				}

@@ -116,7 +116,7 @@ namespace CATI.Core.UI.Pages.Billing
         {
             switch (billingTransaction.TransactionType)
             {
-                case BillingTransactionType.CashOut:
+                case BillingTransactionType.Cashout:
                     return EarningsItemType.CashOutItem;
                 case BillingTransactionType.Credit:
                     return EarningsItemType.CreditItem;

@@ -17,7 +17,6 @@ using GarmeRia.Package.Authentication;
 using GarmeRia.Package.Authentication.Network;
 using GarmeRia.Package.Survey.Services;
 using GarmeRia.UI.Common.Extensions;
-using GarmeRia.UI.Common.Models;
 using GarmeRia.UI.PagesWithSubviews.Pages;
 using GarmeRia.UI.PagesWithSubviews.Services;
 using GarmeRia.UI.PagesWithSubviews.ViewModels;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using CATI.Core.Extensions;
-using CATI.Core.LayoutManipulation;
 using CATI.Core.Models;
 using CATI.Core.Network;
 using CATI.Core.Services;
@@ -11,15 +10,12 @@ using CATI.Core.UI.Components;
 using CATI.Core.UI.Pages.Shared;
 using GarmeRia.Core;
 using GarmeRia.Device.Extensions;
-using GarmeRia.Device.Messages.Navigation.Info;
 using GarmeRia.Device.Services;
-using GarmeRia.Messaging.Common.Messages;
 using GarmeRia.Messaging.Common.Services;
 using GarmeRia.Network.Common.Models;
 using GarmeRia.Network.Common.Services;
 using GarmeRia.Package.Survey.Services;
 using GarmeRia.Package.Translator;
-using GarmeRia.Package.Translator.Messages;
 using GarmeRia.UI.PagesWithSubviews.Services;
 using Xamarin.Forms;
 
@@ -284,7 +280,7 @@ namespace CATI.Core.UI.Pages.Billing
 
 			// Only bank transfers are handled here; any other mode is logged and shown as an
 			// unexpected error.
-			if (Item.Mode == CashOutMode.BankAccount)
+			if (Item.Mode == BillingCashOutMode.BankTransfer)
 			{
 				ThreadHelper.RunOnUiThread(() =>
 				{

@@ -81,7 +81,7 @@ namespace CATI.Core.UI.Pages.CallBack
         {
             long pollId = Record.PollId;
             long pollVersion = Record.PollVersion;
-            if (!_surveyCacher.IsPollContextDownloaded(Record.PollId, Record.PollVersion))
+            if (!_surveyCacher.IsPollContextDownloaded(Record.PollId, (int)Record.PollVersion))
             {
                 // The download completes through a callback. On success the method calls itself
                 // again and takes the resume branch, now that the context is cached. A null

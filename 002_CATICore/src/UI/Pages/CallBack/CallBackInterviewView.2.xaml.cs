@@ -10,9 +10,7 @@ using CATI.Core.UI.Components;
 using CATI.Core.UI.Pages.Shared;
 using GarmeRia.AudioRecording.Services;
 using GarmeRia.Core;
-using GarmeRia.Core.Exceptions;
 using GarmeRia.Core.Extensions;
-using GarmeRia.Core.Management;
 using GarmeRia.Core.Models;
 using GarmeRia.Core.Services;
 using GarmeRia.Device.Extensions;
@@ -22,18 +20,14 @@ using GarmeRia.Quavivio.GpProcessor.Common.Models;
 using GarmeRia.Quavivio.GpProcessor.Impl;
 using GarmeRia.InversionOfControl;
 using GarmeRia.Messaging.Common.Services;
-using GarmeRia.Messaging.Common.Services.Delegates;
 using GarmeRia.Package.Survey.Models;
-using GarmeRia.Package.Survey.SurveyModule.Models;
 using GarmeRia.Package.Survey.Services;
-using GarmeRia.Package.Survey.SurveyUi.Services;
 using GarmeRia.Package.Translator;
-using GarmeRia.UI.Common.Forms;
-using GarmeRia.UI.Common.Validation;
 using GarmeRia.UI.PagesWithSubviews.Services;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Poll = GarmeRia.Package.Survey.Models.Poll;
 
 namespace CATI.Core.UI.Pages.CallBack
 {

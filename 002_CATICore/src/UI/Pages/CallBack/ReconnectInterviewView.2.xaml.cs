@@ -3,7 +3,6 @@ using CATI.Core.Resources.Fonts;
 using CATI.Core.UI.Components;
 using GarmeRia.Package.Translator;
 using GarmeRia.UI.Common.Components;
-using GarmeRia.UI.Common.CustomLayouts;
 using GarmeRia.UI.Common.ExtensionsXaml;
 using GarmeRia.UI.Common.Resources.Fonts;
 using System;

@@ -1,4 +1,3 @@
-using GarmeRia.UI.Common.Commands;
 using GarmeRia.UI.Common.ViewModels;
 using GarmeRia.UI.PagesWithSubviews.ViewModels;
 

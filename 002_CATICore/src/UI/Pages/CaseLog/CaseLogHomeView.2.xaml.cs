@@ -4,7 +4,6 @@ using GarmeRia.Package.Translator;
 using Xamarin.Forms.Xaml;
 using GarmeRia.UI.Common.Resources.Fonts;
 using CATI.Core.Resources.Fonts;
-using GarmeRia.InversionOfControl.Common.Services;
 using GarmeRia.UI.Common.ViewModels;
 using CATI.Core.UI.Components;
 using GarmeRia.UI.Common.ExtensionsXaml;
