@@ -21,10 +21,6 @@ namespace CATI.Core.UI.Pages.CaseLog
         public CaseLogHomeView()
         {
             InitializeComponent();
-            
-			// Overrides the FlowDirection binding made inside InitializeComponent, so layout
-			// direction follows Localisation.Instance instead of the binding context.
-			this.SetBinding(FlowDirectionProperty, new Binding("FlowDirection", source: Localisation.Instance));
         }
 
         private void InitializeComponent()
