@@ -9,7 +9,6 @@ using CATI.Core.Models;
 using CATI.Core.Network;
 using CATI.Core.Services;
 using CATI.Core.UI.Components;
-using CATI.Core.UI.Extensions;
 using CATI.Core.UI.Pages.Shared;
 using GarmeRia.Core;
 using GarmeRia.Device.Extensions;
