@@ -1,19 +1,17 @@
 namespace GarmeRia.UI.Common.Models
 {
     /// <summary>
-    /// An item of a picker list with the text shown for it (a picker shows an item's ToString).
+    /// An item of a picker list paired with the text the list shows for it.
     /// </summary>
     public class ListDisplayTemplate<T>
     {
-        private readonly string _display;
-
         /// <summary>
-        /// Pairs an item with its text.
+        /// Pairs <paramref name="item"/> with its shown text.
         /// </summary>
         public ListDisplayTemplate(T item, string display)
         {
             Item = item;
-            _display = display;
+            Display = display;
         }
 
         /// <summary>
@@ -22,11 +20,16 @@ namespace GarmeRia.UI.Common.Models
         public T Item { get; }
 
         /// <summary>
-        /// The text shown for the item.
+        /// The text shown.
+        /// </summary>
+        public string Display { get; }
+
+        /// <summary>
+        /// The shown text; pickers show an item by its ToString.
         /// </summary>
         public override string ToString()
         {
-            return _display;
+            return Display;
         }
     }
 }
