@@ -65,6 +65,12 @@ namespace GarmeRia.Quavivio.GpProcessor.Common.Client
         public string DemographicField { get; set; }
 
         /// <summary>
+        /// True when the question is one of the demographic questions a callback asks again to
+        /// confirm it reaches the same respondent.
+        /// </summary>
+        public bool IsCallBackDemographic { get; set; }
+
+        /// <summary>
         /// The options the answer matched.
         /// </summary>
         public List<ResponseMatch> Matches { get; set; } = new List<ResponseMatch>();

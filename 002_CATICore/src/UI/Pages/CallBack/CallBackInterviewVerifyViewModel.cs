@@ -166,7 +166,7 @@ namespace CATI.Core.UI.Pages.CallBack
                 StringBuilder promptHtml = new StringBuilder();
 
                 IEnumerable<ContextUserResponse> verificationResponses =
-                    SurveyContext.UserPollState?.ActiveResponses?.Where(r => r.IsCallBackDemographic).OrderBy(cb => cb.ModifiedDate);
+                    SurveyContext.UserPollState?.ActiveResponses?.Where(r => r.IsCallBackDemographic).OrderBy(cb => cb.UpdatedDate);
 
                 // This is true when there are no responses or the state or response list is null.
                 // The comparison with != true is needed because Count() on a null sequence yields
