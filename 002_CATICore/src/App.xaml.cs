@@ -62,6 +62,8 @@ namespace CATI.Core
 
 		public CatiApp (ILoad[] loadItems)
 		{
+      // The shared colours, fonts and styles of App.xaml, which every page and view looks up.
+      InitializeComponent();
       LogData = new LogDataCati();
       // Tags every log entry with app identity so reports can be told apart by build and store.
       LogData.AddExtraData("App", new AppInfo { App = "GpCati", Debug = false, Store = StoreEnum.Weblink.ToString(), Version = "641" });
