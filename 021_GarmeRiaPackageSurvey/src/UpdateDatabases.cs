@@ -25,6 +25,7 @@ namespace GarmeRia.Package.Survey
             ioc.RegisterType<SurveyCacher>();
             ioc.RegisterType<SurveyProcessor>();
             ioc.RegisterType<SurveySyncController>();
+            ioc.RegisterType<Subviews.SurveyViewFactory>();
         }
 
         /// <summary>
