@@ -71,7 +71,8 @@ namespace CATI.Core.UI.Components
             declaringType: typeof(BannerTitle));
 
         /// <summary>
-        /// The command the reload button runs; the views bind their refresh command here.
+        /// Command run by the reload control, for callers that bind a command instead of setting
+        /// ReloadAction.
         /// </summary>
         public static readonly BindableProperty ReloadCommandProperty = BindableProperty.Create(
             propertyName: nameof(ReloadCommand),
@@ -79,10 +80,18 @@ namespace CATI.Core.UI.Components
             declaringType: typeof(BannerTitle));
 
         /// <summary>
-        /// Whether the screen under the banner is loading.
+        /// True while the content behind the banner is being reloaded.
         /// </summary>
         public static readonly BindableProperty LoadingProperty = BindableProperty.Create(
             propertyName: nameof(Loading),
+            returnType: typeof(bool),
+            declaringType: typeof(BannerTitle));
+
+        /// <summary>
+        /// Whether the banner shows its exclamation (attention) mark.
+        /// </summary>
+        public static readonly BindableProperty ExclaimVisibleProperty = BindableProperty.Create(
+            propertyName: nameof(ExclaimVisible),
             returnType: typeof(bool),
             declaringType: typeof(BannerTitle));
 
@@ -129,17 +138,25 @@ namespace CATI.Core.UI.Components
             set => SetValue(ReloadVisibleProperty, value);
         }
 
+        /// <summary>Command run by the reload control.</summary>
         public ICommand ReloadCommand
         {
             get => (ICommand)GetValue(ReloadCommandProperty);
             set => SetValue(ReloadCommandProperty, value);
         }
 
+        /// <summary>True while reloading.</summary>
         public bool Loading
         {
             get => (bool)GetValue(LoadingProperty);
             set => SetValue(LoadingProperty, value);
         }
 
+        /// <summary>Whether the exclamation mark shows.</summary>
+        public bool ExclaimVisible
+        {
+            get => (bool)GetValue(ExclaimVisibleProperty);
+            set => SetValue(ExclaimVisibleProperty, value);
+        }
     }
 }
