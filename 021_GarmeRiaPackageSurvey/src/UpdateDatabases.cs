@@ -26,6 +26,7 @@ namespace GarmeRia.Package.Survey
             ioc.RegisterType<SurveyCacher>();
             ioc.RegisterType<SurveyProcessor>();
             ioc.RegisterType<SurveySyncController>();
+            ioc.RegisterType<Subviews.SurveyViewFactory>();
         }
 
         /// <summary>
