@@ -4,7 +4,6 @@ using GarmeRia.Package.Translator;
 using Xamarin.Forms.Xaml;
 using GarmeRia.UI.Common.Resources.Fonts;
 using CATI.Core.Resources.Fonts;
-using GarmeRia.InversionOfControl.Common.Services;
 using GarmeRia.UI.Common.ViewModels;
 using CATI.Core.UI.Components;
 using GarmeRia.UI.Common.ExtensionsXaml;
@@ -22,10 +21,6 @@ namespace CATI.Core.UI.Pages.CaseLog
         public CaseLogHomeView()
         {
             InitializeComponent();
-            
-			// Overrides the FlowDirection binding made inside InitializeComponent, so layout
-			// direction follows Localisation.Instance instead of the binding context.
-			this.SetBinding(FlowDirectionProperty, new Binding("FlowDirection", source: Localisation.Instance));
         }
 
         private void InitializeComponent()
