@@ -227,9 +227,7 @@ namespace CATI.Core
 
             // Stats:
             ioc.RegisterType<UI.Pages.EnumeratorStats.StatsPageController>(false);
-            _viewFactory.RegisterView<UI.Pages.EnumeratorStats.StatsMultipleProjectsView, UI.Pages.EnumeratorStats.StatsMultipleProjectsViewModel>();
-            _viewFactory.RegisterView<UI.Pages.EnumeratorStats.StatsProjectDetailsView, UI.Pages.EnumeratorStats.StatsProjectDetailsViewModel>();
-            _viewFactory.RegisterView<UI.Pages.EnumeratorStats.StatsProjectWeekView, UI.Pages.EnumeratorStats.StatsProjectWeekViewModel>();
+            // The Stats views are not registered: their view models were not shipped, and the Stats tab is hidden.
 
             // Billing:
             ioc.RegisterType<UI.Pages.Billing.BillingPageController>(false);

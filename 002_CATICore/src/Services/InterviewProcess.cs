@@ -150,18 +150,18 @@ namespace CATI.Core.Services
             switch (data.IneligibleStatus)
             {
                 case "UniqueCodeAlreadyUsed":
-                    Alerts.ShowConfirmInfoDialog(Page, string.Empty, Translate.GetTranslation("survey.error_unique_code_used", "This user with this Code has already taken this survey, please try another."));
+                    Alerts.ShowConfirmInfoDialog(Page, string.Empty, Translate.GetTranslation("survey.error_unique_code_used", "This user with this Code has already taken this survey, please try another."), QuickTranslate.DialogOk);
                     break;
                 case "Completed":
-                    Alerts.ShowConfirmInfoDialog(Page, string.Empty, Translate.GetTranslation("survey.error_survey_taken", "This user has already completed this survey, please try another."));
+                    Alerts.ShowConfirmInfoDialog(Page, string.Empty, Translate.GetTranslation("survey.error_survey_taken", "This user has already completed this survey, please try another."), QuickTranslate.DialogOk);
                     break;
                 // The server sends both capitalisations, so both cases are kept.
                 case "Ongoing":
                 case "OnGoing":
-                    Alerts.ShowConfirmInfoDialog(Page, string.Empty, Translate.GetTranslation("survey.error_survey_inprogress", "This user is already taking this survey."));
+                    Alerts.ShowConfirmInfoDialog(Page, string.Empty, Translate.GetTranslation("survey.error_survey_inprogress", "This user is already taking this survey."), QuickTranslate.DialogOk);
                     break;
                 case "Ineligible":
-                    Alerts.ShowConfirmInfoDialog(Page, string.Empty, Translate.GetTranslation("survey.error_ineligible", "This user is not eligible for this survey."));
+                    Alerts.ShowConfirmInfoDialog(Page, string.Empty, Translate.GetTranslation("survey.error_ineligible", "This user is not eligible for this survey."), QuickTranslate.DialogOk);
                     break;
                 // The sample-type flags are tested in this order: manual input, then GeoPoll
                 // sample, then unique code. When several flags are set, the first match picks the
@@ -197,7 +197,7 @@ namespace CATI.Core.Services
                         Log.Error("Invalid number that is not manual, GeoSample, or UniqueCode " + data.PhoneNumberWithCountryCode);
                         msg = Translate.GetTranslation("survey.invalid_number_generic", "That is not registered as a valid number in our system. Please try again later.");
                     }
-                    Alerts.ShowConfirmInfoDialog(Page, string.Empty, msg);
+                    Alerts.ShowConfirmInfoDialog(Page, string.Empty, msg, QuickTranslate.DialogOk);
                     break;
                 case "NetworkException":
                     Alerts.ShowNetworkError(Page, data);
@@ -1246,7 +1246,7 @@ namespace CATI.Core.Services
                     // Progress is reported through progressDialog while the alert is showing. Any
                     // exception is only logged, and surveyContext stays null, so the failure
                     // branch below runs.
-                    surveyContext = await _surveyCacher.DownloadAndSaveSurveyContextAsync(poll.PollId, poll.PollVersion, true, progressDialog);
+                    surveyContext = await _surveyCacher.DownloadAndSaveSurveyContextAsync(poll.PollId, poll.PollVersion, true, new ProgressDisplaySync(progressDialog));
                 }
                 catch (Exception e)
                 {
@@ -1383,7 +1383,8 @@ namespace CATI.Core.Services
                         viewModelBase.IsBusy = false;
                         Alerts.ShowConfirmWarnDialog(viewModelBase.Page,
                             title,
-                            message);
+                            message,
+                            QuickTranslate.DialogOk);
                     });
 
                     return;
@@ -1427,7 +1428,8 @@ namespace CATI.Core.Services
                         viewModelBase.IsBusy = false;
                         Alerts.ShowConfirmWarnDialog(viewModelBase.Page,
                             title,
-                            message);
+                            message,
+                            QuickTranslate.DialogOk);
                     });
                     return;
                 }
@@ -1477,7 +1479,7 @@ namespace CATI.Core.Services
                         pageBase.ShowCustomAlert(views);
                         ThreadHelper.RunOffUiThread(async () =>
                         {
-                            var surveyContext = await _surveyCacher.DownloadAndSaveSurveyContextAsync(pollId, pollVersion, true, progressDialog);
+                            var surveyContext = await _surveyCacher.DownloadAndSaveSurveyContextAsync(pollId, (int)pollVersion, true, new ProgressDisplaySync(progressDialog));
 
                             // If Nav is not a Button, no Command is attached, so success is never
                             // called for this download.

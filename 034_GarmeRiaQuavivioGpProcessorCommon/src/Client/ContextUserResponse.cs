@@ -60,6 +60,11 @@ namespace GarmeRia.Quavivio.GpProcessor.Common.Client
         public string State { get; set; }
 
         /// <summary>
+        /// The interviewer's notes on the answer.
+        /// </summary>
+        public string Notes { get; set; }
+
+        /// <summary>
         /// The demographic field the answer fills, if any.
         /// </summary>
         public string DemographicField { get; set; }

@@ -17,6 +17,7 @@ using GarmeRia.Package.Authentication;
 using GarmeRia.Package.Authentication.Network;
 using GarmeRia.Package.Survey.Services;
 using GarmeRia.UI.Common.Extensions;
+using GarmeRia.UI.Common.Models;
 using GarmeRia.UI.PagesWithSubviews.Pages;
 using GarmeRia.UI.PagesWithSubviews.Services;
 using GarmeRia.UI.PagesWithSubviews.ViewModels;
@@ -783,7 +784,7 @@ namespace CATI.Core.UI.Pages.Billing
             {
                 Log.Error($"Cashout Error: {Item.DisplayName}({Item.Id}) does not have any price points that match the filter criteria");
                 Alerts.ShowConfirmErrorDialog(Page, QuickTranslate.DialogError, "No cash out items in the set.",
-                    QuickTranslate.DialogClose, null, null, pageCanClose: true);
+                    QuickTranslate.DialogClose, null, null);
                 return;
             }
 
@@ -1162,8 +1163,7 @@ namespace CATI.Core.UI.Pages.Billing
                 detailsData,
                 _restService,
                 _networkSettings.ApiEndpoint,
-                _networkSettings.AuthProvider,
-                cancelOnCodeFail:true);
+                _networkSettings.AuthProvider);
             return detailResp;
         }
 
@@ -1174,7 +1174,7 @@ namespace CATI.Core.UI.Pages.Billing
             {
                 Alerts.ShowConfirmErrorDialog(Page, "Transfer Failed",
                     "A network error occured and your billing request was not received. Please try again at a later point in time.",
-                    "OK", null, null, pageCanClose: true);
+                    "OK", null, null);
                 return;
             }
 
@@ -1191,7 +1191,7 @@ namespace CATI.Core.UI.Pages.Billing
 
                 Alerts.ShowConfirmErrorDialog(Page, "Transfer Failed",
                     message,
-                    "My Earnings", () => LoadMyEarnings(), null, pageCanClose: true);
+                    "My Earnings", () => LoadMyEarnings(), null);
                 return;
             }
 

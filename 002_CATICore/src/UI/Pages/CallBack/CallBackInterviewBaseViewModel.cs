@@ -117,7 +117,7 @@ namespace CATI.Core.UI.Pages.CallBack
                             // The record is removed and the poll state queued only when the resume
                             // reports success. On failure the callback record stays for another
                             // attempt.
-                            if (await _interviewProcess.ResumeInterviewAsync(this, SurveyContext, IntervieweeData, Record))
+                            if (await _interviewProcess.ResumeInterviewAsync(this, SurveyContext, IntervieweeData, Record, false))
                             {
                                 // Cleanup runs off the UI thread after the resume returns. The
                                 // record is removed before the state update is queued.

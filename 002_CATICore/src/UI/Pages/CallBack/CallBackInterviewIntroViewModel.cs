@@ -298,7 +298,7 @@ namespace CATI.Core.UI.Pages.CallBack
 				}
 				// The record is removed before the back view is chosen, because
 				// CalculateBackViewAfterDelete decides by how many records remain.
-				await RemoveCurrentRecordAsync();
+				await RemoveCurrentRecordAsync(false);
 				GarmeRia.Quavivio.GpProcessor.Common.Client.QuavivioSurveyContext surveyContext = base.SurveyContext;
 				// Saving and queuing sync run off the UI thread without being awaited, so
 				// navigation does not wait for them and a failure there does not reach this

@@ -274,7 +274,7 @@ namespace CATI.Core.UI.Pages.CallBack
             // makes this method call itself again, which passes this check on the second pass. The
             // IsBusy guard sits below this check, so repeated taps can start more than one
             // download.
-            if (!_surveyCacher.IsPollContextDownloaded(pollId, pollVersion))
+            if (!_surveyCacher.IsPollContextDownloaded(pollId, (int)pollVersion))
             {
                 _interviewProcess.DownloadSurvey(Page, pollId, pollVersion, sc =>
                 {
@@ -357,13 +357,13 @@ namespace CATI.Core.UI.Pages.CallBack
                         {
                             bool success =
                                 await _interviewProcess.ResumeInterviewAsync(this, SurveyContext, IntervieweeData, Record,
-                                    fromInterupted: false);
+                                    newRespondent: false);
 
                             if (success)
                             {
                                 ThreadHelper.RunOffUiThread(async () =>
                                 {
-                                    await RemoveCurrentRecordAsync();
+                                    await RemoveCurrentRecordAsync(false);
                                 });
                             }
 
@@ -455,8 +455,7 @@ namespace CATI.Core.UI.Pages.CallBack
                 {
                     await DeclinedInterviewAsync();
                 },
-                null,
-                acceptLabel: "Start"
+                null
             );
         }
 

@@ -20,6 +20,7 @@ using GarmeRia.Quavivio.GpProcessor.Common.Models;
 using GarmeRia.Quavivio.GpProcessor.Impl;
 using GarmeRia.InversionOfControl;
 using GarmeRia.Messaging.Common.Services;
+using GarmeRia.Network.Common.Models;
 using GarmeRia.Package.Survey.Models;
 using GarmeRia.Package.Survey.Services;
 using GarmeRia.Package.Translator;

@@ -132,11 +132,9 @@ public class QualityCheckInterviewReviewViewModel : CatiBodyViewModelBase
         {
             Alerts.ShowConfirmWarnDialog(Page,
                 Translate.GetTranslation("callback.add_notes",
-                    "Please Add Notes",
-                    doFormat: true),
+                    "Please Add Notes"),
                 Translate.GetTranslation("callback.add_notes_msg",
-                    "You must input notes to be able to continue.",
-                    doFormat: true),
+                    "You must input notes to be able to continue."),
                 QuickTranslate.DialogOk);
         }
         else

@@ -173,8 +173,8 @@ namespace CATI.Core.UI.Pages.CallBack
                             "",
                             Translate.GetTranslation("callback.poll_has_no_call_backs",
                                 "This poll does not have any surveys available for review.  Please try again later."),
-                            QuickTranslate.DialogOk, onOk: () => { this.OnBackButton(); },
-                            onCancel: () => { this.OnBackButton(); });
+                            QuickTranslate.DialogOk, onConfirmAction: () => { this.OnBackButton(); },
+                            onCloseAction: () => { this.OnBackButton(); });
                     }
  
                     // IsBusy is cleared on the UI thread after the list or dialog is set, on every
@@ -188,7 +188,7 @@ namespace CATI.Core.UI.Pages.CallBack
                 ThreadHelper.RunOnUiThread(() =>
                 {
                     Alerts.ShowUnexpectedError(this.Page, null,
-                        onOk: () => { this.OnBackButton(); });
+                        onClosedAction: () => { this.OnBackButton(); });
                     this.IsBusy = false;
                 });
             }
@@ -264,7 +264,7 @@ namespace CATI.Core.UI.Pages.CallBack
             {
                 TitleText = "Search",
                 TitleTextColor = AppResourceConstants.PrimaryWhite,
-                HeaderColor = AppResourceConstants.PrimaryGeoPollBlue,
+                HeaderColor = AppResourceConstants.PrimaryQuaviVioBlue,
                 SearchText = this.DisplaySearchString,
                 PlaceholderText = this.PlaceholderString
             };//set it using the appResources for colors so that it does not need to be sepciifed whenver we need to use it

@@ -220,7 +220,7 @@ namespace CATI.Core.UI.Pages.CallBack
             long pollId = Record.PollId;
             long pollVersion = Record.PollVersion;
             //Ensure that the survey referenced exists locally, if not download it in the background
-            if (!_surveyCacher.IsPollContextDownloaded(Record.PollId, Record.PollVersion))
+            if (!_surveyCacher.IsPollContextDownloaded(Record.PollId, (int)Record.PollVersion))
             {
                 //If the survey isn't on the device start a blocking download and retry resume
                 //This should be a very rare situation.  It can occur when the survey is removed from the device 
@@ -299,7 +299,7 @@ namespace CATI.Core.UI.Pages.CallBack
                     {
 
                         // The callback record is removed only when resuming reports success.
-                        if (await _interviewProcess.ResumeInterviewAsync(this, SurveyContext, null, Record))
+                        if (await _interviewProcess.ResumeInterviewAsync(this, SurveyContext, null, Record, false))
                         {
                             ThreadHelper.RunOffUiThread(RemoveRecordThenCatiHome);
                         }

@@ -228,7 +228,7 @@ namespace CATI.Core.UI.Pages.CaseLog
                         if (!cancellationToken.IsCancellationRequested)
                         {
                             Network.CaseLog syncedCaseLog = await _catiPollManager.RequestCaseLogAsync(CaseLogDetails.UserPollStateId,
-                             cancellationToken: cancellationToken);
+                             cancelToken: cancellationToken);
                             if (syncedCaseLog != null)
                             {
                                 // This means that this record has been good and we should update with the poll state.
@@ -332,12 +332,12 @@ namespace CATI.Core.UI.Pages.CaseLog
                 string surveyId = CaseLogDetails?.UserPollStateId;
                 if (string.IsNullOrEmpty(surveyId))
                 {
-                    _deviceService.DevicePopup("No ID to copy");
+                    _deviceService.DevicePopup("No ID to copy", PopUpTime.Short);
                 }
                 else
                 {
                     await _deviceService.ClipboardSetTextAsync(surveyId);
-                    _deviceService.DevicePopup($"\"{surveyId}\" coppied to the clipboard");
+                    _deviceService.DevicePopup($"\"{surveyId}\" coppied to the clipboard", PopUpTime.Short);
                 }
             }
         }

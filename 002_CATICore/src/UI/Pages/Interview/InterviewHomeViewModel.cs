@@ -558,7 +558,7 @@ namespace CATI.Core.UI.Pages.Interview
                     {"TEXT", InternationalPhoneNumber }
                 }, performSubTranslation: true);
 
-                _deviceService.DevicePopup(translationCopied, PopUpTime.OneSecond);
+                _deviceService.DevicePopup(translationCopied, PopUpTime.Short);
             }
         }
 

@@ -21,6 +21,7 @@ using GarmeRia.Quavivio.GpProcessor.Impl;
 using GarmeRia.Mobile.Web.Models;
 using GarmeRia.Package.Survey.Extensions;
 using GarmeRia.Package.Survey.Services;
+using GarmeRia.Package.Survey.Subviews;
 using GarmeRia.Package.Translator;
 using GarmeRia.UI.PagesWithSubviews.Pages;
 using GarmeRia.UI.PagesWithSubviews.Services;
@@ -125,7 +126,7 @@ namespace CATI.Core.UI.Pages.Interview
                     VerticalOptions = LayoutOptions.Start,
                     Margin = new Thickness(5),
                     FontSize = 14,
-                    FontFamily = Fonts.SourceSansProBoldFontPath.GetFontPath(),
+                    FontFamily = SourceSansProBoldFontPath.GetFontPath(),
                     TextColor = AppResourceConstants.PrimaryWhite
                 };
                
@@ -388,7 +389,7 @@ namespace CATI.Core.UI.Pages.Interview
                     // number is only shown.
                     if(CatiApp.Config.SkipNumberDialer)
                     {
-                        PageBase.ShowConfirmInfoDialog("","SkipNumberDialer is true and will not open the dialer. The number that would be dialed is " + dial, QuickTranslate.DialogOk, overlayCancelClosesDialog: true);
+                        PageBase.ShowConfirmInfoDialog("","SkipNumberDialer is true and will not open the dialer. The number that would be dialed is " + dial, QuickTranslate.DialogOk);
                     } else
                     {
                         await _deviceService.MakeCallAsync(dial);
@@ -539,7 +540,7 @@ namespace CATI.Core.UI.Pages.Interview
                     () =>
                     {
                         _accessibilityServicePermissions.OpenAccessibilityPermissionsView();
-                    }, overlayCancelClosesDialog: true);
+                    });
                 return;
             }
 

@@ -27,6 +27,7 @@ using GarmeRia.Package.Survey.Extensions;
 using GarmeRia.Package.Survey.Messaging;
 using GarmeRia.Package.Survey.Models;
 using GarmeRia.Package.Survey.Services;
+using GarmeRia.Package.Survey.Subviews;
 using GarmeRia.UI.PagesWithSubviews.Pages;
 using GarmeRia.UI.PagesWithSubviews.Services;
 using Xamarin.Forms;

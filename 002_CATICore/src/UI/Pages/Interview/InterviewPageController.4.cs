@@ -19,6 +19,7 @@ using GarmeRia.Package.Survey.Messaging;
 using GarmeRia.Package.Survey.Models;
 using GarmeRia.Package.Survey.Network;
 using GarmeRia.Package.Survey.Services;
+using GarmeRia.Package.Survey.Subviews;
 using GarmeRia.Package.Translator;
 using GarmeRia.UI.PagesWithSubviews.Services;
 using System;
@@ -33,6 +34,7 @@ using CATI.Core.Extensions;
 using GarmeRia.Package.Survey;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
+using Poll = GarmeRia.Package.Survey.Models.Poll;
 
 namespace CATI.Core.UI.Pages.Interview
 {

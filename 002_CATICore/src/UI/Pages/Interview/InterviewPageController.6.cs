@@ -12,6 +12,7 @@ using GarmeRia.Device.Services;
 using GarmeRia.Quavivio.GpProcessor.Common.Client;
 using GarmeRia.Mobile.Web.Models;
 using GarmeRia.Package.Survey.Services;
+using GarmeRia.Package.Survey.Subviews;
 using GarmeRia.Package.Translator;
 using Xamarin.Forms;
 

@@ -202,7 +202,7 @@ namespace CATI.Core.UI.Pages.Settings
         {
             // Yields null when the info or the list is missing, and an empty list when the list
             // has no items; both only log a warning here.
-            var languages = _enumeratorService?.EnumeratorInfo?.Languages?.Select(l => l.GetLanguageProficiencyModel()).ToList();
+            var languages = _enumeratorService?.EnumeratorInfo?.Languages?.Select(l => l.GetLanguageProficiencyModel()).ToList<ILanguageProficiency>();
             if (languages == null || languages.Count <= 0)
             {
                 Log.Warning("User assigned a team but no valid languages sent in EnumeratorInfo.Languages");
@@ -212,7 +212,7 @@ namespace CATI.Core.UI.Pages.Settings
 
         private IList<ILanguageProficiency> LoadLanguagesNotAssignedTeam()
         {
-            var languages = _enumeratorService?.EnumeratorInfo?.AppLanguages?.Select(al => al.GetLanguageProficiencyModel()).ToList();
+            var languages = _enumeratorService?.EnumeratorInfo?.AppLanguages?.Select(al => al.GetLanguageProficiencyModel()).ToList<ILanguageProficiency>();
             if (languages == null || languages.Count <= 0)
             {
                 Log.Warning("User not assigned a team and no valid languages sent in EnumeratorInfo.AppLanguages");

@@ -398,10 +398,10 @@ namespace CATI.Core.UI.Pages.Tasks
                 Translate.GetTranslation("dialog.app_version_warning_title",
                     "Old version of the application"),
                 "DialogConfirmWarn",
-                content: scrollViewSyncMessage,
-                buttons: buttonsView, onCancel: () => Log.Info("Close Update Action"),
+                body: scrollViewSyncMessage,
+                nav: buttonsView, onCloseAction: () => Log.Info("Close Update Action"),
                 // Hide Cancel button as cancel is making task list open and causes user issues
-                hideHeaderCancelButton: true
+                showCloseButton: false
             );
 
             ContentView _wrapper = Alerts.CreateDialogBackground(null);
@@ -559,7 +559,7 @@ namespace CATI.Core.UI.Pages.Tasks
                             "Syncing Entries"),
                         Translate.GetTranslation("dialog.syncing_progress_msg_html",
                             "Your entries are being synced. Please wait until the progress bar shows this is completed and then press \"Update Now\" to update the app."),
-                        _networkService.HasInternet, includeBottomButtons:true)
+                        _networkService.HasInternet)
                 );
 
             // The loading dialog stays up until the transfer completes, then a popup confirms and
