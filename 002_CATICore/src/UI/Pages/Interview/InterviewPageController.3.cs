@@ -139,8 +139,7 @@ namespace CATI.Core.UI.Pages.Interview
                     vm.DataModel = dataModel;
 
                     vm.CloseCommand = new Command(() => CloseCallbackPopupFlow(dataModel));
-                    vm.CancelCommand = new Command(() => CloseCallbackPopupFlow(dataModel));
-                    vm.ContinueCommand = new Command(() => CallbackConfirmView(dataModel, (InterviewNoContactDialogModel)null));
+                    vm.NextCommand = new Command(() => CallbackConfirmView(dataModel, (InterviewNoContactDialogModel)null));
                 }
             );
             ThreadHelper.RunOnUiThread(() => Alerts.ShowDialog(PageBase, dialog));
@@ -387,7 +386,7 @@ namespace CATI.Core.UI.Pages.Interview
                             // from the phone number; ExtraData must then hold a string under the
                             // phone-number key, or the indexer or cast throws into the catch
                             // below.
-                            userId = ((string)msg.ExtraData[CatiSurveyMessage.EXTRADATA_PHONENUMBER]).GenerateTempUserId();
+                            userId = StringExtensions.GenerateTempUserId((string)msg.ExtraData[CatiSurveyMessage.EXTRADATA_PHONENUMBER]);
                         }
 
                         //setting operator data in geokey data
@@ -487,7 +486,7 @@ namespace CATI.Core.UI.Pages.Interview
                     ThreadHelper.RunOnUiThread(
                         () => {
                             PageBase.HideAlert();
-                            ShowPhysicalAddressInterface(enableAutoComplete: true, overrideFlag: false);
+                            ShowPhysicalAddressInterface(fromActionButton: false, appointment: false);
                         }
                     );
                     break;

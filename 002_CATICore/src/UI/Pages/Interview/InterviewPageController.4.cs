@@ -241,7 +241,7 @@ namespace CATI.Core.UI.Pages.Interview
             {
                 Log.Error(@"Media:NotSupported SurveyQuestionErrorHandler getting ""NotSupported"". This usually means the media cannot be played back. SurveyQuestionErrorMessage.Message: " + msg.Message);
                 ThreadHelper.RunOnUiThread(() => Alerts.ShowConfirmErrorDialog(
-                    PageHeaderBodyFooter,
+                    PageBase,
                     Translate.GetTranslation("survey.media_unsupported_title", "Not Supported"),
                     Translate.GetTranslation("survey.media_unsupported_msg", "Media type not supported."),
                     QuickTranslate.DialogOk,
@@ -436,7 +436,7 @@ namespace CATI.Core.UI.Pages.Interview
                 else
                 {
                     throw new ArgumentNullException(nameof(firstMsg), $"{nameof(firstMsg)} is null after {nameof(_surveyProcessor.StartSurvey)} which is causing the survey not to load. " +
-                        $"Survey {surveyContext.Poll.PollId}-{surveyContext.Poll.PollVersion} is probably misconfigured.");
+                        $"Survey {surveyContext.Poll.Id}-{surveyContext.Poll.Version} is probably misconfigured.");
                 }
             });
         }
@@ -533,7 +533,7 @@ namespace CATI.Core.UI.Pages.Interview
             if (outMsg == null)
             {
                 Log.Warning($"SurveyProcessor. ResumeSurvey returned a null {nameof(OutboundQuaviVioMessage)}");
-                Alerts.ShowUnexpectedError(PageBase, callback: () => GoToTasks());
+                Alerts.ShowUnexpectedError(PageBase, onClosedAction: () => GoToTasks());
                 return;
             }
 

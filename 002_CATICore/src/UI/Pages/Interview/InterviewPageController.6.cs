@@ -235,7 +235,7 @@ namespace CATI.Core.UI.Pages.Interview
             // aborts the flow.
             var response = await ((ILocationRetriever) _locationService).GetLocationAsync(LocationAccuracy.Best);
 
-            if (response == null || response.Error != LocationError.none)
+            if (response == null || response.Error != LocationError.Success)
             {
                 // UI state and alerts must be touched on the UI thread, since the await above may
                 // resume elsewhere.

@@ -12,6 +12,7 @@ using CATI.Core.UI.Pages.Shared;
 using GarmeRia.Core;
 using GarmeRia.Device.Services;
 using GarmeRia.DataTransfer.Services;
+using CATI.Core.Extensions;
 using GarmeRia.Device.Extensions;
 using GarmeRia.Mobile.Web.Models;
 using GarmeRia.Package.Survey.Models;
@@ -43,14 +44,14 @@ namespace CATI.Core.UI.Pages.Interview
             // Phone status tracking restarts before the disposition changes, so the next contact
             // starts with fresh statuses.
             await RestartPhoneCallStatusTrackingAsync();
-            ChangeDisposition(DispositionE.CallBack.ToString(), string.Empty);
+            ChangeDisposition(DispositionE.CallBack.ToString(), string.Empty, false);
             await UpdateSampleStateAsync(SampleStatus.CallBack);
         }
 
         public async Task ChangeDispositionToNoContactRevisit()
         {
             await RestartPhoneCallStatusTrackingAsync();
-            ChangeDisposition(DispositionE.NoContactRevisit.ToString(), string.Empty);
+            ChangeDisposition(DispositionE.NoContactRevisit.ToString(), string.Empty, false);
         }
 
         /// <summary>

@@ -24,6 +24,7 @@ using GarmeRia.Quavivio.GpProcessor.Common.Models;
 using GarmeRia.InversionOfControl.Common;
 using GarmeRia.Package.Survey.Services;
 using Xamarin.Forms.Internals;
+using Log = GarmeRia.Core.Log;
 using Plugin.Permissions.Abstractions;
 using CATI.Core.UI.Pages.FinishedInterview;
 using GarmeRia.Package.Authentication.Network;
