@@ -19,6 +19,7 @@ using GarmeRia.Package.Survey.Messaging;
 using GarmeRia.Package.Survey.Models;
 using GarmeRia.Package.Survey.Network;
 using GarmeRia.Package.Survey.Services;
+using GarmeRia.Package.Survey.Subviews;
 using GarmeRia.Package.Translator;
 using GarmeRia.UI.PagesWithSubviews.Services;
 using System;
@@ -33,6 +34,7 @@ using CATI.Core.Extensions;
 using GarmeRia.Package.Survey;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
+using Poll = GarmeRia.Package.Survey.Models.Poll;
 
 namespace CATI.Core.UI.Pages.Interview
 {
@@ -239,7 +241,7 @@ namespace CATI.Core.UI.Pages.Interview
             {
                 Log.Error(@"Media:NotSupported SurveyQuestionErrorHandler getting ""NotSupported"". This usually means the media cannot be played back. SurveyQuestionErrorMessage.Message: " + msg.Message);
                 ThreadHelper.RunOnUiThread(() => Alerts.ShowConfirmErrorDialog(
-                    PageHeaderBodyFooter,
+                    PageBase,
                     Translate.GetTranslation("survey.media_unsupported_title", "Not Supported"),
                     Translate.GetTranslation("survey.media_unsupported_msg", "Media type not supported."),
                     QuickTranslate.DialogOk,
@@ -434,7 +436,7 @@ namespace CATI.Core.UI.Pages.Interview
                 else
                 {
                     throw new ArgumentNullException(nameof(firstMsg), $"{nameof(firstMsg)} is null after {nameof(_surveyProcessor.StartSurvey)} which is causing the survey not to load. " +
-                        $"Survey {surveyContext.Poll.PollId}-{surveyContext.Poll.PollVersion} is probably misconfigured.");
+                        $"Survey {surveyContext.Poll.Id}-{surveyContext.Poll.Version} is probably misconfigured.");
                 }
             });
         }
@@ -531,7 +533,7 @@ namespace CATI.Core.UI.Pages.Interview
             if (outMsg == null)
             {
                 Log.Warning($"SurveyProcessor. ResumeSurvey returned a null {nameof(OutboundQuaviVioMessage)}");
-                Alerts.ShowUnexpectedError(PageBase, callback: () => GoToTasks());
+                Alerts.ShowUnexpectedError(PageBase, onClosedAction: () => GoToTasks());
                 return;
             }
 

@@ -12,6 +12,7 @@ using GarmeRia.Device.Services;
 using GarmeRia.Quavivio.GpProcessor.Common.Client;
 using GarmeRia.Mobile.Web.Models;
 using GarmeRia.Package.Survey.Services;
+using GarmeRia.Package.Survey.Subviews;
 using GarmeRia.Package.Translator;
 using Xamarin.Forms;
 
@@ -234,7 +235,7 @@ namespace CATI.Core.UI.Pages.Interview
             // aborts the flow.
             var response = await ((ILocationRetriever) _locationService).GetLocationAsync(LocationAccuracy.Best);
 
-            if (response == null || response.Error != LocationError.none)
+            if (response == null || response.Error != LocationError.Success)
             {
                 // UI state and alerts must be touched on the UI thread, since the await above may
                 // resume elsewhere.
