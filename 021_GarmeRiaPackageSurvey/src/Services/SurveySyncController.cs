@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using GarmeRia.AudioRecording.Models;
+using GarmeRia.Device.Services;
 using GarmeRia.Network.Common.Models;
 using GarmeRia.Network.Common.Network;
 using GarmeRia.Network.Common.Services;
@@ -93,6 +95,49 @@ namespace GarmeRia.Package.Survey.Services
             });
         }
 
+        /// <summary>
+        /// Queues the call recording path/filename (shown as displayName) of the context's
+        /// interview for upload, with when and on which device it was made.
+        /// </summary>
+        public async Task QueueRecordingUpdateAsync(QuavivioSurveyContext surveyContext, string uploadId, string path, string filename, string displayName, string memeType,
+            DateTime startUtcTime, string startDeviceModel, string startDeviceVersion, string startDeviceManufacturer, DateTime? callStartUtc = null)
+        {
+            var userPollStateId = surveyContext.UserPollState?.Id;
+            var formData = RequestUploadRecording.BuildFormData(userPollStateId, uploadId, displayName, surveyContext.UserPollState?.EnumeratorId,
+                startUtcTime, startDeviceModel, startDeviceVersion, startDeviceManufacturer, callStartUtc);
+            formData[RequestUploadRecording.KEY_UPLOAD_ID] = uploadId;
+            formData["contentType"] = memeType;
+            await _surveyDatabase.Transfers.InsertAsync(new TransferRecord
+            {
+                UserPollStateId = userPollStateId,
+                Path = RequestUploadRecording.PATH,
+                Data = JsonConvert.SerializeObject(formData),
+                FilePath = System.IO.Path.Combine(path, filename),
+                CreatedUtc = DateTime.UtcNow
+            });
+        }
+
+        /// <summary>
+        /// Queues for upload how the recording uploadId of the context's interview was made and
+        /// on which device.
+        /// </summary>
+        public void QueueRecordingCallInfo(QuavivioSurveyContext surveyContext, string uploadId, CallInfo callInfo, IDeviceInfo deviceInfo)
+        {
+            var postData = new RequestCallInfo.PostData(uploadId)
+            {
+                UserPollStateId = surveyContext.UserPollState?.Id,
+                CallInfo = callInfo,
+                DeviceInfo = deviceInfo
+            };
+            _surveyDatabase.Transfers.Insert(new TransferRecord
+            {
+                UserPollStateId = postData.UserPollStateId,
+                Path = RequestCallInfo.PATH,
+                Data = JsonConvert.SerializeObject(postData),
+                CreatedUtc = DateTime.UtcNow
+            });
+        }
+
         private void Queue(object item, string id, string userPollStateId, string database)
         {
             var document = JObject.FromObject(item);
@@ -170,8 +215,9 @@ namespace GarmeRia.Package.Survey.Services
             await table.UpdateAsync(record);
             progress?.UpdateProgressStatus(ProgressChangedStatus.Start);
 
-            var resp = record.Path == RequestSendMedia.PATH
-                ? await SendMediaAsync(record, progress, cancellationToken)
+            var resp = record.Path == RequestSendMedia.PATH ? await SendMediaAsync(record, progress, cancellationToken)
+                : record.Path == RequestUploadRecording.PATH ? await SendRecordingAsync(record, progress, cancellationToken)
+                : record.Path == RequestCallInfo.PATH ? await SendCallInfoAsync(record, cancellationToken)
                 : await SendCouchDocumentAsync(record, cancellationToken);
 
             record.InProgress = false;
@@ -203,6 +249,23 @@ namespace GarmeRia.Package.Survey.Services
             var upload = new FileUploadData(System.IO.Path.GetDirectoryName(record.FilePath), System.IO.Path.GetFileName(record.FilePath), formData["contentType"]);
             var resp = await new RequestSendMedia(upload).DoRequestAsync(formData, _restService, _networkSettings.ApiEndpoint, _networkSettings.AuthProvider, false, progress, cancellationToken);
             return new ResponseString { HttpCode = resp.HttpCode, NetworkEx = resp.NetworkEx, Data = resp.UploadAddress };
+        }
+
+        private async Task<ResponseString> SendRecordingAsync(TransferRecord record, IProgressUpdate progress, CancellationToken? cancellationToken)
+        {
+            var formData = JsonConvert.DeserializeObject<Dictionary<string, string>>(record.Data);
+            var request = new RequestUploadRecording(formData[RequestUploadRecording.KEY_UPLOAD_ID], formData[RequestUploadRecording.FORMDATA_ENUMERATORID]);
+            var upload = new FileUploadData(System.IO.Path.GetDirectoryName(record.FilePath), System.IO.Path.GetFileName(record.FilePath), formData["contentType"]);
+            var resp = await _restService.PostMultiPartFormAsync<ResponseUploadRecording>(request.GetUri(_networkSettings.ApiEndpoint), formData, new List<UploadData> { upload },
+                _networkSettings.AuthProvider, false, progress, cancellationToken);
+            return new ResponseString { HttpCode = resp.HttpCode, NetworkEx = resp.NetworkEx, Data = resp.UploadAddress };
+        }
+
+        private async Task<ResponseString> SendCallInfoAsync(TransferRecord record, CancellationToken? cancellationToken)
+        {
+            var uri = new RequestCallInfo().GetUri(_networkSettings.ApiEndpoint);
+            var resp = await _restService.PostStringAsync<ResponseCallInfo>(uri, record.Data, "application/json", _networkSettings.AuthProvider, false, null, cancellationToken);
+            return new ResponseString { HttpCode = resp.HttpCode, NetworkEx = resp.NetworkEx, Data = resp.Message };
         }
 
         /// <summary>

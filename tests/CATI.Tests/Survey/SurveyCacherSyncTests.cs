@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
 using CATI.Tests.Support;
+using GarmeRia.AudioRecording.Models;
 using GarmeRia.Network.Common.Models;
 using GarmeRia.Network.gRPC.Service;
 using GarmeRia.Network.NetStandard;
@@ -126,6 +127,35 @@ namespace CATI.Tests.Survey
             Assert.True((await sync.TransferDataAsync(record)).IsSuccess());
             Assert.Equal(2, await sync.GetPendingTransfersCountAsync("ups-test-1"));
             await sync.TransferAllUnsyncedDataAsync(null);
+            Assert.False(await sync.HasPendingTransfersAsync());
+        }
+
+        [Fact]
+        public async Task QueuedRecordingStaysPendingUntilTheServerHoldsIt()
+        {
+            using var files = new TempFileSystem();
+            var settings = await LoginAsync();
+            var database = new SurveyDatabase(files);
+            await database.CreateTablesAsync();
+            var sync = new SurveySyncController(database, new GrpcService(), new RestServiceNetHttp(), settings);
+            var context = new QuavivioSurveyContext { UserPollState = new ContextUserPollState { Id = "ups-rec-1", EnumeratorId = "7" } };
+            File.WriteAllText(Path.Combine(files.GetAppDirectory(), "call1.m4a.enc"), "encrypted call");
+
+            await sync.QueueRecordingUpdateAsync(context, "call1", files.GetAppDirectory(), "call1.m4a.enc", "call1.m4a", "audio/mp4", System.DateTime.UtcNow, "Pixel", "14", "Google", System.DateTime.UtcNow);
+            sync.QueueRecordingCallInfo(context, "call1", new CallInfo { inputId = 3, stopTrigger = "HangUp" }, null);
+            Assert.Equal(2, await sync.GetPendingTransfersCountAsync("ups-rec-1"));
+
+            settings.ApiEndpoint = DeadEndpoint;
+            await sync.TransferAllUnsyncedDataAsync(null);
+            Assert.Equal(2, await sync.GetPendingTransfersCountAsync("ups-rec-1"));
+
+            settings.ApiEndpoint = _server.RestUrl;
+            var recording = (await sync.GetUnfinishedTransferRecords("ups-rec-1")).First();
+            var sent = await sync.TransferDataAsync(recording);
+            Assert.True(sent.IsSuccess());
+            using var http = new HttpClient();
+            Assert.Equal("encrypted call", await http.GetStringAsync(sent.Data));
+            Assert.True(await sync.TransferDataAsync("ups-rec-1"));
             Assert.False(await sync.HasPendingTransfersAsync());
         }
     }
