@@ -193,6 +193,7 @@ namespace CATI.Core
             _viewFactory.RegisterView<UI.Pages.Interview.InterviewCallBackConfirmDialog, UI.Pages.Interview.InterviewCallBackConfirmDialogModel>();
             _viewFactory.RegisterView<UI.Pages.Interview.InterviewLanguageProblemCallBackConfirmDialog, UI.Pages.Interview.InterviewLanguageProblemCallBackConfirmDialogModel>();
             _viewFactory.RegisterView<UI.Pages.Interview.InterviewNoContactDialog, UI.Pages.Interview.InterviewNoContactDialogModel>();
+            _viewFactory.RegisterView<UI.Pages.Interview.InterviewPageLocvoxDialog, UI.Pages.Interview.InterviewPageLocvoxDialogModel>();
             _viewFactory.RegisterView<UI.Pages.Interview.InterviewChangeLanguageDialog, UI.Pages.Interview.InterviewChangeLanguageDialogModel>();
             _viewFactory.RegisterView<UI.Pages.Interview.InterviewLanguageProblemDialog, UI.Pages.Interview.InterviewLanguageProblemDialogModel>();
             _viewFactory.RegisterView<UI.Pages.Interview.InterviewNotesDialog, UI.Pages.Interview.InterviewNotesDialogModel>();

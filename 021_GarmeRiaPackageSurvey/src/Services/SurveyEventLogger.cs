@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using GarmeRia.Quavivio.GpProcessor.Common.Client;
 
 namespace GarmeRia.Package.Survey.Services
@@ -40,6 +41,35 @@ namespace GarmeRia.Package.Survey.Services
             lock (_events)
             {
                 _events.Add(entry);
+            }
+        }
+
+        /// <summary>
+        /// Keeps how long the wait for LocVox took.
+        /// </summary>
+        public void AddLocVoxConnectionTimerDuration(long milliseconds)
+        {
+            AddEvent("LocVox", "ConnectionTimerDuration", new Dictionary<string, object> { { "Milliseconds", milliseconds } },
+                text: $"LocVox answered after {milliseconds} ms");
+        }
+
+        /// <summary>
+        /// Keeps the address LocVox found.
+        /// </summary>
+        public void AddLocVoxMobileAddressInfo(MobileAddressInfo info)
+        {
+            AddEvent("LocVox", "MobileAddressInfo", new Dictionary<string, object> { { "Address", info?.Address } },
+                text: $"LocVox address: {info?.Address}");
+        }
+
+        /// <summary>
+        /// The readable texts of the kept events.
+        /// </summary>
+        public List<string> GetEventTexts()
+        {
+            lock (_events)
+            {
+                return _events.Where(e => e.ContainsKey("Text")).Select(e => (string)e["Text"]).ToList();
             }
         }
 

@@ -26,6 +26,14 @@ namespace GarmeRia.UI.PagesWithSubviews.Pages
         }
 
         /// <summary>
+        /// Closes the dialog shown over the page the application shows now.
+        /// </summary>
+        public static void HideAlert(this IViewFactory viewFactory)
+        {
+            (Application.Current?.MainPage as PageBase)?.HideAlert();
+        }
+
+        /// <summary>
         /// Whether a dialog is shown over the page.
         /// </summary>
         public static bool HasAlert(this PageBase page)

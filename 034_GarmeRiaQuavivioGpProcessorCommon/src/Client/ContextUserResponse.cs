@@ -87,6 +87,14 @@ namespace GarmeRia.Quavivio.GpProcessor.Common.Client
         public bool IsCompleted => State == "Answered";
 
         /// <summary>
+        /// Marks the response as answered, the survey ending on it.
+        /// </summary>
+        public void SetSurveyCompleted()
+        {
+            State = "Answered";
+        }
+
+        /// <summary>
         /// The question's text as shown (QuestionText).
         /// </summary>
         [JsonIgnore]

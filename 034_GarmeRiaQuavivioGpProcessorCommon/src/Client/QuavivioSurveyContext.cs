@@ -75,6 +75,22 @@ namespace GarmeRia.Quavivio.GpProcessor.Common.Client
         public string FolderPath { get; set; }
 
         /// <summary>
+        /// The respondent's guid (User.UserGuid).
+        /// </summary>
+        [JsonIgnore]
+        public string Uid => User?.UserGuid;
+
+        /// <summary>
+        /// The role the interviewer has in this survey, as the server sends it.
+        /// </summary>
+        public long SurveyUserRoleId { get; set; }
+
+        /// <summary>
+        /// The respondent's address as LocVox found it on a visit.
+        /// </summary>
+        public MobileAddressInfo MobileAddressInfo { get; set; }
+
+        /// <summary>
         /// The call-back settings, null when the poll has none.
         /// </summary>
         public CallBackSettings GetCallBackSettings()

@@ -53,5 +53,10 @@ namespace GarmeRia.Quavivio.GpProcessor.Common.Models
         /// How call-backs of the poll work; null when it has none.
         /// </summary>
         public CallBackSettings CallBackSettings { get; set; }
+
+        /// <summary>
+        /// What the end of the poll shows; null when the poll keeps the default.
+        /// </summary>
+        public EndOfPollSettings EndOfPollSettings { get; set; }
     }
 }
