@@ -1,4 +1,4 @@
-// Stand-in for the Android device and its system: the app's storage and settings, the launcher that starts the app's main activity by name, and the main thread that runs its looper.
+// Stand-in for the Android device and its system: the app's storage and settings, the launcher that starts the app's main activity by name in a process of its own, and the main thread that runs its looper.
 using System;
 using System.IO;
 using System.Linq;
@@ -23,6 +23,9 @@ namespace AndroidHost
 
         /// <summary>The settings key of the app's saved debug settings (InterviewerAppService.KEY_DEBUG_SETTINGS).</summary>
         public const string DebugSettingsKey = "CatiDebugSettings";
+
+        /// <summary>The app's database, whose key_value table holds its key-value settings (AppDatabase).</summary>
+        public const string AppDatabase = "Cati.db";
 
         private Xamarin.Forms.Page _shownPage;
         private Timer _locationTimer;
@@ -64,8 +67,10 @@ namespace AndroidHost
                 return;
             }
 
-            var settings = CrossSettings.Current;
-            var saved = settings.GetValueOrDefault(DebugSettingsKey, (string)null);
+            // The app keeps its key-value settings in the key_value table of its database files/Cati.db.
+            using var db = new SQLite.SQLiteConnection(Path.Combine(DataFolder, "files", AppDatabase));
+            db.Execute("CREATE TABLE IF NOT EXISTS key_value (key varchar primary key not null, value varchar)");
+            var saved = db.ExecuteScalar<string>("SELECT value FROM key_value WHERE key = ?", DebugSettingsKey);
             var config = string.IsNullOrEmpty(saved) ? new JsonObject() : JsonNode.Parse(saved).AsObject();
             if (rest != null)
             {
@@ -77,7 +82,7 @@ namespace AndroidHost
                 config["CustomGrpcEndpoint"] = grpc;
             }
 
-            settings.AddOrUpdateValue(DebugSettingsKey, config.ToJsonString());
+            db.Execute("INSERT OR REPLACE INTO key_value (key, value) VALUES (?, ?)", DebugSettingsKey, config.ToJsonString());
         }
 
         /// <summary>
@@ -119,18 +124,21 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// Starts the app as Android's launcher does: reads the launcher activity from the app's
-        /// declarations ([Activity(MainLauncher = true)], as the manifest is made), creates it by its
+        /// Starts the app as Android's launcher does, in a new process (<see cref="AppProcess"/>): reads
+        /// the launcher activity from the app's declarations ([Activity(MainLauncher = true)], as the
+        /// manifest is made), creates it by its
         /// name, prepares the main looper (with its synchronization context) on a new thread, and there
         /// calls OnCreate(null) and OnStart().
         /// </summary>
         public void Start(string appAssembly = AppAssembly)
         {
-            var activityType = FindLauncherActivity(appAssembly);
+            var process = new AppProcess();
+            var activityType = FindLauncherActivity(process, appAssembly);
             var ready = new ManualResetEventSlim();
             var thread = new Thread(() =>
             {
                 Looper.PrepareMainLooper();
+                process.EnterContextualReflection();
                 SynchronizationContext.SetSynchronizationContext(new MainThreadSynchronizationContext());
                 ready.Set();
                 Looper.Loop();
@@ -226,12 +234,12 @@ namespace AndroidHost
             Looper.MainLooper?.Quit();
         }
 
-        private static Type FindLauncherActivity(string appAssembly)
+        private static Type FindLauncherActivity(AppProcess process, string appAssembly)
         {
             Assembly assembly;
             try
             {
-                assembly = Assembly.Load(appAssembly);
+                assembly = process.LoadFromAssemblyName(new AssemblyName(appAssembly));
             }
             catch (FileNotFoundException)
             {
@@ -268,6 +276,8 @@ namespace AndroidHost
 
             ((Xamarin.Forms.IPageController)_shownPage)?.SendDisappearing();
             _shownPage = page;
+            // The window gives the shown page the screen's size (a phone of 411 x 731 dp).
+            page?.Layout(new Xamarin.Forms.Rectangle(0, 0, 411, 731));
             ((Xamarin.Forms.IPageController)page)?.SendAppearing();
         }
     }

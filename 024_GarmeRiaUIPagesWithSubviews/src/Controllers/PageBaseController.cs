@@ -18,6 +18,7 @@ namespace GarmeRia.UI.PagesWithSubviews.Controllers
         private bool _isBusy;
         private bool _isBackAvailable;
         private bool _isAppeared;
+        private readonly List<ViewModelBase> _showOnAppearing = new List<ViewModelBase>();
 
         /// <summary>
         /// The page this controller is bound to; null until the page takes it as binding context.
@@ -142,6 +143,11 @@ namespace GarmeRia.UI.PagesWithSubviews.Controllers
             {
                 viewModel.OnAppearing();
             }
+
+            foreach (var viewModel in ViewModels().Where(_showOnAppearing.Remove))
+            {
+                viewModel.OnShow();
+            }
         }
 
         /// <summary>
@@ -162,6 +168,7 @@ namespace GarmeRia.UI.PagesWithSubviews.Controllers
         /// </summary>
         public virtual void OnShow()
         {
+            _showOnAppearing.Clear();
             foreach (var viewModel in ViewModels())
             {
                 viewModel.OnShow();
@@ -194,8 +201,13 @@ namespace GarmeRia.UI.PagesWithSubviews.Controllers
             if (_isAppeared)
             {
                 viewModel.OnAppearing();
+                viewModel.OnShow();
             }
-            viewModel.OnShow();
+            else
+            {
+                // A view loaded before its page is on screen is shown once the page appears.
+                _showOnAppearing.Add(viewModel);
+            }
         }
 
         private List<ViewModelBase> ViewModels()

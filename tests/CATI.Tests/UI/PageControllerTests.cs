@@ -45,6 +45,7 @@ namespace CATI.Tests.UI
         {
             var controller = new HeaderBodyFooterPageController();
             var page = new HeaderBodyFooterPage { BindingContext = controller };
+            ((IPageController)page).SendAppearing();
             var first = new BodyViewModel { HandlesBack = true };
             var firstView = new ContentView { BindingContext = first };
 
