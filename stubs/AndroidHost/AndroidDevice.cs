@@ -9,6 +9,7 @@ using System.Threading;
 using Android.App;
 using Android.OS;
 using Plugin.Settings;
+using SQLite;
 
 namespace AndroidHost
 {
@@ -23,6 +24,9 @@ namespace AndroidHost
 
         /// <summary>The settings key of the app's saved debug settings (InterviewerAppService.KEY_DEBUG_SETTINGS).</summary>
         public const string DebugSettingsKey = "CatiDebugSettings";
+
+        /// <summary>The app's database that holds its key-value settings (AppDatabase.DB_NAME).</summary>
+        public const string AppDatabaseName = "Cati.db";
 
         private Xamarin.Forms.Page _shownPage;
         private Timer _locationTimer;
@@ -55,7 +59,8 @@ namespace AndroidHost
 
         /// <summary>
         /// Points the app at its server: writes the REST and gRPC endpoints that are given into the app's saved debug
-        /// settings (CustomEndpoint, CustomGrpcEndpoint), keeping the other saved values.
+        /// settings (CustomEndpoint, CustomGrpcEndpoint), keeping the other saved values. The app keeps them in the
+        /// key-value table of its database files/Cati.db (AppDatabase), so they are written there.
         /// </summary>
         public void SetEndpoints(string rest, string grpc)
         {
@@ -64,8 +69,9 @@ namespace AndroidHost
                 return;
             }
 
-            var settings = CrossSettings.Current;
-            var saved = settings.GetValueOrDefault(DebugSettingsKey, (string)null);
+            using var database = new SQLiteConnection(Path.Combine(DataFolder, "files", AppDatabaseName));
+            database.Execute("create table if not exists \"key_value\" (\"key\" varchar primary key not null, \"value\" varchar)");
+            var saved = database.ExecuteScalar<string>("select \"value\" from \"key_value\" where \"key\" = ?", DebugSettingsKey);
             var config = string.IsNullOrEmpty(saved) ? new JsonObject() : JsonNode.Parse(saved).AsObject();
             if (rest != null)
             {
@@ -77,7 +83,7 @@ namespace AndroidHost
                 config["CustomGrpcEndpoint"] = grpc;
             }
 
-            settings.AddOrUpdateValue(DebugSettingsKey, config.ToJsonString());
+            database.Execute("insert or replace into \"key_value\" (\"key\", \"value\") values (?, ?)", DebugSettingsKey, config.ToJsonString());
         }
 
         /// <summary>

@@ -62,6 +62,8 @@ namespace CATI.Tests.Devices
             messaging.Subscribe<LocationErrorMessage>(this, (s, m) => error = m);
             var manager = (LocationManager)Android.App.Application.Context.GetSystemService(Context.LocationService);
             var service = new LocationServiceAndroid();
+            // The manager is the process-wide one; a device test may have left location off.
+            manager.IsLocationEnabled = true;
 
             try
             {

@@ -16,7 +16,7 @@ namespace CATI.Tests.Start
         /// <summary>Uses the collection's server.</summary>
         public StartTests(ServerFixture server) => _server = server;
 
-        [Fact(Skip = "MainActivity and CatiApp are not in the build yet (CATI.Core's page controllers are still out)")]
+        [Fact]
         public void WithNoTokenTheSplashLoadsThenTheLoginPageShows()
         {
             using var host = new DeviceHost(_server);

@@ -1,5 +1,10 @@
 using Xunit;
 
+// Xamarin.Forms' platform services and current application, the main looper and the Android
+// stand-ins' system services are process-wide: a test that sets them (TestPlatformServices.Init,
+// the location manager) must not run while the app runs on the device, so no tests run in parallel.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CATI.Tests.Support
 {
     /// <summary>
