@@ -9,6 +9,7 @@ using System.Threading;
 using Android.App;
 using Android.OS;
 using Plugin.Settings;
+using SQLite;
 
 namespace AndroidHost
 {
@@ -24,8 +25,8 @@ namespace AndroidHost
         /// <summary>The settings key of the app's saved debug settings (InterviewerAppService.KEY_DEBUG_SETTINGS).</summary>
         public const string DebugSettingsKey = "CatiDebugSettings";
 
-        /// <summary>The app's database, whose key_value table holds its key-value settings (AppDatabase).</summary>
-        public const string AppDatabase = "Cati.db";
+        /// <summary>The app's database that holds its key-value settings (AppDatabase.DB_NAME).</summary>
+        public const string AppDatabaseName = "Cati.db";
 
         private Xamarin.Forms.Page _shownPage;
         private Timer _locationTimer;
@@ -58,7 +59,8 @@ namespace AndroidHost
 
         /// <summary>
         /// Points the app at its server: writes the REST and gRPC endpoints that are given into the app's saved debug
-        /// settings (CustomEndpoint, CustomGrpcEndpoint), keeping the other saved values.
+        /// settings (CustomEndpoint, CustomGrpcEndpoint), keeping the other saved values. The app keeps them in the
+        /// key-value table of its database files/Cati.db (AppDatabase), so they are written there.
         /// </summary>
         public void SetEndpoints(string rest, string grpc)
         {
@@ -67,10 +69,9 @@ namespace AndroidHost
                 return;
             }
 
-            // The app keeps its key-value settings in the key_value table of its database files/Cati.db.
-            using var db = new SQLite.SQLiteConnection(Path.Combine(DataFolder, "files", AppDatabase));
-            db.Execute("CREATE TABLE IF NOT EXISTS key_value (key varchar primary key not null, value varchar)");
-            var saved = db.ExecuteScalar<string>("SELECT value FROM key_value WHERE key = ?", DebugSettingsKey);
+            using var database = new SQLiteConnection(Path.Combine(DataFolder, "files", AppDatabaseName));
+            database.Execute("create table if not exists \"key_value\" (\"key\" varchar primary key not null, \"value\" varchar)");
+            var saved = database.ExecuteScalar<string>("select \"value\" from \"key_value\" where \"key\" = ?", DebugSettingsKey);
             var config = string.IsNullOrEmpty(saved) ? new JsonObject() : JsonNode.Parse(saved).AsObject();
             if (rest != null)
             {
@@ -82,7 +83,7 @@ namespace AndroidHost
                 config["CustomGrpcEndpoint"] = grpc;
             }
 
-            db.Execute("INSERT OR REPLACE INTO key_value (key, value) VALUES (?, ?)", DebugSettingsKey, config.ToJsonString());
+            database.Execute("insert or replace into \"key_value\" (\"key\", \"value\") values (?, ?)", DebugSettingsKey, config.ToJsonString());
         }
 
         /// <summary>
@@ -126,9 +127,8 @@ namespace AndroidHost
         /// <summary>
         /// Starts the app as Android's launcher does, in a new process (<see cref="AppProcess"/>): reads
         /// the launcher activity from the app's declarations ([Activity(MainLauncher = true)], as the
-        /// manifest is made), creates it by its
-        /// name, prepares the main looper (with its synchronization context) on a new thread, and there
-        /// calls OnCreate(null) and OnStart().
+        /// manifest is made), creates it by its name, prepares the main looper (with its
+        /// synchronization context) on a new thread, and there calls OnCreate(null) and OnStart().
         /// </summary>
         public void Start(string appAssembly = AppAssembly)
         {
