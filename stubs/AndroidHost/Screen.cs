@@ -375,7 +375,8 @@ namespace AndroidHost
 
         private static string[] Names(VisualElement element, string placeholder)
         {
-            return new[] { placeholder, element.StyleId, element.AutomationId }.Where(n => !string.IsNullOrEmpty(n)).ToArray();
+            // The name the screen shows for the field is one of them (its type when it has no other).
+            return new[] { placeholder, element.StyleId, element.AutomationId, FieldName(element, placeholder) }.Where(n => !string.IsNullOrEmpty(n)).ToArray();
         }
     }
 }

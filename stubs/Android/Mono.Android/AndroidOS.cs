@@ -165,11 +165,16 @@ namespace Android.OS
         }
 
         /// <summary>
-        /// Stops the loop once the queued work has run.
+        /// Stops the loop once the queued work has run; a main looper that quits is the main looper no
+        /// more (the app's process has ended).
         /// </summary>
         public void Quit()
         {
             _queue.CompleteAdding();
+            if (MainLooper == this)
+            {
+                MainLooper = null;
+            }
         }
 
         internal void Enqueue(Action action)

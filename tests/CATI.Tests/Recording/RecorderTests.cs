@@ -46,7 +46,8 @@ namespace CATI.Tests.Recording
 
             Assert.Null(recorder.Stop());
             Assert.True(recorder.Start(Path.Combine(folder, "call-42-007")));
-            await Task.Delay(300);
+            // A timer may fire a millisecond before the recorder's clock reads 300 ms.
+            await Task.Delay(320);
             var written = recorder.Stop();
 
             Assert.Equal(Path.Combine(folder, "call-42-007.3gp"), written);

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 
 namespace CATI.Tests.Support
@@ -14,9 +15,18 @@ namespace CATI.Tests.Support
     public class ServerFixture : IDisposable
     {
         private readonly Process _process;
+        private readonly string _seed;
 
         /// <summary>Starts the server and waits for its ports line.</summary>
-        public ServerFixture()
+        public ServerFixture() : this(null)
+        {
+        }
+
+        /// <summary>
+        /// Starts the server on its seed data as changed by the given action (none: as it is), and
+        /// waits for its ports line.
+        /// </summary>
+        protected ServerFixture(Action<JsonNode> changeSeed)
         {
             // The tests run from tests/CATI.Tests/bin/<Configuration>/net10.0; the server builds to stubs/Server/bin/<Configuration>/net10.0.
             var dir = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
@@ -27,10 +37,19 @@ namespace CATI.Tests.Support
                 root = root.Parent;
             }
             var dll = Path.Combine(root.FullName, "stubs", "Server", "bin", configuration, dir.Name, "Server.dll");
+            var seed = "";
+            if (changeSeed != null)
+            {
+                var data = JsonNode.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(dll), "seed.json")));
+                changeSeed(data);
+                _seed = Path.GetTempFileName();
+                File.WriteAllText(_seed, data.ToJsonString());
+                seed = $" --seed \"{_seed}\"";
+            }
             var ports = new TaskCompletionSource<string>();
             _process = new Process
             {
-                StartInfo = new ProcessStartInfo("dotnet", $"\"{dll}\" --rest-port 0 --grpc-port 0") { RedirectStandardOutput = true, RedirectStandardError = true }
+                StartInfo = new ProcessStartInfo("dotnet", $"\"{dll}\" --rest-port 0 --grpc-port 0{seed}") { RedirectStandardOutput = true, RedirectStandardError = true }
             };
             _process.OutputDataReceived += (_, e) =>
             {
@@ -77,6 +96,10 @@ namespace CATI.Tests.Support
             _process.Kill(true);
             _process.WaitForExit();
             _process.Dispose();
+            if (_seed != null)
+            {
+                File.Delete(_seed);
+            }
         }
     }
 }
