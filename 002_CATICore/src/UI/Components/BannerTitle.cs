@@ -96,6 +96,44 @@ namespace CATI.Core.UI.Components
             declaringType: typeof(BannerTitle));
 
 
+        /// <summary>
+        /// Shows the title and, at its end, the reload sign when ReloadVisible, with the loading
+        /// indicator over it while Loading; tapping the sign runs ReloadCommand, or else ReloadAction.
+        /// </summary>
+        public BannerTitle()
+        {
+            var title = new Label { FontSize = 20, VerticalOptions = LayoutOptions.Center, Margin = new Thickness(20, 10) };
+            title.SetBinding(Label.TextProperty, new Binding(nameof(Title), source: this));
+            title.SetBinding(Label.TextColorProperty, new Binding(nameof(TitleColor), source: this));
+
+            var reload = new Label { Text = "\u27F3", FontSize = 24, VerticalOptions = LayoutOptions.Center, Margin = new Thickness(10, 0) };
+            reload.SetBinding(IsVisibleProperty, new Binding(nameof(ReloadVisible), source: this));
+            reload.GestureRecognizers.Add(new TapGestureRecognizer
+            {
+                Command = new Command(() =>
+                {
+                    if (ReloadCommand != null)
+                    {
+                        ReloadCommand.Execute(null);
+                    }
+                    else
+                    {
+                        ReloadAction?.Invoke();
+                    }
+                })
+            });
+
+            var loading = new ActivityIndicator { VerticalOptions = LayoutOptions.Center, Margin = new Thickness(10, 0) };
+            loading.SetBinding(IsVisibleProperty, new Binding(nameof(Loading), source: this));
+            loading.SetBinding(ActivityIndicator.IsRunningProperty, new Binding(nameof(Loading), source: this));
+
+            var grid = new Grid { ColumnDefinitions = { new ColumnDefinition { Width = GridLength.Star }, new ColumnDefinition { Width = GridLength.Auto } } };
+            grid.Children.Add(title, 0, 0);
+            grid.Children.Add(reload, 1, 0);
+            grid.Children.Add(loading, 1, 0);
+            Content = grid;
+        }
+
         public string Title
         {
             get => (string)GetValue(TitleProperty);
