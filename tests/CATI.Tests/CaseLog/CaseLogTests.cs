@@ -78,5 +78,32 @@ namespace CATI.Tests.CaseLog
             host.WaitFor("There was a network error", SignIn.Wait);
             Assert.Equal(before, StoredNotes());
         }
+
+        [Fact]
+        public void InDebugModeTheDetailsCopyTheSurveyId()
+        {
+            var folder = SignIn.FolderWithDebugSettings("{\"Debug\":true}");
+            try
+            {
+                using var host = new DeviceHost(_server, folder);
+                SignIn.ToTasks(host);
+                host.Tap(Font.MenuItemCaselog);
+                host.WaitFor("Rejected", SignIn.Wait);
+                host.Tap("Rejected");
+                host.WaitFor("Case Log Details", SignIn.Wait);
+
+                host.Tap("Copy Survey ID");
+
+                for (var i = 0; i < 50 && Xamarin.Essentials.Clipboard.Text != "70002"; i++)
+                {
+                    Thread.Sleep(100);
+                }
+                Assert.Equal("70002", Xamarin.Essentials.Clipboard.Text);
+            }
+            finally
+            {
+                System.IO.Directory.Delete(folder, true);
+            }
+        }
     }
 }

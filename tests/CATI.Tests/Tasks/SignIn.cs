@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using CATI.Tests.Support;
 
@@ -13,6 +14,19 @@ namespace CATI.Tests.Tasks
     {
         /// <summary>How long a screen may take to show.</summary>
         public static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+
+        /// <summary>
+        /// A new device data folder whose app has saved the given debug settings (the key-value table of
+        /// files/Cati.db, where the app keeps CatiDebugSettings); the caller deletes it.
+        /// </summary>
+        public static string FolderWithDebugSettings(string settings)
+        {
+            var folder = Directory.CreateTempSubdirectory("device-").FullName;
+            using var db = new SQLite.SQLiteConnection(Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "files")).FullName, "Cati.db"));
+            db.Execute("create table key_value (key varchar primary key not null, value varchar)");
+            db.Execute("insert into key_value values ('CatiDebugSettings', ?)", settings);
+            return folder;
+        }
 
         /// <summary>
         /// Logs in and returns the task list's screen once no dialog is left: the warning about the

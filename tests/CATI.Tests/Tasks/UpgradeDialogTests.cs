@@ -20,15 +20,9 @@ namespace CATI.Tests.Tasks
         [Fact]
         public void UpdateNowOpensTheDownloadLink()
         {
-            var folder = Directory.CreateTempSubdirectory("upgrade-").FullName;
+            var folder = SignIn.FolderWithDebugSettings("{\"ShowUpgradeLink\":true}");
             try
             {
-                using (var db = new SQLite.SQLiteConnection(Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "files")).FullName, "Cati.db")))
-                {
-                    db.Execute("create table key_value (key varchar primary key not null, value varchar)");
-                    db.Execute("insert into key_value values ('CatiDebugSettings', '{\"ShowUpgradeLink\":true}')");
-                }
-
                 using var host = new DeviceHost(_server, folder);
                 SignIn.ToTasks(host);
                 host.Tap("Fox - A 2.7.0.1");
