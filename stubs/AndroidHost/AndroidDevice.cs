@@ -59,7 +59,7 @@ namespace AndroidHost
 
         /// <summary>
         /// Points the app at its server: writes the REST and gRPC endpoints that are given into the app's saved debug
-        /// settings (CustomEndpoint, CustomGrpcEndpoint), keeping the other saved values. The app keeps them in the
+        /// settings (CustomEndpoint, CustomIpDataEndpoint on the same server, CustomGrpcEndpoint), keeping the other saved values. The app keeps them in the
         /// key-value table of its database files/Cati.db (AppDatabase), so they are written there.
         /// </summary>
         public void SetEndpoints(string rest, string grpc)
@@ -76,6 +76,7 @@ namespace AndroidHost
             if (rest != null)
             {
                 config["CustomEndpoint"] = rest;
+                config["CustomIpDataEndpoint"] = rest.TrimEnd('/') + "/api/ipdata";
             }
 
             if (grpc != null)

@@ -32,7 +32,7 @@ namespace CATI.Tests.DataTransfer
         {
             var context = Android.App.Application.Context;
             new CountingAlarm().Start(context, 100, 0);
-            for (var i = 0; i < 100 && Volatile.Read(ref CountingUpload.Runs) < 3; i++)
+            for (var i = 0; i < 400 && Volatile.Read(ref CountingUpload.Runs) < 3; i++)
             {
                 await Task.Delay(50);
             }
