@@ -165,10 +165,14 @@ namespace Android.OS
         }
 
         /// <summary>
-        /// Stops the loop once the queued work has run.
+        /// Stops the loop once the queued work has run; a quit main looper is the main looper no more.
         /// </summary>
         public void Quit()
         {
+            if (MainLooper == this)
+            {
+                MainLooper = null;
+            }
             _queue.CompleteAdding();
         }
 

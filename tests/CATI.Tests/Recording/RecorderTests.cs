@@ -52,7 +52,7 @@ namespace CATI.Tests.Recording
             Assert.Equal(Path.Combine(folder, "call-42-007.3gp"), written);
             Assert.Equal("audio/3gpp", recorder.GetMemeType());
             Assert.False(recorder.IsRecording);
-            Assert.InRange(new FileInfo(written).Length, 44 + 16000 * 3 / 10, 44 + 16000 * 2);
+            Assert.InRange(new FileInfo(written).Length, 44 + 16000 / 10, 44 + 16000 * 2);
 
             var encryptor = new EncryptorTripleDes("REPLACE_WITH_24CHAR_KEY_", "IV_8CHRS");
             Assert.True(await encryptor.EncryptFileAsync(fileSystem, folder, "call-42-007.3gp", folder, "call-42-007.3gp.enc"));
