@@ -1,4 +1,4 @@
-// Stand-in for the Android device and its system: the app's storage and settings, the launcher that starts the app's main activity by name in a process of its own, and the main thread that runs its looper.
+// Stand-in for the Android device and its system: the app's storage and settings, the launcher that starts the app's main activity by name, and the main thread that runs its looper.
 using System;
 using System.IO;
 using System.Linq;
@@ -59,7 +59,7 @@ namespace AndroidHost
 
         /// <summary>
         /// Points the app at its server: writes the REST and gRPC endpoints that are given into the app's saved debug
-        /// settings (CustomEndpoint, CustomGrpcEndpoint), keeping the other saved values. The app keeps them in the
+        /// settings (CustomEndpoint, CustomIpDataEndpoint on the same server, CustomGrpcEndpoint), keeping the other saved values. The app keeps them in the
         /// key-value table of its database files/Cati.db (AppDatabase), so they are written there.
         /// </summary>
         public void SetEndpoints(string rest, string grpc)
@@ -76,6 +76,7 @@ namespace AndroidHost
             if (rest != null)
             {
                 config["CustomEndpoint"] = rest;
+                config["CustomIpDataEndpoint"] = rest.TrimEnd('/') + "/api/ipdata";
             }
 
             if (grpc != null)
@@ -125,20 +126,18 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// Starts the app as Android's launcher does, in a new process (<see cref="AppProcess"/>): reads
-        /// the launcher activity from the app's declarations ([Activity(MainLauncher = true)], as the
-        /// manifest is made), creates it by its name, prepares the main looper (with its
-        /// synchronization context) on a new thread, and there calls OnCreate(null) and OnStart().
+        /// Starts the app as Android's launcher does: reads the launcher activity from the app's
+        /// declarations ([Activity(MainLauncher = true)], as the manifest is made), creates it by its
+        /// name, prepares the main looper (with its synchronization context) on a new thread, and there
+        /// calls OnCreate(null) and OnStart().
         /// </summary>
         public void Start(string appAssembly = AppAssembly)
         {
-            var process = new AppProcess();
-            var activityType = FindLauncherActivity(process, appAssembly);
+            var activityType = FindLauncherActivity(appAssembly);
             var ready = new ManualResetEventSlim();
             var thread = new Thread(() =>
             {
                 Looper.PrepareMainLooper();
-                process.EnterContextualReflection();
                 SynchronizationContext.SetSynchronizationContext(new MainThreadSynchronizationContext());
                 ready.Set();
                 Looper.Loop();
@@ -234,12 +233,12 @@ namespace AndroidHost
             Looper.MainLooper?.Quit();
         }
 
-        private static Type FindLauncherActivity(AppProcess process, string appAssembly)
+        private static Type FindLauncherActivity(string appAssembly)
         {
             Assembly assembly;
             try
             {
-                assembly = process.LoadFromAssemblyName(new AssemblyName(appAssembly));
+                assembly = Assembly.Load(appAssembly);
             }
             catch (FileNotFoundException)
             {
@@ -276,7 +275,7 @@ namespace AndroidHost
 
             ((Xamarin.Forms.IPageController)_shownPage)?.SendDisappearing();
             _shownPage = page;
-            // The window gives the shown page the screen's size (a phone of 411 x 731 dp).
+            // As Android lays the shown page out on the screen: a phone's 411 x 731 device-independent units.
             page?.Layout(new Xamarin.Forms.Rectangle(0, 0, 411, 731));
             ((Xamarin.Forms.IPageController)page)?.SendAppearing();
         }

@@ -165,16 +165,15 @@ namespace Android.OS
         }
 
         /// <summary>
-        /// Stops the loop once the queued work has run; a main looper that quits is the main looper no
-        /// more (the app's process has ended).
+        /// Stops the loop once the queued work has run; a quit main looper is the main looper no more.
         /// </summary>
         public void Quit()
         {
-            _queue.CompleteAdding();
             if (MainLooper == this)
             {
                 MainLooper = null;
             }
+            _queue.CompleteAdding();
         }
 
         internal void Enqueue(Action action)

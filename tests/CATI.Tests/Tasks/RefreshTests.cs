@@ -47,7 +47,7 @@ namespace CATI.Tests.Tasks
 
             Thread.Sleep(Expiry - _server.Age.Elapsed + TimeSpan.FromSeconds(1));
             Assert.Contains("Ends Soon", host.Screen());
-            host.Tap("\u27F3");
+            host.Tap("\u21BB");
 
             for (var i = 0; i < 100 && host.Screen().Contains("Ends Soon"); i++)
             {

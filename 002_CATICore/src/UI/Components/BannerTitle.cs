@@ -95,43 +95,44 @@ namespace CATI.Core.UI.Components
             returnType: typeof(bool),
             declaringType: typeof(BannerTitle));
 
-
         /// <summary>
-        /// Shows the title and, at its end, the reload sign when ReloadVisible, with the loading
-        /// indicator over it while Loading; tapping the sign runs ReloadCommand, or else ReloadAction.
+        /// Builds the banner in a row: the back button, the title, the exclamation mark, a busy
+        /// indicator while loading, and the reload button, each shown as its property says.
         /// </summary>
         public BannerTitle()
         {
-            var title = new Label { FontSize = 20, VerticalOptions = LayoutOptions.Center, Margin = new Thickness(20, 10) };
+            var back = new Label { FontFamily = CATI.Core.Resources.Fonts.TelriVexUICommonFontPath.GetFontPath(), FontSize = 24, VerticalOptions = LayoutOptions.Center, Text = GarmeRia.UI.Common.Resources.Fonts.Font.BackIcon };
+            back.SetBinding(IsVisibleProperty, new Binding(nameof(ShowBack), source: this));
+            back.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => BackAction?.Invoke()) });
+
+            var title = new Label { FontSize = 20, FontAttributes = FontAttributes.Bold, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.FillAndExpand };
             title.SetBinding(Label.TextProperty, new Binding(nameof(Title), source: this));
             title.SetBinding(Label.TextColorProperty, new Binding(nameof(TitleColor), source: this));
 
-            var reload = new Label { Text = "\u27F3", FontSize = 24, VerticalOptions = LayoutOptions.Center, Margin = new Thickness(10, 0) };
+            var exclaim = new Label { FontSize = 20, FontAttributes = FontAttributes.Bold, VerticalOptions = LayoutOptions.Center, Text = "!" };
+            exclaim.SetBinding(IsVisibleProperty, new Binding(nameof(ExclaimVisible), source: this));
+
+            var busy = new ActivityIndicator { VerticalOptions = LayoutOptions.Center };
+            busy.SetBinding(ActivityIndicator.IsRunningProperty, new Binding(nameof(Loading), source: this));
+            busy.SetBinding(IsVisibleProperty, new Binding(nameof(Loading), source: this));
+
+            var reload = new Label { FontSize = 24, VerticalOptions = LayoutOptions.Center, Text = "\u21BB" };
             reload.SetBinding(IsVisibleProperty, new Binding(nameof(ReloadVisible), source: this));
+            reload.SetBinding(Label.TextColorProperty, new Binding(nameof(TitleColor), source: this));
             reload.GestureRecognizers.Add(new TapGestureRecognizer
             {
                 Command = new Command(() =>
                 {
-                    if (ReloadCommand != null)
+                    if (ReloadCommand?.CanExecute(null) == true)
                     {
                         ReloadCommand.Execute(null);
                     }
-                    else
-                    {
-                        ReloadAction?.Invoke();
-                    }
+
+                    ReloadAction?.Invoke();
                 })
             });
 
-            var loading = new ActivityIndicator { VerticalOptions = LayoutOptions.Center, Margin = new Thickness(10, 0) };
-            loading.SetBinding(IsVisibleProperty, new Binding(nameof(Loading), source: this));
-            loading.SetBinding(ActivityIndicator.IsRunningProperty, new Binding(nameof(Loading), source: this));
-
-            var grid = new Grid { ColumnDefinitions = { new ColumnDefinition { Width = GridLength.Star }, new ColumnDefinition { Width = GridLength.Auto } } };
-            grid.Children.Add(title, 0, 0);
-            grid.Children.Add(reload, 1, 0);
-            grid.Children.Add(loading, 1, 0);
-            Content = grid;
+            Content = new StackLayout { Orientation = StackOrientation.Horizontal, Padding = new Thickness(10, 5), Children = { back, title, exclaim, busy, reload } };
         }
 
         public string Title
