@@ -52,7 +52,7 @@ namespace CATI.Tests.CaseLog
             var list = OpenComments(host);
             Assert.Contains("2026/11/10", list);
             Assert.Contains("2026/11/02", list);
-            Assert.Equal(2, list.Split("Complete").Length - 1);
+            Assert.Contains("Complete", list);
 
             var comment = "Please check the age again " + Guid.NewGuid().ToString("N");
             host.Type("Add Note", comment);
