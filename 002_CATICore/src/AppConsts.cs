@@ -112,6 +112,14 @@ namespace CATI.Core
         };
 
         /// <summary>
+        /// The web portal that serves the privacy policy and the NDA: the debug CustomEndpoint when it is
+        /// set (a test server serves these pages beside its API), else the portal.
+        /// </summary>
+        private static string PortalEndpoint => string.IsNullOrEmpty(CatiApp.Config?.CustomEndpoint)
+            ? "https://m.survey-portal.example"
+            : CatiApp.Config.CustomEndpoint.TrimEnd('/');
+
+        /// <summary>
         /// Generates the URL for the privacy policy
         /// </summary>
         /// <param name="inApp">True if loading the URL in the app, False if giving someone the URL to read</param>
@@ -124,7 +132,7 @@ namespace CATI.Core
             // to someone to read.
             var inAppString = inApp ? "1" : "0";
 
-            return $"https://m.survey-portal.example/privacypolicy/{language}/1?internal={inAppString}";
+            return $"{PortalEndpoint}/privacypolicy/{language}/1?internal={inAppString}";
         }
 
         /// <summary>
@@ -137,7 +145,7 @@ namespace CATI.Core
             var language = Translate.GetLoadedCulture()?.ToLower() ?? DEFAULT_LANGUAGE;
             var enumeratorId = enumeratorInfo.UserId;
 
-            return $"https://m.survey-portal.example/non-disclosure/acceptance/{language}/1?enumeratorID={enumeratorId}&internal=1";
+            return $"{PortalEndpoint}/non-disclosure/acceptance/{language}/1?enumeratorID={enumeratorId}&internal=1";
         }
     }
 }

@@ -42,5 +42,10 @@ namespace GarmeRia.Package.Translator
         /// The language's own name for itself.
         /// </summary>
         public string LanguageName { get; set; }
+
+        /// <summary>
+        /// What the language picker shows (ChangeLanguageView): the full name.
+        /// </summary>
+        public string DisplayName => FullName;
     }
 }

@@ -37,7 +37,10 @@ namespace CATI.Server
                     var user = store.UserByEmail(Store.Str(body, "email"));
                     if (user == null)
                     {
-                        return Results.NotFound(new { code = -1, message = "Unknown email" });
+                        // A volunteer registering: a new interviewer account that sets its password with this code.
+                        var id = store.Users.Max(u => u.Id) + 1;
+                        user = new Store.User { Id = id, UserId = "U" + id, Email = Store.Str(body, "email").Trim(), State = "Invited", Roles = { "Interviewer" }, NeedGatherInfo = true, Currency = "KES" };
+                        store.Users.Add(user);
                     }
                     var code = Random.Shared.Next(100000, 1000000).ToString();
                     store.Codes[user.Email] = code;
@@ -147,7 +150,7 @@ namespace CATI.Server
                 }
             });
 
-            // The NDA page the app's web view opens; its accept link records the acceptance and lands on continue:loadApp.
+            // The NDA page the app's web view opens; its accept link records the acceptance and shows the continue:loadApp link.
             open.MapGet("non-disclosure/acceptance/{lang}/{version}", (string lang, string enumeratorID) =>
                 Results.Content($"<html><body><h1>Non-disclosure agreement ({lang})</h1><p>Survey content, respondents' answers and "
                     + "personal data stay confidential.</p><a href=\"/non-disclosure/accept?enumeratorID="
@@ -162,10 +165,9 @@ namespace CATI.Server
                         return Results.NotFound();
                     }
                     user.NdaAccepted = true;
-                    return Results.Redirect("/non-disclosure/accepted?continue:loadApp");
+                    return Results.Content("<html><body><p>Accepted.</p><a href=\"continue:loadApp\">Continue</a></body></html>", "text/html");
                 }
             });
-            open.MapGet("non-disclosure/accepted", () => Results.Content("<html><body>Accepted.</body></html>", "text/html"));
             open.MapGet("privacypolicy/{lang}/{version}", (string lang) =>
                 Results.Content($"<html><body><h1>Privacy policy ({lang})</h1><p>Data is used only to run surveys.</p></body></html>", "text/html"));
         }

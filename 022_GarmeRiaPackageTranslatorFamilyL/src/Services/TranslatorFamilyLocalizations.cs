@@ -192,6 +192,8 @@ namespace GarmeRia.Package.TranslatorFamilyLocalizations.Services
         var rec = new LanguageRecord(language);
         await _database.LanguageTable.InsertAsync(rec, true);
       }
+      // The cached list is read again, so the languages just stored can be chosen at once.
+      _supported = null;
       foreach (var culture in translations.Keys)
       {
         var inCurrentCulture = _currentLanguage?.Culture?.Equals(culture) == true;
@@ -298,8 +300,7 @@ namespace GarmeRia.Package.TranslatorFamilyLocalizations.Services
     /// </summary>
     public System.Collections.Generic.List<Language> GetSupportedLanguages()
     {
-      // Filled once and never cleared, so languages added by a later update are not seen until a
-      // new instance is made.
+      // Filled on first use, and again after an update has stored the server's languages.
       if (_supported == null)
         _supported = _database
           .LanguageTable

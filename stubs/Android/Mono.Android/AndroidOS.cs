@@ -172,9 +172,21 @@ namespace Android.OS
             _queue.CompleteAdding();
         }
 
-        internal void Enqueue(Action action)
+        /// <summary>
+        /// Queues the action; false (the action dropped) once the looper has quit, as Android's
+        /// Handler reports a message sent to a dead thread.
+        /// </summary>
+        internal bool Enqueue(Action action)
         {
-            _queue.Add(action);
+            try
+            {
+                _queue.Add(action);
+                return true;
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
         }
     }
 
@@ -199,8 +211,7 @@ namespace Android.OS
         /// </summary>
         public bool Post(Action action)
         {
-            Looper.Enqueue(action);
-            return true;
+            return Looper.Enqueue(action);
         }
 
         /// <summary>

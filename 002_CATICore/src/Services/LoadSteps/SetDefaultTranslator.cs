@@ -37,8 +37,8 @@ namespace CATI.Core.Services.LoadSteps
                 if (translator is TranslatorFamilyLocalizations)
                 {
                     ((TranslatorFamilyLocalizations) translator)
-                        .SetPreloadedDefault("CATI.Core.Resources.Embeded.DefaultTranslations.db",
-                            TranslatorFamilyLocalizations.SourceFileType.BINARY_SQLITE);
+                        .SetPreloadedDefault("CATI.Core.Resources.Embeded.DefaultTranslations.json",
+                            TranslatorFamilyLocalizations.SourceFileType.TEXT_JSON);
                     //test that defaults are useable
                     var defaultUsable = await ((TranslatorFamilyLocalizations) translator).LoadAsync();
                     // Unusable defaults are only logged, and the step still goes on to choose a
@@ -51,6 +51,13 @@ namespace CATI.Core.Services.LoadSteps
                 else
                 {
                     Log.Error($"Tanslator of unknown type {translator.GetType()}");
+                }
+
+                // A language the user chose earlier (restored by LoadAsync) is kept; only when
+                // none is stored does the device language decide.
+                if (!string.IsNullOrEmpty(Translate.GetLoadedCulture()))
+                {
+                    return true;
                 }
 
                 //Set the language as the device setting if supported, if the device language is not

@@ -147,7 +147,7 @@ namespace CATI.Core.UI.Pages.Login {
             dropdown.SetBinding(VisualElement.IsVisibleProperty, "IsEditable");
             box.Children.Add(dropdown);
 
-            var picker = new PickerTranslatable { Style = (Style)FindStaticResource("QuestionPicker") };
+            var picker = new PickerTranslatable { Style = (Style)FindStaticResource("QuestionPicker"), AutomationId = selectedIndexPath };
             picker.SetBinding(VisualElement.IsVisibleProperty, "IsEditable");
             picker.SetBinding(Picker.SelectedIndexProperty, selectedIndexPath);
             picker.SetBinding(Picker.ItemsSourceProperty, new Binding(itemsSourcePath, source: ProfileLanguage));
