@@ -1,4 +1,4 @@
-// Stand-in for the app's backend: login, confirmation codes, passwords, profile, resume and the NDA page.
+// Stand-in for the app's backend: login, confirmation codes, passwords, profile, address lookup, resume and the NDA page.
 using System.Text.Json.Nodes;
 
 namespace CATI.Server
@@ -150,6 +150,36 @@ namespace CATI.Server
                 }
             });
 
+            // The address lookup of the profile: the places within the radius of the point, nearest first, as a map
+            // service's fuzzy search answers.
+            api.MapGet("api/maps/search/fuzzy", (double lat, double lon, double? radius) =>
+            {
+                lock (store)
+                {
+                    var results = store.Places
+                        .Select(p => (place: p, dist: Meters(lat, lon, (double)p["lat"], (double)p["lon"])))
+                        .Where(r => r.dist <= (radius ?? 5000))
+                        .OrderBy(r => r.dist)
+                        .Select(r => new
+                        {
+                            type = "Geography",
+                            dist = r.dist,
+                            address = new
+                            {
+                                country = Store.Str(r.place, "country"),
+                                countryCode = Store.Str(r.place, "countryCode"),
+                                countryCodeISO3 = Store.Str(r.place, "countryCodeISO3"),
+                                countrySubdivision = Store.Str(r.place, "countrySubdivision"),
+                                municipality = Store.Str(r.place, "municipality"),
+                                freeformAddress = Store.Str(r.place, "municipality") + ", " + Store.Str(r.place, "country")
+                            },
+                            position = new { lat = (double)r.place["lat"], lon = (double)r.place["lon"] }
+                        })
+                        .ToList();
+                    return Results.Ok(new { summary = new { query = $"{lat},{lon}", numResults = results.Count, totalResults = results.Count, geoBias = new { lat, lon } }, results });
+                }
+            });
+
             // The NDA page the app's web view opens; its accept link records the acceptance and shows the continue:loadApp link.
             open.MapGet("non-disclosure/acceptance/{lang}/{version}", (string lang, string enumeratorID) =>
                 Results.Content($"<html><body><h1>Non-disclosure agreement ({lang})</h1><p>Survey content, respondents' answers and "
@@ -170,6 +200,14 @@ namespace CATI.Server
             });
             open.MapGet("privacypolicy/{lang}/{version}", (string lang) =>
                 Results.Content($"<html><body><h1>Privacy policy ({lang})</h1><p>Data is used only to run surveys.</p></body></html>", "text/html"));
+        }
+
+        /// <summary>The great-circle distance in meters between two points.</summary>
+        private static double Meters(double lat1, double lon1, double lat2, double lon2)
+        {
+            double Rad(double degrees) => degrees * Math.PI / 180;
+            var a = Math.Pow(Math.Sin(Rad(lat2 - lat1) / 2), 2) + Math.Cos(Rad(lat1)) * Math.Cos(Rad(lat2)) * Math.Pow(Math.Sin(Rad(lon2 - lon1) / 2), 2);
+            return 2 * 6371000 * Math.Asin(Math.Sqrt(a));
         }
     }
 }

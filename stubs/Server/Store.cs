@@ -45,6 +45,8 @@ namespace CATI.Server
         /// <summary>Quality-check notes saved by supervisors.</summary>
         public List<JsonObject> QualityNotes { get; set; } = new();
 
+        /// <summary>Places for the address lookup: country, countryCode, countryCodeISO3, countrySubdivision, municipality, lat, lon.</summary>
+        public List<JsonObject> Places { get; set; } = new();
         /// <summary>The REST base address (http://127.0.0.1:port), set at start; upload addresses point under it.</summary>
         public string RestBase { get; set; }
 

@@ -108,6 +108,11 @@ namespace CATI.Tests.Login
             host.Tap("Continue");
             host.WaitFor("Confirmation code provided is not valid", Wait);
 
+            // Resend asks the server for a new code, which replaces the first.
+            host.Tap("Resend");
+            host.WaitFor("Confirm resend", Wait);
+            host.Tap("Resend");
+            code = Code("zawadi@example.org", code);
             host.Type("Code", code);
             host.Tap("Continue");
             host.WaitFor("Are you available to work FULL-TIME", Wait);
@@ -130,12 +135,12 @@ namespace CATI.Tests.Login
 
                 host.WaitFor("collect your location", Wait);
                 host.Tap("OK");
-                host.WaitFor("{Country}", Wait);
+                // The device's location, looked up on the server, fills the country and lists the places near it.
+                host.WaitFor("{Country} Kenya", Wait);
                 host.Tap("Continue");
                 host.WaitFor("You have to provide information for all sections", Wait);
                 host.Type("GenderPicker", "Female");
-                host.Type("Country", "Kenya");
-                host.Type("Region", "Nairobi");
+                host.Type("RegionPicker", "Westlands");
                 host.Type("AvailabilityPicker", "Part-time");
                 host.Tap("Select");
                 host.Tap("\uE906"); // the first role's check box (Operator)
@@ -175,7 +180,7 @@ namespace CATI.Tests.Login
             // The server keeps the profile as the app sent it (its EnumeratorInfo names).
             var info = Profile("fatuma@example.org", "fatuma-pass-6");
             Assert.Equal("Female", info.GetProperty("Gender").GetString());
-            Assert.Equal("Nairobi", info.GetProperty("Region").GetString());
+            Assert.Equal("Westlands", info.GetProperty("Region").GetString());
             Assert.Equal("sw", info.GetProperty("AppLanguages")[0].GetProperty("LangCode").GetString());
             Assert.StartsWith("resume-U1006-", info.GetProperty("resume").GetString());
             Assert.False(info.GetProperty("needGatherInfo").GetBoolean());
@@ -240,10 +245,10 @@ namespace CATI.Tests.Login
             host.Tap("Not now");
         }
 
-        /// <summary>The code the server e-mailed (its output carries it, as the mail would).</summary>
-        private string Code(string email)
+        /// <summary>The code the server e-mailed (its output carries it, as the mail would), once it differs from an earlier one.</summary>
+        private string Code(string email, string earlier = null)
         {
-            for (var i = 0; i < 50 && _server.ConfirmationCode(email) == null; i++)
+            for (var i = 0; i < 50 && _server.ConfirmationCode(email) == earlier; i++)
             {
                 Thread.Sleep(100);
             }

@@ -107,7 +107,8 @@ namespace CATI.Core.UI.Pages.Login
             };
             resendLabel.SetValue(Grid.ColumnProperty, 0);
             resendLabel.SetValue(Grid.RowProperty, 2);
-            resendLabel.Html = Translate("login.didnot_receive_code_html", "Didn't receive confirmation code? <a>Resend</a>.");
+            // TranslateHtml keeps the link's tags, which TranslateString would strip.
+            resendLabel.Html = new TranslateHtml { Key = "login.didnot_receive_code_html", DefaultText = "Didn't receive confirmation code? <a>Resend</a>." }.ProvideValue(null);
             resendLabel.SetBinding(LabelHtmlSimple.LinkCommandProperty, new Binding("ResendCommand"));
             content.Children.Add(resendLabel);
 
