@@ -96,7 +96,7 @@ namespace Android.Content
         }
 
         /// <summary>
-        /// Starts a service of this app: creates it on the first start, then calls OnStartCommand (on the main looper while it runs).
+        /// Starts a service of this app: creates it on the first start, then calls OnStartCommand (on the main looper when there is one).
         /// </summary>
         public ComponentName StartService(Intent intent)
         {
@@ -179,10 +179,13 @@ namespace Android.Content
 
         private static void RunOnMain(Action action)
         {
-            // With no main looper, or one that has quit (the app's process has ended), the work runs here.
-            if (Android.OS.Looper.MainLooper == null || !new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(action))
+            if (Android.OS.Looper.MainLooper == null)
             {
                 action();
+            }
+            else
+            {
+                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(action);
             }
         }
 

@@ -215,7 +215,8 @@ namespace Android.OS
         /// </summary>
         public bool Post(Action action)
         {
-            return Looper.Enqueue(action);
+            // A handler of a main looper that has quit (the app's process has ended) has none.
+            return Looper != null && Looper.Enqueue(action);
         }
 
         /// <summary>

@@ -37,8 +37,8 @@ namespace CATI.Core.Services.LoadSteps
                 if (translator is TranslatorFamilyLocalizations)
                 {
                     ((TranslatorFamilyLocalizations) translator)
-                        .SetPreloadedDefault("CATI.Core.Resources.Embeded.DefaultTranslations.json",
-                            TranslatorFamilyLocalizations.SourceFileType.TEXT_JSON);
+                        .SetPreloadedDefault("CATI.Core.Resources.Embeded.DefaultTranslations.db",
+                            TranslatorFamilyLocalizations.SourceFileType.BINARY_SQLITE);
                     //test that defaults are useable
                     var defaultUsable = await ((TranslatorFamilyLocalizations) translator).LoadAsync();
                     // Unusable defaults are only logged, and the step still goes on to choose a
