@@ -55,7 +55,8 @@ namespace CATI.Server
                 {
                     var user = store.UserByEmail(Store.Str(body, "email"));
                     var password = Store.Str(body, "password");
-                    if (user == null || !store.Codes.TryGetValue(user.Email, out var code) || code != Store.Str(body, "confirmationCode"))
+                    var given = Store.Str(body, "confirmationCode");
+                    if (user == null || (!store.Codes.TryGetValue(user.Email, out var code) || code != given) && (user.RegistrationCode == null || user.RegistrationCode != given))
                     {
                         return Results.BadRequest(new { message = "Invalid ConfirmationCode" });
                     }
@@ -64,6 +65,7 @@ namespace CATI.Server
                         return Results.BadRequest(new { message = "Password required" });
                     }
                     store.Codes.Remove(user.Email);
+                    user.RegistrationCode = null;
                     user.Password = password;
                     user.NeedPWReset = false;
                     if (user.State == "Invited" || user.State == "NotInvited")

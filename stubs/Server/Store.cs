@@ -127,6 +127,8 @@ namespace CATI.Server
             public string Email { get; set; }
             /// <summary>Password; null until an invited user registers.</summary>
             public string Password { get; set; }
+            /// <summary>The registration code a vendor gave a user it did not invite (NotInvited), or null.</summary>
+            public string RegistrationCode { get; set; }
             /// <summary>Active, Invited, NotInvited, NoAccess, Inactive or Blocked.</summary>
             public string State { get; set; }
             /// <summary>Roles, e.g. Interviewer, Interview Supervisor.</summary>

@@ -120,6 +120,22 @@ namespace CATI.Tests.Login
         }
 
         [Fact]
+        public void UninvitedUserRegistersWithTheVendorsCodeAndNoCodeIsSent()
+        {
+            using var host = new DeviceHost(_server);
+            EnterEmail(host, "gideon@example.org", "Login");
+            host.WaitFor("If you have a registration code", Wait);
+            host.Tap("Register Now");
+            host.WaitFor("Create Your Password", Wait);
+            host.Type("Code", "246810");
+            host.Type("Enter new password:", "gideon-pass-7!");
+            host.Type("Please enter your password again.", "gideon-pass-7!");
+            host.Tap("Continue");
+            host.WaitFor("Are you available to work FULL-TIME", Wait);
+            Assert.Null(_server.ConfirmationCode("gideon@example.org"));
+        }
+
+        [Fact]
         public void ProfileAndNdaAreCompletedAndTheServerHoldsThem()
         {
             var resume = Path.Combine(Path.GetTempPath(), "cv-" + Guid.NewGuid().ToString("N") + ".pdf");
