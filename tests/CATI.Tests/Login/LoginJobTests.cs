@@ -6,7 +6,10 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using System.Threading;
 using CATI.Tests.Support;
+using GarmeRia.AudioRecording.Models;
 using GarmeRia.Database.RelationalSqLite;
+using GarmeRia.Package.Survey.Services;
+using GarmeRia.Quavivio.GpProcessor.Common.Client;
 using Xamarin.Forms;
 using Xunit;
 
@@ -54,6 +57,14 @@ namespace CATI.Tests.Login
                     AnswerTaskListPrompts(host);
                     host.Tap("Not you?");
                     host.WaitFor("Confirm Logout", Wait);
+                    host.Tap("Cancel");
+
+                    // With an upload left queued offline (as by an interview), logging out first offers to sync it.
+                    host.Device.SetOnline(false);
+                    host.Device.Run(() => ((CATI.Core.CatiApp)Application.Current).Ioc.Get<SurveySyncController>()
+                        .QueueRecordingCallInfo(new QuavivioSurveyContext(), "upload-1", new CallInfo(), null));
+                    host.Tap("Not you?");
+                    host.WaitFor("Sync Now", Wait);
                     host.Tap("Logout");
                     host.WaitFor("Register Now", Wait);
                     Assert.Null(Stored(folder, "token"));
