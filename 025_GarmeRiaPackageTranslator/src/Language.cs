@@ -44,7 +44,7 @@ namespace GarmeRia.Package.Translator
         public string LanguageName { get; set; }
 
         /// <summary>
-        /// What the language picker shows (ChangeLanguageView): the full name.
+        /// The name a language list shows: <see cref="FullName"/>.
         /// </summary>
         public string DisplayName => FullName;
     }
