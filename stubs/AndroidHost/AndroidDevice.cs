@@ -268,6 +268,8 @@ namespace AndroidHost
 
             ((Xamarin.Forms.IPageController)_shownPage)?.SendDisappearing();
             _shownPage = page;
+            // As Android lays the shown page out on the screen: a phone's 411 x 731 device-independent units.
+            page?.Layout(new Xamarin.Forms.Rectangle(0, 0, 411, 731));
             ((Xamarin.Forms.IPageController)page)?.SendAppearing();
         }
     }

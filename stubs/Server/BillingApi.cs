@@ -4,8 +4,9 @@ using System.Text.Json.Nodes;
 namespace CATI.Server
 {
     /// <summary>
-    /// Billing routes. The balance is worked out from the user's transactions: credits add, completed cash-outs
-    /// (amount plus fees) take off, pending ones are held back from the effective balance.
+    /// Billing routes. The balance is worked out from the user's transactions: credits add, cash-outs (amount plus
+    /// fees), completed or pending, take off. A price point's value is what a cash-out takes from the balance, fees
+    /// included.
     /// </summary>
     public static class BillingApi
     {
@@ -15,7 +16,7 @@ namespace CATI.Server
             const string Root = "api/interviewerbilling/";
             api.MapGet(Root + "balance", (HttpContext c) => PollsApi.Locked(store, () => Results.Ok(Balance(store, Program.Me(c)))));
             api.MapGet(Root + "transactions", (HttpContext c, int? page, int? pageSize) =>
-                PollsApi.Locked(store, () => Results.Ok(Paged(Mine(store, Program.Me(c)), page, pageSize))));
+                PollsApi.Locked(store, () => Results.Ok(Paged(Mine(store, Program.Me(c)).Where(t => Store.Str(t, "state") != "Pending"), page, pageSize))));
             api.MapGet(Root + "pendingtransactions", (HttpContext c, int? page, int? pageSize) =>
                 PollsApi.Locked(store, () => Results.Ok(Paged(Mine(store, Program.Me(c)).Where(t => Store.Str(t, "state") == "Pending"), page, pageSize))));
             api.MapGet(Root + "transaction/{id}", (HttpContext c, long id) => PollsApi.Locked(store, () =>
@@ -33,7 +34,7 @@ namespace CATI.Server
             }));
 
             api.MapGet(Root + "bankdetails", (HttpContext c) => PollsApi.Locked(store, () =>
-                Results.Ok(store.BankDetails.Where(b => Store.Str(b, "interviewerId") == Program.Me(c).UserId))));
+                Results.Ok(store.BankDetails.Where(b => Store.Str(b, "interviewerId") == Program.Me(c).Id.ToString()))));
             api.MapPost(Root + "savebankdetails", (HttpContext c, JsonObject body) => PollsApi.Locked(store, () => Results.Ok(SaveBank(store, Program.Me(c), body))));
 
             api.MapPost(Root + "settaxid", (HttpContext c, JsonObject body) => PollsApi.Locked(store, () =>
@@ -48,7 +49,7 @@ namespace CATI.Server
                 var pointId = Store.Str(body, "pricePointId");
                 var mode = store.CashOutModes.FirstOrDefault(m => ((JsonArray)m["pricePoints"]).Any(p => Store.Str((JsonObject)p, "id") == pointId));
                 var point = (JsonObject)((JsonArray)mode?["pricePoints"])?.First(p => Store.Str((JsonObject)p, "id") == pointId);
-                var bank = body["interviewerBankDetails"] as JsonObject ?? store.BankDetails.FirstOrDefault(b => Store.Str(b, "interviewerId") == user.UserId);
+                var bank = body["interviewerBankDetails"] as JsonObject ?? store.BankDetails.FirstOrDefault(b => Store.Str(b, "interviewerId") == user.Id.ToString());
                 var balance = Effective(store, user);
                 var last = Mine(store, user).FirstOrDefault(t => Store.Str(t, "transactionType") == "Cashout");
                 var refusal = point == null ? "Unknown price point"
@@ -56,7 +57,7 @@ namespace CATI.Server
                     : last != null && DateTime.Parse(Store.Str(last, "createdDateTime")).AddDays((int)mode["cashoutDaysInterval"]) > DateTime.UtcNow ? "Cash-out interval not reached"
                     : null;
                 var fees = ((JsonArray)point?["fees"])?.Select(f => new JsonObject { ["description"] = Store.Str((JsonObject)f, "name"), ["amount"] = f["value"].DeepClone(), ["feeType"] = "TransactionFee" }).ToList();
-                var amount = point == null ? 0 : (bool?)point["isTotalEffectiveBalance"] == true ? balance - fees.Sum(f => (double)f["amount"]) : (double)point["value"];
+                var amount = point == null ? 0 : ((bool?)point["isTotalEffectiveBalance"] == true ? balance : (double)point["value"]) - fees.Sum(f => (double)f["amount"]);
                 if (refusal == null && (amount <= 0 || amount + fees.Sum(f => (double)f["amount"]) > balance))
                 {
                     refusal = "Insufficient balance";
@@ -105,7 +106,7 @@ namespace CATI.Server
             var effective = earnings - paid - pending;
             return new
             {
-                totalEarnings = earnings, totalCashouts = paid + pending, totalBalance = earnings - paid, totalEffectiveBalance = effective,
+                totalEarnings = earnings, totalCashouts = paid + pending, totalBalance = effective, totalEffectiveBalance = effective,
                 pendingCashoutBalance = pending, totalTaxesDue = 0, totalBalanceNet = effective, currency = user.Currency
             };
         }
@@ -136,11 +137,11 @@ namespace CATI.Server
 
         private static JsonObject SaveBank(Store store, Store.User user, JsonObject details)
         {
-            var old = store.BankDetails.FirstOrDefault(b => Store.Str(b, "interviewerId") == user.UserId);
+            var old = store.BankDetails.FirstOrDefault(b => Store.Str(b, "interviewerId") == user.Id.ToString());
             store.BankDetails.Remove(old);
             details["id"] = old?["id"]?.DeepClone() ?? store.BankDetails.Count + 1;
             details["version"] = (old == null ? 0 : (int)old["version"]) + 1;
-            details["interviewerId"] = user.UserId;
+            details["interviewerId"] = user.Id;
             details["createdDate"] = old?["createdDate"]?.DeepClone() ?? DateTime.UtcNow;
             details["modifiedDate"] = DateTime.UtcNow;
             store.BankDetails.Add(details);

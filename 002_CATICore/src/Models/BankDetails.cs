@@ -88,19 +88,17 @@ namespace CATI.Core.Models
 					{
 						if (ModifiedDate.Equals(bank2.ModifiedDate))
 						{
-							// Calling Equals on the instance's own strings throws
-							// NullReferenceException when any of them is null on this object, even
-							// if the other object has null there too.
+							// Fields that are null on both sides count as equal.
 							if (
 							   InterviewerId.Equals(bank2.InterviewerId) &&
-							   BankName.Equals(bank2.BankName) &&
-							   BankBranchName.Equals(bank2.BankBranchName) &&
-							   EncBankBranchNumber.Equals(bank2.EncBankBranchNumber) &&
-							   AccountName.Equals(bank2.AccountName) &&
-							   EncAccountNumber.Equals(bank2.EncAccountNumber) &&
-							   EncSwiftIBanNumber.Equals(bank2.EncSwiftIBanNumber) &&
-							   Currency.Equals(bank2.Currency) &&
-							   Country.Equals(bank2.Country)
+							   Equals(BankName, bank2.BankName) &&
+							   Equals(BankBranchName, bank2.BankBranchName) &&
+							   Equals(EncBankBranchNumber, bank2.EncBankBranchNumber) &&
+							   Equals(AccountName, bank2.AccountName) &&
+							   Equals(EncAccountNumber, bank2.EncAccountNumber) &&
+							   Equals(EncSwiftIBanNumber, bank2.EncSwiftIBanNumber) &&
+							   Equals(Currency, bank2.Currency) &&
+							   Equals(Country, bank2.Country)
 							   )
 								return true;
 						}

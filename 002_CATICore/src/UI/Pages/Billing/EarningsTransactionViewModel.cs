@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using CATI.Core.Messages;
 using CATI.Core.Models;
+using CATI.Core.Extensions;
 using CATI.Core.Services;
 using CATI.Core.UI.Pages.Shared;
 using GarmeRia.Core;
@@ -49,6 +52,11 @@ namespace CATI.Core.UI.Pages.Billing
                     NotifyWatchers(nameof(State));
                     NotifyWatchers(nameof(Pending));
                     NotifyWatchers(nameof(PaymentType));
+                    NotifyWatchers(nameof(TransferGross));
+                    NotifyWatchers(nameof(TransferNet));
+                    NotifyWatchers(nameof(TransactionFees));
+                    NotifyWatchers(nameof(TaxStatus));
+                    NotifyWatchers(nameof(ShowTaxes));
                 }
             }
         }
@@ -61,6 +69,24 @@ namespace CATI.Core.UI.Pages.Billing
 
         /// <summary>How a cash-out is paid, translated.</summary>
         public string PaymentType => Item?.PaymentType.GetTranslation();
+
+        /// <summary>A cash-out's amount before fees and taxes, formatted (negative: it leaves the balance).</summary>
+        public string TransferGross => Item?.CalculateFormattedGross(_enumeratorService.EnumeratorInfo, false, false, true);
+
+        /// <summary>A cash-out's amount with its fees and taxes, formatted.</summary>
+        public string TransferNet => Item?.CalculateFormattedNet(_enumeratorService.EnumeratorInfo, false, false, true);
+
+        /// <summary>The fees and taxes of a cash-out, one line each.</summary>
+        public IList<ITransactionLineItemModel> TransactionFees => Item?.InterviewerTransactionFees?
+            .Select(f => (ITransactionLineItemModel)new TransactionLineItemModel(f.Description, _enumeratorService.EnumeratorInfo.GetFormattedCash(-f.Amount, f.Currency ?? Item.Currency)))
+            .ToList();
+
+        /// <summary>Whether any tax was taken.</summary>
+        public bool ShowTaxes => Item?.InterviewerTransactionFees?.Any(f => f.FeeType == BillingTransactionFeeType.Tax) == true;
+
+        /// <summary>The taxes taken, formatted.</summary>
+        public string TaxStatus => Item == null ? null : _enumeratorService.EnumeratorInfo.GetFormattedCash(
+            -(Item.InterviewerTransactionFees?.Where(f => f.FeeType == BillingTransactionFeeType.Tax).Sum(f => f.Amount) ?? 0), Item.Currency);
 
         /// <summary>The subview for the transaction's kind.</summary>
         public View ScrollContent

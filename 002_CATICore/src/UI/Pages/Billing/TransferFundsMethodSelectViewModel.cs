@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -22,7 +23,7 @@ using Xamarin.Forms;
 namespace CATI.Core.UI.Pages.Billing
 {
     /// <summary>
-    /// Transfer funds, first step: the balance and the cash-out methods the server offers. A
+    /// Transfer funds, first step: the balance and the enabled cash-out methods the server offers. A
     /// method can be chosen only when it is outside its waiting interval (CashoutTimeBlocked) and
     /// the effective balance reaches its minimum; the chosen method opens its details.
     /// </summary>
@@ -185,7 +186,7 @@ namespace CATI.Core.UI.Pages.Billing
                     TotalBalance = enumeratorInfo.GetFormattedCash(balance.TotalBalance);
                     TotalEarnings = enumeratorInfo.GetFormattedCash(balance.TotalEarnings);
                     TotalTaxes = enumeratorInfo.GetFormattedCash(balance.TotalTaxesDue);
-                    CashOutOptions = new ObservableCollection<BillingCashOutMethod>(modes.Items);
+                    CashOutOptions = new ObservableCollection<BillingCashOutMethod>(modes.Items.Where(m => m.IsEnabled));
                 });
             }
             catch (Exception e)
