@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using AndroidHost;
 
@@ -24,6 +26,16 @@ namespace CATI.Tests.Support
         public DeviceHost(ServerFixture server, string dataFolder = null)
         {
             _temporary = dataFolder == null;
+            // Android starts the app in a new process; this one is reused, so the app's static
+            // database connections of an earlier start are dropped to open this device's storage.
+            foreach (var storage in new[] { typeof(CATI.Core.Storage.AppDatabase), typeof(CATI.Core.Storage.RecoveryDatabase) })
+            {
+                foreach (var field in storage.GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(f => !f.IsInitOnly && !f.IsLiteral))
+                {
+                    field.SetValue(null, null);
+                }
+            }
+
             Device = new AndroidDevice(dataFolder ?? Path.Combine(Path.GetTempPath(), "devicehost-" + Guid.NewGuid().ToString("N")));
             Device.SetEndpoints(server.RestUrl, server.GrpcUrl);
             Device.SetOnline(true);
