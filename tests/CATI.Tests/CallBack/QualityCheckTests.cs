@@ -1,7 +1,5 @@
 using System;
 using System.Net.Http;
-using System.Net.Http.Json;
-using System.Text.Json;
 using CATI.Tests.Support;
 using Xunit;
 using CatiFont = CATI.Core.Resources.Fonts.CATI.Font;
@@ -26,30 +24,7 @@ namespace CATI.Tests.CallBack
         /// <summary>Logs in from the app's start and opens the Calls tab.</summary>
         private static void OpenCalls(DeviceHost host, string email, string password)
         {
-            host.WaitFor("Register Now", Wait);
-            host.Type("Username (e.g. user@mail.com)", email);
-            host.Tap("Login");
-            host.WaitFor("Enter password", Wait);
-            host.Type("Password", password);
-            host.Tap("Continue");
-            host.WaitFor("Not you?", Wait);
-            // The first start warns of the debug settings that point the app at the server; the
-            // task list then asks for permissions.
-            for (var i = 0; i < 100 && !host.Screen().Contains("Estimated LOI"); i++)
-            {
-                var screen = host.Screen();
-                if (screen.Contains("reset the debug flags"))
-                {
-                    host.Tap("No");
-                }
-                else if (screen.Contains("Not now"))
-                {
-                    host.Tap("Not now");
-                }
-
-                System.Threading.Thread.Sleep(200);
-            }
-
+            AppSession.LogIn(host, email, password);
             host.Tap(CatiFont.MenuItemCallback);
         }
 
@@ -97,12 +72,9 @@ namespace CATI.Tests.CallBack
                 host.WaitFor("Thank you for your time!", Wait);
             }
 
-            using var http = new HttpClient { BaseAddress = new Uri(_server.RestUrl) };
-            var login = http.PostAsJsonAsync("api/enumerator/login", new { Email = "brian@example.org", Password = "brian-pass-2" }).Result;
-            var token = JsonDocument.Parse(login.Content.ReadAsStringAsync().Result).RootElement.GetProperty("sessionToken").GetString();
-            var notes = new HttpRequestMessage(HttpMethod.Post, "api/qualitycheck/savenotes") { Content = JsonContent.Create(new { UserPollStateId = "70002", Notes = "check", ResponseType = 0 }) };
-            notes.Headers.TryAddWithoutValidation("Authorization", "Bearer " + token);
-            Assert.Contains("Respondent confirmed the interview.", http.SendAsync(notes).Result.Content.ReadAsStringAsync().Result);
+            var notes = AppSession.Ask(_server, "brian@example.org", "brian-pass-2", HttpMethod.Post, "api/qualitycheck/savenotes",
+                new { UserPollStateId = "70002", Notes = "read back", ResponseType = 0 });
+            Assert.Contains("Respondent confirmed the interview.", notes.ToString());
         }
 
         [Fact]

@@ -26,16 +26,6 @@ namespace CATI.Tests.Support
         public DeviceHost(ServerFixture server, string dataFolder = null)
         {
             _temporary = dataFolder == null;
-            // Android starts the app in a new process; this one is reused, so the app's static
-            // database connections of an earlier start are dropped to open this device's storage.
-            foreach (var storage in new[] { typeof(CATI.Core.Storage.AppDatabase), typeof(CATI.Core.Storage.RecoveryDatabase) })
-            {
-                foreach (var field in storage.GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(f => !f.IsInitOnly && !f.IsLiteral))
-                {
-                    field.SetValue(null, null);
-                }
-            }
-
             Device = new AndroidDevice(dataFolder ?? Path.Combine(Path.GetTempPath(), "devicehost-" + Guid.NewGuid().ToString("N")));
             Device.SetEndpoints(server.RestUrl, server.GrpcUrl);
             Device.SetOnline(true);
@@ -98,6 +88,17 @@ namespace CATI.Tests.Support
         public void Dispose()
         {
             Device.Stop();
+            // Android ends the app's process; this one is reused, so the app's static state that
+            // outlives it goes: its database connections (to this device's storage) and the upload
+            // service's running flag (an upload cut off by the stop never clears it).
+            foreach (var type in new[] { typeof(CATI.Core.Storage.AppDatabase), typeof(CATI.Core.Storage.RecoveryDatabase), typeof(GarmeRia.DataTransfer.Android.Services.UploadService) })
+            {
+                foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(f => !f.IsInitOnly && !f.IsLiteral))
+                {
+                    field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                }
+            }
+
             if (_temporary)
             {
                 Directory.Delete(Device.DataFolder, true);

@@ -1,0 +1,91 @@
+using System;
+using System.Net.Http;
+using CATI.Tests.Support;
+using Xunit;
+using CatiFont = CATI.Core.Resources.Fonts.CATI.Font;
+
+namespace CATI.Tests.Billing
+{
+    /// <summary>
+    /// Earnings: the Billing tab shows the interviewer's balance and transactions; a bank transfer
+    /// is confirmed with the user's password, an amount above the balance can't be chosen, and the
+    /// cash-out lowers the balance on the server and on the earnings page, after which the balance
+    /// is below the method's minimum. Each test has its own server: a cash-out changes the balance.
+    /// </summary>
+    [Collection(DeviceCollection.Name)]
+    public class EarningsTests
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(60);
+
+        /// <summary>Logs in as the seeded interviewer and opens the bank transfer's details form.</summary>
+        private static void OpenBankTransfer(DeviceHost host)
+        {
+            AppSession.LogIn(host, "amina@example.org", "amina-pass-1");
+            host.Tap(CatiFont.MenuItemBilling);
+            host.WaitFor("790.00 KES", Wait);
+            host.Tap("Transfer Funds");
+            host.WaitFor("Bank transfer", Wait);
+            host.Tap("Bank transfer");
+            host.WaitFor("Please note that a bank transfer", Wait);
+            host.Tap("Transfer Funds");
+            host.WaitFor("****1234", Wait);
+            host.Tap("Transfer");
+            host.WaitFor("Verify User Details", Wait);
+        }
+
+        [Fact]
+        public void InterviewerCashesOutAndTheBalanceIsLowered()
+        {
+            using var server = new ServerFixture();
+            using (var host = new DeviceHost(server))
+            {
+                OpenBankTransfer(host);
+                host.Type("Username (e.g. user@mail.com)", "amina@example.org");
+                host.Type("Password", "amina-pass-1");
+                host.Tap("Continue");
+                host.WaitFor("Accept Account", Wait);
+                host.Tap("Accept");
+
+                host.WaitFor("Select Amount", Wait);
+                host.Tap("500 KES Bank Transfer");
+                host.WaitFor("1000 KES Bank Transfer", Wait);
+                host.Tap("1000 KES Bank Transfer");
+                Assert.Contains("- 1000 KES Bank Transfer", host.Screen());
+                host.Tap("500 KES Bank Transfer");
+                host.Tap("Continue");
+                Assert.Contains("450 KES", host.WaitFor("Transaction Breakdown", Wait));
+                host.Tap("Accept");
+                host.WaitFor("Your tranfer is being processed", Wait);
+                host.Tap("My Earnings");
+
+                Assert.Contains("-450.00 KES", host.WaitFor("290.00 KES", Wait));
+                host.Tap("Transfer Funds");
+                host.WaitFor("Your balance is below the minimum amount of this transfer method.", Wait);
+            }
+
+            Assert.Equal(290, AppSession.Ask(server, "amina@example.org", "amina-pass-1", HttpMethod.Get, "api/interviewerbilling/balance").GetProperty("totalEffectiveBalance").GetDouble());
+        }
+
+        [Fact]
+        public void AnotherUsersEmailAndAWrongPasswordAreRefused()
+        {
+            using var server = new ServerFixture();
+            using (var host = new DeviceHost(server))
+            {
+                OpenBankTransfer(host);
+                host.Type("Username (e.g. user@mail.com)", "brian@example.org");
+                host.Type("Password", "brian-pass-2");
+                host.Tap("Continue");
+                host.WaitFor("The email entered does not match the current user.", Wait);
+
+                host.Type("Username (e.g. user@mail.com)", "amina@example.org");
+                host.Type("Password", "not-her-password");
+                host.Tap("Continue");
+                var screen = host.WaitFor("Network Error", Wait);
+                Assert.DoesNotContain("Accept Account", screen);
+            }
+
+            Assert.Equal(790, AppSession.Ask(server, "amina@example.org", "amina-pass-1", HttpMethod.Get, "api/interviewerbilling/balance").GetProperty("totalEffectiveBalance").GetDouble());
+        }
+    }
+}
