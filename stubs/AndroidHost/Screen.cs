@@ -28,7 +28,7 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// Taps what shows the text (an exact match first, else the first that contains it): a button's
+        /// Taps what shows the text (of what responds to a tap, an exact match first, else the first that contains it; then the same of the rest): a button's
         /// Clicked and Command, the tap gesture of a label, span or image or of the nearest parent that
         /// has one, a list item's row tap or selection, a link of a web page. Throws when nothing
         /// tappable shows the text.
@@ -36,7 +36,9 @@ namespace AndroidHost
         public static void Tap(Page page, string text)
         {
             var targets = Lines(page).SelectMany(l => l.Targets).ToList();
-            var target = targets.FirstOrDefault(t => string.Equals(t.Text, text, StringComparison.OrdinalIgnoreCase))
+            var target = targets.FirstOrDefault(t => t.Tap != null && string.Equals(t.Text, text, StringComparison.OrdinalIgnoreCase))
+                ?? targets.FirstOrDefault(t => t.Tap != null && t.Text.Contains(text, StringComparison.OrdinalIgnoreCase))
+                ?? targets.FirstOrDefault(t => string.Equals(t.Text, text, StringComparison.OrdinalIgnoreCase))
                 ?? targets.FirstOrDefault(t => t.Text.Contains(text, StringComparison.OrdinalIgnoreCase));
             if (target == null)
             {

@@ -9,8 +9,8 @@ namespace CATI.Tests.CallBack
     /// <summary>
     /// Quality-check calls: a supervisor's Calls tab lists the quality-check polls; an interview
     /// still inside its check period is dialled and reviewed, and the review's note is stored on
-    /// the server. One past its period is refused, a review needs notes, and an interviewer who is
-    /// no supervisor sees the plain callback list.
+    /// the server. One past its period is refused, a review needs notes, a different respondent is
+    /// noted as such, and an interviewer who is no supervisor sees the plain callback list.
     /// </summary>
     [Collection(DeviceCollection.Name)]
     public class QualityCheckTests
@@ -78,7 +78,7 @@ namespace CATI.Tests.CallBack
         }
 
         [Fact]
-        public void ExpiredInterviewAndEmptyNotesAreRefusedAndAnInterviewerSeesThePlainList()
+        public void ExpiredInterviewAndEmptyNotesAreRefusedADifferentRespondentIsNotedAndAnInterviewerSeesThePlainList()
         {
             using (var host = new DeviceHost(_server))
             {
@@ -99,7 +99,14 @@ namespace CATI.Tests.CallBack
                 host.WaitFor("Notes:", Wait);
                 host.Tap("Complete");
                 host.WaitFor("You must input notes to be able to continue.", Wait);
+                host.Tap("OK");
+                host.Tap("Different Respondent");
+                host.WaitFor("Please Select a Survey", Wait);
             }
+
+            var notes = AppSession.Ask(_server, "brian@example.org", "brian-pass-2", HttpMethod.Post, "api/qualitycheck/savenotes",
+                new { UserPollStateId = "70002", Notes = "read back", ResponseType = 0 });
+            Assert.Contains("\"DifferentRespondent\"", notes.ToString());
 
             using (var host = new DeviceHost(_server))
             {

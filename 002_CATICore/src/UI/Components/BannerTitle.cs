@@ -95,6 +95,45 @@ namespace CATI.Core.UI.Components
             returnType: typeof(bool),
             declaringType: typeof(BannerTitle));
 
+        /// <summary>
+        /// Builds the banner in a row: the back button, the title, the exclamation mark, a busy
+        /// indicator while loading, and the reload button, each shown as its property says.
+        /// </summary>
+        public BannerTitle()
+        {
+            var back = new Label { FontFamily = CATI.Core.Resources.Fonts.TelriVexUICommonFontPath.GetFontPath(), FontSize = 24, VerticalOptions = LayoutOptions.Center, Text = GarmeRia.UI.Common.Resources.Fonts.Font.BackIcon };
+            back.SetBinding(IsVisibleProperty, new Binding(nameof(ShowBack), source: this));
+            back.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => BackAction?.Invoke()) });
+
+            var title = new Label { FontSize = 20, FontAttributes = FontAttributes.Bold, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.FillAndExpand };
+            title.SetBinding(Label.TextProperty, new Binding(nameof(Title), source: this));
+            title.SetBinding(Label.TextColorProperty, new Binding(nameof(TitleColor), source: this));
+
+            var exclaim = new Label { FontSize = 20, FontAttributes = FontAttributes.Bold, VerticalOptions = LayoutOptions.Center, Text = "!" };
+            exclaim.SetBinding(IsVisibleProperty, new Binding(nameof(ExclaimVisible), source: this));
+
+            var busy = new ActivityIndicator { VerticalOptions = LayoutOptions.Center };
+            busy.SetBinding(ActivityIndicator.IsRunningProperty, new Binding(nameof(Loading), source: this));
+            busy.SetBinding(IsVisibleProperty, new Binding(nameof(Loading), source: this));
+
+            var reload = new Label { FontSize = 24, VerticalOptions = LayoutOptions.Center, Text = "\u21BB" };
+            reload.SetBinding(IsVisibleProperty, new Binding(nameof(ReloadVisible), source: this));
+            reload.SetBinding(Label.TextColorProperty, new Binding(nameof(TitleColor), source: this));
+            reload.GestureRecognizers.Add(new TapGestureRecognizer
+            {
+                Command = new Command(() =>
+                {
+                    if (ReloadCommand?.CanExecute(null) == true)
+                    {
+                        ReloadCommand.Execute(null);
+                    }
+
+                    ReloadAction?.Invoke();
+                })
+            });
+
+            Content = new StackLayout { Orientation = StackOrientation.Horizontal, Padding = new Thickness(10, 5), Children = { back, title, exclaim, busy, reload } };
+        }
 
         public string Title
         {
