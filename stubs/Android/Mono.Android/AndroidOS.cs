@@ -165,11 +165,16 @@ namespace Android.OS
         }
 
         /// <summary>
-        /// Stops the loop once the queued work has run.
+        /// Stops the loop once the queued work has run. Quitting the main looper ends the app's
+        /// process: there is no main looper after it.
         /// </summary>
         public void Quit()
         {
             _queue.CompleteAdding();
+            if (MainLooper == this)
+            {
+                MainLooper = null;
+            }
         }
 
         internal void Enqueue(Action action)

@@ -10,7 +10,8 @@ namespace CATI.Tests.Billing
     /// Earnings: the Billing tab shows the interviewer's balance and transactions; a bank transfer
     /// is confirmed with the user's password, an amount above the balance can't be chosen, and the
     /// cash-out lowers the balance on the server and on the earnings page, after which the balance
-    /// is below the method's minimum. Each test has its own server: a cash-out changes the balance.
+    /// is below the method's minimum; new bank details are saved on the server with the cash-out.
+    /// Each test has its own server: a cash-out changes the balance.
     /// </summary>
     [Collection(DeviceCollection.Name)]
     public class EarningsTests
@@ -64,6 +65,48 @@ namespace CATI.Tests.Billing
             }
 
             Assert.Equal(290, AppSession.Ask(server, "amina@example.org", "amina-pass-1", HttpMethod.Get, "api/interviewerbilling/balance").GetProperty("totalEffectiveBalance").GetDouble());
+        }
+
+        [Fact]
+        public void NewBankDetailsAreSavedWithTheCashOut()
+        {
+            using var server = new ServerFixture();
+            using (var host = new DeviceHost(server))
+            {
+                AppSession.LogIn(host, "brian@example.org", "brian-pass-2");
+                host.Tap(CatiFont.MenuItemBilling);
+                host.WaitFor("1,000.00 KES", Wait);
+                host.Tap("Transfer Funds");
+                host.WaitFor("Bank transfer", Wait);
+                host.Tap("Bank transfer");
+                host.WaitFor("Please note that a bank transfer", Wait);
+                host.Tap("Transfer Funds");
+                host.WaitFor("[ Confirm ]", Wait);
+                host.Type("Account Name", "Brian Mwangi");
+                host.Type("Account Number", "0722000111");
+                host.Tap("Currency");
+                host.WaitFor("- KES", Wait);
+                host.Tap("KES");
+                host.Tap("Confirm");
+                host.WaitFor("[ Transfer ]", Wait);
+                host.Tap("Transfer");
+                host.WaitFor("Verify User Details", Wait);
+                host.Type("Username (e.g. user@mail.com)", "brian@example.org");
+                host.Type("Password", "brian-pass-2");
+                host.Tap("Continue");
+                host.WaitFor("'0722000111'", Wait);
+                host.Tap("Accept");
+                host.WaitFor("Would you like to save your Bank Details", Wait);
+                host.Tap("Accept");
+                host.WaitFor("Select Amount", Wait);
+                host.Tap("Continue");
+                host.WaitFor("Transaction Breakdown", Wait);
+                host.Tap("Accept");
+                host.WaitFor("Your tranfer is being processed", Wait);
+            }
+
+            var saved = AppSession.Ask(server, "brian@example.org", "brian-pass-2", HttpMethod.Get, "api/interviewerbilling/bankdetails");
+            Assert.Equal("0722000111", saved[0].GetProperty("EncAccountNumber").GetString());
         }
 
         [Fact]
