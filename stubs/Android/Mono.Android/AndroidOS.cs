@@ -165,21 +165,32 @@ namespace Android.OS
         }
 
         /// <summary>
-        /// Stops the loop once the queued work has run. Quitting the main looper ends the app's
-        /// process: there is no main looper after it.
+        /// Stops the loop once the queued work has run; a quit main looper is the main looper no more.
         /// </summary>
         public void Quit()
         {
-            _queue.CompleteAdding();
             if (MainLooper == this)
             {
                 MainLooper = null;
             }
+            _queue.CompleteAdding();
         }
 
-        internal void Enqueue(Action action)
+        /// <summary>
+        /// Queues the action; false (the action dropped) once the looper has quit, as Android's
+        /// Handler reports a message sent to a dead thread.
+        /// </summary>
+        internal bool Enqueue(Action action)
         {
-            _queue.Add(action);
+            try
+            {
+                _queue.Add(action);
+                return true;
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
         }
     }
 
@@ -204,8 +215,8 @@ namespace Android.OS
         /// </summary>
         public bool Post(Action action)
         {
-            Looper.Enqueue(action);
-            return true;
+            // A handler of a main looper that has quit (the app's process has ended) has none.
+            return Looper != null && Looper.Enqueue(action);
         }
 
         /// <summary>

@@ -26,11 +26,34 @@ namespace CATI.Tests.Support
         public DeviceHost(ServerFixture server, string dataFolder = null)
         {
             _temporary = dataFolder == null;
+            ForgetEarlierRun();
             Device = new AndroidDevice(dataFolder ?? Path.Combine(Path.GetTempPath(), "devicehost-" + Guid.NewGuid().ToString("N")));
             Device.SetEndpoints(server.RestUrl, server.GrpcUrl);
             Device.SetOnline(true);
             Device.SetLocation(null, null);
             Device.Start();
+        }
+
+        /// <summary>
+        /// Android starts the app in a new process, with none of an earlier run's static state. The app
+        /// keeps its open databases (and the translator's folder) in static fields, which in this shared
+        /// test process would still point at an earlier device's storage; they are emptied so that the app
+        /// opens this device's own.
+        /// </summary>
+        private static void ForgetEarlierRun()
+        {
+            var handles = new[] { "IDatabaseRelational", "KeyValueStorageSql", "FolderPaths" };
+            var app = AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name.StartsWith("CATI.") || a.GetName().Name.StartsWith("GarmeRia."));
+            foreach (var type in app.SelectMany(a => a.GetTypes()))
+            {
+                foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsInitOnly && !field.IsLiteral && !type.ContainsGenericParameters && handles.Contains(field.FieldType.Name))
+                    {
+                        field.SetValue(null, null);
+                    }
+                }
+            }
         }
 
         /// <summary>The device: its storage, network, location and main thread.</summary>
@@ -88,17 +111,6 @@ namespace CATI.Tests.Support
         public void Dispose()
         {
             Device.Stop();
-            // Android ends the app's process; this one is reused, so the app's static state that
-            // outlives it goes: its database connections (to this device's storage), the upload
-            // service's running flag (an upload cut off by the stop never clears it) and its upload queue.
-            foreach (var type in new[] { typeof(CATI.Core.Storage.AppDatabase), typeof(CATI.Core.Storage.RecoveryDatabase), typeof(GarmeRia.DataTransfer.Android.Services.UploadService), typeof(GarmeRia.DataTransfer.Android.Services.DataTransferDalBuilderAndroid) })
-            {
-                foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(f => !f.IsInitOnly && !f.IsLiteral))
-                {
-                    field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-                }
-            }
-
             if (_temporary)
             {
                 Directory.Delete(Device.DataFolder, true);

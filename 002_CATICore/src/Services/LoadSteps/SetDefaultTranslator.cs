@@ -53,6 +53,13 @@ namespace CATI.Core.Services.LoadSteps
                     Log.Error($"Tanslator of unknown type {translator.GetType()}");
                 }
 
+                // A language the user chose earlier (restored by LoadAsync) is kept; only when
+                // none is stored does the device language decide.
+                if (!string.IsNullOrEmpty(Translate.GetLoadedCulture()))
+                {
+                    return true;
+                }
+
                 //Set the language as the device setting if supported, if the device language is not
                 //supported then make english the default
                 IDeviceInfo deviceInfo = _ioc.Get<IDeviceInfo>();
