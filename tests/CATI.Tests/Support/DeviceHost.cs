@@ -113,7 +113,15 @@ namespace CATI.Tests.Support
             Device.Stop();
             if (_temporary)
             {
-                Directory.Delete(Device.DataFolder, true);
+                try
+                {
+                    Directory.Delete(Device.DataFolder, true);
+                }
+                catch (IOException)
+                {
+                    // The stopped app's last background write (a log line) can land while the
+                    // folder goes; the temporary folder then stays behind.
+                }
             }
         }
     }
