@@ -124,7 +124,15 @@ namespace CATI.Tests.Support
 
             if (_temporary)
             {
-                Directory.Delete(Device.DataFolder, true);
+                try
+                {
+                    Directory.Delete(Device.DataFolder, true);
+                }
+                catch (IOException)
+                {
+                    // The stopped app's last background write (a log line) can land while the
+                    // folder goes; the temporary folder then stays behind.
+                }
             }
         }
     }
