@@ -111,17 +111,6 @@ namespace CATI.Tests.Support
         public void Dispose()
         {
             Device.Stop();
-            // Android ends the app's process; this one is reused, so the app's static state that
-            // outlives it goes: its database connections (to this device's storage), the upload
-            // service's running flag (an upload cut off by the stop never clears it) and its upload queue.
-            foreach (var type in new[] { typeof(CATI.Core.Storage.AppDatabase), typeof(CATI.Core.Storage.RecoveryDatabase), typeof(GarmeRia.DataTransfer.Android.Services.UploadService), typeof(GarmeRia.DataTransfer.Android.Services.DataTransferDalBuilderAndroid) })
-            {
-                foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(f => !f.IsInitOnly && !f.IsLiteral))
-                {
-                    field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-                }
-            }
-
             if (_temporary)
             {
                 try
