@@ -28,8 +28,9 @@ namespace GarmeRia.Package.Survey.Models
         CatiInbound = 1 << 9,
         CatiOutbound = 1 << 10,
         Local = 1 << 11,
-        AutoDial = 1 << 12,
-        ManualDial = 1 << 13,
+        // The two dialers the app dials with (InterviewProcess.MakeCallAsync).
+        AutoDial = PhoneDialer,
+        ManualDial = OtherDialer,
         NumberGenerator = 1 << 14,
         Telephone = 1 << 15,
         Mobile = 1 << 16,

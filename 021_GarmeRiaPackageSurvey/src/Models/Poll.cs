@@ -134,18 +134,19 @@ namespace GarmeRia.Package.Survey.Models
 
         public static string GetSampleType(this DialerSampleType dialerSampleType)
         {
-            // The order of checks sets the priority when more than one sample flag is set.
+            // The order of checks sets the priority when more than one sample flag is set. The
+            // names are given by nameof: the enum's aliases share values, so ToString may give another.
             if ((dialerSampleType | DialerSampleType.QuavivioSample) == dialerSampleType)
             {
-                return DialerSampleType.QuavivioSample.ToString();
+                return nameof(DialerSampleType.QuavivioSample);
             }
             else if ((dialerSampleType | DialerSampleType.ManualInput) == dialerSampleType)
             {
-                return DialerSampleType.ManualInput.ToString();
+                return nameof(DialerSampleType.ManualInput);
             }
             else if ((dialerSampleType | DialerSampleType.UniqueCodeInput) == dialerSampleType)
             {
-                return DialerSampleType.UniqueCodeInput.ToString();
+                return nameof(DialerSampleType.UniqueCodeInput);
             }
             else
             {
@@ -157,21 +158,21 @@ namespace GarmeRia.Package.Survey.Models
         {
             if ((dialerSampleType | DialerSampleType.PhoneDialer) == dialerSampleType)
             {
-                return DialerSampleType.PhoneDialer.ToString();
+                return nameof(DialerSampleType.PhoneDialer);
             }
             else if ((dialerSampleType | DialerSampleType.OtherDialer) == dialerSampleType)
             {
-                return DialerSampleType.OtherDialer.ToString();
+                return nameof(DialerSampleType.OtherDialer);
             }
             else if ((dialerSampleType | DialerSampleType.ExternalDialer) == dialerSampleType)
             {
-                return DialerSampleType.ExternalDialer.ToString();
+                return nameof(DialerSampleType.ExternalDialer);
             }
             else
             {
                 // With no dialer flag set, PhoneDialer is returned anyway, matching the default
                 // used by DialerSampleType.
-                return DialerSampleType.PhoneDialer.ToString();
+                return nameof(DialerSampleType.PhoneDialer);
             }
         }
     }

@@ -2,6 +2,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text;
 
 namespace Java.Lang
 {
@@ -81,6 +83,11 @@ namespace Java.Lang
         /// </summary>
         public Process Exec(string[] command)
         {
+            if (command[0] == "logcat")
+            {
+                return Logcat(command);
+            }
+
             var info = new ProcessStartInfo(command[0]) { RedirectStandardOutput = true, UseShellExecute = false };
             for (int i = 1; i < command.Length; i++)
             {
@@ -88,6 +95,32 @@ namespace Java.Lang
             }
 
             return new Process(System.Diagnostics.Process.Start(info));
+        }
+
+        // The device's logcat on the device log (Android.Util.Log): "-c" clears it; "-d" dumps the
+        // lines its filters ("TAG:V" keeps a tag at every level, "*:E" keeps errors) let through.
+        private static Process Logcat(string[] command)
+        {
+            var lines = Android.Util.Log.Lines;
+            var output = new StringBuilder();
+            lock (lines)
+            {
+                if (command.Contains("-c"))
+                {
+                    lines.Clear();
+                }
+                else
+                {
+                    var tags = command.Skip(1).Where(a => a.EndsWith(":V")).Select(a => a.Substring(0, a.Length - 2)).ToList();
+                    var errors = command.Contains("*:E");
+                    foreach (var line in lines.Where(l => tags.Any(t => l.Substring(2).StartsWith(t + ":")) || (errors && l.StartsWith("E/"))))
+                    {
+                        output.AppendLine(line);
+                    }
+                }
+            }
+
+            return new Process(new MemoryStream(Encoding.UTF8.GetBytes(output.ToString())));
         }
     }
 
@@ -98,15 +131,22 @@ namespace Java.Lang
     {
         private readonly System.Diagnostics.Process _process;
 
+        private readonly Stream _output;
+
         internal Process(System.Diagnostics.Process process)
         {
             _process = process;
         }
 
+        internal Process(Stream output)
+        {
+            _output = output;
+        }
+
         /// <summary>
         /// The standard output of the command.
         /// </summary>
-        public Stream InputStream => _process.StandardOutput.BaseStream;
+        public Stream InputStream => _output ?? _process.StandardOutput.BaseStream;
     }
 }
 
