@@ -275,6 +275,8 @@ namespace AndroidHost
 
             ((Xamarin.Forms.IPageController)_shownPage)?.SendDisappearing();
             _shownPage = page;
+            // The window gives the shown page the screen's size (a phone of 411 x 731 dp).
+            page?.Layout(new Xamarin.Forms.Rectangle(0, 0, 411, 731));
             ((Xamarin.Forms.IPageController)page)?.SendAppearing();
         }
     }

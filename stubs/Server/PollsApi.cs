@@ -31,7 +31,7 @@ namespace CATI.Server
                         return Results.NotFound();
                     }
                     var known = poll.UniqueCodes.TryGetValue(uniqueCode ?? "", out var used);
-                    return Results.Ok(new { isEligibleForInterview = known && !used, ineligibleStatus = !known ? "InvalidUniqueCode" : used ? "UniqueCodeUsed" : null });
+                    return Results.Ok(new { isEligibleForInterview = known && !used, ineligibleStatus = !known ? "Invalid" : used ? "UniqueCodeAlreadyUsed" : null });
                 }));
             api.MapGet("api/quota/results", (long pollId) =>
                 Locked(store, () => Quotas(store, pollId) is { } q ? Results.Ok(q) : Results.NotFound()));
@@ -127,7 +127,7 @@ namespace CATI.Server
                 return null;
             }
             var r = store.FindRespondent(mobileNumber, userId);
-            var status = r == null ? null : r.Blocked ? "Blacklisted" : r.Interviewed.Contains(pollId) ? "AlreadyParticipated" : null;
+            var status = r == null ? null : r.Blocked ? "Ineligible" : r.Interviewed.Contains(pollId) ? "Completed" : null;
             return new { isEligibleForInterview = status == null, ineligibleStatus = status };
         }
 

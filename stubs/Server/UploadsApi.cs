@@ -144,11 +144,13 @@ namespace CATI.Server
             log["publicName"] = Store.Str(poll.Info, "title");
             log["createdDateTime"] = created;
             log["callDate"] = created;
-            log["pollState"] = Store.Str(ups, "state");
+            // The app's poll state "Completed" is the case log's "Complete".
+            var state = Store.Str(ups, "state") == "Completed" ? "Complete" : Store.Str(ups, "state");
+            log["pollState"] = state;
             log["syncStatus"] = "Synced";
             log["taskType"] = Store.Str(ups, "taskType") ?? Store.Str(poll.Info, "taskType");
             log["mobileNumber"] = Store.Str(ups, "mobileNumber");
-            if (Store.Str(ups, "state") != "Complete" || wasComplete)
+            if (state != "Complete" || wasComplete)
             {
                 return;
             }

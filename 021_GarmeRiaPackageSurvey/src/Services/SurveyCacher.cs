@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using GarmeRia.FileSystem.Common;
 using GarmeRia.Messaging.Common.Services;
@@ -28,6 +29,7 @@ namespace GarmeRia.Package.Survey.Services
         private const string POLL_PROGRESS_DIR = "PollProgress";
         private const string STATE_SUFFIX = ".state.json";
 
+        private static readonly SemaphoreSlim _pollsReplacing = new SemaphoreSlim(1, 1);
         private readonly INetworkSettings _networkSettings;
         private readonly IGrpcService _grpcService;
         private readonly SurveyDatabase _surveyDatabase;
@@ -69,9 +71,19 @@ namespace GarmeRia.Package.Survey.Services
             var resp = await _grpcService.GetEnumeratorSurveysAsync(_networkSettings.gRPCEndpoint, new RequestPollsEnumerated(extraPollIds: extraPollIds), _networkSettings.AuthProvider);
             if (resp.IsSuccess())
             {
-                var table = _surveyDatabase.Polls;
-                await table.DeleteAllAsync();
-                await table.InsertAllAsync((resp.Items ?? new List<Poll>()).Select(p => new PollRecord(p)));
+                // One replacement at a time: the task list and the upload service refresh together at
+                // start, and two interleaved replacements insert the same polls twice.
+                await _pollsReplacing.WaitAsync();
+                try
+                {
+                    var table = _surveyDatabase.Polls;
+                    await table.DeleteAllAsync();
+                    await table.InsertAllAsync((resp.Items ?? new List<Poll>()).Select(p => new PollRecord(p)));
+                }
+                finally
+                {
+                    _pollsReplacing.Release();
+                }
             }
             return resp;
         }

@@ -26,10 +26,13 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>The light theme.</summary>
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
-        /// <summary>Queues an action on the main looper.</summary>
+        /// <summary>Queues an action on the main looper; dropped once there is none (the app's process has ended).</summary>
         public void BeginInvokeOnMainThread(Action action)
         {
-            new Handler(Looper.MainLooper).Post(action);
+            if (Looper.MainLooper != null)
+            {
+                new Handler(Looper.MainLooper).Post(action);
+            }
         }
 
         /// <summary>A ticker for animations.</summary>

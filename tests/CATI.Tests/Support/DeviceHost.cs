@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using AndroidHost;
 
@@ -24,11 +26,34 @@ namespace CATI.Tests.Support
         public DeviceHost(ServerFixture server, string dataFolder = null)
         {
             _temporary = dataFolder == null;
+            ForgetEarlierRun();
             Device = new AndroidDevice(dataFolder ?? Path.Combine(Path.GetTempPath(), "devicehost-" + Guid.NewGuid().ToString("N")));
             Device.SetEndpoints(server.RestUrl, server.GrpcUrl);
             Device.SetOnline(true);
             Device.SetLocation(null, null);
             Device.Start();
+        }
+
+        /// <summary>
+        /// Android starts the app in a new process, with none of an earlier run's static state. The app
+        /// keeps its open databases (and the translator's folder) in static fields, which in this shared
+        /// test process would still point at an earlier device's storage; they are emptied so that the app
+        /// opens this device's own.
+        /// </summary>
+        private static void ForgetEarlierRun()
+        {
+            var handles = new[] { "IDatabaseRelational", "KeyValueStorageSql", "FolderPaths" };
+            var app = AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name.StartsWith("CATI.") || a.GetName().Name.StartsWith("GarmeRia."));
+            foreach (var type in app.SelectMany(a => a.GetTypes()))
+            {
+                foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsInitOnly && !field.IsLiteral && !type.ContainsGenericParameters && handles.Contains(field.FieldType.Name))
+                    {
+                        field.SetValue(null, null);
+                    }
+                }
+            }
         }
 
         /// <summary>The device: its storage, network, location and main thread.</summary>

@@ -1,0 +1,74 @@
+using System;
+using System.Linq;
+using System.Threading;
+using CATI.Tests.Support;
+using Xunit;
+
+namespace CATI.Tests.Interview
+{
+    /// <summary>
+    /// Interviews from the task list: the phone number, its lookup and eligibility, the dialler,
+    /// the questions with their skip rules, the finished view, and the upload.
+    /// </summary>
+    [Collection(DeviceCollection.Name)]
+    public class InterviewJobTests
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+        private readonly ServerFixture _server;
+
+        /// <summary>Uses the collection's server.</summary>
+        public InterviewJobTests(ServerFixture server) => _server = server;
+
+        [Fact]
+        public void CatiInterviewTakesTheSkipRuleAndTheServerHoldsTheCompletedAnswers()
+        {
+            int Completes() => InterviewerSession.ServerCaseLogs(_server, 101).Count(c => c.GetProperty("pollState").GetString() == "Complete");
+            var completes = Completes();
+            using var host = InterviewerSession.Start(_server);
+            InterviewerSession.OpenPoll(host, "Household Radio Listening", "Verify # and Start");
+
+            host.Type("Phone Number", "711000003");
+            InterviewerSession.TapUntil(host, "Verify # and Start", "Do you listen to the radio?");
+            lock (Android.Content.Context.StartedActivities)
+            {
+                Assert.Contains(Android.Content.Context.StartedActivities, i => i.Action == Android.Content.Intent.ActionCall && i.Data.ToString() == "tel:+254711000003");
+            }
+
+            host.Tap("No");
+            var screen = host.WaitFor("Any other comments?", Wait);
+            Assert.DoesNotContain("Which station", screen);
+            host.Type("Answer", "Nothing more");
+            host.Tap("Next");
+            host.WaitFor("Thank you for your time.", Wait);
+            host.Tap("Next");
+            host.WaitFor("Survey Finished", Wait);
+
+            // Leaving the app and coming back starts the upload service again.
+            host.Device.Run(() => host.Device.Activity.PerformStop());
+            host.Device.Run(() => host.Device.Activity.PerformStart());
+            for (var i = 0; i < 300 && Completes() == completes; i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal(completes + 1, Completes());
+        }
+
+        [Fact]
+        public void NumbersTheServerRefusesShowTheirTextAndStartNoInterview()
+        {
+            using var host = InterviewerSession.Start(_server);
+            var screen = InterviewerSession.OpenPoll(host, "Household Radio Listening", "Verify # and Start");
+            Assert.Contains("[ Verify # and Start ] (disabled)", screen);
+
+            // +254711000001 has already completed the poll.
+            host.Type("Phone Number", "711000001");
+            InterviewerSession.TapUntil(host, "Verify # and Start", "This user has already completed this survey, please try another.");
+            host.Tap("OK");
+
+            // Too short for a mobile number.
+            host.Type("Phone Number", "123");
+            screen = InterviewerSession.TapUntil(host, "Verify # and Start", "Invalid mobile number. Please verify that 254123 is correct and try again.");
+            Assert.DoesNotContain("Do you listen to the radio?", screen);
+        }
+    }
+}
