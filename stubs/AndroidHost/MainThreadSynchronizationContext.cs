@@ -9,10 +9,13 @@ namespace AndroidHost
     /// </summary>
     public class MainThreadSynchronizationContext : SynchronizationContext
     {
-        /// <summary>Queues the work on the main looper.</summary>
+        /// <summary>Queues the work on the main looper; dropped once there is none (the app's process has ended).</summary>
         public override void Post(SendOrPostCallback d, object state)
         {
-            new Handler(Looper.MainLooper).Post(() => d(state));
+            if (Looper.MainLooper != null)
+            {
+                new Handler(Looper.MainLooper).Post(() => d(state));
+            }
         }
 
         /// <summary>Runs the work on the main looper and waits for it.</summary>

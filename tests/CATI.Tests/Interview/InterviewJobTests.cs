@@ -70,5 +70,34 @@ namespace CATI.Tests.Interview
             screen = InterviewerSession.TapUntil(host, "Verify # and Start", "Invalid mobile number. Please verify that 254123 is correct and try again.");
             Assert.DoesNotContain("Do you listen to the radio?", screen);
         }
+
+        [Fact]
+        public void CapiInterviewNeedsTheLocationThenEndsByTheSkipRule()
+        {
+            int Completes() => InterviewerSession.ServerCaseLogs(_server, 102).Count(c => c.GetProperty("pollState").GetString() == "Complete");
+            var completes = Completes();
+            using var host = InterviewerSession.Start(_server);
+            InterviewerSession.OpenPoll(host, "Market Price Check", "Ready to start a new interview?");
+
+            // Location off: no interview.
+            var screen = InterviewerSession.TapUntil(host, "Start", "Your location services are not on. Would you like to go to the location settings to turn them on?");
+            Assert.DoesNotContain("Record the market's location.", screen);
+            host.Tap("No");
+
+            host.Device.SetLocation(-1.2864, 36.8172);
+            InterviewerSession.TapUntil(host, "Start", "Record the market's location.");
+            host.Tap("Next");
+            host.WaitFor("Is the market open today?", Wait);
+            host.Tap("No");
+            host.WaitFor("Survey Finished", Wait);
+
+            host.Device.Run(() => host.Device.Activity.PerformStop());
+            host.Device.Run(() => host.Device.Activity.PerformStart());
+            for (var i = 0; i < 300 && Completes() == completes; i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal(completes + 1, Completes());
+        }
     }
 }
