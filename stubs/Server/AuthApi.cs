@@ -1,4 +1,4 @@
-// Stand-in for the app's backend: login, confirmation codes, passwords, profile, resume and the NDA page.
+// Stand-in for the app's backend: login, confirmation codes, passwords, profile, address lookup, resume and the NDA page.
 using System.Text.Json.Nodes;
 
 namespace CATI.Server
@@ -37,7 +37,10 @@ namespace CATI.Server
                     var user = store.UserByEmail(Store.Str(body, "email"));
                     if (user == null)
                     {
-                        return Results.NotFound(new { code = -1, message = "Unknown email" });
+                        // A volunteer registering: a new interviewer account that sets its password with this code.
+                        var id = store.Users.Max(u => u.Id) + 1;
+                        user = new Store.User { Id = id, UserId = "U" + id, Email = Store.Str(body, "email").Trim(), State = "Invited", Roles = { "Interviewer" }, NeedGatherInfo = true, Currency = "KES" };
+                        store.Users.Add(user);
                     }
                     var code = Random.Shared.Next(100000, 1000000).ToString();
                     store.Codes[user.Email] = code;
@@ -52,7 +55,8 @@ namespace CATI.Server
                 {
                     var user = store.UserByEmail(Store.Str(body, "email"));
                     var password = Store.Str(body, "password");
-                    if (user == null || !store.Codes.TryGetValue(user.Email, out var code) || code != Store.Str(body, "confirmationCode"))
+                    var given = Store.Str(body, "confirmationCode");
+                    if (user == null || (!store.Codes.TryGetValue(user.Email, out var code) || code != given) && (user.RegistrationCode == null || user.RegistrationCode != given))
                     {
                         return Results.BadRequest(new { message = "Invalid ConfirmationCode" });
                     }
@@ -61,6 +65,7 @@ namespace CATI.Server
                         return Results.BadRequest(new { message = "Password required" });
                     }
                     store.Codes.Remove(user.Email);
+                    user.RegistrationCode = null;
                     user.Password = password;
                     user.NeedPWReset = false;
                     if (user.State == "Invited" || user.State == "NotInvited")
@@ -147,7 +152,37 @@ namespace CATI.Server
                 }
             });
 
-            // The NDA page the app's web view opens; its accept link records the acceptance and lands on continue:loadApp.
+            // The address lookup of the profile: the places within the radius of the point, nearest first, as a map
+            // service's fuzzy search answers.
+            api.MapGet("api/maps/search/fuzzy", (double lat, double lon, double? radius) =>
+            {
+                lock (store)
+                {
+                    var results = store.Places
+                        .Select(p => (place: p, dist: Meters(lat, lon, (double)p["lat"], (double)p["lon"])))
+                        .Where(r => r.dist <= (radius ?? 5000))
+                        .OrderBy(r => r.dist)
+                        .Select(r => new
+                        {
+                            type = "Geography",
+                            dist = r.dist,
+                            address = new
+                            {
+                                country = Store.Str(r.place, "country"),
+                                countryCode = Store.Str(r.place, "countryCode"),
+                                countryCodeISO3 = Store.Str(r.place, "countryCodeISO3"),
+                                countrySubdivision = Store.Str(r.place, "countrySubdivision"),
+                                municipality = Store.Str(r.place, "municipality"),
+                                freeformAddress = Store.Str(r.place, "municipality") + ", " + Store.Str(r.place, "country")
+                            },
+                            position = new { lat = (double)r.place["lat"], lon = (double)r.place["lon"] }
+                        })
+                        .ToList();
+                    return Results.Ok(new { summary = new { query = $"{lat},{lon}", numResults = results.Count, totalResults = results.Count, geoBias = new { lat, lon } }, results });
+                }
+            });
+
+            // The NDA page the app's web view opens; its accept link records the acceptance and shows the continue:loadApp link.
             open.MapGet("non-disclosure/acceptance/{lang}/{version}", (string lang, string enumeratorID) =>
                 Results.Content($"<html><body><h1>Non-disclosure agreement ({lang})</h1><p>Survey content, respondents' answers and "
                     + "personal data stay confidential.</p><a href=\"/non-disclosure/accept?enumeratorID="
@@ -162,12 +197,19 @@ namespace CATI.Server
                         return Results.NotFound();
                     }
                     user.NdaAccepted = true;
-                    return Results.Redirect("/non-disclosure/accepted?continue:loadApp");
+                    return Results.Content("<html><body><p>Accepted.</p><a href=\"continue:loadApp\">Continue</a></body></html>", "text/html");
                 }
             });
-            open.MapGet("non-disclosure/accepted", () => Results.Content("<html><body>Accepted.</body></html>", "text/html"));
             open.MapGet("privacypolicy/{lang}/{version}", (string lang) =>
                 Results.Content($"<html><body><h1>Privacy policy ({lang})</h1><p>Data is used only to run surveys.</p></body></html>", "text/html"));
+        }
+
+        /// <summary>The great-circle distance in meters between two points.</summary>
+        private static double Meters(double lat1, double lon1, double lat2, double lon2)
+        {
+            double Rad(double degrees) => degrees * Math.PI / 180;
+            var a = Math.Pow(Math.Sin(Rad(lat2 - lat1) / 2), 2) + Math.Cos(Rad(lat1)) * Math.Cos(Rad(lat2)) * Math.Pow(Math.Sin(Rad(lon2 - lon1) / 2), 2);
+            return 2 * 6371000 * Math.Asin(Math.Sqrt(a));
         }
     }
 }

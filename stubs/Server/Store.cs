@@ -45,6 +45,8 @@ namespace CATI.Server
         /// <summary>Quality-check notes saved by supervisors.</summary>
         public List<JsonObject> QualityNotes { get; set; } = new();
 
+        /// <summary>Places for the address lookup: country, countryCode, countryCodeISO3, countrySubdivision, municipality, lat, lon.</summary>
+        public List<JsonObject> Places { get; set; } = new();
         /// <summary>The REST base address (http://127.0.0.1:port), set at start; upload addresses point under it.</summary>
         public string RestBase { get; set; }
 
@@ -125,6 +127,8 @@ namespace CATI.Server
             public string Email { get; set; }
             /// <summary>Password; null until an invited user registers.</summary>
             public string Password { get; set; }
+            /// <summary>The registration code a vendor gave a user it did not invite (NotInvited), or null.</summary>
+            public string RegistrationCode { get; set; }
             /// <summary>Active, Invited, NotInvited, NoAccess, Inactive or Blocked.</summary>
             public string State { get; set; }
             /// <summary>Roles, e.g. Interviewer, Interview Supervisor.</summary>
