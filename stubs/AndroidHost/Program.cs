@@ -13,7 +13,7 @@ namespace AndroidHost
     public static class Program
     {
         private const string Usage =
-            "usage: AndroidHost [--rest <url>] [--grpc <url>] [--data <folder>] [--offline] [--location <lat>,<lon>]" + "\n" +
+            "usage: AndroidHost [--rest <url>] [--grpc <url>] [--data <folder>] [--offline] [--location <lat>,<lon>] [--accessibility <service>]" + "\n" +
             "commands: screen | tap <text> | type <field> <text> | back | net on|off | wait <ms> | quit" + "\n" +
             "(a field or text of several words goes in double quotes)";
 
@@ -34,7 +34,7 @@ namespace AndroidHost
         /// </summary>
         public static int Run(string[] args, string appAssembly)
         {
-            string rest = null, grpc = null, data = null, location = null;
+            string rest = null, grpc = null, data = null, location = null, accessibility = null;
             var offline = false;
             for (var i = 0; i < args.Length; i++)
             {
@@ -52,6 +52,9 @@ namespace AndroidHost
                     case "--location" when i + 1 < args.Length:
                         location = args[++i];
                         break;
+                    case "--accessibility" when i + 1 < args.Length:
+                        accessibility = args[++i];
+                        break;
                     case "--offline":
                         offline = true;
                         break;
@@ -65,6 +68,11 @@ namespace AndroidHost
             var device = new AndroidDevice(folder);
             device.SetEndpoints(rest, grpc);
             device.SetOnline(!offline);
+            if (accessibility != null)
+            {
+                // The user's switch in Settings > Accessibility: the services turned on.
+                Android.Provider.Settings.Secure.Values[Android.Provider.Settings.Secure.EnabledAccessibilityServices] = accessibility;
+            }
             var position = location?.Split(',');
             device.SetLocation(
                 position == null ? (double?)null : double.Parse(position[0], CultureInfo.InvariantCulture),

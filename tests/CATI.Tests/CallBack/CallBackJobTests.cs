@@ -11,13 +11,16 @@ namespace CATI.Tests.CallBack
     /// A callback scheduled in an interview, found on the Calls tab and resumed from there.
     /// </summary>
     [Collection(DeviceCollection.Name)]
-    public class CallBackJobTests
+    public class CallBackJobTests : IDisposable
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
         private readonly ServerFixture _server;
 
         /// <summary>Uses the collection's server.</summary>
         public CallBackJobTests(ServerFixture server) => _server = server;
+
+        /// <summary>Turns the recording service off again.</summary>
+        public void Dispose() => InterviewerSession.End();
 
         [Fact]
         public void ScheduledCallbackIsResumedFromTheCallsTabAndFinishedThenLeavesTheList()

@@ -11,13 +11,16 @@ namespace CATI.Tests.Interview
     /// the questions with their skip rules, the finished view, and the upload.
     /// </summary>
     [Collection(DeviceCollection.Name)]
-    public class InterviewJobTests
+    public class InterviewJobTests : IDisposable
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
         private readonly ServerFixture _server;
 
         /// <summary>Uses the collection's server.</summary>
         public InterviewJobTests(ServerFixture server) => _server = server;
+
+        /// <summary>Turns the recording service off again.</summary>
+        public void Dispose() => InterviewerSession.End();
 
         [Fact]
         public void CatiInterviewTakesTheSkipRuleAndTheServerHoldsTheCompletedAnswers()

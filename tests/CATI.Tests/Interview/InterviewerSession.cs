@@ -40,6 +40,15 @@ namespace CATI.Tests.Interview
         }
 
         /// <summary>
+        /// Turns the recording service off again: the device's settings are process-wide here, and
+        /// other tests start with it off.
+        /// </summary>
+        public static void End()
+        {
+            Android.Provider.Settings.Secure.Values.Remove(Android.Provider.Settings.Secure.EnabledAccessibilityServices);
+        }
+
+        /// <summary>
         /// Taps the poll (again while the task list ignores it or failed to load) and waits for the
         /// interview page, passing the permissions prompt and the survey's download dialog.
         /// </summary>
