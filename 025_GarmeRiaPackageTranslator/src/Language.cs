@@ -42,5 +42,10 @@ namespace GarmeRia.Package.Translator
         /// The language's own name for itself.
         /// </summary>
         public string LanguageName { get; set; }
+
+        /// <summary>
+        /// The name a language list shows: <see cref="FullName"/>.
+        /// </summary>
+        public string DisplayName => FullName;
     }
 }

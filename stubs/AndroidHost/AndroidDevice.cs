@@ -274,6 +274,8 @@ namespace AndroidHost
 
             ((Xamarin.Forms.IPageController)_shownPage)?.SendDisappearing();
             _shownPage = page;
+            // The screen gives the shown page its size, as a phone's window does (views read MainPage.Width).
+            page?.Layout(new Xamarin.Forms.Rectangle(0, 0, 390, 844));
             ((Xamarin.Forms.IPageController)page)?.SendAppearing();
         }
     }

@@ -481,11 +481,12 @@ namespace CATI.Core.Services
 
         internal class RecoverLossUserPollStateRequest : Request<RecoverLossUserPollStateResponse>
         {
-            public const RequestType TYPE = RequestType.POST;
+            // The body is the file's JSON as it is, which a raw post sends.
+            public const RequestType TYPE = RequestType.PostRaw;
 
             public static readonly string PATH = "/api/couchdb/app-userpollstate-recover";
 
-            public RecoverLossUserPollStateRequest() : base(RequestType.POST, PATH)
+            public RecoverLossUserPollStateRequest() : base(TYPE, PATH)
             {
             }
         }

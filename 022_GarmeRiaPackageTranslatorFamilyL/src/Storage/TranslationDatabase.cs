@@ -331,6 +331,11 @@ public class TranslationDatabase
         }
 
         byte[] sqliteData = await _fileSystem.ReadEmbededResourceAsync(preloadEmbededPath);
+        if (sqliteData == null)
+        {
+            // The build carries no bundled database: start empty, the translation download fills it.
+            return await CreateDatabaseEmptyAsync();
+        }
         // The bundled bytes become the database file as is, so its schema must match the record
         // types.
         await _fileSystem.WriteFileAsync(_folderPaths.MainDir, DB_NAME, sqliteData);

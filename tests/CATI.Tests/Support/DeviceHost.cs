@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using AndroidHost;
 
@@ -86,10 +87,37 @@ namespace CATI.Tests.Support
         public void Dispose()
         {
             Device.Stop();
+            EndProcess();
             if (_temporary)
             {
                 Directory.Delete(Device.DataFolder, true);
             }
+        }
+
+        /// <summary>
+        /// Android ends the app's process with the app; here the process goes on to the next start, so the
+        /// app's process-wide state goes instead: its static database connections (bound to this device's
+        /// folder), its static settings and the upload service's running mark.
+        /// </summary>
+        private static void EndProcess()
+        {
+            foreach (var (type, fields) in new[]
+            {
+                (typeof(CATI.Core.Storage.AppDatabase), new[] { "_databaseSingleton", "_keyValueTableSingleton" }),
+                (typeof(CATI.Core.Storage.RecoveryDatabase), new[] { "_databaseSingleton", "_keyValueTableSingleton" }),
+                (typeof(GarmeRia.Package.TranslatorFamilyLocalizations.Storage.TranslationDatabase), new[] { "_db" }),
+            })
+            {
+                foreach (var field in fields)
+                {
+                    type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                }
+            }
+
+            typeof(GarmeRia.DataTransfer.Android.Services.UploadService).GetField("_running", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
+            SQLite.SQLiteAsyncConnection.ResetPool();
+            CATI.Core.CatiApp.Config = CATI.Core.Services.InterviewerAppService.CreateDefaultConfigValue();
+            CATI.Core.CatiApp.DebugWarningChecked = false;
         }
     }
 }

@@ -5,15 +5,6 @@ namespace CATI.Core.UI.Pages.Settings
 {
     public partial class DeveloperView : Grid
     {
-        [System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private Grid DeveloperGridView;
-
-        void InitializeComponent()
-        {
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(DeveloperView));
-            DeveloperGridView = this.FindByName<Grid>("DeveloperGridView");
-        }
-
         private DataTemplate PollItemTemplate => new DataTemplate(CreatePollItemView);
 
         private View CreatePollItemView()

@@ -10,6 +10,8 @@ namespace CATI.Core.UI.Pages.Settings
         {
             // Builds the XAML-declared children; must run before anything touches them.
             InitializeComponent();
+            // Each extra poll id is shown with its Remove button.
+            BindableLayout.SetItemTemplate(ExtraPollsList, PollItemTemplate);
         }
         
         
