@@ -375,7 +375,9 @@ namespace AndroidHost
 
         private static string[] Names(VisualElement element, string placeholder)
         {
-            return new[] { placeholder, element.StyleId, element.AutomationId }.Where(n => !string.IsNullOrEmpty(n)).ToArray();
+            var names = new[] { placeholder, element.StyleId, element.AutomationId }.Where(n => !string.IsNullOrEmpty(n)).ToArray();
+            // A field with no name is typed into by the name the screen shows for it.
+            return names.Length > 0 ? names : new[] { element.GetType().Name };
         }
     }
 }

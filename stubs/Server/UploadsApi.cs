@@ -31,14 +31,16 @@ namespace CATI.Server
                 });
             });
 
-            api.MapPost("api/enumerator/contactus", (HttpContext c, JsonObject body) => PollsApi.Locked(store, () =>
+            // Support also hears from people who cannot sign in (the login page's contact form): no token needed.
+            open.MapPost("api/enumerator/contactus", (HttpContext c, JsonObject body) => PollsApi.Locked(store, () =>
             {
-                store.Inbox.Add(new JsonObject { ["kind"] = "contactus", ["userId"] = Program.Me(c).UserId, ["body"] = body });
+                var userId = store.UserOfToken(c.Request.Headers.Authorization)?.UserId;
+                store.Inbox.Add(new JsonObject { ["kind"] = "contactus", ["userId"] = userId, ["body"] = body });
                 // Support reads the message (here on the output), without the debug logs and info it carries.
                 var message = (body.FirstOrDefault().Value as JsonObject)?.DeepClone().AsObject() ?? new JsonObject();
                 message.Remove("Debug Logs");
                 message.Remove("Debug Info");
-                Console.WriteLine($"Support message from user {Program.Me(c).UserId}: {message.ToJsonString()}");
+                Console.WriteLine($"Support message from user {userId ?? "(not signed in)"}: {message.ToJsonString()}");
                 return Results.Ok(new { code = 0, message = "Message received" });
             }));
 

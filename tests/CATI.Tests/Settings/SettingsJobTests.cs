@@ -192,6 +192,32 @@ namespace CATI.Tests.Settings
         }
 
         [Fact]
+        public void LoginPageContactGoesStraightToTheFormAndNeedsAWellFormedEmail()
+        {
+            using var host = new DeviceHost(_server);
+            host.WaitFor("Register Now", TimeSpan.FromSeconds(60));
+            host.Tap(Font.MenuItemSettings);
+            host.WaitFor("Contact Us", Wait);
+            host.Tap("Contact Us");
+            Assert.DoesNotContain("Project Name:", host.WaitFor("Tell Us More", Wait));
+            var sent = _server.Output.Count(l => l != null && l.StartsWith("Support message"));
+
+            host.Type("Please provide additional details to describe your issue", "I cannot log in");
+            host.Type("Entry", "nobody-at-example");
+            host.Tap("Submit");
+            Assert.DoesNotContain("Uploading", host.Screen());
+
+            Assert.Equal(sent, _server.Output.Count(l => l != null && l.StartsWith("Support message")));
+
+            host.Type("Entry", "chloe@example.org");
+            host.Tap("Submit");
+            host.WaitFor("Change Language", Wait);
+            var line = _server.Output.Last(l => l != null && l.StartsWith("Support message"));
+            Assert.StartsWith("Support message from user (not signed in)", line);
+            Assert.Equal("chloe@example.org", (string)JsonNode.Parse(line.Substring(line.IndexOf('{')))["Email"]);
+        }
+
+        [Fact]
         public void RecoveryShowsWhenConfiguredAndResendsThePollProgress()
         {
             using var host = new DeviceHost(_server);

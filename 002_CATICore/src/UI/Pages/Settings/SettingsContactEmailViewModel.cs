@@ -355,6 +355,7 @@ namespace CATI.Core.UI.Pages.Settings
 			ThreadHelper.RunOnUiThread(() => { ErrorText = string.Empty; });
 
 			var cancelSource = new CancellationTokenSource();
+			var errorShown = false;
 
 			// Both the cancel button and closing the dialog cancel the same token, so either one
 			// stops the upload in progress.
@@ -415,15 +416,18 @@ namespace CATI.Core.UI.Pages.Settings
 				else
 				{
 					// The screen stays in place on failure so the user can retry without retyping.
-					Page.ShowNetworkError(sendEmailResponse);
+					errorShown = Page.ShowNetworkError(sendEmailResponse);
 				}
 			}
 			finally
 			{
 				// This runs on success, on failure and when the send throws, so the loading dialog
-				// never stays open. On success it runs after the navigation triggered by
-				// OnBackButton.
-				Page.HideAlert();
+				// never stays open; the network error that replaced it stays until it is closed. On
+				// success it runs after the navigation triggered by OnBackButton.
+				if (!errorShown)
+				{
+					Page.HideAlert();
+				}
 			}
 		}
 
