@@ -170,6 +170,12 @@ namespace Android.OS
         public void Quit()
         {
             _queue.CompleteAdding();
+            // With the main loop ended there is no main thread any more (the device stopped): work
+            // for it runs where it is posted, as before a device started.
+            if (MainLooper == this)
+            {
+                MainLooper = null;
+            }
         }
 
         internal void Enqueue(Action action)

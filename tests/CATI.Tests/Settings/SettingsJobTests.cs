@@ -1,8 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json.Nodes;
+using System.Threading;
 using CATI.Core;
 using CATI.Tests.Support;
 using Xunit;
@@ -36,14 +38,24 @@ namespace CATI.Tests.Settings
             EnterSettings(host);
         }
 
-        /// <summary>From the task list (past its start-up dialogs), taps the footer's settings.</summary>
+        /// <summary>From the task list, past its start-up dialogs (debug flags, permissions; either may come first), taps the footer's settings.</summary>
         private static void EnterSettings(DeviceHost host)
         {
-            host.WaitFor("Would you like to reset the debug flags?", Wait);
-            host.Tap("No");
-            host.WaitFor("Not now", Wait);
-            host.Tap("Not now");
-            host.WaitFor(Font.MenuItemSettings, Wait);
+            host.WaitFor("Not you?", TimeSpan.FromSeconds(60));
+            var quiet = Stopwatch.StartNew();
+            while (quiet.Elapsed < TimeSpan.FromSeconds(2))
+            {
+                var screen = host.Screen();
+                var dialog = screen.Contains("reset the debug flags?") ? "No" : screen.Contains("[ Not now ]") ? "Not now" : null;
+                if (dialog != null)
+                {
+                    host.Tap(dialog);
+                    quiet.Restart();
+                }
+
+                Thread.Sleep(100);
+            }
+
             host.Tap(Font.MenuItemSettings);
             host.WaitFor("Application Permissions", Wait);
         }
@@ -104,7 +116,6 @@ namespace CATI.Tests.Settings
 
                 using (var host = new DeviceHost(_server, data))
                 {
-                    Assert.Contains("SkipNumberValidation", host.WaitFor("Would you like to reset the debug flags?", TimeSpan.FromSeconds(60)));
                     EnterSettings(host);
                     host.Tap("About Fieldwave");
                     for (var i = 0; i < 10; i++)

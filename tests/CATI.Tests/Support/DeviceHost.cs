@@ -97,7 +97,7 @@ namespace CATI.Tests.Support
         /// <summary>
         /// Android ends the app's process with the app; here the process goes on to the next start, so the
         /// app's process-wide state goes instead: its static database connections (bound to this device's
-        /// folder), its static settings and the upload service's running mark.
+        /// folder), its static settings and its upload alarm.
         /// </summary>
         private static void EndProcess()
         {
@@ -112,6 +112,14 @@ namespace CATI.Tests.Support
                 {
                     type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
                 }
+            }
+
+            // The app's upload alarm goes with it; its upload service's running mark too.
+            var alarms = typeof(GarmeRia.DataTransfer.Android.Services.ForegroundServiceAlarmManagerImpl<CATI.Droid.DataTransferUploadService>);
+            var runs = (System.Collections.Generic.Dictionary<int, int>)alarms.GetField("_runs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            lock (runs)
+            {
+                runs.Clear();
             }
 
             typeof(GarmeRia.DataTransfer.Android.Services.UploadService).GetField("_running", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
