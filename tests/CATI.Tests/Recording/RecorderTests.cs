@@ -46,7 +46,8 @@ namespace CATI.Tests.Recording
 
             Assert.Null(recorder.Stop());
             Assert.True(recorder.Start(Path.Combine(folder, "call-42-007")));
-            await Task.Delay(300);
+            // A little over the 300 ms the size is checked for: a timer may end a millisecond early.
+            await Task.Delay(320);
             var written = recorder.Stop();
 
             Assert.Equal(Path.Combine(folder, "call-42-007.3gp"), written);
