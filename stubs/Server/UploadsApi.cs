@@ -31,9 +31,16 @@ namespace CATI.Server
                 });
             });
 
-            api.MapPost("api/enumerator/contactus", (HttpContext c, JsonObject body) => PollsApi.Locked(store, () =>
+            // Support also hears from people who cannot sign in (the login page's contact form): no token needed.
+            open.MapPost("api/enumerator/contactus", (HttpContext c, JsonObject body) => PollsApi.Locked(store, () =>
             {
-                store.Inbox.Add(new JsonObject { ["kind"] = "contactus", ["userId"] = Program.Me(c).UserId, ["body"] = body });
+                var userId = store.UserOfToken(c.Request.Headers.Authorization)?.UserId;
+                store.Inbox.Add(new JsonObject { ["kind"] = "contactus", ["userId"] = userId, ["body"] = body });
+                // Support reads the message (here on the output), without the debug logs and info it carries.
+                var message = (body.FirstOrDefault().Value as JsonObject)?.DeepClone().AsObject() ?? new JsonObject();
+                message.Remove("Debug Logs");
+                message.Remove("Debug Info");
+                Console.WriteLine($"Support message from user {userId ?? "(not signed in)"}: {message.ToJsonString()}");
                 return Results.Ok(new { code = 0, message = "Message received" });
             }));
 
@@ -144,11 +151,13 @@ namespace CATI.Server
             log["publicName"] = Store.Str(poll.Info, "title");
             log["createdDateTime"] = created;
             log["callDate"] = created;
-            log["pollState"] = Store.Str(ups, "state");
+            // The app's poll state "Completed" is the case log's "Complete".
+            var state = Store.Str(ups, "state") == "Completed" ? "Complete" : Store.Str(ups, "state");
+            log["pollState"] = state;
             log["syncStatus"] = "Synced";
             log["taskType"] = Store.Str(ups, "taskType") ?? Store.Str(poll.Info, "taskType");
             log["mobileNumber"] = Store.Str(ups, "mobileNumber");
-            if (Store.Str(ups, "state") != "Complete" || wasComplete)
+            if (state != "Complete" || wasComplete)
             {
                 return;
             }
