@@ -40,11 +40,12 @@ namespace CATI.Tests.CaseLog
             using var host = new DeviceHost(_server);
             SignIn.ToTasks(host);
 
-            // What a finished interview queues (InterviewPageController.Answers): its poll state.
+            // What a finished interview queues (InterviewPageController.Answers): its poll state. A
+            // refusal, so the shared server's completes, balances and respondents stay as seeded.
             var id = "ups-" + Guid.NewGuid().ToString("N");
             var finished = new DateTime(2026, 12, 1, 12, 0, 0, DateTimeKind.Utc);
             host.Device.Run(() => ((CATI.Core.CatiApp)Application.Current).Ioc.Get<SurveySyncController>()
-                .QueueUpdate(new ContextUserPollState { Id = id, PollId = "101", PollVersion = 3, State = "Complete", TaskType = "CATI", CreatedDate = finished, MobileNumber = "+254711000003" }));
+                .QueueUpdate(new ContextUserPollState { Id = id, PollId = "101", PollVersion = 3, State = "Refusal", TaskType = "CATI", CreatedDate = finished, MobileNumber = "+254711000099" }));
             Assert.Null(ServerCaseLog(id));
 
             // The user leaves the app and comes back: the service starts again and sends the queue.
@@ -54,10 +55,10 @@ namespace CATI.Tests.CaseLog
             {
                 Thread.Sleep(100);
             }
-            Assert.Equal("Complete", (string)ServerCaseLog(id)["pollState"]);
+            Assert.Equal("Refusal", (string)ServerCaseLog(id)["pollState"]);
 
             host.Tap(Font.MenuItemCaselog);
-            host.WaitFor("2026/12/01", SignIn.Wait);
+            Assert.Contains("Refusal", host.WaitFor("2026/12/01", SignIn.Wait));
         }
     }
 }
