@@ -56,6 +56,8 @@ namespace CATI.Tests.Settings
                 Thread.Sleep(100);
             }
 
+            // The projects of the contact form come from the polls the task list has loaded.
+            host.WaitFor("Market Price Check", Wait);
             host.Tap(Font.MenuItemSettings);
             host.WaitFor("Application Permissions", Wait);
         }
