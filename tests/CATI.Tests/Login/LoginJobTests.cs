@@ -257,19 +257,23 @@ namespace CATI.Tests.Login
         private static void AnswerTaskListPrompts(DeviceHost host)
         {
             var deadline = DateTime.UtcNow + Start;
-            string screen;
-            while (!(screen = host.Screen()).Contains("[ Not now ]"))
+            var answered = false;
+            var quiet = System.Diagnostics.Stopwatch.StartNew();
+            while (!answered || quiet.Elapsed < TimeSpan.FromSeconds(2))
             {
-                if (screen.Contains("Debug flags are set"))
+                // The prompts (debug flags, permissions, accessibility) come in either order.
+                var screen = host.Screen();
+                var dialog = screen.Contains("Debug flags are set") ? "No" : screen.Contains("[ Not now ]") ? "Not now" : null;
+                if (dialog != null)
                 {
-                    host.Tap("No");
+                    host.Tap(dialog);
+                    answered |= dialog == "Not now";
+                    quiet.Restart();
                 }
 
                 Assert.True(DateTime.UtcNow < deadline, "The task list's prompts did not show. The screen shows:\n" + screen);
                 Thread.Sleep(200);
             }
-
-            host.Tap("Not now");
         }
 
         /// <summary>The code the server e-mailed (its output carries it, as the mail would), once it differs from an earlier one.</summary>
