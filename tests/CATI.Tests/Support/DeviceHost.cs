@@ -128,24 +128,11 @@ namespace CATI.Tests.Support
 
         /// <summary>
         /// Android ends the app's process with the app; here the process goes on to the next start, so the
-        /// app's process-wide state goes instead: its static database connections (bound to this device's
-        /// folder), its static settings and its upload alarm.
+        /// app's process-wide state goes instead: its static settings, connection pool and upload alarm (its
+        /// static database handles go at the next start, in ForgetEarlierRun).
         /// </summary>
         private static void EndProcess()
         {
-            foreach (var (type, fields) in new[]
-            {
-                (typeof(CATI.Core.Storage.AppDatabase), new[] { "_databaseSingleton", "_keyValueTableSingleton" }),
-                (typeof(CATI.Core.Storage.RecoveryDatabase), new[] { "_databaseSingleton", "_keyValueTableSingleton" }),
-                (typeof(GarmeRia.Package.TranslatorFamilyLocalizations.Storage.TranslationDatabase), new[] { "_db" }),
-            })
-            {
-                foreach (var field in fields)
-                {
-                    type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-                }
-            }
-
             // The app's upload alarm goes with it; its upload service's running mark too.
             var alarms = typeof(GarmeRia.DataTransfer.Android.Services.ForegroundServiceAlarmManagerImpl<CATI.Droid.DataTransferUploadService>);
             var runs = (System.Collections.Generic.Dictionary<int, int>)alarms.GetField("_runs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
