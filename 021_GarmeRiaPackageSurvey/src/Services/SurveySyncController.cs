@@ -282,7 +282,7 @@ namespace GarmeRia.Package.Survey.Services
         }
 
         /// <summary>
-        /// Uploads every queued record, reporting how many of them are done.
+        /// Uploads every queued record, reporting how many of them are done (and the fraction, 0 to 1).
         /// </summary>
         public async Task TransferAllUnsyncedDataAsync(IProgressUpdate progress)
         {
@@ -291,9 +291,9 @@ namespace GarmeRia.Package.Survey.Services
             for (int i = 0; i < records.Count; i++)
             {
                 await TransferDataAsync(records[i]);
-                progress?.UpdateProgressStatus(ProgressChangedStatus.Update, records.Count, i + 1, (i + 1) * 100.0 / records.Count);
+                progress?.UpdateProgressStatus(ProgressChangedStatus.Update, records.Count, i + 1, (i + 1) / (double)records.Count);
             }
-            progress?.UpdateProgressStatus(ProgressChangedStatus.Finish, records.Count, records.Count, 100);
+            progress?.UpdateProgressStatus(ProgressChangedStatus.Finish, records.Count, records.Count, 1);
         }
 
         /// <summary>

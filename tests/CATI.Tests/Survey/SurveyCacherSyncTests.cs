@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using CATI.Tests.Support;
 using GarmeRia.AudioRecording.Models;
 using GarmeRia.Network.Common.Models;
+using GarmeRia.Network.Common.Services;
 using GarmeRia.Network.gRPC.Service;
 using GarmeRia.Network.NetStandard;
 using GarmeRia.Package.Survey.Services;
@@ -46,6 +47,13 @@ namespace CATI.Tests.Survey
             var reply = await http.PostAsJsonAsync("api/enumerator/login", new { Email = "amina@example.org", Password = "amina-pass-1" });
             var login = await reply.Content.ReadFromJsonAsync<LoginReply>();
             return new Settings { ApiEndpoint = _server.RestUrl, gRPCEndpoint = _server.GrpcUrl, Token = login.SessionToken };
+        }
+
+        private class Progress : IProgressUpdate
+        {
+            public List<double> Done { get; } = new List<double>();
+
+            public void UpdateProgressStatus(ProgressChangedStatus status, long totalSize, long transfered, double progressPercent) => Done.Add(progressPercent);
         }
 
         private class LoginReply
@@ -126,8 +134,10 @@ namespace CATI.Tests.Survey
             var record = (await sync.GetUnfinishedTransferRecords("ups-test-1")).First();
             Assert.True((await sync.TransferDataAsync(record)).IsSuccess());
             Assert.Equal(2, await sync.GetPendingTransfersCountAsync("ups-test-1"));
-            await sync.TransferAllUnsyncedDataAsync(null);
+            var progress = new Progress();
+            await sync.TransferAllUnsyncedDataAsync(progress);
             Assert.False(await sync.HasPendingTransfersAsync());
+            Assert.Equal(new[] { 0, 0.5, 1, 1 }, progress.Done);
         }
 
         [Fact]

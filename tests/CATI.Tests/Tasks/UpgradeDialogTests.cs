@@ -1,44 +1,86 @@
-using System.IO;
+using System;
+using System.Linq;
+using System.Threading;
+using CATI.Tests.Interview;
 using CATI.Tests.Support;
+using GarmeRia.KeyValueStorage.Common;
+using GarmeRia.Package.Survey.Services;
+using GarmeRia.Quavivio.GpProcessor.Common.Client;
+using Xamarin.Forms;
 using Xunit;
 
 namespace CATI.Tests.Tasks
 {
     /// <summary>
-    /// The upgrade dialog of the task list, opened from the version link (the saved debug setting
-    /// ShowUpgradeLink offers it; the version check of the start would offer it for a newer version):
-    /// with nothing pending to sync, Update Now opens the download link on the device.
+    /// The upgrade dialog of the task list, offered after the first load when the version check of the
+    /// start found a newer version on the server: with nothing pending, Update Now opens the download
+    /// link; the hourly reminder opens it again, and with an upload pending it offers Sync, which sends it.
     /// </summary>
     [Collection(DeviceCollection.Name)]
-    public class UpgradeDialogTests
+    public class UpgradeDialogTests : IClassFixture<UpgradeDialogTests.NewerVersionServer>
     {
+        /// <summary>The seeded server whose latest app version is newer than the app's (641).</summary>
+        public class NewerVersionServer : ServerFixture
+        {
+            /// <summary>Starts it.</summary>
+            public NewerVersionServer() : base(seed => seed["appVersion"]["version"] = 700)
+            {
+            }
+        }
+
         private readonly ServerFixture _server;
 
-        /// <summary>Uses the collection's server.</summary>
-        public UpgradeDialogTests(ServerFixture server) => _server = server;
+        /// <summary>Uses the class's server.</summary>
+        public UpgradeDialogTests(NewerVersionServer server) => _server = server;
+
+        // The interview's state in the server's case log of poll 101, or null.
+        private string ServerState(string userPollStateId) => InterviewerSession.ServerCaseLogs(_server, 101)
+            .Where(l => l.GetProperty("userPollStateId").GetString() == userPollStateId).Select(l => l.GetProperty("pollState").GetString()).SingleOrDefault();
 
         [Fact]
-        public void UpdateNowOpensTheDownloadLink()
+        public void TheVersionCheckAndTheReminderOfferTheDialogWhoseUpdateOpensTheLinkAndWhoseSyncSendsThePending()
         {
-            var folder = SignIn.FolderWithDebugSettings("{\"ShowUpgradeLink\":true}");
-            try
+            using var host = new DeviceHost(_server);
+            SignIn.ToTasks(host);
+            host.WaitFor("Old version of the application", SignIn.Wait);
+            host.Tap("Update Now");
+            host.WaitFor("Household Radio Listening", SignIn.Wait);
+            lock (Xamarin.Essentials.Launcher.Launched)
             {
-                using var host = new DeviceHost(_server, folder);
-                SignIn.ToTasks(host);
-                host.Tap("Fox - A 2.7.0.1");
-                host.WaitFor("Old version of the application", SignIn.Wait);
-                host.Tap("Update Now");
+                Assert.Contains("https://www.interviewer-downloads.example/interviewer-application", Xamarin.Essentials.Launcher.Launched);
+            }
 
-                host.WaitFor("Household Radio Listening", SignIn.Wait);
-                lock (Xamarin.Essentials.Launcher.Launched)
+            // A finished interview's poll state waits to be sent (a refusal: the server's counts stay as
+            // seeded); the background upload is stopped, so only Sync sends it.
+            var app = (CATI.Core.CatiApp)Application.Current;
+            var id = "upg-" + Guid.NewGuid().ToString("N");
+            host.Device.Run(() => new CATI.Droid.DataTransferForegroundService().Stop(host.Device.Activity));
+            app.Ioc.Get<SurveySyncController>().QueueUpdate(new ContextUserPollState { Id = id, PollId = "101", PollVersion = 3, State = "Refusal", TaskType = "CATI", CreatedDate = DateTime.UtcNow, MobileNumber = "+254711000098" });
+
+            // The hourly reminder, its hour over (its acknowledgement moved back) when the app comes back
+            // to the front, opens the dialog again: now it offers Sync, whose progress ends in "Finished".
+            app.Ioc.Get<IKeyValueStorage>().PutDateTime("UpgradeReminderAcknowledgedAt", DateTime.UtcNow.AddHours(-1).AddSeconds(1));
+            app.PausePeriodicStatusChecks();
+            app.ResumePeriodicForegroundChecks();
+            host.WaitFor("make sure your entries are all synced", SignIn.Wait);
+            Assert.Null(ServerState(id));
+            var toasts = Android.Widget.Toast.Shown.Count;
+            bool Finished()
+            {
+                lock (Android.Widget.Toast.Shown)
                 {
-                    Assert.Contains("https://www.interviewer-downloads.example/interviewer-application", Xamarin.Essentials.Launcher.Launched);
+                    return Android.Widget.Toast.Shown.Skip(toasts).Any(t => t.Text == "Finished");
                 }
             }
-            finally
+
+            host.Tap("Sync");
+            for (var i = 0; i < 300 && !Finished(); i++)
             {
-                Directory.Delete(folder, true);
+                Thread.Sleep(100);
             }
+            Assert.True(Finished());
+            Assert.Equal("Refusal", ServerState(id));
+            Assert.DoesNotContain("make sure your entries are all synced", host.Screen());
         }
     }
 }
