@@ -88,10 +88,18 @@ namespace AndroidHost
         }
 
         /// <summary>
+        /// The device's route to the network: direct, or while offline to a closed port, so that the
+        /// app's connections fail as with no network (HttpClient asks its default proxy on every request).
+        /// </summary>
+        private static readonly System.Net.WebProxy Route = new System.Net.WebProxy();
+
+        /// <summary>
         /// Sets the network: Internet over Wi-Fi, or none.
         /// </summary>
         public void SetOnline(bool online)
         {
+            System.Net.Http.HttpClient.DefaultProxy = Route;
+            Route.Address = online ? null : new Uri("http://127.0.0.1:9");
             Xamarin.Essentials.Connectivity.ConnectionProfiles = online
                 ? new[] { Xamarin.Essentials.ConnectionProfile.WiFi }
                 : new Xamarin.Essentials.ConnectionProfile[0];
@@ -152,7 +160,9 @@ namespace AndroidHost
                 {
                     if (e.PropertyName == nameof(Xamarin.Forms.Application.MainPage))
                     {
-                        new Handler(Looper.MainLooper).Post(ShowPage);
+                        // As on Android, where the new page's renderer is attached to the window while
+                        // MainPage is set, so that the page appears before work queued meanwhile runs.
+                        ShowPage();
                     }
                 };
                 Activity.PerformStart();
