@@ -25,7 +25,7 @@ namespace CATI.Tests.Tasks
             host.Device.SetOnline(false);
             host.WaitFor(Banner, SignIn.Wait);
             host.Tap("progress");
-            var screen = host.WaitFor("Filter Project", SignIn.Wait);
+            var screen = host.WaitFor("== CaseLogPage", SignIn.Wait);
             Assert.Contains(Banner, screen);
             Assert.Equal("CaseLogPage", host.Device.Run(() => host.Device.Page.GetType().Name));
 
