@@ -78,6 +78,8 @@ namespace CATI.Tests.CaseLog
             host.Type("Phone Number", "722000202");
             InterviewerSession.TapUntil(host, "Verify # and Start", "Do you listen to the radio?");
 
+            // The background upload is stopped, so only the case log's reload sends what is pending.
+            host.Device.Run(() => new CATI.Droid.DataTransferForegroundService().Stop(host.Device.Activity));
             host.Device.SetOnline(false);
             host.Tap("No");
             host.WaitFor("Any other comments?", Wait);
