@@ -209,7 +209,7 @@ namespace CATI.Core.UI.Pages.CallBack
 				.Select(cbr =>
 				{
 					GarmeRia.Quavivio.GpProcessor.Common.Client.ReContact reContact = null;
-					if (!string.IsNullOrEmpty(cbr.Notes))
+					if (!string.IsNullOrEmpty(cbr.ServerJson))
 					{
 						try
 						{

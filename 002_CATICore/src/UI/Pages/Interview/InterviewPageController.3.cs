@@ -173,10 +173,11 @@ namespace CATI.Core.UI.Pages.Interview
                                     : $"{saveNotes}\n{vm.DataModel.Notes}"; // \n = line break
                             }
                             
-                            if (vm.Appointment)
+                            if (dialogModel != null)
                             {
-                                // The dialog model passed to this view is forwarded unchanged;
-                                // from ReConnectSelectTime it is always null.
+                                // The no-contact dialog's appointment waits for LocVox; a time
+                                // chosen in ReConnectSelectTime (no dialog model) is saved by
+                                // ScheduledCallback, as a CAPI appointment for an in-person survey.
                                 ScheduleAppointment(dialogModel, vm.DataModel.FromActionButton);
                             }
                             else
@@ -185,8 +186,8 @@ namespace CATI.Core.UI.Pages.Interview
                             }
                         }
                     );
-                    // In-person (CAPI) surveys default to an appointment with an address and
-                    // location; otherwise the confirm path schedules a phone callback.
+                    // In-person (CAPI) surveys are told of an appointment, the others of a
+                    // phone callback.
                     vm.Appointment = SurveyContext?.IsCapi() ?? false;  // Appointment type is for LOC only
                 }
             );

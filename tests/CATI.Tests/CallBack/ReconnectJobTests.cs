@@ -1,0 +1,96 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading;
+using CATI.Core.Resources.Fonts.CATI;
+using CATI.Tests.Interview;
+using CATI.Tests.Support;
+using Xunit;
+
+namespace CATI.Tests.CallBack
+{
+    /// <summary>
+    /// A revisit (appointment) scheduled in a face-to-face interview, found on the Calls tab and
+    /// resumed from there.
+    /// </summary>
+    [Collection(DeviceCollection.Name)]
+    public class ReconnectJobTests : IClassFixture<ReconnectJobTests.AppDispositionsServer>, IDisposable
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+
+        /// <summary>
+        /// The seeded server with no dispositions of its own for poll 102 (the app's list for
+        /// face-to-face interviews then offers the appointment); its own, so the finished interview
+        /// leaves the shared server's cases as seeded.
+        /// </summary>
+        public class AppDispositionsServer : ServerFixture
+        {
+            /// <summary>Starts it.</summary>
+            public AppDispositionsServer() : base(seed => seed["polls"][1]["context"]["pollDispositions"] = new JsonArray())
+            {
+            }
+        }
+
+        private readonly AppDispositionsServer _server;
+
+        /// <summary>Uses the class's server.</summary>
+        public ReconnectJobTests(AppDispositionsServer server) => _server = server;
+
+        /// <summary>Turns the recording service off again.</summary>
+        public void Dispose() => InterviewerSession.End();
+
+        [Fact]
+        public void AppointmentIsResumedFromTheCallsTabAndFinishedThenLeavesTheList()
+        {
+            using var host = InterviewerSession.Start(_server);
+            // The footer's badge of today's appointments.
+            bool FooterCountsOne() => host.Screen().Split('\n').Any(line => line.Trim() == "1");
+            InterviewerSession.OpenPoll(host, "Market Price Check", "Ready to start a new interview?");
+            host.Device.SetLocation(-1.2864, 36.8172);
+            InterviewerSession.TapUntil(host, "Start", "Record the market's location.");
+            host.Tap("Next");
+            host.WaitFor("Is the market open today?", Wait);
+
+            host.Tap(Font.AddCircle);
+            host.WaitFor("Case Information", Wait);
+            host.Tap("Case Information");
+            host.WaitFor("Schedule Appointment", Wait);
+            host.Tap("Schedule Appointment");
+            host.Tap("Confirm");
+            host.WaitFor("[ Continue ]", Wait);
+            host.Tap("Continue");
+            host.WaitFor("Schedule Call Back", Wait);
+            host.Tap("Next");
+            host.WaitFor("Appointment Confirmation", Wait);
+            host.Tap("Confirm");
+            host.WaitFor("Ready to start a new interview?", Wait);
+            host.Back();
+            host.WaitFor("Market Price Check", Wait);
+            for (var i = 0; i < 100 && !FooterCountsOne(); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.True(FooterCountsOne());
+
+            host.Tap(Font.MenuItemCallback);
+            host.WaitFor("- Market Price Check", Wait);
+            host.Tap("Market Price Check");
+            var item = host.WaitFor("ID:", Wait);
+            host.Tap(item.Substring(item.IndexOf("ID:")).Split('\n')[0].Trim());
+            InterviewerSession.TapUntil(host, "Resume Survey", "Is the market open today?");
+            host.Tap("Yes");
+            host.WaitFor("Which goods are on sale?", Wait);
+            host.Tap("Maize");
+            host.WaitFor("Survey saved.", Wait);
+            host.Tap("Next");
+            host.WaitFor("Survey Finished", Wait);
+            host.Tap("My Tasks");
+
+            host.WaitFor("Market Price Check", Wait);
+            host.Tap(Font.MenuItemCallback);
+            host.WaitFor("There are currently no call backs available for you.", Wait);
+            Assert.DoesNotContain("Market Price Check", host.Screen());
+            Assert.False(FooterCountsOne());
+        }
+    }
+}
