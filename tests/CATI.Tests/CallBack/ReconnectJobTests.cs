@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading;
@@ -11,7 +12,7 @@ namespace CATI.Tests.CallBack
 {
     /// <summary>
     /// A revisit (appointment) scheduled in a face-to-face interview, found on the Calls tab and
-    /// resumed from there.
+    /// resumed from there; one whose poll has ended is cleared before the list shows.
     /// </summary>
     [Collection(DeviceCollection.Name)]
     public class ReconnectJobTests : IClassFixture<ReconnectJobTests.AppDispositionsServer>, IDisposable
@@ -45,27 +46,8 @@ namespace CATI.Tests.CallBack
             using var host = InterviewerSession.Start(_server);
             // The footer's badge of today's appointments.
             bool FooterCountsOne() => host.Screen().Split('\n').Any(line => line.Trim() == "1");
-            InterviewerSession.OpenPoll(host, "Market Price Check", "Ready to start a new interview?");
             host.Device.SetLocation(-1.2864, 36.8172);
-            InterviewerSession.TapUntil(host, "Start", "Record the market's location.");
-            host.Tap("Next");
-            host.WaitFor("Is the market open today?", Wait);
-
-            host.Tap(Font.AddCircle);
-            host.WaitFor("Case Information", Wait);
-            host.Tap("Case Information");
-            host.WaitFor("Schedule Appointment", Wait);
-            host.Tap("Schedule Appointment");
-            host.Tap("Confirm");
-            host.WaitFor("[ Continue ]", Wait);
-            host.Tap("Continue");
-            host.WaitFor("Schedule Call Back", Wait);
-            host.Tap("Next");
-            host.WaitFor("Appointment Confirmation", Wait);
-            host.Tap("Confirm");
-            host.WaitFor("Ready to start a new interview?", Wait);
-            host.Back();
-            host.WaitFor("Market Price Check", Wait);
+            ScheduleAppointment(host);
             for (var i = 0; i < 100 && !FooterCountsOne(); i++)
             {
                 Thread.Sleep(100);
@@ -91,6 +73,53 @@ namespace CATI.Tests.CallBack
             host.WaitFor("There are currently no call backs available for you.", Wait);
             Assert.DoesNotContain("Market Price Check", host.Screen());
             Assert.False(FooterCountsOne());
+        }
+
+        [Fact]
+        public void ExpiredAppointmentIsClearedWithItsSavedInterviewBeforeTheListShows()
+        {
+            using var host = InterviewerSession.Start(_server);
+            host.Device.SetLocation(-1.2864, 36.8172);
+            ScheduleAppointment(host);
+            ScheduleAppointment(host);
+
+            // The first one's poll ends before the list is opened.
+            var files = Path.Combine(host.Device.DataFolder, "files");
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(files, "Cati.db")))
+            {
+                db.Execute("update reconnect set expires_datetime_utc = ? where id = (select min(id) from reconnect)", DateTime.UtcNow.AddMinutes(-1).Ticks);
+            }
+            host.Tap(Font.MenuItemCallback);
+            host.WaitFor("- Market Price Check", Wait);
+            host.Tap("Market Price Check");
+            var list = host.WaitFor("ID:", Wait);
+            Assert.Single(list.Split('\n'), line => line.Contains("ID:"));
+            Assert.Single(Directory.GetFiles(Path.Combine(files, "Callbacks")));
+        }
+
+        // A face-to-face interview of poll 102 past its location question, then the header's action
+        // button: Case Information, the app's "Schedule Appointment", today, confirmed; then back to the tasks.
+        private static void ScheduleAppointment(DeviceHost host)
+        {
+            InterviewerSession.OpenPoll(host, "Market Price Check", "Ready to start a new interview?");
+            InterviewerSession.TapUntil(host, "Start", "Record the market's location.");
+            host.Tap("Next");
+            host.WaitFor("Is the market open today?", Wait);
+            host.Tap(Font.AddCircle);
+            host.WaitFor("Case Information", Wait);
+            host.Tap("Case Information");
+            host.WaitFor("Schedule Appointment", Wait);
+            host.Tap("Schedule Appointment");
+            host.Tap("Confirm");
+            host.WaitFor("[ Continue ]", Wait);
+            host.Tap("Continue");
+            host.WaitFor("Schedule Call Back", Wait);
+            host.Tap("Next");
+            host.WaitFor("Appointment Confirmation", Wait);
+            host.Tap("Confirm");
+            host.WaitFor("Ready to start a new interview?", Wait);
+            host.Back();
+            host.WaitFor("Market Price Check", Wait);
         }
     }
 }
