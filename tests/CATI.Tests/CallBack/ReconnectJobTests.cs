@@ -59,7 +59,9 @@ namespace CATI.Tests.CallBack
             host.Tap("Market Price Check");
             var item = host.WaitFor("ID:", Wait);
             host.Tap(item.Substring(item.IndexOf("ID:")).Split('\n')[0].Trim());
-            InterviewerSession.TapUntil(host, "Resume Survey", "Is the market open today?");
+            host.WaitFor("Verify the address and press the \"Resume Survey\" button below.", Wait);
+            host.Tap("Resume Survey");
+            host.WaitFor("Is the market open today?", Wait);
             host.Tap("Yes");
             host.WaitFor("Which goods are on sale?", Wait);
             host.Tap("Maize");
