@@ -82,8 +82,10 @@ namespace CATI.Tests.Interview
             using var host = InterviewerSession.Start(_server);
             InterviewerSession.OpenPoll(host, "Market Price Check", "Ready to start a new interview?");
 
-            // Location off: no interview.
-            var screen = InterviewerSession.TapUntil(host, "Start", "Your location services are not on. Would you like to go to the location settings to turn them on?");
+            // Location off: no interview. One tap: a second, while the app is still answering the
+            // first, shows the prompt again (hidden for a moment) after it was found.
+            host.Tap("Start");
+            var screen = host.WaitFor("Your location services are not on. Would you like to go to the location settings to turn them on?", Wait);
             Assert.DoesNotContain("Record the market's location.", screen);
             host.Tap("No");
 
