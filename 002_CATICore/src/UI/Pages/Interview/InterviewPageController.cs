@@ -113,11 +113,6 @@ namespace CATI.Core.UI.Pages.Interview
         /// </summary>
         public bool ContinueExistingSurvey { get; set; }
 
-        /// <summary>
-        /// The resume StartingBody sets up, run once the page has appeared and its handlers listen.
-        /// </summary>
-        private Action _resumeWhenShown;
-
         public IList<DeviceEventPhoneCallStatus> PhoneCallStatus { get; set; }
 
         /// <summary>
@@ -238,8 +233,7 @@ namespace CATI.Core.UI.Pages.Interview
         {
             // On resume, phone call status tracking restarts off the UI thread while the survey
             // state is rebuilt on the UI thread. The body starts as an empty, fill-both
-            // ContentView, and ResumeSurvey, run once the page has appeared (OnAppearing), sends
-            // its rendering into it.
+            // ContentView, and ResumeSurvey sends its rendering into it.
             if (ContinueExistingSurvey)
             {
                 ThreadHelper.RunOffUiThread(async () =>
@@ -254,7 +248,7 @@ namespace CATI.Core.UI.Pages.Interview
                 // sends the rendering orders to the body of the page.  This may seem
                 // redundant when you navigate away from the survey and then back, but it should be done
                 // for any context change.
-                _resumeWhenShown = () =>
+                ThreadHelper.ForceOnUiThread(() =>
                 {
                     // IsBusy is set before resuming and always cleared in finally, so a failed
                     // resume still leaves the page usable.
@@ -280,7 +274,7 @@ namespace CATI.Core.UI.Pages.Interview
                     {
                         IsBusy = false;
                     }
-                };
+                });
                 return new ContentView { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand };
             }
             else
@@ -318,12 +312,6 @@ namespace CATI.Core.UI.Pages.Interview
             _msgService.Subscribe<DeviceEventPhoneCallStatus>(this, DeviceEventPhoneCallHandler);
             _msgService.Subscribe<LocationMessage>(this, LocationMessageHandler);
             _msgService.Subscribe<LocationErrorMessage>(this, LocationErrorMessageHandler);
-            var resume = _resumeWhenShown;
-            _resumeWhenShown = null;
-            if (resume != null)
-            {
-                ThreadHelper.ForceOnUiThread(resume);
-            }
             _deviceService.StartPhoneCallStateMessaging();
             // The location service is started only for surveys that use GPS, and only if it is not
             // already running, so returning to the page does not start it twice.
