@@ -105,5 +105,48 @@ namespace CATI.Tests.CaseLog
                 System.IO.Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void AfterARestartTheFilterListsThePastPollsAndOneNarrowsTheList()
+        {
+            var folder = System.IO.Directory.CreateTempSubdirectory("device-").FullName;
+            try
+            {
+                using (var host = new DeviceHost(_server, folder))
+                {
+                    SignIn.ToTasks(host);
+                }
+
+                // Right after a fresh login the filter is empty (the first sync's mark stands although its
+                // past-polls fetch failed); started again with the stored token, the app's load fetches them.
+                using (var host = new DeviceHost(_server, folder))
+                {
+                    host.WaitFor("reset the debug flags?", TimeSpan.FromSeconds(60));
+                    host.Tap("No");
+                    host.WaitFor("Household Radio Listening", SignIn.Wait);
+                    host.Tap(Font.MenuItemCaselog);
+                    host.WaitFor("2026/11/10", SignIn.Wait);
+                    host.Tap("Filter Project");
+                    Assert.Contains("- Household Radio Listening\n- Market Price Check", host.WaitFor("[ Cancel ]", SignIn.Wait).Replace("\r", ""));
+
+                    host.Tap("Household Radio Listening");
+
+                    var list = host.Screen();
+                    for (var i = 0; i < 100 && (list.Contains("2026/11/10") || !list.Contains("2026/11/02")); i++)
+                    {
+                        Thread.Sleep(100);
+                        list = host.Screen();
+                    }
+                    Assert.Contains("2026/11/03", list);
+                    Assert.Contains("2026/11/02", list);
+                    Assert.DoesNotContain("2026/11/10", list);
+                    Assert.DoesNotContain("[ Cancel ]", list);
+                }
+            }
+            finally
+            {
+                System.IO.Directory.Delete(folder, true);
+            }
+        }
     }
 }
