@@ -32,6 +32,8 @@ namespace CATI.Tests.App
 
         public ReConnectServiceTests()
         {
+            // AppDatabase keeps its open database in a static field: an app run earlier in this process left its own there.
+            CATI.Tests.Support.DeviceHost.ForgetEarlierRun();
             Directory.CreateDirectory(_folder);
         }
 

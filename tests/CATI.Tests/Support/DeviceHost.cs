@@ -40,7 +40,7 @@ namespace CATI.Tests.Support
         /// test process would still point at an earlier device's storage; they are emptied so that the app
         /// opens this device's own.
         /// </summary>
-        private static void ForgetEarlierRun()
+        internal static void ForgetEarlierRun()
         {
             var handles = new[] { "IDatabaseRelational", "KeyValueStorageSql", "FolderPaths" };
             var app = AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name.StartsWith("CATI.") || a.GetName().Name.StartsWith("GarmeRia."));
