@@ -74,25 +74,9 @@ namespace CATI.Tests.CallBack
             Assert.DoesNotContain("Resume Survey", screen);
         }
 
-        // The header's action button: Case Information, the server's "Call back later", today, confirmed; then back to the tasks.
-        private static void ScheduleCallbackToday(DeviceHost host)
-        {
-            host.Tap(Font.AddCircle);
-            host.WaitFor("Case Information", Wait);
-            host.Tap("Case Information");
-            host.WaitFor("Call back later", Wait);
-            host.Tap("Call back later");
-            host.Tap("Confirm");
-            host.WaitFor("[ Continue ]", Wait);
-            host.Tap("Continue");
-            host.WaitFor("Schedule Call Back", Wait);
-            host.Tap("Next");
-            host.WaitFor("Call Back Confirmation", Wait);
-            host.Tap("Confirm");
-            host.WaitFor("Verify # and Start", Wait);
-            host.Back();
-            host.WaitFor("Household Radio Listening", Wait);
-        }
+        // The server's "Call back later", today, confirmed; then back to the tasks.
+        private static void ScheduleCallbackToday(DeviceHost host) =>
+            InterviewerSession.ScheduleForToday(host, "Call back later", "Call Back Confirmation", "Verify # and Start", "Household Radio Listening");
 
         // The Calls tab, the poll, today's date, the one callback.
         private static void OpenTodaysCallback(DeviceHost host)

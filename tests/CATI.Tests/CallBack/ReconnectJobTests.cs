@@ -107,21 +107,7 @@ namespace CATI.Tests.CallBack
             InterviewerSession.TapUntil(host, "Start", "Record the market's location.");
             host.Tap("Next");
             host.WaitFor("Is the market open today?", Wait);
-            host.Tap(Font.AddCircle);
-            host.WaitFor("Case Information", Wait);
-            host.Tap("Case Information");
-            host.WaitFor("Schedule Appointment", Wait);
-            host.Tap("Schedule Appointment");
-            host.Tap("Confirm");
-            host.WaitFor("[ Continue ]", Wait);
-            host.Tap("Continue");
-            host.WaitFor("Schedule Call Back", Wait);
-            host.Tap("Next");
-            host.WaitFor("Appointment Confirmation", Wait);
-            host.Tap("Confirm");
-            host.WaitFor("Ready to start a new interview?", Wait);
-            host.Back();
-            host.WaitFor("Market Price Check", Wait);
+            InterviewerSession.ScheduleForToday(host, "Schedule Appointment", "Appointment Confirmation", "Ready to start a new interview?", "Market Price Check");
         }
     }
 }

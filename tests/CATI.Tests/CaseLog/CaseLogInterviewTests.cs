@@ -34,21 +34,7 @@ namespace CATI.Tests.CaseLog
             host.WaitFor("Which station do you listen to most?", Wait);
 
             // The header's actions: Case Information, "Call back later", today.
-            host.Tap(Font.AddCircle);
-            host.WaitFor("Case Information", Wait);
-            host.Tap("Case Information");
-            host.WaitFor("Call back later", Wait);
-            host.Tap("Call back later");
-            host.Tap("Confirm");
-            host.WaitFor("[ Continue ]", Wait);
-            host.Tap("Continue");
-            host.WaitFor("Schedule Call Back", Wait);
-            host.Tap("Next");
-            host.WaitFor("Call Back Confirmation", Wait);
-            host.Tap("Confirm");
-            host.WaitFor("Verify # and Start", Wait);
-            host.Back();
-            host.WaitFor("Household Radio Listening", Wait);
+            InterviewerSession.ScheduleForToday(host, "Call back later", "Call Back Confirmation", "Verify # and Start", "Household Radio Listening");
 
             host.Tap(Font.MenuItemCaselog);
             host.WaitFor("CallBack", Wait);

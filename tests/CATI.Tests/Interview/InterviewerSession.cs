@@ -87,6 +87,29 @@ namespace CATI.Tests.Interview
             return host.WaitFor(shows, Wait);
         }
 
+        /// <summary>
+        /// From a question, the header's action button: Case Information, the disposition, today, its
+        /// confirmation; then from the poll's start page back to the task list.
+        /// </summary>
+        public static void ScheduleForToday(DeviceHost host, string disposition, string confirmation, string startShows, string pollTitle)
+        {
+            host.Tap(CATI.Core.Resources.Fonts.CATI.Font.AddCircle);
+            host.WaitFor("Case Information", Wait);
+            host.Tap("Case Information");
+            host.WaitFor(disposition, Wait);
+            host.Tap(disposition);
+            host.Tap("Confirm");
+            host.WaitFor("[ Continue ]", Wait);
+            host.Tap("Continue");
+            host.WaitFor("Schedule Call Back", Wait);
+            host.Tap("Next");
+            host.WaitFor(confirmation, Wait);
+            host.Tap("Confirm");
+            host.WaitFor(startShows, Wait);
+            host.Back();
+            host.WaitFor(pollTitle, Wait);
+        }
+
         /// <summary>The case logs the server holds for the poll, as amina sees them.</summary>
         public static JsonElement[] ServerCaseLogs(ServerFixture server, long pollId)
         {
