@@ -184,8 +184,17 @@ namespace CATI.Tests.Settings
             Assert.Contains("Tell Us More", host.Screen());
             Assert.Equal(sent, _server.Output.Count(l => l != null && l.StartsWith("Support message")));
 
+            // The projects load off the UI thread as the form shows; a picker opened before they
+            // arrive is empty, so it is closed and opened again.
+            var loading = Stopwatch.StartNew();
             host.Tap("Filter Project");
-            host.WaitFor("Market Price Check", Wait);
+            while (!host.Screen().Contains("Market Price Check") && loading.Elapsed < Wait)
+            {
+                host.Tap("Cancel");
+                Thread.Sleep(500);
+                host.Tap("Filter Project");
+            }
+
             host.Tap("Market Price Check");
             host.Tap("Select Image");
             host.WaitFor(Path.GetFileName(image), Wait);
