@@ -37,16 +37,7 @@ namespace CATI.Tests.CallBack
             host.WaitFor("no questions present to verify", Wait);
             InterviewerSession.TapUntil(host, "Continue", "Do you listen to the radio?");
             host.Tap("Yes");
-            host.WaitFor("Which station do you listen to most?", Wait);
-            host.Tap("Radio Citizen");
-            host.WaitFor("How many hours a day do you listen?", Wait);
-            host.Type("Answer", "3");
-            host.Tap("Next");
-            host.WaitFor("Any other comments?", Wait);
-            host.Tap("Next");
-            host.WaitFor("Thank you for your time.", Wait);
-            host.Tap("Next");
-            host.WaitFor("Survey Finished", Wait);
+            InterviewerSession.FinishRadioListening(host, "3");
             host.Tap("My Tasks");
 
             host.WaitFor("Market Price Check", Wait);

@@ -41,16 +41,7 @@ namespace CATI.Tests.CaseLog
             host.Tap("CallBack");
             host.WaitFor("Case Log Details", Wait);
             host.Tap("Resume");
-            host.WaitFor("Which station do you listen to most?", Wait);
-            host.Tap("Radio Citizen");
-            host.WaitFor("How many hours a day do you listen?", Wait);
-            host.Type("Answer", "2");
-            host.Tap("Next");
-            host.WaitFor("Any other comments?", Wait);
-            host.Tap("Next");
-            host.WaitFor("Thank you for your time.", Wait);
-            host.Tap("Next");
-            host.WaitFor("Survey Finished", Wait);
+            InterviewerSession.FinishRadioListening(host, "2");
         }
 
         [Fact]

@@ -22,6 +22,21 @@ namespace CATI.Tests.Interview
         /// <summary>Turns the recording service off again.</summary>
         public void Dispose() => InterviewerSession.End();
 
+        /// <summary>
+        /// Leaving the app and coming back starts the upload service again; the server then holds
+        /// one more completed case.
+        /// </summary>
+        private static void RestartAndAwaitUpload(DeviceHost host, Func<int> completes, int before)
+        {
+            host.Device.Run(() => host.Device.Activity.PerformStop());
+            host.Device.Run(() => host.Device.Activity.PerformStart());
+            for (var i = 0; i < 300 && completes() == before; i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal(before + 1, completes());
+        }
+
         [Fact]
         public void CatiInterviewTakesTheSkipRuleAndTheServerHoldsTheCompletedAnswers()
         {
@@ -46,14 +61,7 @@ namespace CATI.Tests.Interview
             host.Tap("Next");
             host.WaitFor("Survey Finished", Wait);
 
-            // Leaving the app and coming back starts the upload service again.
-            host.Device.Run(() => host.Device.Activity.PerformStop());
-            host.Device.Run(() => host.Device.Activity.PerformStart());
-            for (var i = 0; i < 300 && Completes() == completes; i++)
-            {
-                Thread.Sleep(100);
-            }
-            Assert.Equal(completes + 1, Completes());
+            RestartAndAwaitUpload(host, Completes, completes);
         }
 
         [Fact]
@@ -96,13 +104,7 @@ namespace CATI.Tests.Interview
             host.Tap("No");
             host.WaitFor("Survey Finished", Wait);
 
-            host.Device.Run(() => host.Device.Activity.PerformStop());
-            host.Device.Run(() => host.Device.Activity.PerformStart());
-            for (var i = 0; i < 300 && Completes() == completes; i++)
-            {
-                Thread.Sleep(100);
-            }
-            Assert.Equal(completes + 1, Completes());
+            RestartAndAwaitUpload(host, Completes, completes);
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Text;
 using System.Text.Json;
 using System.Threading;
 using CATI.Tests.Support;
+using CATI.Tests.Tasks;
 
 namespace CATI.Tests.Interview
 {
@@ -23,12 +24,7 @@ namespace CATI.Tests.Interview
             Android.Provider.Settings.Secure.Values[Android.Provider.Settings.Secure.EnabledAccessibilityServices] =
                 new com.garmeria.quaviviointerviewer.CatiAudioRecordingConfig().ServicePackageId;
             var host = new DeviceHost(server);
-            host.WaitFor("Register Now", Wait);
-            host.Type("Username (e.g. user@mail.com)", "amina@example.org");
-            host.Tap("Login");
-            host.WaitFor("Enter password", Wait);
-            host.Type("Password", "amina-pass-1");
-            host.Tap("Continue");
+            SignIn.LogIn(host);
             // The debug flags (the server's endpoints) are shown once per app process.
             host.WaitFor("Not you?", Wait);
             Thread.Sleep(1000);
@@ -108,6 +104,24 @@ namespace CATI.Tests.Interview
             host.WaitFor(startShows, Wait);
             host.Back();
             host.WaitFor(pollTitle, Wait);
+        }
+
+        /// <summary>
+        /// From "Which station do you listen to most?" of the radio poll, its remaining questions
+        /// answered to the finished view.
+        /// </summary>
+        public static void FinishRadioListening(DeviceHost host, string hours)
+        {
+            host.WaitFor("Which station do you listen to most?", Wait);
+            host.Tap("Radio Citizen");
+            host.WaitFor("How many hours a day do you listen?", Wait);
+            host.Type("Answer", hours);
+            host.Tap("Next");
+            host.WaitFor("Any other comments?", Wait);
+            host.Tap("Next");
+            host.WaitFor("Thank you for your time.", Wait);
+            host.Tap("Next");
+            host.WaitFor("Survey Finished", Wait);
         }
 
         /// <summary>The case logs the server holds for the poll, as amina sees them.</summary>

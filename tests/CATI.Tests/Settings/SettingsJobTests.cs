@@ -7,6 +7,7 @@ using System.Text.Json.Nodes;
 using System.Threading;
 using CATI.Core;
 using CATI.Tests.Support;
+using CATI.Tests.Tasks;
 using Xunit;
 using Font = CATI.Core.Resources.Fonts.CATI.Font;
 
@@ -29,12 +30,7 @@ namespace CATI.Tests.Settings
         /// <summary>Logs amina in from the login page and opens the Settings tab.</summary>
         private static void OpenSettings(DeviceHost host)
         {
-            host.WaitFor("Register Now", TimeSpan.FromSeconds(60));
-            host.Type("Username (e.g. user@mail.com)", "amina@example.org");
-            host.Tap("Login");
-            host.WaitFor("Enter password", Wait);
-            host.Type("Password", "amina-pass-1");
-            host.Tap("Continue");
+            SignIn.LogIn(host);
             EnterSettings(host);
         }
 

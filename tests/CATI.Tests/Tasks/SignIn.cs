@@ -28,12 +28,8 @@ namespace CATI.Tests.Tasks
             return folder;
         }
 
-        /// <summary>
-        /// Logs in and returns the task list's screen once no dialog is left: the warning about the
-        /// saved debug settings (the server's address is one) is kept, the permissions are granted
-        /// and the accessibility settings opened when asked.
-        /// </summary>
-        public static string ToTasks(DeviceHost host)
+        /// <summary>From the login page, amina's email and password.</summary>
+        public static void LogIn(DeviceHost host)
         {
             host.WaitFor("Register Now", TimeSpan.FromSeconds(60));
             host.Type("Username (e.g. user@mail.com)", "amina@example.org");
@@ -41,6 +37,16 @@ namespace CATI.Tests.Tasks
             host.WaitFor("Enter password", Wait);
             host.Type("Password", "amina-pass-1");
             host.Tap("Continue");
+        }
+
+        /// <summary>
+        /// Logs in and returns the task list's screen once no dialog is left: the warning about the
+        /// saved debug settings (the server's address is one) is kept, the permissions are granted
+        /// and the accessibility settings opened when asked.
+        /// </summary>
+        public static string ToTasks(DeviceHost host)
+        {
+            LogIn(host);
             var watch = Stopwatch.StartNew();
             var quiet = Stopwatch.StartNew();
             while (true)
