@@ -47,6 +47,8 @@ namespace CATI.Tests.Login
 
                     host.Type("Password", "amina-pass-1");
                     host.Tap("Continue");
+                    // The task list loads its polls itself only once the debug-flags warning (when shown) is answered.
+                    AnswerTaskListPrompts(host);
                     host.WaitFor("Market Price Check", Wait);
                     Assert.Equal("U1001", Stored(folder, "userId"));
                 }
