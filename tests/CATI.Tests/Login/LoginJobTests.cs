@@ -80,6 +80,24 @@ namespace CATI.Tests.Login
         }
 
         [Fact]
+        public void LoginPageShowsItsLinksAndTheAppStoreLinkOpensTheStore()
+        {
+            using var host = new DeviceHost(_server);
+            var screen = host.WaitFor("Register Now", Start);
+            Assert.Contains("For more information, press here", screen);
+            Assert.Contains("Download the QuaviVio survey app from the App store.", screen);
+
+            host.Tap("App store");
+            const string store = "https://play.google.com/store/apps/details?id=com.garmeria.quavivio";
+            for (var i = 0; i < 50 && !Launched(store); i++)
+            {
+                Thread.Sleep(100);
+            }
+
+            Assert.True(Launched(store));
+        }
+
+        [Fact]
         public void SideDoorLogsASupervisorInAsTheInterviewer()
         {
             using var host = new DeviceHost(_server);
@@ -287,6 +305,15 @@ namespace CATI.Tests.Login
             }
 
             return _server.ConfirmationCode(email);
+        }
+
+        /// <summary>Whether the device's launcher has opened the URI.</summary>
+        private static bool Launched(string uri)
+        {
+            lock (Xamarin.Essentials.Launcher.Launched)
+            {
+                return Xamarin.Essentials.Launcher.Launched.Contains(uri);
+            }
         }
 
         /// <summary>A value of the app's key-value store (files/Cati.db), or null.</summary>
