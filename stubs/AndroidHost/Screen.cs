@@ -18,6 +18,7 @@ namespace AndroidHost
     {
         private static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> _itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
         private static readonly ConditionalWeakTable<Cell, object> _appeared = new ConditionalWeakTable<Cell, object>();
+        private static VisualElement _focused;
 
         /// <summary>
         /// The page as lines of text.
@@ -55,7 +56,7 @@ namespace AndroidHost
 
         /// <summary>
         /// Types into the field named by its placeholder (or a picker's title), x:Name or AutomationId:
-        /// the text of an entry, editor or search bar; the item of a picker shown as the text; "on" or
+        /// the text of an entry, editor or search bar, which first takes the focus as a tap gives it; the item of a picker shown as the text; "on" or
         /// "off" for a switch or check box. Throws when there is no such field.
         /// </summary>
         public static void Type(Page page, string field, string text)
@@ -64,6 +65,7 @@ namespace AndroidHost
             switch (line?.Element)
             {
                 case InputView input:
+                    Focus(input);
                     input.Text = text;
                     break;
                 case Picker picker:
@@ -78,6 +80,17 @@ namespace AndroidHost
                     break;
                 default:
                     throw new InvalidOperationException($"There is no field \"{field}\" on the screen.");
+            }
+        }
+
+        /// <summary>Moves the focus to the element, as the device does when a field is tapped.</summary>
+        private static void Focus(VisualElement element)
+        {
+            if (_focused != element)
+            {
+                ((IElementController)_focused)?.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+                _focused = element;
+                ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
             }
         }
 

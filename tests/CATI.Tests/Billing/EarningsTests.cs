@@ -10,7 +10,8 @@ namespace CATI.Tests.Billing
     /// Earnings: the Billing tab shows the interviewer's balance and transactions; a bank transfer
     /// is confirmed with the user's password, an amount above the balance can't be chosen, and the
     /// cash-out lowers the balance on the server and on the earnings page, after which the balance
-    /// is below the method's minimum; new bank details are saved on the server with the cash-out.
+    /// is below the method's minimum; new bank details, or a saved account number edited, are saved on
+    /// the server with the cash-out.
     /// Each test has its own server: a cash-out changes the balance.
     /// </summary>
     [Collection(DeviceCollection.Name)]
@@ -18,8 +19,11 @@ namespace CATI.Tests.Billing
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(60);
 
-        /// <summary>Logs in as the seeded interviewer and opens the bank transfer's details form.</summary>
-        private static void OpenBankTransfer(DeviceHost host)
+        /// <summary>
+        /// Logs in as the seeded interviewer, opens the bank transfer's details form (the saved
+        /// account number masked), optionally edits the account number, and taps Transfer.
+        /// </summary>
+        private static void OpenBankTransfer(DeviceHost host, string newAccountNumber = null)
         {
             AppSession.LogIn(host, "amina@example.org", "amina-pass-1");
             host.Tap(CatiFont.MenuItemBilling);
@@ -29,7 +33,15 @@ namespace CATI.Tests.Billing
             host.Tap("Bank transfer");
             host.WaitFor("Please note that a bank transfer", Wait);
             host.Tap("Transfer Funds");
-            host.WaitFor("****1234", Wait);
+            host.WaitFor("{Account Number} ********", Wait);
+            if (newAccountNumber != null)
+            {
+                host.Tap("Edit");
+                host.Type("Account Number", newAccountNumber);
+                host.Tap("Confirm");
+                host.WaitFor("[ Transfer ]", Wait);
+            }
+
             host.Tap("Transfer");
             host.WaitFor("Verify User Details", Wait);
         }
@@ -107,6 +119,31 @@ namespace CATI.Tests.Billing
 
             var saved = AppSession.Ask(server, "brian@example.org", "brian-pass-2", HttpMethod.Get, "api/interviewerbilling/bankdetails");
             Assert.Equal("0722000111", saved[0].GetProperty("EncAccountNumber").GetString());
+        }
+
+        [Fact]
+        public void AnEditedAccountNumberIsConfirmedAndSavedWithTheCashOut()
+        {
+            using var server = new ServerFixture();
+            using (var host = new DeviceHost(server))
+            {
+                OpenBankTransfer(host, "0711222333");
+                host.Type("Username (e.g. user@mail.com)", "amina@example.org");
+                host.Type("Password", "amina-pass-1");
+                host.Tap("Continue");
+                host.WaitFor("proceed with the entered account '0711222333'", Wait);
+                host.Tap("Accept");
+                host.WaitFor("Would you like to save your Bank Details", Wait);
+                host.Tap("Accept");
+                host.WaitFor("Select Amount", Wait);
+                host.Tap("Continue");
+                host.WaitFor("Transaction Breakdown", Wait);
+                host.Tap("Accept");
+                host.WaitFor("Your tranfer is being processed", Wait);
+            }
+
+            var saved = AppSession.Ask(server, "amina@example.org", "amina-pass-1", HttpMethod.Get, "api/interviewerbilling/bankdetails");
+            Assert.Equal("0711222333", saved[0].GetProperty("EncAccountNumber").GetString());
         }
 
         [Fact]
