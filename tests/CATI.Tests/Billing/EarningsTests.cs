@@ -46,6 +46,26 @@ namespace CATI.Tests.Billing
             host.WaitFor("Verify User Details", Wait);
         }
 
+        /// <summary>
+        /// Verifies the user, accepts the entered account that the confirmation names, saves the
+        /// details and cashes out the amount offered first.
+        /// </summary>
+        private static void CashOutToTheEnteredAccount(DeviceHost host, string email, string password, string accountNumber)
+        {
+            host.Type("Username (e.g. user@mail.com)", email);
+            host.Type("Password", password);
+            host.Tap("Continue");
+            host.WaitFor($"proceed with the entered account '{accountNumber}'", Wait);
+            host.Tap("Accept");
+            host.WaitFor("Would you like to save your Bank Details", Wait);
+            host.Tap("Accept");
+            host.WaitFor("Select Amount", Wait);
+            host.Tap("Continue");
+            host.WaitFor("Transaction Breakdown", Wait);
+            host.Tap("Accept");
+            host.WaitFor("Your tranfer is being processed", Wait);
+        }
+
         [Fact]
         public void InterviewerCashesOutAndTheBalanceIsLowered()
         {
@@ -103,18 +123,7 @@ namespace CATI.Tests.Billing
                 host.WaitFor("[ Transfer ]", Wait);
                 host.Tap("Transfer");
                 host.WaitFor("Verify User Details", Wait);
-                host.Type("Username (e.g. user@mail.com)", "brian@example.org");
-                host.Type("Password", "brian-pass-2");
-                host.Tap("Continue");
-                host.WaitFor("'0722000111'", Wait);
-                host.Tap("Accept");
-                host.WaitFor("Would you like to save your Bank Details", Wait);
-                host.Tap("Accept");
-                host.WaitFor("Select Amount", Wait);
-                host.Tap("Continue");
-                host.WaitFor("Transaction Breakdown", Wait);
-                host.Tap("Accept");
-                host.WaitFor("Your tranfer is being processed", Wait);
+                CashOutToTheEnteredAccount(host, "brian@example.org", "brian-pass-2", "0722000111");
             }
 
             var saved = AppSession.Ask(server, "brian@example.org", "brian-pass-2", HttpMethod.Get, "api/interviewerbilling/bankdetails");
@@ -128,18 +137,7 @@ namespace CATI.Tests.Billing
             using (var host = new DeviceHost(server))
             {
                 OpenBankTransfer(host, "0711222333");
-                host.Type("Username (e.g. user@mail.com)", "amina@example.org");
-                host.Type("Password", "amina-pass-1");
-                host.Tap("Continue");
-                host.WaitFor("proceed with the entered account '0711222333'", Wait);
-                host.Tap("Accept");
-                host.WaitFor("Would you like to save your Bank Details", Wait);
-                host.Tap("Accept");
-                host.WaitFor("Select Amount", Wait);
-                host.Tap("Continue");
-                host.WaitFor("Transaction Breakdown", Wait);
-                host.Tap("Accept");
-                host.WaitFor("Your tranfer is being processed", Wait);
+                CashOutToTheEnteredAccount(host, "amina@example.org", "amina-pass-1", "0711222333");
             }
 
             var saved = AppSession.Ask(server, "amina@example.org", "amina-pass-1", HttpMethod.Get, "api/interviewerbilling/bankdetails");
