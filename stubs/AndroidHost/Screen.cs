@@ -56,8 +56,9 @@ namespace AndroidHost
 
         /// <summary>
         /// Types into the field named by its placeholder (or a picker's title), x:Name or AutomationId:
-        /// the text of an entry, editor or search bar, which first takes the focus as a tap gives it; the item of a picker shown as the text; "on" or
-        /// "off" for a switch or check box. Throws when there is no such field.
+        /// the text of an entry, editor or search bar, which first takes the focus as a tap gives it;
+        /// the item of a picker shown as the text; "on" or "off" for a switch or check box. Throws
+        /// when there is no such field.
         /// </summary>
         public static void Type(Page page, string field, string text)
         {
