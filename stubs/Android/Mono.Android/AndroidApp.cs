@@ -173,6 +173,8 @@ namespace Android.App
     {
         /// <summary>Usable once.</summary>
         OneShot = 0x40000000,
+        /// <summary>Replaces the extras of an existing matching pending intent.</summary>
+        UpdateCurrent = 0x08000000,
         /// <summary>Mutable.</summary>
         Mutable = 0x02000000,
     }

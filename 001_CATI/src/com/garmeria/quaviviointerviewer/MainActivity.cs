@@ -255,7 +255,7 @@ namespace com.garmeria.quaviviointerviewer
 
                     // From API 31 a PendingIntent must declare Mutable or Immutable, otherwise
                     // creating it throws.
-                    Android.App.PendingIntentFlags flags = (int)Android.OS.Build.VERSION.SdkInt >= 31 ? Android.App.PendingIntentFlags.OneShot | Android.App.PendingIntentFlags.Mutable : Android.App.PendingIntentFlags.OneShot;
+                    Android.App.PendingIntentFlags flags = (int)Android.OS.Build.VERSION.SdkInt >= 31 ? Android.App.PendingIntentFlags.OneShot | Android.App.PendingIntentFlags.UpdateCurrent | Android.App.PendingIntentFlags.Mutable : Android.App.PendingIntentFlags.OneShot | Android.App.PendingIntentFlags.UpdateCurrent;
 
                     // Uses the same request code every time, so this pending intent replaces the
                     // previous one.
