@@ -9,8 +9,8 @@ using Newtonsoft.Json;
 namespace CATI.Core.Models
 {
     /// <summary>
-    /// Interviewer earning or cash-out entry. Equality uses a value combined from Id, ModifiedDate
-    /// and State, not reference identity.
+    /// Interviewer earning or cash-out entry. Equality uses Id, ModifiedDate and State, not
+    /// reference identity.
     /// </summary>
     public class BillingTransaction : Response
     {
@@ -122,7 +122,7 @@ namespace CATI.Core.Models
 
         /// <summary>
         /// Bitwise OR of the Id, the ModifiedDate ticks and the State hash. This combined value
-        /// drives Equals, GetHashCode and the == operator.
+        /// drives GetHashCode.
         /// </summary>
         private long GetHashId()
         {
@@ -131,7 +131,7 @@ namespace CATI.Core.Models
         }
 
         /// <summary>
-        /// Two transactions are equal when their combined values match; other field changes do not
+        /// Two transactions are equal when their Id, ModifiedDate and State match; other field changes do not
         /// affect equality.
         /// </summary>
         public override bool Equals(object obj)
@@ -142,10 +142,7 @@ namespace CATI.Core.Models
                 return false;
             }
 
-            long lhsHashId = GetHashId();
-            long rhsHashId = rhs.GetHashId();
-
-            return lhsHashId.Equals(rhsHashId);
+            return Id == rhs.Id && ModifiedDate.Ticks == rhs.ModifiedDate.Ticks && Equals(State, rhs.State);
         }
 
         public override int GetHashCode()
@@ -171,7 +168,7 @@ namespace CATI.Core.Models
                 return false;
             }
 
-            return rhsHashId.Value == lhsHashId.Value;
+            return lhs.Equals(rhs);
         }
 
         public static bool operator !=(BillingTransaction lhs, BillingTransaction rhs)
