@@ -5,6 +5,7 @@ using GarmeRia.Network.Common.Models;
 using GarmeRia.Network.Common.Services;
 using GarmeRia.NewtonSoft;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace CATI.Core.Network
 {
@@ -26,13 +27,13 @@ namespace CATI.Core.Network
 			}
 			msLang += "NGT";
 
-			AddParameter("lat", lat);
-			AddParameter("lon", lon);
+			AddParameter("lat", lat.ToString(CultureInfo.InvariantCulture));
+			AddParameter("lon", lon.ToString(CultureInfo.InvariantCulture));
 			// The query text is the coordinate pair itself, for example "51.5,-0.12", so the
 			// search is a reverse lookup around that point.
-			AddParameter("query", $"{lat},{lon}");
+			AddParameter("query", lat.ToString(CultureInfo.InvariantCulture) + "," + lon.ToString(CultureInfo.InvariantCulture));
 			AddParameter("limit", 100);
-			AddParameter("radius", radiusMeters);
+			AddParameter("radius", radiusMeters.ToString(CultureInfo.InvariantCulture));
 			AddParameter("language", msLang);
 			AddParameter("maxFuzzyLevel", 3);
 			AddParameter("minFuzzyLevel", 1);

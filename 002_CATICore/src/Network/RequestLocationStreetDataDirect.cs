@@ -5,6 +5,7 @@ using GarmeRia.Network.Common.Services;
 using GarmeRia.NewtonSoft;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -44,10 +45,8 @@ namespace CATI.Core.Network
 
 			try
 			{
-				// ToString uses the current culture, so a locale with a decimal comma would give
-				// "51,5" and break the comma-separated query.
-				var latStr = lat.ToString();
-				var lonStr = lon.ToString();
+				var latStr = lat.ToString(CultureInfo.InvariantCulture);
+				var lonStr = lon.ToString(CultureInfo.InvariantCulture);
 				var query = latStr + "," + lonStr;
 
 				var msLang = ConvertGpLangToMsLang(lang);
