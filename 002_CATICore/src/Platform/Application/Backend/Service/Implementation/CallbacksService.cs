@@ -39,6 +39,8 @@ namespace CATI.Core.Platform.Application.Backend.Service.Implementation
                          operation.CompleteOperation(false);
                          return task;
                      });
+                else
+                    operation.CompleteOperation(false);
             }
 
             return operation;
@@ -100,6 +102,11 @@ namespace CATI.Core.Platform.Application.Backend.Service.Implementation
 
                 query.FirstOrDefaultAsync().ContinueWith((t) =>
                 {
+                    if (t.Result == null)
+                    {
+                        operation.CompleteOperation(false);
+                        return t;
+                    }
 
                     // Only the status is copied onto the stored row, so its other columns keep
                     // their stored values.
