@@ -1042,7 +1042,7 @@ namespace CATI.Core.Services
                 }
             }
 
-            return warnOnly;
+            return !warnOnly;
         }
 
         /// <summary>
