@@ -90,7 +90,7 @@ namespace CATI.Core.Services
 				// 14:10.
 				var utcNow = DateTime.UtcNow;
 				var localNow = utcNow.ToLocalTime();
-				var startWindow = new DateTime(localNow.Year, localNow.Month, localNow.Day, 0, 0, 0, DateTimeKind.Local);
+				var startWindow = new DateTime(localNow.Year, localNow.Month, localNow.Day, 0, 0, 0, DateTimeKind.Local).ToUniversalTime();
 				var endWindow = utcNow.AddMinutes(10);
 
 				// A default of -1 means that when nothing is stored yet, any count, even zero,
