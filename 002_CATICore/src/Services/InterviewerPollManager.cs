@@ -216,7 +216,9 @@ namespace CATI.Core.Services
                             Log.Error("Internet connection lost, stopping the background download.");
                             return;
                         }
-                        PollDisplay pd = PollDisplayList[i++];
+                        PollDisplay pd = GetPollDisplayList().ElementAtOrDefault(i++);
+                        if (pd == null)
+                            break;
 
                         if (_surveyCacher.IsPollContextDownloaded(pd.PollId, pd.PollVersion))
                         {
@@ -278,7 +280,7 @@ namespace CATI.Core.Services
             {
                 // A copy is returned so that callers can enumerate it while the merge mutates the
                 // original.
-                return PollDisplayList.ToList();   // copy list and return it
+                return PollDisplayList?.ToList() ?? new List<PollDisplay>();   // copy list and return it
             }
             finally
             {
@@ -387,11 +389,13 @@ namespace CATI.Core.Services
 
                 IList<Poll> polls = (await _surveyCacher.GetAllPolls());
                 polls = polls.OrderByDescending(p => p.PollId).ToList();
-                // The merge runs inside the UI-thread callback. The semaphore is released in the
-                // finally block once the callback has been scheduled, so the merge is not
-                // guaranteed to finish while the lock is held.
-                ThreadHelper.RunOnUiThread(() =>
+                // The merge runs inside the UI-thread callback, which takes the semaphore itself,
+                // so the list is only changed while the lock is held.
+                ThreadHelper.RunOnUiThread(async () =>
                 {
+                    await sSemaphorePollDisplayList.WaitAsync();
+                    try
+                    {
                     // Note: Stepping logic is applied in Descending order
                     int i = 0;
                     int j = 0;
@@ -451,6 +455,11 @@ namespace CATI.Core.Services
                         else if (i < PollDisplayList.Count && j == polls.Count)
                             PollDisplayList.RemoveAt(i);
                     }
+                    }
+                    finally
+                    {
+                        sSemaphorePollDisplayList.Release();
+                    }
 
                     _messagingService.Send<CatiPollMessage>(new CatiPollMessage(CatiPollMessageType.UpdateDashboard, null), GarmeRia.Messaging.Common.Model.MessagingThread.MainThread);
                 });
@@ -505,7 +514,7 @@ namespace CATI.Core.Services
         public async Task<IList<PastPollRecord>> GetActivieAndPastPollsAsync()
         {
             List<PastPollRecord> polls = new List<PastPollRecord>();
-            foreach (PollDisplay poll in PollDisplayList)
+            foreach (PollDisplay poll in GetPollDisplayList())
             {
                 polls.Add(new PastPollRecord() { PollId = poll.PollId.ToString(), PublicName = poll.Name });
             }
@@ -560,13 +569,13 @@ namespace CATI.Core.Services
                     {
                         // A fetched log replaces any copy with the same UserPollStateId in the
                         // overall feed, keyed by the empty string, and in the feed filtered by the
-                        // cache's own poll id.
+                        // log's poll id.
                         foreach (string filter in this._caseLogDictionary.Keys)
                         {
                             CaseLogCache cache = this._caseLogDictionary[filter];
                             // Every other filter key is skipped.
                             if (!filter.Equals(string.Empty) && // not a default filter for the overall feed
-                                !filter.Equals(cache.PollId?.ToString() ?? string.Empty)) // not a poll specific feed that applies to this log
+                                !filter.Equals(result.PollId)) // not a poll specific feed that applies to this log
                             {
                                 continue;
                             }
