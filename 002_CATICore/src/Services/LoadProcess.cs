@@ -146,6 +146,7 @@ namespace CATI.Core.Services
 
                // Passing the token only stops the task from starting if it is already cancelled; a
                // step once started runs to completion.
+               var cancellationSource = _cancellationSource;
                Task.Run(async () =>
                 {
                     try
@@ -158,6 +159,10 @@ namespace CATI.Core.Services
 
                         if (stepSuccess)
                         {
+                            if (cancellationSource.IsCancellationRequested)
+                            {
+                                return;
+                            }
                             LoadAppStep(performStep + 1);
                         }
                         else
@@ -177,7 +182,7 @@ namespace CATI.Core.Services
                         _messagingService.Send(new LoadingProgressMessage(LoadingProgressState.Failed, 0,""));
                     }
 
-                }, _cancellationSource.Token);
+                }, cancellationSource.Token);
 
 
             }
