@@ -40,11 +40,9 @@ namespace CATI.Core.Services.LoadSteps
                 var enumeratorService = _ioc.Get<EnumeratorService>();
                 var enumeratorProfileService = _ioc.Get<EnumeratorProfileConfigService>();
 
-                // Task.FromResult wraps the Task without awaiting it, so this line does not wait
-                // for the check to finish, and exceptions thrown after its first await are not
-                // caught here.
-                await Task.FromResult(RetrieveLastestAccountStatusAsync(networkService, enumeratorProfileService,
-                        enumeratorService, restService, networkSettings, authenticationSettings));
+                // This line waits for the check to finish, so exceptions it throws are caught here.
+                await RetrieveLastestAccountStatusAsync(networkService, enumeratorProfileService,
+                        enumeratorService, restService, networkSettings, authenticationSettings);
             }
             catch (Exception e)
             {
