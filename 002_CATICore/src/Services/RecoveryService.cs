@@ -95,7 +95,7 @@ namespace CATI.Core.Services
                         // The current item and every later one are counted as failed, so success
                         // plus failed still equals count in the final status. Because failed is
                         // then non-zero, the last-run timestamp is not advanced.
-                        failed += (count - i - 1);
+                        failed += (count - i);
                         break;
                     }
 
@@ -453,9 +453,12 @@ namespace CATI.Core.Services
                 }
 
                 updateStatus?.Invoke(count, success, failed, true);
-                // The completion marker is written whenever there were files, even if some failed
-                // or the run was cancelled. After that the completion check skips the file scan.
-                _keyValueStorage.PutDateTime(RECOVERY_FOR_2023_03_01_BUG_COMPLETED_ON_UTC, DateTime.UtcNow);
+                // The completion marker is written only when no file failed and the run was not
+                // cancelled. After that the completion check skips the file scan.
+                if (failed == 0 && !cancellationSource.IsCancellationRequested)
+                {
+                    _keyValueStorage.PutDateTime(RECOVERY_FOR_2023_03_01_BUG_COMPLETED_ON_UTC, DateTime.UtcNow);
+                }
             }
         }
 
