@@ -257,7 +257,8 @@ namespace CATI.Core.Services
             var samples = this.LoadSavedGeoPollSamples(pollId);
             if (samples?.Any() != true)
             {
-                return null;
+                var storedSamples = this._keyValueStorage.GetObject<List<CATI.Core.Models.QuaviVioSample>>(SampleService.KEY_GEOPOLL_SAMPLE + pollId.ToString(), new List<Models.QuaviVioSample>());
+                return storedSamples?.Any(s => s is not null && s.IsExpired == false) == true ? (bool?)true : null;
             }
 
             return !samples.SelectMany(s => s.SampleData).Any(i => this.IsSampleEligebleForInterview(i, pollId));
