@@ -189,8 +189,8 @@ namespace CATI.Core.Storage
                     var callBackTable = await Database.GetTableAsync<CallBackRecord>(false);
                     var reConnectTable = await Database.GetTableAsync<ReConnectRecord>();
                     // The callback table is dropped only when migration succeeds. On failure it
-                    // stays for a later attempt, yet the version below is still raised to
-                    // CURRENT_VERSION and the method returns false.
+                    // stays for a later attempt, the version below is not raised and the
+                    // method returns false.
                     if (callBackTable != null)
                     {
                         success = await MigrateFromCallBackToReContactRecords(callBackTable, reConnectTable);
@@ -205,7 +205,10 @@ namespace CATI.Core.Storage
 
                     // Written to CURRENT_VERSION rather than 2, so this block must remain the last
                     // step or raising CURRENT_VERSION would skip the steps in between.
-                    PutInt(VERSION_KEY, CURRENT_VERSION);
+                    if (success)
+                    {
+                        PutInt(VERSION_KEY, CURRENT_VERSION);
+                    }
                 }
             }
             catch (Exception error)
