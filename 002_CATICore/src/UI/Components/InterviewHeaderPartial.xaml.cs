@@ -76,7 +76,7 @@ namespace CATI.Core.UI.Components
         private static void CommandParameterChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var control = (InterviewHeaderPartial)bindable;
-            control.CommandParameter = newValue;
+            control._commandParameter = newValue;
 
             if (control._tapGestureRecognizer != null)
             {
