@@ -88,7 +88,7 @@ namespace CATI.Core.UI.Components
 
                 // Culture and CultureDisplay follow the index only while the row is editable.
                 // Otherwise only the index changes.
-                if (changed && IsEditable)
+                if ((changed || string.IsNullOrEmpty(_culture)) && IsEditable)
                 {
                     // A negative index clears both values, so the display falls back to the select
                     // prompt.
