@@ -73,7 +73,11 @@ namespace CATI.Core.UI.Components
             this.Content = _grid;
         }
 
-        public ImageSource Source { get; set; }
+        public ImageSource Source
+        {
+            get { return (ImageSource)GetValue(SourceProperty); }
+            set { SetValue(SourceProperty, value); }
+        }
 
         // Property changed for Source attribute.
         private static void OnSourceChanged(BindableObject bindable, object oldValue, object newValue)
@@ -102,7 +106,7 @@ namespace CATI.Core.UI.Components
             me._mainView.Content = value;
         }
 
-        // Source is regular property, but the Body must have the binding support
+        // Source and Body both have the binding support
         public static readonly BindableProperty SourceProperty =
             BindableProperty.Create(
                 propertyName: "Source",
