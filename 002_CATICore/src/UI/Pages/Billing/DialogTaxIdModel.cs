@@ -134,6 +134,7 @@ namespace CATI.Core.UI.Pages.Billing
             }
             else
             {
+                TaxId = _enumService.EnumeratorInfo.TaxId;
                 ActiveView = CreateVerifyView();
             }
         }
