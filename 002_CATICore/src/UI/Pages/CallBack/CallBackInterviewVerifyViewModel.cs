@@ -307,6 +307,7 @@ namespace CATI.Core.UI.Pages.CallBack
 
                 ThreadHelper.RunOffUiThread(async () =>
                 {
+                    bool resumeQueued = false;
                     try
                     {
                         // Attempt to see if recovery service has an entry to add here.
@@ -369,13 +370,14 @@ namespace CATI.Core.UI.Pages.CallBack
 
                             IsBusy = false;
                         });
+                        resumeQueued = true;
                     }
                     finally
                     {
                         // This covers exceptions thrown before the UI-thread callback is queued.
                         // If the callback was queued, it clears IsBusy itself once the resume
                         // finishes.
-                        if (IsBusy)
+                        if (!resumeQueued)
                         {
                             ThreadHelper.RunOnUiThread(() =>
                             {
