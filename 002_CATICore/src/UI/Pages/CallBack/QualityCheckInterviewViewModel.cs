@@ -170,7 +170,7 @@ namespace CATI.Core.UI.Pages.CallBack
     {
       var displayValue = Survey.DialerValue;
       // A null DialerValue skips the prefix and stays null, while a value without a leading "+"
-      // gets one, e.g. "15551234" becomes "+15551234". Unique codes are prefixed the same way.
+      // gets one, e.g. "15551234" becomes "+15551234". Unique codes use the raw value instead.
       if (!(displayValue?.StartsWith("+") ?? true))
       {
         displayValue = $"+{displayValue}";
@@ -217,7 +217,7 @@ namespace CATI.Core.UI.Pages.CallBack
         case DialerSampleType.CatiUniqueCode:
           ShowNumer = true;
           CallType = Translate.GetTranslation("survey.sample_prompt_unique_code", "Unique Code:");
-          CallValue = displayValue;
+          CallValue = Survey.DialerValue;
           PhoneDecorations = TextDecorations.None;
           UserPollStateDecorations = TextDecorations.None;
           Prompt = Translate.GetTranslation("callback.quality_check_dial_unique_code",
