@@ -427,7 +427,7 @@ namespace CATI.Core.UI.Pages.CaseLog
                     _networkSettings.AuthProvider);
                 
                 // Only a failed response gives feedback; a success gives none, and an exception is
-                // not caught here.
+                // only logged.
                 if(!(commentsData.IsSuccess()))
                 {
                     Alerts.ShowNetworkError(
@@ -435,6 +435,10 @@ namespace CATI.Core.UI.Pages.CaseLog
                                         commentsData
                                     );
                 }
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Failed to send comments", ex);
             }
             finally
             {
