@@ -87,10 +87,10 @@ namespace CATI.Core.UI.Pages.CaseLog {
 				createdTimeLabel.FontFamily = (string)ProvideValue (new SourceSansProBoldFontPath (), Label.FontFamilyProperty, nameScope, createdTimeLabel, grid, frame, stackLayout, contentView, viewCell);
 				createdTimeLabel.SetBinding (Label.TextColorProperty, new Binding ("SurveyCreateDateColor"));
 				// The same FormatAsLocalString converter serves both date labels. Only the format
-				// parameter differs: "hh:mm" here, "yyyy/MM/dd" for the date in the status column.
+				// parameter differs: "HH:mm" here, "yyyy/MM/dd" for the date in the status column.
 				// Both labels bind LocalSurveyCreatedDate.
 				var timeConverter = (IValueConverter)ProvideValue (new StaticResourceExtension () { Key = "FormatAsLocalString" }, converterProperty, nameScope, createdTimeLabel, grid, frame, stackLayout, contentView, viewCell);
-				createdTimeLabel.SetBinding (Label.TextProperty, new Binding ("LocalSurveyCreatedDate", converter: timeConverter, converterParameter: "hh:mm"));
+				createdTimeLabel.SetBinding (Label.TextProperty, new Binding ("LocalSurveyCreatedDate", converter: timeConverter, converterParameter: "HH:mm"));
 				grid.Children.Add (createdTimeLabel);
 
 				var surveyStateLabel = new Label () {
