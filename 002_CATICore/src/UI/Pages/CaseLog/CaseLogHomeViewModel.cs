@@ -474,7 +474,7 @@ namespace CATI.Core.UI.Pages.CaseLog
 
         /// <summary>
         /// A full refresh loads projects and then the list. A failure there clears IsBusy so the
-        /// screen does not stay locked. Otherwise only the project list is reloaded, off the UI
+        /// screen does not stay locked. Otherwise only the project list is reloaded, on the UI
         /// thread.
         /// </summary>
         public override void OnShow()
@@ -499,7 +499,7 @@ namespace CATI.Core.UI.Pages.CaseLog
             }
             else
             {
-                ThreadHelper.RunOffUiThread(async () =>
+                ThreadHelper.RunOnUiThread(async () =>
                 {
                     await LoadProjectList();
                 });
