@@ -11,6 +11,8 @@ using Xamarin.Forms;
 
 namespace CATI.Core.UI.Pages.CaseLog
 {
+    using View = Xamarin.Forms.View;
+
     /// <summary>
     /// Page controller for the case log. It keeps the header close icon and the footer matched to
     /// whichever body is currently loaded.
