@@ -804,12 +804,13 @@ namespace CATI.Core.UI.Pages.Interview
                 {
                     cts?.Cancel();
                 }
-                // A cancelled request (the user cancelled, or a message arrived) maps to NoData.
+                // A cancelled request maps to NoData, unless a location message has already set
+                // the result.
                 var locationResponse = new LocationResponse()
                 {
                     Error = LocationError.NoData
                 };
-                taskSource.SetResult(locationResponse);
+                taskSource.TrySetResult(locationResponse);
             }
             catch (Exception)
             {
@@ -822,7 +823,7 @@ namespace CATI.Core.UI.Pages.Interview
                 {
                     Error = LocationError.TimedOut
                 };
-                taskSource.SetResult(locationResponse);
+                taskSource.TrySetResult(locationResponse);
             }
             finally
             {
