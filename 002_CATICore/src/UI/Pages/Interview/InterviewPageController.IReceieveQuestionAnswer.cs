@@ -108,7 +108,7 @@ namespace CATI.Core.UI.Pages.Interview
                         var saveContext = SurveyContext;
                         IsBusy = true;
                         await SaveFinishedSurvey(saveContext,
-                            $"Unable to complete this survey, the respondent is not available to complete. {next.QuestionContent}",
+                            $"Unable to complete this survey, the respondent is not available to complete. {next?.QuestionContent}",
                             new InterviewFinishedNonCompletion().WithActionsDefaults(close: () =>
                             {
                                 ChangeDisposition(DispositionE.NoContactRevisit.ToString(), string.Empty , false , null , null );
@@ -156,7 +156,7 @@ namespace CATI.Core.UI.Pages.Interview
                     // CAPI no-response goes through the CAPI save path, and both the close and the
                     // selected actions close the survey under different reasons.
                     await SaveCapiFinishedSurvey(
-                        $"Unable to complete this survey, the respondent is not available to complete. {next.QuestionContent}",
+                        $"Unable to complete this survey, the respondent is not available to complete. {next?.QuestionContent}",
                         new InterviewFinishedNonCompletion().WithActionsDefaults(close: () =>
                         {
                             CloseSurvey("CapiNoResponse");
