@@ -366,6 +366,8 @@ namespace CATI.Core.UI.Pages.Interview
             _msgService.Unsubscribe<SurveyQuestionErrorMessage>(this);
             _msgService.Unsubscribe<SurveyExternalActionMessage>(this);
             _msgService.Unsubscribe<DeviceEventPhoneCallStatus>(this);
+            _msgService.Unsubscribe<LocationMessage>(this);
+            _msgService.Unsubscribe<LocationErrorMessage>(this);
             // The location service is stopped only when this survey uses GPS and the service is
             // running.
             if (SurveyUsesGpsLocation && _locationService.IsServiceRunning)
