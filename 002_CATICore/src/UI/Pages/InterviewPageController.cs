@@ -1471,7 +1471,11 @@ namespace CATI.Core.UI.Pages
                     Poll poll = await _surveyCacher.GetPollAsync(surveyContext.Poll.Id);
                     if (poll == null)
                     {
-                        Dialog.Alerts.ShowNoActionErrorDialog(this.PageBase, QuickTranslate.DialogError, Translate.GetTranslation("survey.error_can_not_load_poll", "Could not load the selected poll, please try again later."));
+                        this.IsBusy = false;
+                        ThreadHelper.RunOnUiThread(() =>
+                        {
+                            Dialog.Alerts.ShowNoActionErrorDialog(this.PageBase, QuickTranslate.DialogError, Translate.GetTranslation("survey.error_can_not_load_poll", "Could not load the selected poll, please try again later."));
+                        });
                         return;
                     }
 
