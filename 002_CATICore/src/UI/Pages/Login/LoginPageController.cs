@@ -102,7 +102,7 @@ namespace CATI.Core.UI.Pages.Login
                     if (FooterViewModel.CustomView != null)
                     {
                         // The language button would otherwise stay in the footer while settings is
-                        // open; OnBackButton turns settings back on but does not show the button
+                        // open; OnBackButton turns settings back on and shows the button
                         // again.
                         FooterViewModel.CustomView.IsVisible = false;
                     }
@@ -136,6 +136,11 @@ namespace CATI.Core.UI.Pages.Login
                 LoadBody(view);
                 // inverse the settings controls to appear as they should
                 FooterViewModel.ShowSettings = true;
+                FooterViewModel.IsBackAvailable = IsBackAvailable;
+                if (FooterViewModel.CustomView != null)
+                {
+                    FooterViewModel.CustomView.IsVisible = true;
+                }
                 return true;
             }
             return base.OnBackButton();
