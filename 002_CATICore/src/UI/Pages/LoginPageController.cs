@@ -96,10 +96,14 @@ namespace CATI.Core.UI.Pages {
             // Leaving settings rebuilds the view for the saved view model and rebinds it, so the
             // earlier body comes back with its state.
             if (Body is UI.View.SettingsHomeView) {
-                // Assumes SettingsBackViewModelBase was set when settings opened; it stays null if
-                // the body had no ViewModelBase.
-                Xamarin.Forms.View v = _viewFactory.GetAssociatedView(SettingsBackViewModelBase.GetType());
-                v.BindingContext = SettingsBackViewModelBase;
+                // SettingsBackViewModelBase stays null if the body had no ViewModelBase; the
+                // starting body is loaded in that case.
+                Xamarin.Forms.View v;
+                if (SettingsBackViewModelBase != null) {
+                    v = _viewFactory.GetAssociatedView(SettingsBackViewModelBase.GetType());
+                    v.BindingContext = SettingsBackViewModelBase;
+                } else
+                    v = StartingBody();
                 // Clear the saved view model so a later settings visit cannot restore a stale one.
                 SettingsBackViewModelBase = null;
                 LoadBody(v);

@@ -128,10 +128,18 @@ namespace CATI.Core.UI.Pages.Login
         {
             if (Body is SettingsHomeView)
             {
-                // Assumes the settings command stored a view model; if the body's context was not
-                // a ViewModelBase, SettingsBackViewModelBase is null here.
-                View view = _viewFactory.GetAssociatedView(SettingsBackViewModelBase.GetType());
-                view.BindingContext = SettingsBackViewModelBase;
+                // SettingsBackViewModelBase stays null if the body's context was not a
+                // ViewModelBase; the starting body is loaded in that case.
+                View view;
+                if (SettingsBackViewModelBase != null)
+                {
+                    view = _viewFactory.GetAssociatedView(SettingsBackViewModelBase.GetType());
+                    view.BindingContext = SettingsBackViewModelBase;
+                }
+                else
+                {
+                    view = StartingBody();
+                }
                 SettingsBackViewModelBase = null;
                 LoadBody(view);
                 // inverse the settings controls to appear as they should
