@@ -287,8 +287,14 @@ namespace CATI.Core.UI.Pages.Settings
 
         private async Task CallActionAsync()
         {
-            // SelectedCountryCode must be a valid index into CountryCodeList when Call is pressed.
-            var countryCode = CountryCodeList[SelectedCountryCode]?.Item;
+            // Call does nothing until SelectedCountryCode is a valid index into CountryCodeList.
+            var list = CountryCodeList;
+            var index = SelectedCountryCode;
+            if (list == null || index < 0 || index >= list.Count)
+            {
+                return;
+            }
+            var countryCode = list[index]?.Item;
             var phone = PhoneNumber.BuildPhoneNumber(countryCode);
             await _deviceService.MakeCallAsync(phone);
         }
