@@ -241,6 +241,7 @@ namespace CATI.Core.UI.Pages.Tasks
 
         private void AppPollUpdateNeededHandler(IMessagingService msgService, AppPollRefreshNeeded msg)
         {
+            ThreadHelper.RunOnUiThread(() => UpdateSurveyList(true));
             _appPeriodicService.AcknowledgePollsUpdate();
         }
 
