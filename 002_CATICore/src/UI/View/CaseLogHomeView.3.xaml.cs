@@ -73,7 +73,7 @@ namespace CATI.Core.UI.View
                 labelTime.SetBinding(Label.TextColorProperty, new Binding("SurveyCreateDateColor"));
                 // The time is formatted from the same LocalSurveyCreatedDate value as the date
                 // label below, so the two always agree.
-                labelTime.SetBinding(Label.TextProperty, new Binding("LocalSurveyCreatedDate", stringFormat: "{0:hh:mm}"));
+                labelTime.SetBinding(Label.TextProperty, new Binding("LocalSurveyCreatedDate", stringFormat: "{0:HH:mm}"));
                 grid.Children.Add(labelTime);
 
                 var labelSurvey = new Label
