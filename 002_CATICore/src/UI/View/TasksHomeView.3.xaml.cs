@@ -4,7 +4,7 @@ using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.Forms;
 
 namespace CATI.Core.UI.View {
-    public class TasksHomeView : Grid {
+    public partial class TasksHomeView : Grid {
         public TasksHomeView() {
             InitializeComponent();
         }
