@@ -138,9 +138,9 @@ namespace CATI.Core.UI.ViewModels
                 string introHtml = null;
                 if (string.IsNullOrEmpty(languageIso))
                     languageIso = SurveyContext?.Poll?.DefaultLanguage;
-                // If verificationResource is null, or languageIso is null, ContainsKey throws. The
-                // catch below then turns that into the unexpected-error alert.
-                if (callBackSettings?.verificationResource.ContainsKey(languageIso) ?? false)
+                // If verificationResource is null, or languageIso is null, the default text below
+                // is used.
+                if (languageIso != null && (callBackSettings?.verificationResource?.ContainsKey(languageIso) ?? false))
                 {
                     introHtml = callBackSettings.verificationResource[languageIso]?.introductionText;
                 }

@@ -168,9 +168,9 @@ namespace CATI.Core.UI.ViewModels
                     // confirmationText is used instead of introductionText.
                     if (string.IsNullOrEmpty(languageIso))
                         languageIso = SurveyContext?.Poll?.DefaultLanguage;
-                    // If verificationResource is null, or no language could be found, this throws
-                    // and the error path runs.
-                    if (callBackSettings?.verificationResource.ContainsKey(languageIso) ?? false)
+                    // If verificationResource is null, or no language could be found, the default
+                    // text below is used.
+                    if (languageIso != null && (callBackSettings?.verificationResource?.ContainsKey(languageIso) ?? false))
                     {
                         promptHtml.Append(callBackSettings.verificationResource[languageIso]?.confirmationText);
                     }

@@ -182,11 +182,9 @@ namespace CATI.Core.UI.Pages.CallBack
 				{
 					language = base.SurveyContext?.Poll?.DefaultLanguage;
 				}
-				// When ClientLanguage and the poll's DefaultLanguage are both empty, language
-				// stays null and ContainsKey can throw; the catch below logs it and shows an
-				// error. The same happens if verificationResource is null, since only
-				// callBackSettings is null-checked.
-				if (callBackSettings?.verificationResource.ContainsKey(language) ?? false)
+				// When ClientLanguage and the poll's DefaultLanguage are both empty, or
+				// verificationResource is null, the default text below is used.
+				if (language != null && (callBackSettings?.verificationResource?.ContainsKey(language) ?? false))
 				{
 					introHtml = callBackSettings.verificationResource[language]?.introductionText;
 				}

@@ -187,8 +187,8 @@ namespace CATI.Core.UI.Pages.CallBack
 
                     // A configured confirmation text for the record language, or the poll default
                     // when the record has none, replaces the generic prompt. If the lang lookup
-                    // gives null, ContainsKey throws and the catch block shows the error.
-                    if (callBackSettings?.verificationResource.ContainsKey(lang) == true)
+                    // gives null, or there are no resources, the generic prompt below is used.
+                    if (lang != null && callBackSettings?.verificationResource?.ContainsKey(lang) == true)
                     {
                         promptHtml.Append(callBackSettings.verificationResource[lang]?.confirmationText);
                     }
