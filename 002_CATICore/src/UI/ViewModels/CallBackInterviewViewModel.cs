@@ -305,10 +305,9 @@ namespace CATI.Core.UI.ViewModels
                 else
                 {
                     var ci = await _interviewerAppService.GetCountryCodeAsync(Record.CountryCode);
-                    // This null test is on the country code itself, not on the lookup result, so a
-                    // known code that fails to resolve still reaches BuildPhoneNumber with a null
-                    // ci.
-                    var phoneNumber = Record.CountryCode == null ? Record.DialerValue : Record.DialerValue.BuildPhoneNumber(ci);
+                    // When the country code cannot be resolved, the raw dialer value is used
+                    // without a country prefix, as on the display.
+                    var phoneNumber = ci == null ? Record.DialerValue : Record.DialerValue.BuildPhoneNumber(ci);
 
                     // async void is needed because PreEmptiveWarning takes a plain Action.
                     // Exceptions thrown inside RedialAsync are therefore not seen by this method.

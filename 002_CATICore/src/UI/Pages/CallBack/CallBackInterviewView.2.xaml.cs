@@ -260,7 +260,7 @@ namespace CATI.Core.UI.Pages.CallBack
                 else if (!string.IsNullOrEmpty(Record.CountryCode))
                 {
                     var countryCodeInfo = await _interviewerAppService.GetCountryCodeAsync(Record.CountryCode);
-                    phoneNumber = Record.DialerValue.BuildPhoneNumber(countryCodeInfo);
+                    phoneNumber = countryCodeInfo == null ? Record.DialerValue : Record.DialerValue.BuildPhoneNumber(countryCodeInfo);
                 }
                 else
                 {
@@ -348,7 +348,7 @@ namespace CATI.Core.UI.Pages.CallBack
                     else if (!string.IsNullOrEmpty(Record.CountryCode))
                     {
                         var countryCodeInfo = await _interviewerAppService.GetCountryCodeAsync(Record.CountryCode);
-                        phoneNumber = Record.DialerValue.BuildPhoneNumber(countryCodeInfo);
+                        phoneNumber = countryCodeInfo == null ? Record.DialerValue : Record.DialerValue.BuildPhoneNumber(countryCodeInfo);
                     }
                     else
                     {
