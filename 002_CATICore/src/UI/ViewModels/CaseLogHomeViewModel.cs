@@ -600,18 +600,21 @@ namespace CATI.Core.UI.ViewModels
             {
                 var projects = await _catiPollManager.GetPastPollsAsync();
                 
-                if (ProjectsSource == null)
+                ThreadHelper.RunOnUiThread(() =>
                 {
-                    ProjectsSource = new ObservableCollection<PastPollRecord>();
-                }
-                else
-                {
-                    ProjectsSource.Clear();
-                }
-                foreach (var project in projects)
-                {
-                    ProjectsSource.Add(project);
-                }
+                    if (ProjectsSource == null)
+                    {
+                        ProjectsSource = new ObservableCollection<PastPollRecord>();
+                    }
+                    else
+                    {
+                        ProjectsSource.Clear();
+                    }
+                    foreach (var project in projects)
+                    {
+                        ProjectsSource.Add(project);
+                    }
+                });
             }
             catch (Exception e)
             {
