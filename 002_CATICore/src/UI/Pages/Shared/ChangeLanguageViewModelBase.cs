@@ -154,7 +154,7 @@ namespace CATI.Core.UI.Pages.Shared
             }
         }
 
-        public View RecreateView(object bindingContext)
+        public Xamarin.Forms.View RecreateView(object bindingContext)
         {
             return new ChangeLanguageView()
             {
@@ -182,7 +182,7 @@ namespace CATI.Core.UI.Pages.Shared
 
                 // The view is recreated so every label is resolved again in the new language and
                 // with the new flow direction.
-                View viewChangeLanguage = RecreateView(this);
+                Xamarin.Forms.View viewChangeLanguage = RecreateView(this);
                 this.PageController.LoadBody(viewChangeLanguage);
             }
             finally
