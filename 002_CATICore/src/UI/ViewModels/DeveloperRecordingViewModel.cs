@@ -220,8 +220,12 @@ namespace CATI.Core.UI.ViewModels
 
 		private async Task CallActionAsync()
 		{
-			// Requires the country list to be loaded and a country selected; at -1 or with a null
-			// list this throws.
+			// Requires the country list to be loaded and a country selected; otherwise nothing is
+			// dialled.
+			if (CountryCodeList == null || SelectedCountryCode < 0 || SelectedCountryCode >= CountryCodeList.Count)
+			{
+				return;
+			}
 			CountryCodeInfo country     = CountryCodeList[SelectedCountryCode]?.Item;
 			string                phoneNumber = PhoneNumber.BuildPhoneNumber(country);
 
@@ -243,13 +247,12 @@ namespace CATI.Core.UI.ViewModels
 			{
 				if (IsPlaying)
 				{
-					// While audio is playing PlayAction does nothing except refresh the button
-					// states.
-					PlayAction();
+					// PauseAction stops playback, or ends a recording in progress.
+					PauseAction();
 				}
 				else if (IsRecording)
 				{
-					RecordAction();
+					PauseAction();
 				}
 
 				this.NotifyWatchers(nameof(RecordingSetUp));

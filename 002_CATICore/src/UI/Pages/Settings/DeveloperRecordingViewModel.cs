@@ -311,13 +311,10 @@ namespace CATI.Core.UI.Pages.Settings
             }
             else
             {
-                if (IsPlaying)
+                // Stops playback or ends a recording in progress.
+                if (IsPlaying || IsRecording)
                 {
-                    PlayAction();
-                }
-                else if (IsRecording)
-                {
-                    RecordAction();
+                    PauseAction();
                 }
                 NotifyWatchers(nameof(RecordingSetUp));
             }
