@@ -104,6 +104,8 @@ namespace CATI.Core.UI.ViewModels
                 // The sample lookup runs off the UI thread so the page is not blocked while it
                 // completes.
                 Task.Run( async () => {
+                  try
+                  {
                     var nextSampleItem = await _sampleService.PeekAtQuaviVioSampleAsync(PollId);
 
                     if(nextSampleItem == null)
@@ -116,6 +118,16 @@ namespace CATI.Core.UI.ViewModels
                         IsBusy = false;
                         CanStartNextSurvey = nextSampleItem != null;
                     });
+                  }
+                  catch (Exception ex)
+                  {
+                    Log.Error($"Sample lookup failed on finishing page of survey, not giving the start new survey option. PollId {PollId}: {ex}");
+                    ThreadHelper.RunOnUiThread(() =>
+                    {
+                        IsBusy = false;
+                        CanStartNextSurvey = false;
+                    });
+                  }
                 });
             }
             else

@@ -121,7 +121,16 @@ namespace CATI.Core.UI.Pages.Interview
                 ThreadHelper.RunOffUiThread(async () =>
                 {
                     // Check if there is another sample within the poll before allowing the user to start a new survey
-                    var nextSampleItem = await _sampleService.PeekAtGeoPollSampleAsync(PollId);
+                    GarmeRia.Package.Survey.Network.QuaviVioSampleItem nextSampleItem = null;
+                    try
+                    {
+                        nextSampleItem = await _sampleService.PeekAtGeoPollSampleAsync(PollId);
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failed lookup is treated as no sample left.
+                        Log.Error($"Sample lookup failed on finishing page of survey. PollId {PollId}", ex);
+                    }
 
                     if (nextSampleItem == null)
                     {
