@@ -661,9 +661,12 @@ namespace CATI.Core.UI.ViewModels
                             // Reverse Geo Code the information for Country, City 
                             var reverseInfo = await ReverseGeoLocationAsync(true, location.Location.Latitude, location.Location.Longitude);
                             // ReverseGeoLocationAsync returns null when the request does not
-                            // succeed, and ProcessStreetDataOptions reads data without a null
-                            // check.
-                            ProcessStreetDataOptions(reverseInfo);
+                            // succeed, so only a returned result is passed to
+                            // ProcessStreetDataOptions.
+                            if (reverseInfo != null)
+                            {
+                                ProcessStreetDataOptions(reverseInfo);
+                            }
                             break;
                         case LocationError.Disabled:
                             // IsBusy is cleared before the dialog so a retry started from it is
