@@ -126,13 +126,20 @@ namespace CATI.Core.UI.ViewModels
         {
             base.OnAppearing();
 
-            // The load runs off the UI thread, so Proficiencies is set later. It must stay in this
+            // The load is awaited on the UI thread, so Proficiencies is set later. It must stay in this
             // order: LoadFormDataAsync looks up entries in _allLanguages, which only
             // LoadAllLanguagesAsync fills.
-            Task.Run(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
-                await LoadAllLanguagesAsync();
-                await LoadFormDataAsync();
+                try
+                {
+                    await LoadAllLanguagesAsync();
+                    await LoadFormDataAsync();
+                }
+                catch (Exception ex)
+                {
+                    Log.Error($"Failed to load languages: {ex}");
+                }
             });
         }
 
@@ -189,12 +196,21 @@ namespace CATI.Core.UI.ViewModels
 
         /// <summary>
         /// Locks every existing row and appends a new editable one, keeping a single editable row.
-        /// This assumes Proficiencies is already loaded.
+        /// It does nothing before Proficiencies is loaded.
         /// </summary>
         private void AddLanguageAction()
         {
-            Proficiencies.AsParallel().ForAll(p => p.IsEditable = false);
+            if (null == Proficiencies)
+            {
+                return;
+            }
+
+            foreach (var p in Proficiencies)
+            {
+                p.IsEditable = false;
+            }
             Proficiencies.Add(new LanguageProficiencyEditableModel(this) { IsEditable = true });
+            UpdateAvailableProficiencies();
             CheckFormValidity();
         }
 
@@ -357,7 +373,10 @@ namespace CATI.Core.UI.ViewModels
             }
 
             // All rows are locked first so that only the selected row ends up editable.
-            Proficiencies.AsParallel().ForAll(p => p.IsEditable = false);
+            foreach (var p in Proficiencies)
+            {
+                p.IsEditable = false;
+            }
             Proficiencies[selectedIndex].IsEditable = true;
 
             // This has to run after IsEditable is set, because the filter keeps the editable row's

@@ -105,11 +105,18 @@ namespace CATI.Core.UI.Pages.Login
         {
             base.OnAppearing();
             // Languages must be loaded before the form data, because LoadFormDataAsync looks up
-            // saved codes in _allLanguages.
-            ThreadHelper.RunOffUiThread(async () =>
+            // saved codes in _allLanguages. The bound rows are built on the UI thread.
+            ThreadHelper.RunOnUiThread(async () =>
             {
-                await LoadAllLanguagesAsync();
-                await LoadFormDataAsync();
+                try
+                {
+                    await LoadAllLanguagesAsync();
+                    await LoadFormDataAsync();
+                }
+                catch (Exception ex)
+                {
+                    Log.Error("Failed to load languages", ex);
+                }
             });
         }
         /// <summary>
@@ -167,9 +174,18 @@ namespace CATI.Core.UI.Pages.Login
         private void AddLanguageAction()
         {
             // Adding an entry locks all existing ones, keeping a single editable row. The new
-            // blank entry makes the form incomplete until it is filled.
-            Proficiencies.AsParallel().ForAll(p => p.IsEditable = false);
+            // blank entry makes the form incomplete until it is filled. Nothing happens before
+            // the rows are loaded.
+            if (Proficiencies == null)
+            {
+                return;
+            }
+            foreach (var p in Proficiencies)
+            {
+                p.IsEditable = false;
+            }
             Proficiencies.Add(new LanguageProficiencyEditableModel(this) { IsEditable = true });
+            UpdateAvailableProficiencies();
             CheckFormValidity();
         }
 
@@ -304,7 +320,10 @@ namespace CATI.Core.UI.Pages.Login
                 // Exactly one entry is made editable. With no selection, the first entry (index 0)
                 // is used; for example, after a removal the first remaining entry becomes
                 // editable.
-                Proficiencies.AsParallel().ForAll(p => p.IsEditable = false);
+                foreach (var p in Proficiencies)
+                {
+                    p.IsEditable = false;
+                }
                 Proficiencies[sel].IsEditable = true;
 
                 // This must run after the editable flags are set, because the editable entry's own
