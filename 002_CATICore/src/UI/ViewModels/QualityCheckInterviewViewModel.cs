@@ -168,7 +168,7 @@ namespace CATI.Core.UI.ViewModels
 			base.OnAppearing();
 			// Dialer type and value are taken from Survey on every appearance, then
 			// SetDialerDisplay overwrites CallValue with the "+"-prefixed form for the known
-			// sample types.
+			// phone sample types.
 			DialerSampleType = this.Survey.DialerType;
 			CallValue = this.Survey.DialerValue;
 			SetDialerDisplay();
@@ -235,11 +235,11 @@ namespace CATI.Core.UI.ViewModels
 					this.UserPollStateDecorations = TextDecorations.None;
 					this.Prompt = Translate.GetTranslation("callback.quality_check_dial_external", "Please place the call using the phone number and then press the \"Start Review\" button below.");
 					break;
-				// The unique code goes through the same "+" prefixing as a phone number.
+				// The unique code is shown as stored, without the "+" prefix of a phone number.
 				case DialerSampleType.UniqueCodeSms:
 					this.ShowNumer = true;
 					this.CallType = Translate.GetTranslation("survey.sample_prompt_unique_code", "Unique Code:");
-					this.CallValue = number;
+					this.CallValue = this.Survey.DialerValue;
 					this.PhoneDecorations = TextDecorations.None;
 					this.UserPollStateDecorations = TextDecorations.None;
 					this.Prompt = Translate.GetTranslation("callback.quality_check_dial_unique_code", "Please use the Unique Code to find which number to call and then press the \"Start Review\" button below.");
