@@ -373,7 +373,7 @@ namespace CATI.Core.UI.ViewModels
                 return;
             }
 
-            IsBusy = false;
+            IsBusy = true;
 
             ThreadHelper.RunOnUiThread(() =>
             {
@@ -423,6 +423,7 @@ namespace CATI.Core.UI.ViewModels
                 // Runs even when an exception propagates, so the loading dialog is never left
                 // open.
                 Page.HideAlert();
+                IsBusy = false;
             }
         }
 

@@ -350,7 +350,7 @@ namespace CATI.Core.UI.Pages.Settings
 			if (IsBusy)
 				return;
 
-			IsBusy = false;
+			IsBusy = true;
 			
 			ThreadHelper.RunOnUiThread(() => { ErrorText = string.Empty; });
 
@@ -428,6 +428,7 @@ namespace CATI.Core.UI.Pages.Settings
 				{
 					Page.HideAlert();
 				}
+				IsBusy = false;
 			}
 		}
 
