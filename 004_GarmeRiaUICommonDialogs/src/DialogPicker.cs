@@ -126,9 +126,8 @@ namespace GarmeRia.UI.Common.Dialogs
 
         private void SearchListViewItemTapped(object sender, ItemTappedEventArgs e)
         {
-            // ItemTappedAction is a plain property, not backed by ItemTappedActionProperty, so a
-            // binding to that property does not reach this call; when it is null, a tap is
-            // ignored.
+            // ItemTappedAction is backed by ItemTappedActionProperty, so a binding to that
+            // property reaches this call; when it is null, a tap is ignored.
             ItemTappedAction?.Invoke(e.Item);
         }
 
@@ -402,7 +401,11 @@ namespace GarmeRia.UI.Common.Dialogs
             dialog._searchEntry.IsVisible = includeInSearchFunc != null;
         }
 
-        public Action<object> ItemTappedAction { get; set; }
+        public Action<object> ItemTappedAction
+        {
+            get => (Action<object>)GetValue(ItemTappedActionProperty);
+            set => SetValue(ItemTappedActionProperty, value);
+        }
 
         private static void OnItemTemplateChanged(BindableObject bindable, object oldValue, object newValue)
         {
