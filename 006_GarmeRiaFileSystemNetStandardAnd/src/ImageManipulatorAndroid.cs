@@ -17,6 +17,8 @@ namespace GarmeRia.FileSystem.NetStandardAndroid
             {
                 // This is the same array the caller passed in, not re-encoded, so it can still be
                 // PNG or another format.
+                bitmap.Recycle();
+                bitmap.Dispose();
                 return imageData;
             }
 
@@ -37,13 +39,19 @@ namespace GarmeRia.FileSystem.NetStandardAndroid
                 width = (bitmap.Width * maxWidthOrHeight) / bitmap.Height;
             }
 
-            return ResizeImage(bitmap, width, height);
+            byte[] scaled = ResizeImage(bitmap, width, height);
+            bitmap.Recycle();
+            bitmap.Dispose();
+            return scaled;
         }
 
         public byte[] ResizeImage(byte[] imageData, float width, float height)
         {
             Bitmap bitmap = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length);
-            return ResizeImage(bitmap, width, height);
+            byte[] resized = ResizeImage(bitmap, width, height);
+            bitmap.Recycle();
+            bitmap.Dispose();
+            return resized;
         }
 
         private byte[] ResizeImage(Bitmap srcImage, float width, float height)

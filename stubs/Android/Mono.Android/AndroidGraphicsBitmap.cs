@@ -36,6 +36,12 @@ namespace Android.Graphics
             return _bitmap.Encode(stream, skFormat, quality);
         }
 
+        /// <summary>Frees the pixel memory; the bitmap is not usable afterwards.</summary>
+        public void Recycle()
+        {
+            _bitmap.Dispose();
+        }
+
         /// <summary>
         /// Image encodings.
         /// </summary>
