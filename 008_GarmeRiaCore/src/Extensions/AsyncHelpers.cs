@@ -13,8 +13,7 @@ namespace GarmeRia.Core.Extensions
         /// <param name="task">Task method to execute</param>
         public static void RunSync(Func<Task> task)
         {
-            // The caller's context is restored afterwards. If the task throws, BeginMessageLoop
-            // throws and the restore is skipped.
+            // The caller's context is restored afterwards, also when the task throws.
             var oldContext = SynchronizationContext.Current;
             var synch = new ExclusiveSynchronizationContext();
             SynchronizationContext.SetSynchronizationContext(synch);
@@ -36,9 +35,14 @@ namespace GarmeRia.Core.Extensions
                     synch.EndMessageLoop();
                 }
             }, null);
-            synch.BeginMessageLoop();
-
-            SynchronizationContext.SetSynchronizationContext(oldContext);
+            try
+            {
+                synch.BeginMessageLoop();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(oldContext);
+            }
         }
 
         /// <summary>
@@ -69,9 +73,14 @@ namespace GarmeRia.Core.Extensions
                     synch.EndMessageLoop();
                 }
             }, null);
-            synch.BeginMessageLoop();
-
-            SynchronizationContext.SetSynchronizationContext(oldContext);
+            try
+            {
+                synch.BeginMessageLoop();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(oldContext);
+            }
             return ret;
         }
 
