@@ -95,17 +95,17 @@ namespace GarmeRia.Core.Extensions
                 return $@"{t:s\.ff} seconds";
             }
 
-            if (t.TotalMinutes <= 1d)
+            if (t.TotalMinutes < 1d)
             {
                 return $@"{t:%s} seconds";
             }
 
-            if (t.TotalHours <= 1d)
+            if (t.TotalHours < 1d)
             {
                 return $@"{t:%m} minutes";
             }
 
-            if (t.TotalDays <= 1d)
+            if (t.TotalDays < 1d)
             {
                 return $@"{t:hh\:mm} hours";
             }
