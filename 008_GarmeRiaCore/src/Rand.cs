@@ -36,9 +36,12 @@ namespace GarmeRia.Core
         /// <returns></returns>
         public static int Get()
         {
-            // System.Random is not thread-safe, and the calls below are not locked. Concurrent
+            // System.Random is not thread-safe, so the calls below are locked. Concurrent
             // callers share one instance.
-            return GetRandom().Next();
+            lock (_lock)
+            {
+                return GetRandom().Next();
+            }
         }
 
         /// <summary>
@@ -52,7 +55,10 @@ namespace GarmeRia.Core
         {
             // Throws ArgumentOutOfRangeException when min is greater than max; when min equals max
             // it returns min.
-            return GetRandom().Next(min, max);
+            lock (_lock)
+            {
+                return GetRandom().Next(min, max);
+            }
         }
 
         /// <summary>
@@ -61,7 +67,10 @@ namespace GarmeRia.Core
         /// <returns></returns>
         public static double GetDouble()
         {
-            return GetRandom().NextDouble();
+            lock (_lock)
+            {
+                return GetRandom().NextDouble();
+            }
         }
 
         /// <summary>
@@ -71,7 +80,10 @@ namespace GarmeRia.Core
         public static void GetBytes(byte[] buffer)
         {
             // A null buffer throws ArgumentNullException.
-            GetRandom().NextBytes(buffer);
+            lock (_lock)
+            {
+                GetRandom().NextBytes(buffer);
+            }
         }
     }
 }
