@@ -65,6 +65,21 @@ namespace GarmeRia.Device.Services
             return true;
         }
 
+        private static async Task<bool> ReadFullyAsync(System.IO.Stream stream, byte[] buffer)
+        {
+            int offset = 0;
+            while (offset < buffer.Length)
+            {
+                int read = await stream.ReadAsync(buffer, offset, buffer.Length - offset);
+                if (read <= 0)
+                {
+                    return false;
+                }
+                offset += read;
+            }
+            return true;
+        }
+
         public virtual double Duration()
         {
             return _audioPlayer.Duration;
@@ -160,9 +175,13 @@ namespace GarmeRia.Device.Services
                         {
                             requestResponse = MediaRequestResponse.Success;
                             data = new byte[imageStream.Length];
-                            // Reads once and does not check the count returned, and the cast
-                            // limits the data to int.MaxValue bytes.
-                            await imageStream.ReadAsync(data, 0, (int)imageStream.Length);
+                            // Reads until the buffer is full; a stream that ends early is
+                            // reported as an error.
+                            if (!await ReadFullyAsync(imageStream, data))
+                            {
+                                requestResponse = MediaRequestResponse.UnknownError;
+                                data = null;
+                            }
                         }
                     }
                 }
@@ -349,8 +368,12 @@ namespace GarmeRia.Device.Services
                         {
 
                             data = new byte[videoStream.Length];
-                            await videoStream.ReadAsync(data, 0, (int)videoStream.Length);
                             requestResponse = MediaRequestResponse.Success;
+                            if (!await ReadFullyAsync(videoStream, data))
+                            {
+                                requestResponse = MediaRequestResponse.UnknownError;
+                                data = null;
+                            }
                         }
                     }
                 }
