@@ -30,7 +30,7 @@ namespace GarmeRia.Device.Android.Extensions
                 // ns becomes 5000.
                 var timeAsMilli = andLoc.ElapsedRealtimeNanos / 1000000;
                 var locationTime = startTime.Value.ToUniversalTime();
-                var det = locationTime.Ticks + timeAsMilli;
+                var det = locationTime.Ticks + timeAsMilli * TimeSpan.TicksPerMillisecond;
                 return new System.DateTime(det);
             }
 
