@@ -242,13 +242,17 @@ namespace GarmeRia.Device.Android.Services
             {
                 base.Dispose();
             }
+            GC.SuppressFinalize(this);
         }
 
         ~MediaServiceAndroid()
         {
-            // The finalizer reuses Dispose, so native resources are released even if Dispose is
-            // never called explicitly.
-            Dispose();
+            // The finalizer reuses Dispose only when no player exists, since the player wrapper
+            // may already be finalized on this thread.
+            if (player == null)
+            {
+                Dispose();
+            }
         }
     }
 }
