@@ -39,7 +39,7 @@ namespace GarmeRia.FileSystem.Common
 
         public string DecryptToString(byte[] source)
         {
-            return Convert.ToBase64String(Decrypt(source));
+            return Encoding.ASCII.GetString(Decrypt(source));
         }
 
         public byte[] Encrypt(byte[] source)
