@@ -63,7 +63,10 @@ namespace GarmeRia.FileSystem.Common
         {
             try
             {
-                _queue.Add(msg);
+                lock (_queue)
+                {
+                    _queue.Add(msg);
+                }
                 if (_writeTask == null)
                 {
                     lock (_writeTaskLock)
@@ -96,13 +99,16 @@ namespace GarmeRia.FileSystem.Common
             try
             {
                 StringBuilder dataToAppend = new StringBuilder();
-                while (_queue.Count > 0)
+                lock (_queue)
                 {
-                    dataToAppend.Append(_queue[0]);
-                    _queue.RemoveAt(0);
-                    if (_queue.Count > 0)
+                    while (_queue.Count > 0)
                     {
-                        dataToAppend.Append("\n");
+                        dataToAppend.Append(_queue[0]);
+                        _queue.RemoveAt(0);
+                        if (_queue.Count > 0)
+                        {
+                            dataToAppend.Append("\n");
+                        }
                     }
                 }
 
