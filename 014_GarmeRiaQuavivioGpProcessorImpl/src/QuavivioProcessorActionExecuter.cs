@@ -81,10 +81,13 @@ namespace GarmeRia.Quavivio.GpProcessor.Impl
             double result = Math.Min(((count / loi) * 100), 100);
 
             //Sets the loi AND Responsecount
-            message.Message.MetaData = message.Message.MetaData ?? new Dictionary<string, string>();
-            message.Message.MetaData["LOI"] = loi.ToString();
-            message.Message.MetaData["ResponseCount"] = count.ToString();
-            message.Message.MetaData["PollState"] = context?.UserPollState?.State;
+            if (message != null)
+            {
+                message.Message.MetaData = message.Message.MetaData ?? new Dictionary<string, string>();
+                message.Message.MetaData["LOI"] = loi.ToString();
+                message.Message.MetaData["ResponseCount"] = count.ToString();
+                message.Message.MetaData["PollState"] = context?.UserPollState?.State;
+            }
             return result;
         }
 
