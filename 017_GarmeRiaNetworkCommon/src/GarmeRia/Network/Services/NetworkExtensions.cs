@@ -6,9 +6,8 @@ namespace GarmeRia.Network.Services
     {
         public static void AppendToPath(this UriBuilder builder, string pathToAdd)
         {
-            // Appends the segment with Path.Combine, then stores the whole rendered URI string
-            // back into Path, so scheme and host end up inside the path.
-            builder.Path = GetFullPath(builder, pathToAdd);
+            // Appends the segment with Path.Combine; GetFullPath updates Path on the builder itself.
+            GetFullPath(builder, pathToAdd);
         }
 
         public static string GetFullPath(this UriBuilder builder, string pathToAdd)
