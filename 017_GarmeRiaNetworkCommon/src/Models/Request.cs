@@ -105,9 +105,9 @@ namespace GarmeRia.Network.Common.Models
 
             foreach (var key in pars.Keys)
             {
-                // UrlEncode also escapes the '&' and '=' inside values joined by AddParameter. A
-                // null value throws here.
-                var value = HttpUtility.UrlEncode(pars[key].ToString());
+                // Each value joined by AddParameter is encoded on its own, keeping the separators. A
+                // null value yields an empty value.
+                var value = string.Join("&" + key + "=", (pars[key]?.ToString() ?? string.Empty).Split(new[] { "&" + key + "=" }, StringSplitOptions.None).Select(v => HttpUtility.UrlEncode(v)));
                 if (string.IsNullOrEmpty(parameterStr))
                 {
                     parameterStr += key + "=" + value;
