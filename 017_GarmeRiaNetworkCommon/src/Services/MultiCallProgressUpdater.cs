@@ -46,13 +46,13 @@ namespace GarmeRia.Network.Common.Services
 
         public void UpdateProgressStatus(ProgressChangedStatus status, long totalSize, long transfered, double progressPercent)
         {
-            // The status moves from None only once. Finish is passed on only while nothing has
-            // been reported yet and At equals CallCount.
+            // The status moves from None only once. Finish is passed on whether or not updates have
+            // been reported already and At is the last call, CallCount minus one.
             if (_myStatus == ProgressChangedStatus.None && status == ProgressChangedStatus.Update)
             {
                 _myStatus = ProgressChangedStatus.Update;
             }
-            else if (status == ProgressChangedStatus.Finish && _myStatus == ProgressChangedStatus.None && At == CallCount)
+            else if (status == ProgressChangedStatus.Finish && _myStatus != ProgressChangedStatus.Finish && At == CallCount - 1)
             {
                 _myStatus = ProgressChangedStatus.Finish;
             }
