@@ -141,11 +141,11 @@ namespace GarmeRia.Network.gRPC.Service
             {
                 StatusCode code = rpcEx.StatusCode;
                 string detail = rpcEx.Status.Detail;
-                return ProcessResult<TResult>(code, detail);
+                return ProcessResult<TResult>(code, detail, progressChanged: progressChanged);
             }
             catch (Exception ex)
             {
-                return ProcessResult<TResult>(StatusCode.Aborted, ex.Message);
+                return ProcessResult<TResult>(StatusCode.Aborted, ex.Message, progressChanged: progressChanged);
             }
         }
 
