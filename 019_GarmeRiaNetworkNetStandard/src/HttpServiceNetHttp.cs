@@ -16,8 +16,8 @@ using System.Linq;
 namespace GarmeRia.Network.NetStandard
 {
     /// <summary>
-    /// One shared HttpClient serves every call, and each call replaces its default headers, so
-    /// concurrent calls can see each other's headers.
+    /// One shared HttpClient serves every call, and each call sends its headers on its own
+    /// request message.
     /// </summary>
     public class HttpServiceNetHttp : IHttpService
     {
@@ -46,15 +46,14 @@ namespace GarmeRia.Network.NetStandard
             string uri = null;
             try
             {
-                // The user agent is captured before Clear so it can be restored when the caller
-                // supplies none.
+                // The client's default user agent is used when the caller supplies none.
                 var agent = HttpClient.DefaultRequestHeaders.UserAgent.ToString();
-                HttpClient.DefaultRequestHeaders.Clear();
+                var request = new HttpRequestMessage { Method = HttpMethod.Get };
                 if (headers != null)
                 {
                     foreach (var header in headers.Keys)
                     {
-                        HttpClient.DefaultRequestHeaders.Add(header, headers[header]);
+                        request.Headers.Add(header, headers[header]);
                     }
                 }
 
@@ -62,21 +61,22 @@ namespace GarmeRia.Network.NetStandard
                 // caller's "User-Agent" key does not match and the old agent is added as well.
                 if (headers == null || !headers.ContainsKey(HttpRequestHeader.UserAgent.ToString()))
                 {
-                    HttpClient.DefaultRequestHeaders.Add(HttpRequestHeader.UserAgent.ToString(), agent);
+                    request.Headers.Add(HttpRequestHeader.UserAgent.ToString(), agent);
                 }
 
                 if (headers == null || !headers.ContainsKey(HttpRequestHeader.ContentType.ToString()))
                 {
-                    HttpClient.DefaultRequestHeaders.Add(HttpRequestHeader.ContentType.ToString(), "text/http");
+                    request.Headers.Add(HttpRequestHeader.ContentType.ToString(), "text/http");
                 }
 
                 if (headers == null || !headers.ContainsKey(HttpRequestHeader.Accept.ToString()))
                 {
-                    HttpClient.DefaultRequestHeaders.Add(HttpRequestHeader.Accept.ToString(), "*/*");
+                    request.Headers.Add(HttpRequestHeader.Accept.ToString(), "*/*");
                 }
 
                 uri = GetUri(path, parameters);
-                var response = await HttpClient.GetAsync(uri);
+                request.RequestUri = new Uri(uri, UriKind.RelativeOrAbsolute);
+                var response = await HttpClient.SendAsync(request);
 
                 // Only GET passes the progress callback on, so download progress is reported for
                 // GET alone.
@@ -96,12 +96,12 @@ namespace GarmeRia.Network.NetStandard
             string uri = null;
             try
             {
-                HttpClient.DefaultRequestHeaders.Clear();
+                var request = new HttpRequestMessage { Method = HttpMethod.Post };
                 if (headers != null)
                 {
                     foreach (var header in headers.Keys)
                     {
-                        HttpClient.DefaultRequestHeaders.Add(header, headers[header]);
+                        request.Headers.Add(header, headers[header]);
                     }
                 }
 
@@ -109,7 +109,9 @@ namespace GarmeRia.Network.NetStandard
                 // Upload progress is reported by the wrapping content. The response body is read
                 // without progress.
                 var content = await UploadHttpContent.CreateAsync(new StringContent(JsonSerializer.SerializeToString(data), Encoding.UTF8, "application/json"), progressChanged);
-                var response = await HttpClient.PostAsync(uri, content);
+                request.RequestUri = new Uri(uri, UriKind.RelativeOrAbsolute);
+                request.Content = content;
+                var response = await HttpClient.SendAsync(request);
 
                 return await ProcessResultsAsync(response, uri);
             }
@@ -125,12 +127,12 @@ namespace GarmeRia.Network.NetStandard
             string uri = null;
             try
             {
-                HttpClient.DefaultRequestHeaders.Clear();
+                var request = new HttpRequestMessage { Method = HttpMethod.Post };
                 if (headers != null)
                 {
                     foreach (var header in headers.Keys)
                     {
-                        HttpClient.DefaultRequestHeaders.Add(header, headers[header]);
+                        request.Headers.Add(header, headers[header]);
                     }
                 }
 
@@ -146,7 +148,9 @@ namespace GarmeRia.Network.NetStandard
                 };
 
                 var content = await UploadHttpContent.CreateAsync(postContent, progressChanged);
-                var response = await HttpClient.PostAsync(uri, content);
+                request.RequestUri = new Uri(uri, UriKind.RelativeOrAbsolute);
+                request.Content = content;
+                var response = await HttpClient.SendAsync(request);
 
                 return await ProcessResultsAsync(response, uri);
             }
