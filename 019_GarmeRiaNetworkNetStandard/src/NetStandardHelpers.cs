@@ -64,10 +64,10 @@ namespace GarmeRia.Network.NetStandard
         {
             var content = new StreamContent(stream);
             content.Headers.ContentType = new MediaTypeHeaderValue(contentType);
-            // Name and filename are added as separate part headers and are not set as
+            // Name and filename are set as
             // content-disposition parameters.
-            content.Headers.Add("name", "file");
-            content.Headers.Add("filename", fileName);
+            content.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = "file" };
+            content.Headers.ContentDisposition.FileName = fileName;
 
             return content;
         }
