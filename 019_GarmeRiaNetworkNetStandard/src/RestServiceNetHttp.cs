@@ -183,7 +183,7 @@ namespace GarmeRia.Network.NetStandard
                 // Any other type sends the file as-is with the given Content-Type.
                 httpContent =  new StreamContent(fileStream)
                 {
-                    Headers = { ContentType = new MediaTypeHeaderValue(contentType) } 
+                    Headers = { ContentType = MediaTypeHeaderValue.Parse(contentType) } 
                 };
             }
 
@@ -399,9 +399,12 @@ namespace GarmeRia.Network.NetStandard
             // Default headers are set once when the client is created, so a cached client must
             // never have its Authorization or Accept changed afterwards, or every caller sharing
             // the key would see the change.
-            if (_httpClients.ContainsKey(key))
+            lock (_httpClients)
             {
-                return _httpClients[key];
+                if (_httpClients.ContainsKey(key))
+                {
+                    return _httpClients[key];
+                }
             }
 
             Log.Info("Create new HttpClient for " + acceptContentType);
@@ -431,7 +434,15 @@ namespace GarmeRia.Network.NetStandard
             }
 
             Log.Info("Adding new HttpClient for " + acceptContentType);
-            _httpClients.Add(key, httpClient);
+            lock (_httpClients)
+            {
+                if (_httpClients.TryGetValue(key, out var existing))
+                {
+                    httpClient.Dispose();
+                    return existing;
+                }
+                _httpClients.Add(key, httpClient);
+            }
             return httpClient;
         }
 
