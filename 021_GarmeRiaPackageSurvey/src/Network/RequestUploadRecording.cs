@@ -319,9 +319,9 @@ namespace GarmeRia.Package.Survey.Network
                 CallFileName = _formData[FORMDATA_FILENAME],
                 TransferId = _formData[FORMDATA_TRANSFERID],
                 CreatedDateStr = _formData[FORMDATA_CREATEDDATE],
-                DeviceMangufacturer = _formData[FORMDATA_DEVICEMANUFACTURER] ?? "",
-                DeviceModel = _formData[FORMDATA_DEVICEMODEL] ?? "",
-                DeviceVersion = _formData[FORMDATA_DEVICEVERSION] ?? "",
+                DeviceMangufacturer = _formData.GetValueOrDefault(FORMDATA_DEVICEMANUFACTURER) ?? "",
+                DeviceModel = _formData.GetValueOrDefault(FORMDATA_DEVICEMODEL) ?? "",
+                DeviceVersion = _formData.GetValueOrDefault(FORMDATA_DEVICEVERSION) ?? "",
                 CallStartUtcStr = _formData[FORMDATA_RECORDING_START_TIME] ?? ""
             };
         }
