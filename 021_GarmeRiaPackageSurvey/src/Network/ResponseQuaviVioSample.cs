@@ -50,7 +50,8 @@ namespace GarmeRia.Package.Survey.Network
         /// </summary>
         public static DateTime MidnightUTC(this DateTime date)
         {
-            var tempDate = date.Date.AddDays(1);
+            var localDate = date.Kind == DateTimeKind.Utc ? date.ToLocalTime() : date;
+            var tempDate = DateTime.SpecifyKind(localDate.Date, date.Kind).AddDays(1);
             return (tempDate.Add(-TimeZoneInfo.Local.BaseUtcOffset));
         }
     }
