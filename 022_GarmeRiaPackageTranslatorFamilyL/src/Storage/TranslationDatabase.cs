@@ -357,15 +357,19 @@ public class TranslationDatabase
     }
 
     /// <summary>
-    /// Builds an empty database and fills it from bundled JSON; a failed fill still returns the
-    /// partly filled database.
+    /// Builds an empty database and fills it from bundled JSON; a failed fill deletes the file and
+    /// returns null.
     /// </summary>
     private async Task<IDatabaseRelational> CreateDatabaseFromJsonSourceAsync(string preloadEmbededPath)
     { 
         //create an empty database
         IDatabaseRelational db = await CreateDatabaseEmptyAsync();
 
-        await PrefillDatabaseFromEmbededJsonFileAsync(db, preloadEmbededPath);
+        if (!await PrefillDatabaseFromEmbededJsonFileAsync(db, preloadEmbededPath))
+        {
+            _fileSystem.FileDelete(_folderPaths.MainDir, DB_NAME);
+            return null;
+        }
 
         //return the created databse in memory
         return db;
