@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
+using CATI.Core.Models;
 using CATI.Tests.Support;
 using Xunit;
 using CatiFont = CATI.Core.Resources.Fonts.CATI.Font;
@@ -64,6 +66,21 @@ namespace CATI.Tests.Billing
             host.WaitFor("Transaction Breakdown", Wait);
             host.Tap("Accept");
             host.WaitFor("Your tranfer is being processed", Wait);
+        }
+
+        /// <summary>
+        /// A transaction read again replaces its own row in the earnings lists, found by equality:
+        /// two transactions of the same time and state with neighbouring ids are different rows.
+        /// </summary>
+        [Fact]
+        public void TransactionsOfTheSameTimeAndStateAreTwoRows()
+        {
+            var time = new DateTime(2026, 11, 2, 10, 0, 0, DateTimeKind.Utc);
+            var second = new BillingTransaction { Id = 2, ModifiedDate = time, State = BillingState.Complete };
+            var third = new BillingTransaction { Id = 3, ModifiedDate = time, State = BillingState.Complete };
+
+            Assert.False(second == third);
+            Assert.Equal(1, new List<BillingTransaction> { second, third }.IndexOf(new BillingTransaction { Id = 3, ModifiedDate = time, State = BillingState.Complete }));
         }
 
         [Fact]

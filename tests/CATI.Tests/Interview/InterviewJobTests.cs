@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading;
 using CATI.Tests.Support;
 using Xunit;
@@ -18,6 +19,22 @@ namespace CATI.Tests.Interview
 
         /// <summary>Uses the collection's server.</summary>
         public InterviewJobTests(ServerFixture server) => _server = server;
+
+        /// <summary>
+        /// The seeded server whose radio poll tracks offline use and is due for a check at once
+        /// (a warning interval of 0 minutes), without the flag that only warns.
+        /// </summary>
+        public class OfflineTrackingServer : ServerFixture
+        {
+            /// <summary>Starts it.</summary>
+            public OfflineTrackingServer() : base(seed => seed["polls"][0]["context"]["poll"]["PollMetadata"] = new JsonObject
+            {
+                ["EnableOfflineTracking"] = "true",
+                ["EnumeratorWarningIntrval"] = "0",
+            })
+            {
+            }
+        }
 
         /// <summary>Turns the recording service off again.</summary>
         public void Dispose() => InterviewerSession.End();
@@ -80,6 +97,15 @@ namespace CATI.Tests.Interview
             host.Type("Phone Number", "123");
             screen = InterviewerSession.TapUntil(host, "Verify # and Start", "Invalid mobile number. Please verify that 254123 is correct and try again.");
             Assert.DoesNotContain("Do you listen to the radio?", screen);
+        }
+
+        [Fact]
+        public void ExpiredPollThatTracksOfflineUseMustBeRefreshedBeforeAnInterview()
+        {
+            using var server = new OfflineTrackingServer();
+            using var host = InterviewerSession.Start(server);
+            var screen = InterviewerSession.OpenPoll(host, "Household Radio Listening", "must be refreshed periodically and has expired");
+            Assert.DoesNotContain("Would you like to refresh the survey now?", screen);
         }
 
         [Fact]

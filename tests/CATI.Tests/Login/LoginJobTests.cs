@@ -98,6 +98,20 @@ namespace CATI.Tests.Login
         }
 
         [Fact]
+        public void SettingsOpenedFromTheLoginFooterGoBackToTheLoginPageWithoutABackButton()
+        {
+            using var host = new DeviceHost(_server);
+            host.WaitFor("Register Now", Start);
+            host.Tap(CATI.Core.Resources.Fonts.CATI.Font.MenuItemSettings);
+            Assert.Contains(GarmeRia.UI.Common.Resources.Fonts.Font.BackSmall, host.WaitFor("Contact Us", Wait));
+
+            host.Back();
+            var screen = host.WaitFor("Register Now", Wait);
+            Assert.DoesNotContain(GarmeRia.UI.Common.Resources.Fonts.Font.BackSmall, screen);
+            Assert.Contains(CATI.Core.Resources.Fonts.CATI.Font.MenuItemSettings, screen);
+        }
+
+        [Fact]
         public void SideDoorLogsASupervisorInAsTheInterviewer()
         {
             using var host = new DeviceHost(_server);
