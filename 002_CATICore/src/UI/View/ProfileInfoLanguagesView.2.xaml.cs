@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-
-namespace CATI.Core.UI.View
-{
-    public partial class ProfileInfoLanguagesView : ContentView
-    {
-    }
-}
