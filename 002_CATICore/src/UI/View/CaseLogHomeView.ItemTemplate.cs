@@ -8,7 +8,7 @@ namespace CATI.Core.UI.View
 
     public partial class CaseLogHomeView : global::Xamarin.Forms.Grid
     {
-        private sealed partial class lb
+        private sealed partial class CaseLogItemTemplate
         {
             internal object LoadDataTemplate()
             {

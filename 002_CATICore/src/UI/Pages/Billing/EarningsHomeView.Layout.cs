@@ -278,7 +278,7 @@ namespace CATI.Core.UI.Pages.Billing
 		// Row loaders for the template selector, each backed by the row template a sibling piece holds.
 		private object LoadTitleHeaderTemplate() => CreateTitleItemTemplate().CreateContent();
 
-		private object LoadSectionHeaderTemplate() => new rr { parentValues = new object[] { this }, root = this }.LoadDataTemplate();
+		private object LoadSectionHeaderTemplate() => new SectionHeaderTemplate { parentValues = new object[] { this }, root = this }.LoadDataTemplate();
 
 		private object LoadDateHeaderTemplate() => CreateLinkItemTemplate().CreateContent();
 

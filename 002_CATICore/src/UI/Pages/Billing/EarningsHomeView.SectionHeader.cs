@@ -6,7 +6,7 @@ namespace CATI.Core.UI.Pages.Billing
 {
 	public partial class EarningsHomeView : Grid
 	{
-		private sealed partial class rr
+		private sealed partial class SectionHeaderTemplate
 		{
 			internal object[] parentValues;
 			internal EarningsHomeView root;

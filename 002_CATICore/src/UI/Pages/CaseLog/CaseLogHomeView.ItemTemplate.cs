@@ -10,7 +10,7 @@ using GarmeRia.Package.Translator;
 
 namespace CATI.Core.UI.Pages.CaseLog {
 	public partial class CaseLogHomeView : Grid {
-		private sealed partial class mv {
+		private sealed partial class CaseLogItemTemplate {
 			internal object[] parentValues;
 			internal CaseLogHomeView root;
 

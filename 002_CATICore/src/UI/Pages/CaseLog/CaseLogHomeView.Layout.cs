@@ -159,7 +159,7 @@ namespace CATI.Core.UI.Pages.CaseLog
             infiniteScroll.SetBinding(InfiniteScrollBehavior.IsLoadingMoreProperty, new Binding("IsWorking"));
             caseLogList.Behaviors.Add(infiniteScroll);
 
-            var itemTemplateLoader = new mv();
+            var itemTemplateLoader = new CaseLogItemTemplate();
             var itemTemplate = new DataTemplate(itemTemplateLoader.LoadDataTemplate);
             itemTemplateLoader.parentValues = new object[] { itemTemplate, caseLogList, this };
             itemTemplateLoader.root = this;

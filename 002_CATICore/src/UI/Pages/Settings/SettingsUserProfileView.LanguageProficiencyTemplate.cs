@@ -10,7 +10,7 @@ namespace CATI.Core.UI.Pages.Settings
 {
     public partial class SettingsUserProfileView : Grid
     {
-        private sealed partial class fm
+        private sealed partial class LanguageProficiencyTemplate
         {
             internal object[] parentValues;
             internal SettingsUserProfileView root;

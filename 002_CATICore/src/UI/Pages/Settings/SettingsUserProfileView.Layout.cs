@@ -222,7 +222,7 @@ namespace CATI.Core.UI.Pages.Settings
             teamLanguagesList.HorizontalOptions = LayoutOptions.Fill;
             teamLanguagesList.VerticalOptions = LayoutOptions.Start;
             teamLanguagesList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("UserLanguages"));
-            fl teamLanguagesLoader = new fl();
+            TeamLanguageTemplate teamLanguagesLoader = new TeamLanguageTemplate();
             DataTemplate teamLanguagesTemplate = new DataTemplate(teamLanguagesLoader.LoadDataTemplate);
             teamLanguagesLoader.parentValues = new object[] { teamLanguagesTemplate, teamLanguagesList, languagesBox, contentGrid, scrollView, this };
             teamLanguagesLoader.root = this;
@@ -237,7 +237,7 @@ namespace CATI.Core.UI.Pages.Settings
             languagesList.HorizontalOptions = LayoutOptions.Fill;
             languagesList.VerticalOptions = LayoutOptions.Start;
             languagesList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("UserLanguages"));
-            fm languagesLoader = new fm();
+            LanguageProficiencyTemplate languagesLoader = new LanguageProficiencyTemplate();
             DataTemplate languagesTemplate = new DataTemplate(languagesLoader.LoadDataTemplate);
             languagesLoader.parentValues = new object[] { languagesTemplate, languagesList, languagesBox, contentGrid, scrollView, this };
             languagesLoader.root = this;

@@ -62,7 +62,7 @@ namespace CATI.Core.UI.Pages.Settings
         }
 
         // Loader for the team-languages list the main view binds, backed by CreateCultureTemplate.
-        private sealed class fl
+        private sealed class TeamLanguageTemplate
         {
             internal object[] parentValues;
             internal SettingsUserProfileView root;

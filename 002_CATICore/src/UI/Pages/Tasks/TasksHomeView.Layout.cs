@@ -176,13 +176,13 @@ namespace CATI.Core.UI.Pages.Tasks
       Children.Add(bannerUserInfo);
     }
 
-    // Loader for the poll list, backed by the ah row template in CATI.Core.cs.
+    // Loader for the poll list, backed by the PollCardTemplate row template in TasksHomeView.PollCardTemplate.cs.
     private sealed class TaskItemTemplate
     {
       internal object[] parentValues;
       internal TasksHomeView root;
 
-      internal object LoadDataTemplate() => new ah { parentValues = new object[] { root }, root = root }.LoadDataTemplate();
+      internal object LoadDataTemplate() => new PollCardTemplate { parentValues = new object[] { root }, root = root }.LoadDataTemplate();
     }
 
     private static T GetStaticResource<T>(string key)

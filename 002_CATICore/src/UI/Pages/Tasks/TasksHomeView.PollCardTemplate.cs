@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 
 namespace CATI.Core.UI.Pages.Tasks {
     public partial class TasksHomeView : Xamarin.Forms.Grid {
-        private sealed partial class ah {
+        private sealed partial class PollCardTemplate {
             internal object[] parentValues;
             internal TasksHomeView root;
 
