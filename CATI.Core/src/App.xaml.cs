@@ -18,6 +18,7 @@ using GarmeRia.Package.Authentication;
 using GarmeRia.Package.Survey.Models;
 using GarmeRia.Package.Survey.Services;
 using GarmeRia.Package.Translator;
+using GarmeRia.UI.PagesWithSubviews.Services;
 using CATI.Core.Messages;
 using CATI.Core.Reporting;
 using CATI.Core.Models;
@@ -77,7 +78,7 @@ namespace CATI.Core
       var controller = new SplashPageController();
       this.MainPage = new SplashPage { BindingContext = controller };
       // The splash page shows the loading subview at slot 1 while LoadProcess runs.
-      controller.LoadSubview(1, new LoadingApp { BindingContext = new LoadingAppViewModel(Ioc, MsgService) });
+      controller.LoadSubview((int)PageViewType.Body, new LoadingApp { BindingContext = new LoadingAppViewModel(Ioc, MsgService) });
     }
 
     /// <summary>

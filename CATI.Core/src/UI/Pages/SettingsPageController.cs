@@ -53,13 +53,13 @@ namespace CATI.Core.UI.Pages
                         if (footerType != typeof(FooterViewModel))
                         {
                             Xamarin.Forms.View footer = _viewFactory.GetView<FooterViewModel>();
-                            LoadSubview(5, footer);
+                            LoadSubview((int)PageViewType.Footer, footer);
                         }
                     }
                     else if (footerType != typeof(UI.View.FooterBackView))
                     {
                         Xamarin.Forms.View footer = _viewFactory.GetView<FooterBackViewModel>();
-                        LoadSubview(5, footer);
+                        LoadSubview((int)PageViewType.Footer, footer);
                     }
                 }
             }

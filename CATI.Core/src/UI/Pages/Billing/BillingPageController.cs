@@ -55,7 +55,7 @@ namespace CATI.Core.UI.Pages.Billing
                         if(footerType != typeof(FooterViewModel))
                         {
                             var newView = _viewFactory.GetView<FooterViewModel>(null);
-                            LoadSubview(5, newView);
+                            LoadSubview((int)PageViewType.Footer, newView);
                         }
                     } 
                     else if(footerType != typeof(FooterBackView))
@@ -64,7 +64,7 @@ namespace CATI.Core.UI.Pages.Billing
                         // a FooterBackView, so navigating between non-home views keeps the same
                         // footer.
                         var newView = _viewFactory.GetView<FooterBackViewModel>(null);
-						LoadSubview(5, newView);
+						LoadSubview((int)PageViewType.Footer, newView);
 					}
 				}
 			}

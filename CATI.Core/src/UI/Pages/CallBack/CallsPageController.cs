@@ -114,13 +114,13 @@ namespace CATI.Core.UI.Pages.CallBack
                                 var footerView = _viewFactory.GetView<FooterViewModel>();
                                 // Starting body gets the plain footer; any other body gets a back
                                 // footer.
-                                LoadSubview(5, footerView);
+                                LoadSubview((int)PageViewType.Footer, footerView);
                             }
                         }
                         else if (footerType != typeof(FooterBackView))
                         {
                             var footerView = _viewFactory.GetView<FooterBackViewModel>();
-                            LoadSubview(5, footerView);
+                            LoadSubview((int)PageViewType.Footer, footerView);
                         }
                     }
                     else
@@ -130,13 +130,13 @@ namespace CATI.Core.UI.Pages.CallBack
                             if (footerType != typeof(FooterView))
                             {
                                 var footerView = _viewFactory.GetView<FooterViewModel>();
-                                LoadSubview(5, footerView);
+                                LoadSubview((int)PageViewType.Footer, footerView);
                             }
                         }
                         else if (footerType != typeof(FooterBackView))
                         {
                             var footerView = _viewFactory.GetView<FooterBackViewModel>();
-                            LoadSubview(5, footerView);
+                            LoadSubview((int)PageViewType.Footer, footerView);
                         }
                     }
                 }
@@ -150,7 +150,7 @@ namespace CATI.Core.UI.Pages.CallBack
         private void CloseAction()
         {
             var subViewToLoad = StartingBody();
-            LoadSubview(1, subViewToLoad);
+            LoadSubview((int)PageViewType.Body, subViewToLoad);
         }
     }
 }

@@ -380,7 +380,7 @@ namespace CATI.Core.UI.Pages.CallBack
             background.Content = searchPopUp;
  
             // The popup fills the whole page inside a dialog background, and HideAlert closes it.
-            this.PageController.LoadSubview(3, background);
+            this.PageController.LoadSubview((int)PageViewType.Alert, background);
         }
     }
     /// <summary>

@@ -390,7 +390,7 @@ namespace CATI.Core.UI.Pages.CaseLog
                 bgdView.Content = picker;
 
                 // Shows the picker dialog as a subview on layer 3.
-                PageController.LoadSubview(3, bgdView);
+                PageController.LoadSubview((int)PageViewType.Alert, bgdView);
             }
         }
 

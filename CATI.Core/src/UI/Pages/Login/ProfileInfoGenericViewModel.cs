@@ -802,7 +802,7 @@ namespace CATI.Core.UI.Pages.Login
                 DoneCommand = new Command(() => DoneAction())
             };
             var view = new RoleSelector { BindingContext = model };
-            PageController.LoadSubview(3, view);
+            PageController.LoadSubview((int)PageViewType.Alert, view);
         }
         private void DoneAction()
         {

@@ -342,7 +342,7 @@ namespace CATI.Core.UI.Pages.Settings
 			var contentView = Alerts.CreateDialogBackground();
 			contentView.Content = searchView;
 
-			PageController.LoadSubview(3, contentView);
+			PageController.LoadSubview((int)PageViewType.Alert, contentView);
 		}
 
 		private async Task SubmitActionAsync()

@@ -59,7 +59,7 @@ namespace CATI.Core.UI.Pages.Settings
                 if (footerType != typeof(FooterViewModel))
                 {
                     var footer = _viewFactory.GetView<FooterViewModel>();
-                    LoadSubview(5, footer);
+                    LoadSubview((int)PageViewType.Footer, footer);
                 }
                 return;
             }
@@ -71,7 +71,7 @@ namespace CATI.Core.UI.Pages.Settings
             }
 
             var back = _viewFactory.GetView<FooterBackViewModel>();
-            LoadSubview(5, back);
+            LoadSubview((int)PageViewType.Footer, back);
         }
     }
 }

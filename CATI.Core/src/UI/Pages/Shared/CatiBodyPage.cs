@@ -51,7 +51,7 @@ namespace CATI.Core.UI.Pages.Shared
             // Load Loading Indicator
             var loadingOverlay = new LoadingOverlay();
             // The loading overlay is put in subview slot 2 before the body is loaded.
-            LoadSubview(2, loadingOverlay);
+            LoadSubview((int)PageViewType.LoadingOverlay, loadingOverlay);
 
             // Subclasses supply the first body; null leaves the page without one.
             View view = StartingBody();
