@@ -64,10 +64,8 @@ namespace GarmeRia.Network.NetStandard
         {
             var content = new StreamContent(stream);
             content.Headers.ContentType = new MediaTypeHeaderValue(contentType);
-            // Name and filename are set as
-            // content-disposition parameters.
-            content.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = "file" };
-            content.Headers.ContentDisposition.FileName = fileName;
+            // Name and filename are set as content-disposition parameters.
+            content.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = "file", FileName = fileName };
 
             return content;
         }
