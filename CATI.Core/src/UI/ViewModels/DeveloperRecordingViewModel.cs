@@ -245,12 +245,8 @@ namespace CATI.Core.UI.ViewModels
 			}
 			else
 			{
-				if (IsPlaying)
-				{
-					// PauseAction stops playback, or ends a recording in progress.
-					PauseAction();
-				}
-				else if (IsRecording)
+				// PauseAction stops playback, or ends a recording in progress.
+				if (IsPlaying || IsRecording)
 				{
 					PauseAction();
 				}
