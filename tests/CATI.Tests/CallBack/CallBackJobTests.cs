@@ -67,7 +67,7 @@ namespace CATI.Tests.CallBack
 
         // The server's "Call back later", today, confirmed; then back to the tasks.
         private static void ScheduleCallbackToday(DeviceHost host) =>
-            InterviewerSession.ScheduleForToday(host, "Call back later", "Call Back Confirmation", "Verify # and Start", "Household Radio Listening");
+            InterviewerSession.ScheduleForToday(host, "Call back later", "When would be a good time to call you back?", "Call Back Confirmation", "Verify # and Start", "Household Radio Listening");
 
         // The Calls tab, the poll, today's date, the one callback.
         private static void OpenTodaysCallback(DeviceHost host)

@@ -107,7 +107,7 @@ namespace CATI.Tests.CallBack
             InterviewerSession.TapUntil(host, "Start", "Record the market's location.");
             host.Tap("Next");
             host.WaitFor("Is the market open today?", Wait);
-            InterviewerSession.ScheduleForToday(host, "Schedule Appointment", "Appointment Confirmation", "Ready to start a new interview?", "Market Price Check");
+            InterviewerSession.ScheduleForToday(host, "Schedule Appointment", "When would be a good time for me to return?", "Appointment Confirmation", "Ready to start a new interview?", "Market Price Check");
         }
     }
 }

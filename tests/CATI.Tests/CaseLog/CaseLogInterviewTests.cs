@@ -34,7 +34,7 @@ namespace CATI.Tests.CaseLog
             host.WaitFor("Which station do you listen to most?", Wait);
 
             // The header's actions: Case Information, "Call back later", today.
-            InterviewerSession.ScheduleForToday(host, "Call back later", "Call Back Confirmation", "Verify # and Start", "Household Radio Listening");
+            InterviewerSession.ScheduleForToday(host, "Call back later", "When would be a good time to call you back?", "Call Back Confirmation", "Verify # and Start", "Household Radio Listening");
 
             host.Tap(Font.MenuItemCaselog);
             host.WaitFor("CallBack", Wait);

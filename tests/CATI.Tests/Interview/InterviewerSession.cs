@@ -84,10 +84,11 @@ namespace CATI.Tests.Interview
         }
 
         /// <summary>
-        /// From a question, the header's action button: Case Information, the disposition, today, its
-        /// confirmation; then from the poll's start page back to the task list.
+        /// From a question, the header's action button: Case Information, the disposition, the
+        /// schedule dialog with its prompt, today, its confirmation; then from the poll's start page
+        /// back to the task list.
         /// </summary>
-        public static void ScheduleForToday(DeviceHost host, string disposition, string confirmation, string startShows, string pollTitle)
+        public static void ScheduleForToday(DeviceHost host, string disposition, string prompt, string confirmation, string startShows, string pollTitle)
         {
             host.Tap(CATI.Core.Resources.Fonts.CATI.Font.AddCircle);
             host.WaitFor("Case Information", Wait);
@@ -97,7 +98,7 @@ namespace CATI.Tests.Interview
             host.Tap("Confirm");
             host.WaitFor("[ Continue ]", Wait);
             host.Tap("Continue");
-            host.WaitFor("Schedule Call Back", Wait);
+            host.WaitFor(prompt, Wait);
             host.Tap("Next");
             host.WaitFor(confirmation, Wait);
             host.Tap("Confirm");

@@ -22,13 +22,13 @@ namespace CATI.Core.UI.Pages.Interview
 		public bool Appointment {
 			get => _appointment;
 			set {
-				if (SetProperty(ref _appointment, value))
+				if (SetProperty(ref _appointment, value) || HtmlMessage == null)
 				{
                     // Title is computed from Appointment and has no setter, so it must be
                     // announced here or a bound view keeps the old heading.
                     NotifyWatchers(nameof(Title));
-                    // HtmlMessage is only set on a change, so it stays unset until Appointment is
-                    // first changed away from its current value.
+                    // HtmlMessage is set on a change, and on the first assignment, so the default
+                    // (a call back) also gets its prompt.
                     if (_appointment)
 					{
 						HtmlMessage = Translate.GetTranslation("survey.appointment_when_html", "<b>When would be a good time for me to return?</b><br /><br />[OPERATOR: RECORD SELECTION]", null, false);

@@ -140,6 +140,7 @@ namespace CATI.Core.UI.Pages.Interview
 
                     vm.CloseCommand = new Command(() => CloseCallbackPopupFlow(dataModel));
                     vm.NextCommand = new Command(() => CallbackConfirmView(dataModel, (InterviewNoContactDialogModel)null));
+                    vm.Appointment = SurveyContext?.IsCapi() ?? false;
                 }
             );
             ThreadHelper.RunOnUiThread(() => Alerts.ShowDialog(PageBase, dialog));
