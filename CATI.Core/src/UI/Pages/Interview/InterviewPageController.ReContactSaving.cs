@@ -223,9 +223,9 @@ namespace CATI.Core.UI.Pages.Interview
         {
             var instructions = "";
             if (appointment)
-                instructions = Translate.GetTranslation("survey.no_contact_instructions_html");
-            else
                 instructions = Translate.GetTranslation("survey.appointment_instructions");
+            else
+                instructions = Translate.GetTranslation("survey.no_contact_instructions_html");
 
             // The most recent ReContact only supplies the address to prefill in the dialog. It may
             // be null when none exist yet.
