@@ -108,8 +108,8 @@ namespace CATI.Core.UI.Pages.Interview
                         return;
                     }
 
-                    // This calls the method again with the cached poll. The next pass repeats the
-                    // cache lookup and expiry check for the same id.
+                    // The cached poll (a Package.Survey Poll) selects the overload in SurveyFlow,
+                    // which starts the survey without another lookup or expiry check.
                     await StartSurveyAsync(poll, surveyContext, userGuid, userDemographics, extraSurveyData);
                 }
                 catch (Exception e)
