@@ -89,6 +89,11 @@ namespace CATI.Tests.Settings
             Assert.DoesNotContain("Debug mode", host.Screen());
             host.Tap("About QuaviVio");
             host.WaitFor("Debug mode", Wait);
+
+            // The server's address is in no fixed entry: the screen shows it as Custom.
+            var developer = host.WaitFor("{Endpoint address}", Wait);
+            Assert.Contains("{Endpoint} Custom", developer);
+            Assert.Contains("{Endpoint address} " + _server.RestUrl, developer);
         }
 
         [Fact]

@@ -48,6 +48,7 @@ namespace CATI.Core.UI.Pages.Settings
             new EndpointItem(4, "Staging", "https://api-mobile-staging.example"),
             new EndpointItem(1, "Int", "https://api-mobile-int.example"),
             new EndpointItem(2, "Dev", "https://api-mobile-dev.example"),
+            new EndpointItem(3, "Custom")
         };
 
         /// Services
@@ -577,8 +578,8 @@ namespace CATI.Core.UI.Pages.Settings
         }
 
         /// <summary>
-        /// The UI is resynced before the endpoint is stored, so Endpoint may already be rewritten
-        /// by UpdateUi when it is saved to config and network settings.
+        /// The UI is resynced before the endpoint is stored; an address that no fixed entry has
+        /// selects Custom and is saved to config and network settings as typed.
         /// </summary>
         public void EndPointChanged()
         {
@@ -616,9 +617,8 @@ namespace CATI.Core.UI.Pages.Settings
             // Setting SelectedEndpoint raises the property-changed hook, which may also rewrite
             // Endpoint and EndpointEditable before the next line runs.
             SelectedEndpoint = ScanEndpointList();
-            // Every list entry has a non-null Uri, so this always overwrites Endpoint with the
-            // selected entry's Uri; the fallback to the current Endpoint only applies to an entry
-            // with a null Uri.
+            // A fixed entry overwrites Endpoint with its Uri; Custom, with a null Uri, keeps the
+            // current Endpoint.
             Endpoint = EndpointList[SelectedEndpoint]?.Uri ?? Endpoint;
 
             var flags = Translate.GetDebugFlags();
