@@ -36,8 +36,11 @@ namespace GarmeRia.Device.Services
             {
                 var location = await Geolocation.GetLocationAsync(request, cancellationToken ?? CancellationToken.None);
 
-                // On Success, Location comes from an extension on the Essentials result; a null
-                // result is not checked here.
+                // No fix in time gives a null result, which is no location.
+                if (location == null)
+                    return new LocationResponse { Error = LocationError.TimedOut };
+
+                // On Success, Location comes from an extension on the Essentials result.
                 return new LocationResponse { Location = location.GetGarmeRiaLocation(), Error = LocationError.Success };
             }
             catch (FeatureNotSupportedException)
