@@ -1,10 +1,11 @@
 using System;
+using SQLite;
 
 namespace CATI.Core.Platform.Application.Backend.Model
 {
     /// <summary>
     /// Each public property becomes a column in the SQLite-net store, and records are matched by
-    /// InstanceId rather than a key.
+    /// InstanceId, their key.
     /// </summary>
     public class Callback
     {
@@ -23,6 +24,7 @@ namespace CATI.Core.Platform.Application.Backend.Model
         public string QuestionnaireId { get; set; }
         public string QuestionnaireName { get; set; }
         public string Description { get; set; }
+        [PrimaryKey]
         public string InstanceId { get; set; }
         public string LanguageName { get; set; }    
         public CallbackStatus CallbackStatus { get; set; }
