@@ -36,6 +36,15 @@ namespace CATI.Tests.Interview
             }
         }
 
+        /// <summary>The seeded server whose radio poll has no questions.</summary>
+        public class NoQuestionsServer : ServerFixture
+        {
+            /// <summary>Starts it.</summary>
+            public NoQuestionsServer() : base(seed => seed["polls"][0]["context"]["questions"] = new JsonArray())
+            {
+            }
+        }
+
         /// <summary>Turns the recording service off again.</summary>
         public void Dispose() => InterviewerSession.End();
 
@@ -106,6 +115,17 @@ namespace CATI.Tests.Interview
             using var host = InterviewerSession.Start(server);
             var screen = InterviewerSession.OpenPoll(host, "Household Radio Listening", "must be refreshed periodically and has expired");
             Assert.DoesNotContain("Would you like to refresh the survey now?", screen);
+        }
+
+        [Fact]
+        public void PollWithoutAFirstQuestionShowsTheUnexpectedError()
+        {
+            using var server = new NoQuestionsServer();
+            using var host = InterviewerSession.Start(server);
+            InterviewerSession.OpenPoll(host, "Household Radio Listening", "Verify # and Start");
+            host.Type("Phone Number", "711000003");
+            var screen = InterviewerSession.TapUntil(host, "Verify # and Start", "An unexpected error has occurred, please try again later.");
+            Assert.DoesNotContain("(busy)", screen);
         }
 
         [Fact]

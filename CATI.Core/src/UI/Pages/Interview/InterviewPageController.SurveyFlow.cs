@@ -415,28 +415,39 @@ namespace CATI.Core.UI.Pages.Interview
             IsBusy = true;
             ThreadHelper.RunOffUiThread(async () =>
             {
-
-                string mobileNumber;
-                userDemographics.TryGetValue(ServerConstants.KEY_MOBILE_NUMBER, out mobileNumber);
-
-                var currentUserPoll = _surveyProcessor.CreateGenericPollUserPoll(surveyContext.Poll, userGuid, surveyContext.Poll.DefaultLanguage);
-
-                var extraData = surveyContext?.UserPollState?.ClientData ?? extraSurveyData;
-                var firstMsg = _surveyProcessor.StartSurvey(currentUserPoll, surveyContext, mobileNumber, userDemographics, extraData);
-                QueueSendUserReponses(surveyContext);
-                QueueSendUserPollState(surveyContext);
-
-                if (firstMsg != null)
+                try
                 {
-                    await UpdateSampleStateAsync(SampleStatus._PreSystemProcessingStarted, surveyContext);
+                    string mobileNumber;
+                    userDemographics.TryGetValue(ServerConstants.KEY_MOBILE_NUMBER, out mobileNumber);
 
-                    IsBusy = false;
-                    LoadNextQuestion(firstMsg);
+                    var currentUserPoll = _surveyProcessor.CreateGenericPollUserPoll(surveyContext.Poll, userGuid, surveyContext.Poll.DefaultLanguage);
+
+                    var extraData = surveyContext?.UserPollState?.ClientData ?? extraSurveyData;
+                    var firstMsg = _surveyProcessor.StartSurvey(currentUserPoll, surveyContext, mobileNumber, userDemographics, extraData);
+                    QueueSendUserReponses(surveyContext);
+                    QueueSendUserPollState(surveyContext);
+
+                    if (firstMsg != null)
+                    {
+                        await UpdateSampleStateAsync(SampleStatus._PreSystemProcessingStarted, surveyContext);
+
+                        IsBusy = false;
+                        LoadNextQuestion(firstMsg);
+                    }
+                    else
+                    {
+                        throw new ArgumentNullException(nameof(firstMsg), $"{nameof(firstMsg)} is null after {nameof(_surveyProcessor.StartSurvey)} which is causing the survey not to load. " +
+                            $"Survey {surveyContext.Poll.Id}-{surveyContext.Poll.Version} is probably misconfigured.");
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    throw new ArgumentNullException(nameof(firstMsg), $"{nameof(firstMsg)} is null after {nameof(_surveyProcessor.StartSurvey)} which is causing the survey not to load. " +
-                        $"Survey {surveyContext.Poll.Id}-{surveyContext.Poll.Version} is probably misconfigured.");
+                    Log.Critical("Exception in StartSurveyProcess", ex);
+                    ThreadHelper.RunOnUiThread(() =>
+                    {
+                        IsBusy = false;
+                        Alerts.ShowUnexpectedError(PageBase);
+                    });
                 }
             });
         }
